@@ -1,0 +1,9 @@
+using System;
+
+public class GoalCompleteIslandSyncData : CollectionGoalSyncData
+{
+	public override Type GetStaticDataType()
+	{
+		return typeof(GoalCompleteIslandData);
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+public class GoalJoinClubSyncData : GoalSyncBaseData
+{
+	public override Type GetStaticDataType()
+	{
+		return typeof(GoalJoinClubData);
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+public class GoalPlayGamesSyncData : GoalTimedSyncData
+{
+	public override Type GetStaticDataType()
+	{
+		return typeof(GoalPlayGamesData);
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+public class GoalWinGamesSyncData : GoalTimedSyncData
+{
+	public override Type GetStaticDataType()
+	{
+		return typeof(GoalWinGamesData);
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+public class GoalWinStreakSyncData : GoalTimedSyncData
+{
+	public override Type GetStaticDataType()
+	{
+		return typeof(GoalWinStreakData);
+	}
+}

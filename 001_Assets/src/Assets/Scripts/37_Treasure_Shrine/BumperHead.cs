@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class BumperHead
+{
+	public Transform xfm;
+	public MeshRenderer r;
+}

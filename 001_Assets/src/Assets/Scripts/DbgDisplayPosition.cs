@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// This is for debugging.
+public class DbgDisplayPosition : MonoBehaviour
+{
+    public static bool show = false;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class GoalLevelBased : GoalTimedData
+{
+    public abstract void AssignLevelData();
+}

@@ -1,0 +1,10 @@
+public class ChatMessagesPagingModel : GAEMetaDataModel
+{
+    public string cursorStr;
+    public ChatMessageModel[] messages; 
+    public PlayerLastReadMsgModel lastReadMsg;
+
+	public ChatMessagesPagingModel()
+	{
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ClubPerkLeaderboardRankModel : GAEMetaDataModel
+{
+    public ClubPerkRankModel rank;
+    public ClubMemberModel[] members;
+}

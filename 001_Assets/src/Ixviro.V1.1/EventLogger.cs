@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Ixviro.V1_1
+{
+	public class EventLogger
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Ixviro.V1_1
+{
+	public class VertexCounting
+	{
+	}
+	
+}//namespace

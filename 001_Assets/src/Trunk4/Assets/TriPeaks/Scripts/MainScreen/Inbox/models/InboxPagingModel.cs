@@ -1,0 +1,6 @@
+public class InboxPagingModel : GAEMetaDataModel
+{
+    public InboxMessageModel[] msgs;
+    public string cursor;
+    public InboxPagingModel() { }
+}

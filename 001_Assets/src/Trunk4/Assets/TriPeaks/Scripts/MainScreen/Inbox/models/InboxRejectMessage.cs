@@ -1,0 +1,15 @@
+using Delegates = Raltero.Delegates;
+
+public class InboxRejectMessage : InboxMessage
+{
+    public InboxRejectMessage(InboxMessageModel msgModel) 
+        : base(msgModel) { }
+
+    public void OnClickOK(Delegates.Action handle)
+    {
+        InboxNetwork.Inst.DeleteMsg(PlayerData.GetPlayerData().userId, msgModel.msgId, (data, error) => {
+			if(handle != null)
+				handle();
+        });
+    }
+}

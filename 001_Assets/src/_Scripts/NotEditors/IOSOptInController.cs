@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+public class IOSOptInController : MonoBehaviour
+{
+    
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+[System.Serializable]
+public class ClubPerksDBCfg : ScriptableObject {
+	public static ClubPerksDBCfg Inst{get{return TripeaksGlobals.Inst.clubPerksDBCfg;}}
+	
+	public PerkCfgData[] perks;
+
+	public PerkCfgData GetPerkById(string perkId) {
+		foreach(PerkCfgData data in Inst.perks) {
+			if(data.perkId == perkId)
+				return data;
+		}
+		TPL.Error("no perk for perk id "+perkId, TPL.Topic.CLUBS);
+		return null;
+	}
+}

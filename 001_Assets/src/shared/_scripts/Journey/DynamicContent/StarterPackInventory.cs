@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class StarterPackInventory : SyncDataPlayerNamespace
+{
+    public SyncBoolData purchased = new SyncBoolData();
+    public SyncBoolData displayed = new SyncBoolData();
+    public SyncBoolData retriggerd = new SyncBoolData();
+
+    public SyncPrimitiveData<string> endTimeString = new SyncPrimitiveData<string>();
+    public SyncPrimitiveData<string> retriggerTimeString = new SyncPrimitiveData<string>();
+    public SyncPrimitiveData<string> purchaseTimeString = new SyncPrimitiveData<string>();
+
+    [SerializeField]
+    SyncPrimitiveData<string> productID = new SyncPrimitiveData<string>();
+
+    private static StarterPackInventory inst = null;
+    
+    public static StarterPackInventory Inst
+    {
+        get
+        {
+            if (inst == null)
+            {
+                GamePrefs.Load(ref inst);
+                if (inst != null)
+                {
+                    inst.PostDeserilization();
+                }
+            }
+
+            return inst;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Raltero.Api
+{
+    public class AnnouncementClosedAnalytic : AnnouncementAnalytic
+    {
+        public AnnouncementClosedAnalytic(string campaign, string closeLabel, string viewUrl)
+            : base(AnnouncementEventTypes.Close, AnalyticEventVerb.Cancel, campaign, closeLabel, viewUrl)
+        {   
+        }
+    }
+}

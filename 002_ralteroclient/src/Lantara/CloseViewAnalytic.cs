@@ -1,0 +1,9 @@
+namespace Raltero.Api
+{
+    public class CloseViewAnalytic : ViewAnalytic
+    {
+        public CloseViewAnalytic(ViewEventId viewEventId) : base(viewEventId, AnalyticEventVerb.Close)
+        {
+        }
+    }
+}

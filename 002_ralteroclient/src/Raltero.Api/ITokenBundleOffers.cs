@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using Raltero.Config.Xml;
+
+namespace Raltero.Api
+{
+    /// <summary>
+    /// Interface provides information about token bundle offers.
+    /// </summary>
+    public interface ITokenBundleOffers : IEnumerable<TokenBundle>, IEquatable<ITokenBundleOffers>
+    {
+        /// <summary>
+        /// Token sale icon.
+        /// </summary>
+        string SaleImageUrl { get; }
+
+        long TokenSaleSecondsRemaining { get; }
+
+        bool HasTimer { get; }
+
+        bool HasPlatformProducts { get; }
+    }
+}

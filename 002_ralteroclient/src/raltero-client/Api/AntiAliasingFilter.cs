@@ -1,0 +1,13 @@
+namespace Raltero.Api
+{
+	/// <summary>
+	/// Anti-aliasing sample counts.
+	/// </summary>
+	public enum AntiAliasingFilter
+	{
+		Disabled = 0,
+		TwoTimes = 2,
+		FourTimes = 4,
+		EightTimes = 8
+	}
+}

@@ -1,0 +1,11 @@
+namespace Raltero.Api
+{
+	/// <summary>
+	/// The application's run state.
+	/// </summary>
+	public enum ApplicationState
+	{
+		Suspended = 0,
+		Resumed = 1
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Raltero.Api
+{
+	/// <summary>
+	/// Defines a method that sets up a custom dialogue object.
+	/// </summary>
+	public delegate void CustomDialogueSetup(GameObject dialogueObject);
+}

@@ -1,0 +1,9 @@
+namespace Raltero.Api
+{
+	public interface IInGameServices
+	{
+		void QueryExitGame();
+		void QueryExitGame(Raltero.Utils.AsyncResultHandler<RalteroDialogue.DialogueResult> resultHandler);
+		void ReturnToDashboard();
+	}
+}

@@ -1,0 +1,10 @@
+namespace Raltero.Api
+{
+	/// <summary>
+	/// Keys of RALTERO settings.
+	/// </summary>
+	public enum RalteroSetting
+	{
+		LastLogin = 0
+	}
+}

@@ -1,0 +1,7 @@
+namespace Raltero.Metrics
+{
+    public interface IMetricSystemService
+    {
+        void AddValueToMetric(MetricId id, MetricValue value);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Raltero.Utils {
+  public class PreserveAttribute : System.Attribute {
+    public PreserveAttribute() {
+    }
+  }
+}

@@ -1,0 +1,2 @@
+// Stand-in for the Unity engine: the namespace root.
+namespace UnityEngine { }

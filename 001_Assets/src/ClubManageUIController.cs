@@ -11,11 +11,11 @@ public class ClubManageUIController : UIBaseModalDialogController
 	public static ClubManageUIController Inst;
 
 	public Image clubIconImgUI;
-	public Text clubNameTextUI;
-	public Text mottoTextUI;
+	public UnityEngine.UI.Text clubNameTextUI;
+	public UnityEngine.UI.Text mottoTextUI;
 	public InputField mottoInputFieldUI;
-	public Text islandNameTextUI;
-	public Text clubTypeTextUI;
+	public UnityEngine.UI.Text islandNameTextUI;
+	public UnityEngine.UI.Text clubTypeTextUI;
 	public BetterButton clubTypeLeftArrowBtn;
 	public BetterButton clubTypeRightArrowBtn;
 	public BetterButton leftArrowBtn;

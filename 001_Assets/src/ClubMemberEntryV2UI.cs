@@ -5,18 +5,18 @@ using System;
 
 public class ClubMemberEntryV2UI : MonoBehaviour
 {
-	public Text nameTextUI;
-	public Text roleTextUI;
-	public Text idleTextUI;
-	public Text rankTextUI;
-	public Text contributionTextUI;
+	public UnityEngine.UI.Text nameTextUI;
+	public UnityEngine.UI.Text roleTextUI;
+	public UnityEngine.UI.Text idleTextUI;
+	public UnityEngine.UI.Text rankTextUI;
+	public UnityEngine.UI.Text contributionTextUI;
 	public GameObject userPortraitGO;
 	public Sprite defaultProfileSpr;
 	public Image bgWoodImg;
 	public GameObject organizerHeaddressGO;
 
 	public Image helpingPerkImgUI;
-	public Text tributeNumTextUI;
+	public UnityEngine.UI.Text tributeNumTextUI;
 	public InfoBubbleUIClubMemberCaller infoButtonMember;
 
 	public ClubMemberModel clubMember;

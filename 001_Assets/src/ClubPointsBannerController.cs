@@ -4,9 +4,9 @@ using UnityEngine.UI;
 
 public class ClubPointsBannerController : MonoBehaviour {
 
-    public Text timerTxt;
-    public Text title;
-    public Text subtitle;
+    public UnityEngine.UI.Text timerTxt;
+    public UnityEngine.UI.Text title;
+    public UnityEngine.UI.Text subtitle;
     public GameObject rewardBtnGrp;
 
     public UrlToUIImage bannerImg;

@@ -4,9 +4,9 @@ using UnityEngine.UI;
 
 public class ClubRewardItemController : MonoBehaviour {
 
-    public Text rank;
-    public Text title;
-    public Text amount;
+    public UnityEngine.UI.Text rank;
+    public UnityEngine.UI.Text title;
+    public UnityEngine.UI.Text amount;
     public Image icon;
     public void Initialize(string cfgId, int minRank, int maxRank, int topMemberCount)
     {

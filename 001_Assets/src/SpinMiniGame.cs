@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Delegates = TriPeaksSolitaire.Delegates;
 using UnityEngine.UI;
 
 using Random = UnityEngine.Random;
@@ -269,5 +268,5 @@ public class Prize
 {
     public int prizeID;
     public int prizeValue;
-    public Text prizeText;
+    public UnityEngine.UI.Text prizeText;
 }

@@ -11,7 +11,7 @@ public class UIControllerSpinReward : MonoBehaviour
     public static UIControllerSpinReward Inst;
 
     public GameObject spinRewardPanel;
-    public Text spinRewardText;
+    public UnityEngine.UI.Text spinRewardText;
 
     void Awake()
     {

@@ -19,8 +19,8 @@ public class WorldMapIslandPanel : MonoBehaviour
 	public GameObject tributeIconLocator;
 	public GameObject starBoardGo;
 	public GameObject redStarBoardGo;
-	public Text goldStarTextUI;
-	public Text redStarTextUI;
+	public UnityEngine.UI.Text goldStarTextUI;
+	public UnityEngine.UI.Text redStarTextUI;
 	public GameObject fbFriendBoard;
 	public GameObject[] fbFriendsGos;
 	public BetterButton islandButton;

@@ -3,6 +3,7 @@ using System.Collections;
 using Raltero.Api;
 using UnityEngine;
 using Raltero.Utils;
+using Raltero.Core.Services;
 
 namespace Raltero.Core
 {

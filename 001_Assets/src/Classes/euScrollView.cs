@@ -1153,7 +1153,7 @@ namespace Ixviro.V1_0
         {
             bool handled = false;
             
-            if (IsInClickRange(localTouch))
+            if (IsInClickRange(localTouch, true))
             {
                 if (isFirstToHanle)
                 {

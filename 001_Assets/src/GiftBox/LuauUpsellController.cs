@@ -5,9 +5,9 @@ using System.Collections;
 
 public class LuauUpsellController : MonoBehaviour
 {
-    public Text luauUpsellText;
-    public Text luauTimerText;
-    public Text activationBtnText;
+    public UnityEngine.UI.Text luauUpsellText;
+    public UnityEngine.UI.Text luauTimerText;
+    public UnityEngine.UI.Text activationBtnText;
     public GameObject timerObj;
 
     public void Initialize()

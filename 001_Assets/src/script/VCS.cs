@@ -1,4 +1,5 @@
 using Ixviro.V1_0;
+using EventStates = Ixviro.V1_1.EventStates;
 using System.Collections;
 using System;
 using UnityEngine;

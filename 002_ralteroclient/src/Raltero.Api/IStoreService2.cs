@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Raltero.Config.Xml;
 using UnityEngine;
 using Raltero.Utils;
 

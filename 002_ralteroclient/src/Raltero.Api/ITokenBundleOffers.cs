@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Raltero.Config.Xml;
 
 namespace Raltero.Api
 {

@@ -31,7 +31,10 @@ namespace Raltero.Api
     {
         None = 0,
         NoPasswordEncryption = 1 << 0,
-        GuestContext = 1 << 1
+        GuestContext = 1 << 1,
+        AutoCreate = 1 << 2,
+        Guest = GuestContext,
+        Cached = NoPasswordEncryption
     }
 
     /// <summary>
@@ -53,7 +56,16 @@ namespace Raltero.Api
         Proxy,
         Raltero,
         Gartania,
-        Guest
+        Guest,
+        Social,
+        Both,
+        None,
+        FACEBOOK,
+        RALTERO = Raltero,
+        GARTANIA = Gartania,
+        Email = Raltero,
+        Registered = Raltero,
+        Anonymous = Guest
     }
 
     /// <summary>
@@ -67,7 +79,24 @@ namespace Raltero.Api
         Twitter,
         Yahoo,
         Facebook,
-        Guest
+        Guest,
+        Proxy,
+        MyFourWheelTrail,
+        Email,
+        FacebookToken,
+        Mac,
+        PlayStation,
+        GameCenter,
+        PlayService,
+        Amazon,
+        Dashboard,
+        IntuitIapGuest,
+        SwordAndSupplyGuest,
+        None = Guest,
+        RalteroGuest = Guest,
+        SOCIAL_GUEST = Guest,
+        FB_PROVIDER = Facebook,
+        GooglePlus = Google
     }
 
     /// <summary>
@@ -89,7 +118,9 @@ namespace Raltero.Api
     {
         Low,
         Standard,
-        High
+        High,
+        Iphone2G = Low,
+        HighRes = High
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Raltero.Config.Xml;
 using Raltero.Utils;
 using Raltero.Utils.Events;
 

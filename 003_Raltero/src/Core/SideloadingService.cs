@@ -198,6 +198,11 @@ namespace Raltero.Core.Services
             return dependencyCheck.GetAssetInfo(assetId) != null;
         }
 
+        public bool IsAssetAvailableAndActiveVersion(string assetId)
+        {
+            return dependencyCheck.IsAssetActiveVersion(assetId);
+        }
+
         public FileInfo GetAssetFileInfo(string assetId)
         {
             return dependencyCheck.GetAssetFileInfo(assetId);

@@ -650,7 +650,9 @@ namespace Raltero.Network
 			//unexpected error
 			InternalError = -3,
 			//user cancelled request
-			Cancelled = -4
+			Cancelled = -4,
+			Internal = InternalError,
+			LoginCancelled = Cancelled
 		}
 	}
 	

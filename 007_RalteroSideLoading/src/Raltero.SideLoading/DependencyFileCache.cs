@@ -355,6 +355,20 @@ namespace Raltero.SideLoading
         }
 
         /// <summary>
+        /// Gets the files in the cache folder that match a search pattern (all files when null).
+        /// </summary>
+        /// <param name="searchPattern">
+        /// file name pattern, null for all files
+        /// </param>
+        /// <returns>
+        /// The matching files
+        /// </returns>
+        public IEnumerable<FileInfo> GetContent(string searchPattern)
+        {
+            return new DirectoryInfo(this.CachePath).GetFiles(searchPattern ?? "*");
+        }
+
+        /// <summary>
         /// Get enumerable of cached keys.
         /// </summary>
         public IEnumerable<DependencyKey> Keys

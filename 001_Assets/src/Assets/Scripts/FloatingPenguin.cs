@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Ixviro.V1_1;
-using Delegates = Ixviro.V1_1.Delegates;
 
 using System.Collections;
 

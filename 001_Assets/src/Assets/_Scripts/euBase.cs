@@ -102,7 +102,7 @@ namespace Ixviro.V1_0
             EnableRendering(false);
         }        
 
-        public void MakeClickable(Dispatcher sender)
+        public void MakeClickable(Dispatcher sender = null)
         {
             clickBehavior = euClickBehavior.Clickable;
         }
@@ -112,12 +112,12 @@ namespace Ixviro.V1_0
             clickBehavior = euClickBehavior.ClickableInverted;
         }
 
-        public void MakeClickIgnored(Dispatcher sender)
+        public void MakeClickIgnored(Dispatcher sender = null)
         {
             clickBehavior = euClickBehavior.Ignore;
         }
 
-        public void MakeClickPassThrough(Dispatcher sender)
+        public void MakeClickPassThrough(Dispatcher sender = null)
         {
             clickBehavior = euClickBehavior.PassThrough;
         }
@@ -163,7 +163,7 @@ namespace Ixviro.V1_0
             }
         }
 
-        protected void InitializeRecursively(euBase parentView, bool forEditor, euCanvas canvas = null)
+        protected void InitializeRecursively(euBase parentView, bool forEditor = false, euCanvas canvas = null)
         {
             // if not initialized yet, collect children
             List<euBase> children_ = new List<euBase>();

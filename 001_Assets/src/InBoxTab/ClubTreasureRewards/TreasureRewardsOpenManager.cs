@@ -5,9 +5,9 @@ using Ixviro.V1_1;
 public class TreasureRewardsOpenManager : UIBaseModalDialogController
 {
     public Image chestImg;
-    public Text cardNumTxt;
-    public Text valueTxt;
-    public Text titleTxt;
+    public UnityEngine.UI.Text cardNumTxt;
+    public UnityEngine.UI.Text valueTxt;
+    public UnityEngine.UI.Text titleTxt;
 
     [HideInInspector]
     public PerkModel perk;

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class DailyVideoRewardUIController : InboxMessageBaseUIController
 {
-    public Text coinAmountText;
+    public UnityEngine.UI.Text coinAmountText;
     public GameObject collectedStamp;
     public GameObject coinImgObj;
     public TokenFlyOver tokens;

@@ -164,7 +164,7 @@ public class PoiIslandController : AutoUnparentOnPrefabInstanceUnload {
   if(levelNode_ != null)
    this.curLevelNode = levelNode_;
   else {
-   P31.TPL.Warn("levelNode_ == null when it shouldn't be, maybe asset unload?", P31.TPL.Topic.NONE);
+   TPL.Warn("levelNode_ == null when it shouldn't be, maybe asset unload?", TPL.Topic.NONE);
    return null;
   }
   return UpdateMgr.Inst.StartSequence(this.DoMovePoi(), SequenceType.Normal, true);

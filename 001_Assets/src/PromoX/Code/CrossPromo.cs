@@ -1,5 +1,7 @@
 using UnityEngine;
 using Ixviro.V1_0;
+using EventStates = Ixviro.V1_1.EventStates;
+using EventJunction = Ixviro.V1_1.EventJunction;
 
 public class CrossPromo : Dispatcher
 {
@@ -169,6 +171,6 @@ public class CrossPromo : Dispatcher
 		if (promoEventStates.currentState == "show")
 			return;
 
-		promoFontRenderingEJ.Action("DisableRendering");
+		promoFontRenderingEJ.DoJunction("DisableRendering");
 	}
 }

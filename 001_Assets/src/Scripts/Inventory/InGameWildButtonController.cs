@@ -7,8 +7,8 @@ using Ixviro.V1_1;
 /// </summary>
 public class InGameWildButtonController : UIBaseController
 {
-    public Text wildCountTextUI;
-    public Text priceTextUI;
+    public UnityEngine.UI.Text wildCountTextUI;
+    public UnityEngine.UI.Text priceTextUI;
 
     public GameObject priceObj;
     public GameObject counterObj;

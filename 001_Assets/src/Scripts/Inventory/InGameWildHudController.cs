@@ -12,8 +12,8 @@ public class InGameWildHudController : MonoBehaviour
 
     public GameObject panel;
 
-    public Text wildCountTextUI;
-    public Text priceTextUI;
+    public UnityEngine.UI.Text wildCountTextUI;
+    public UnityEngine.UI.Text priceTextUI;
 
     public GameObject priceObj;
     public GameObject counterObj;

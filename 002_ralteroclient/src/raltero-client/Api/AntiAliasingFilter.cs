@@ -8,6 +8,7 @@ namespace Raltero.Api
 		Disabled = 0,
 		TwoTimes = 2,
 		FourTimes = 4,
-		EightTimes = 8
+		EightTimes = 8,
+		None = Disabled
 	}
 }

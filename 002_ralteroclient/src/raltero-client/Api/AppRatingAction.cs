@@ -7,6 +7,9 @@ namespace Raltero.Api
 	{
 		MaybeLater = 0,
 		NoThanks = 1,
-		Rated = 2
+		Rated = 2,
+		RATED = Rated,
+		NORATES = NoThanks,
+		REMINDLATER = MaybeLater
 	}
 }

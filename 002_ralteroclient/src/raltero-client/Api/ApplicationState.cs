@@ -6,6 +6,8 @@ namespace Raltero.Api
 	public enum ApplicationState
 	{
 		Suspended = 0,
-		Resumed = 1
+		Resumed = 1,
+		Background = Suspended,
+		Active = Resumed
 	}
 }

@@ -6,6 +6,8 @@ namespace Raltero.Api
 	public enum RalteroProductType
 	{
 		TokenBundle = 0,
-		Boost = 1
+		Boost = 1,
+		Token = TokenBundle,
+		Item = Boost
 	}
 }

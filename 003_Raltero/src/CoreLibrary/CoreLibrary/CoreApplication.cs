@@ -4,7 +4,6 @@ using UnityEngine;
 using Raltero.Api;
 using Raltero.Utils;
 using Raltero.Utils.Events;
-using Raltero.Utils.Logger;
 using Raltero.Utils.Services;
 
 namespace Raltero.Core

@@ -5,7 +5,6 @@ namespace Raltero.Core.Settings
 
     using Raltero.Api;
     using Raltero.Utils.Json;
-    using Raltero.Utils.Logging;
     using JsonValues = System.Collections.Generic.Dictionary<string, object>;
 
     internal class LoginRecord : ILoginRecord, IJsonSerialization

@@ -13,7 +13,6 @@ using Raltero.Utils.Xml;
 using UnityEngine;
 namespace Raltero.SideLoading {
    using Raltero.Utils;
-   using Raltero.Utils.Web;
 
    [DefaultMemberAttribute("Item")]
    public class DependencyCheck {
@@ -129,6 +128,31 @@ namespace Raltero.SideLoading {
          }
 
          return AssetCache.GetContentByName(assetTargetName);
+      }
+
+      /// <summary>
+      /// Whether the cached asset is the version the manifest makes active for this device.
+      /// </summary>
+      public bool IsAssetActiveVersion(DependencyKey assetInfo) {
+         if (assetInfo != null && this.RalteroGamesManifest != null) {
+            if (RalteroApplication.Instance != null && RalteroApplication.Instance.HasService(typeof(IPlatformProvider))) {
+               foreach (var content in this.RalteroGamesManifest.Games) {
+                  RalteroGame ralteroGame = content as RalteroGame;
+                  if (ralteroGame != null && ralteroGame.IsRalteroEnabled(RalteroApplication.Instance.PlatformInfo.RalteroDeviceInfo)) {
+                     foreach (RalteroAsset asset in ralteroGame.SelectAssets(this.DeviceInfo)) {
+                        if (asset.TargetPath == assetInfo.Name && asset.ActiveVersion == assetInfo.Version) {
+                           return true;
+                        }
+                     }
+                  }
+               }
+            }
+         }
+         return false;
+      }
+
+      public bool IsAssetActiveVersion(string assetTargetName) {
+         return this.IsAssetActiveVersion(this.GetAssetInfo(assetTargetName));
       }
 
       public FileInfo GetAssetFileInfo(string assetName) {
@@ -444,7 +468,7 @@ namespace Raltero.SideLoading {
             // Build Up Download Set
             foreach (RalteroAsset asset in assetList) {
                DownloadItem item = gameInfo.DownloadSet.Add(this.GetContentUri(asset), Path.Combine(this.CacheFolder, asset.TargetPath) + ".tmp", new DownloadItemContext(asset, dependencyHelper));
-               item.ExpectedSize = asset.Size;
+               item.ExpectedSize = (long)asset.Size;
             }
          }
 

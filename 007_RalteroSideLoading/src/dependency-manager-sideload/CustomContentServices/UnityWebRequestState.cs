@@ -139,6 +139,14 @@ namespace Raltero.SideLoading
             }
         }
 
+        public float DataRate
+        {
+            get
+            {
+                return ((float)BytesRead / 1024) / (float)(DateTime.UtcNow - startTime).TotalSeconds;
+            }
+        }
+
         /// <summary>
         /// Initializes the state.
         /// </summary>
@@ -167,6 +175,13 @@ namespace Raltero.SideLoading
 
         public void Init(
             string url,
+            IDataReceiver dataReceiver)
+        {
+            Init(url, dataReceiver, -1);
+        }
+
+        public void Init(
+            string url,
             IDataReceiver dataReceiver,
             DateTime ifModifiedSince)
         {
@@ -190,6 +205,11 @@ namespace Raltero.SideLoading
             {
                 this.OnError(ex);
             }
+        }
+
+        public void Cancel()
+        {
+            pendingCancel = true;
         }
 
         public void Pause(bool pause)

@@ -11,7 +11,12 @@ namespace Raltero.Utils.Net {
       Paused,
       Complete,
       Cancelled,
-      Failed
+      Failed,
+      Running = Active,
+      Error = Failed,
+      Aborted = Cancelled,
+      Initialized = Started,
+      Completed = Complete
     }
     DownloadState state;
     EventHandler<EventArgs> stateChangeListeners;

@@ -88,10 +88,11 @@ namespace Raltero.Utils.Queue {
 			}
 			else {
         operation.BeginRetries();
-				if (QueuePolicy.IsSerial || QueuePolicy.RetryWait == WaitOption.Wait) { // Wait
+				if (QueuePolicy.IsSerial || QueuePolicy.RetryWait == RetryWaitSemantics.ExecutionThread) { // Wait
 					Thread.Sleep(delayTime.Value);
 				}
 				else { // Requeue
+					operationQueue.Insert(operation);
 					requestAccepted = true;
 				}
 			}

@@ -33,7 +33,7 @@ namespace Raltero.Utils
         /// <param name="name">Name of the object being checked; used for the exception message.</param>
         /// <returns>The <typeparamref name="T"/> object.</returns>
         /// <exception cref="System.ArgumentNullException">If the object is null.</exception>
-        public static T CheckNotNull<T>(T obj, string name)
+        public static T CheckNotNull<T>(this T obj, string name)
         {
             if (ReferenceEquals(obj,null))
             {
@@ -50,7 +50,7 @@ namespace Raltero.Utils
         /// <returns>The string (if specification is met).</returns>
         /// <exception cref="System.ArgumentNullException">If the string is null.</exception>
         /// <exception cref="System.ArgumentException">If the string length is 0.</exception>
-        public static string CheckString(string str, string name)
+        public static string CheckString(this string str, string name)
         {
             CheckNotNull(str, name);
             return CheckNotEmpty(str, name);
@@ -655,6 +655,16 @@ namespace Raltero.Utils
             }
 
             return retValue;
+        }
+
+        /// <summary>
+        /// Converts the value to a <see cref="DateTime"/>.
+        /// </summary>
+        /// <param name="value">The value to convert.</param>
+        /// <returns>The converted value, or null if conversion fails.</returns>
+        public static DateTime? ConvertToDateTime(object value)
+        {
+            return ConvertToDateTime(value, null);
         }
         #endregion
 

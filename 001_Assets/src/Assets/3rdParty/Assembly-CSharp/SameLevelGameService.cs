@@ -296,7 +296,7 @@ public class SameLevelGameService : IGameService, IServiceExtender
     private void StartDownload(IGameDescriptor gameDescriptor)
     {
         var sideloadingService = RalteroApplication.Instance.GetRequiredService<ISideloadingService>();
-        if (sideloadingService.RequiresUpdate(gameDescriptor, forceIntegrityCheck: true))
+        if (sideloadingService.RequiresUpdate(gameDescriptor, true))
         {
             sideloadingService.Start(gameDescriptor);
         }

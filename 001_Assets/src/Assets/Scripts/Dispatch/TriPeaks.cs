@@ -2,7 +2,6 @@ using System.Collections;
 using Facebook.Unity;
 using Ixviro.V1_0;
 using UnityEngine;
-using UpdateMgr = Ixviro.V1_0.UpdateMgr;
 
 public partial class TriPeaks : Dispatcher
 {	

@@ -24,7 +24,7 @@ public class PhysicsRecorder : MonoBehaviour, ISynchronizedTimeSource
     [ObjectType(typeof(Transform))]
     public ObjectByPath[] unparentForSimulation;
 
-    [ObjectType(typeof(Text))]
+    [ObjectType(typeof(UnityEngine.UI.Text))]
     public ObjectByPath progressIndicator;
 
     [Serializable]

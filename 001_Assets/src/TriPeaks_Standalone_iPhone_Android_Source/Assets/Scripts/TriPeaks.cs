@@ -786,7 +786,7 @@ public partial class TriPeaks : Dispatcher {
 				myDeckOfCards.wildCards[wildCardPurchased] != null) {
 				myTutorial.ShowArrow(myDeckOfCards.wildCards[wildCardPurchased], true, true);
 			} else {
-				Raltero.Core.TPL.Error("Wild Card Arrow Tutorial Error!");
+				TPL.Error("Wild Card Arrow Tutorial Error!");
 				yield break;
 			}
 			myTutorial.waitForActionWildCard = true;

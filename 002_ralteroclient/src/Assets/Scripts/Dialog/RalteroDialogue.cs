@@ -249,13 +249,13 @@ namespace Raltero.Api
         /// <param name="texture">Texture</param>
         /// <param name="confirmText">Confirm text.</param>
         /// <param name="cancelText">Cancel text.</param>
-        /// <param name="customPrefab">Prefab path to load instead of the default.</param>
-        /// <param name="clientHandler">Client handler.</param>
-        /// <param name="warning_copy">Warning copy.</param>
-        public void Launch(string title, string message, Texture2D texture, string confirmText, string cancelText, string customPrefab, AsyncResultHandler<DialogueResult> clientHandler, string warning_copy)
+        /// <param name="confirmButtonPrefab">Prefab path to load instead of the default.</param>
+        /// <param name="responseHandler">Client handler.</param>
+        /// <param name="warningCopy">Warning copy.</param>
+        public void Launch(string title, string message, Texture2D texture, string confirmText, string cancelText, string confirmButtonPrefab, AsyncResultHandler<DialogueResult> responseHandler, string warningCopy)
         {
-            this.WarningCopy = warning_copy;
-            this.Launch(title, message, texture, confirmText, cancelText, customPrefab, clientHandler);
+            this.WarningCopy = warningCopy;
+            this.Launch(title, message, texture, confirmText, cancelText, confirmButtonPrefab, responseHandler);
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace Raltero.Api
         /// <param name="title">The title of the dialogue</param>
         /// <param name="message">A message to display to the user</param>
         /// <param name="clientHandler">The client handler</param>
-        public static void ShowWarning(string title, string message, AsyncResultHandler<DialogueResult> clientHandler)
+        public static void ShowWarning(string title, string message, AsyncResultHandler<DialogueResult> clientHandler = null)
         {
             ShowWarning(title, message, "OK", clientHandler);
         }
@@ -548,6 +548,15 @@ namespace Raltero.Api
             /// The user pressed a button that does not have a corresponding application-level response
             /// </summary>
             Button3 = 4,
+            NoOption = 5,
+            Yes = Ok,
+            No = Cancel,
+            OK = Ok,
+            OPTION1 = Button1,
+            OPTION2 = Button2,
+            Primary = Button1,
+            Secondary = Button2,
+            Close = Cancel,
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 using Raltero.Api;
-using Raltero.Api.RalteroDialogue;
+using static Raltero.Api.RalteroDialogue;
 using Raltero.Utils;
 
 namespace Raltero.Core.Services {

@@ -1,6 +1,6 @@
 using System;
 using Raltero.Api;
-using Raltero.Api.RalteroDialogue;
+using static Raltero.Api.RalteroDialogue;
 using Raltero.Utils;
 
 namespace Raltero.Core.Services {

@@ -4,7 +4,6 @@ using Raltero.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 namespace Raltero.Core.Services {
     public class MockStoreService : IStoreService {
@@ -19,7 +18,7 @@ namespace Raltero.Core.Services {
             attributesToken.Add("free_tokens", 0);
             attributesToken.Add("total_tokens", 10000);
             attributesToken.Add("display_description", "Offline Tokens");
-            var fakeToken = new TokenBundle(attributesToken);
+            var fakeToken = new Raltero.Api.TokenBundle(attributesToken);
 
             fakeProducts = new Dictionary<string, IRalteroProduct>();
             fakeProducts.Add("fake", fakeToken);

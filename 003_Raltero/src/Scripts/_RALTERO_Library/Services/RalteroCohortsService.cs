@@ -11,7 +11,8 @@ namespace Raltero.Core.Services
         public enum cohortType
         {
             userCohort = 0,
-            deviceCohort
+            deviceCohort,
+            VIRARITY
         }
 
         private const string CohortBooleanType = "boolean";

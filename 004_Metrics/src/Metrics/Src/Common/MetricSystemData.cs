@@ -131,7 +131,7 @@ namespace Raltero.Metrics
             {
                 return null;    
             }
-            if (path.Count == 1)
+            if (path.Count == 1 && !IsRootNode())
             {
                 return this;
             }

@@ -36,6 +36,12 @@ namespace Raltero.SideLoading
         /// <param name="name">File name to check</param>
         /// <returns>If file exist in Cache Manager's manifest, return the key of dependency, otherwise null</returns>
         DependencyKey GetContentByName(string name);
+
+        /// <summary>
+        /// Gets the files in the cache folder that match a search pattern (all files when null).
+        /// </summary>
+        IEnumerable<FileInfo> GetContent(string searchPattern);
+
         FileInfo this[DependencyKey key] { get; }
     }
 }

@@ -99,6 +99,16 @@ namespace Raltero.SideLoading
             }
         }
 
+        #pragma warning disable 0809
+
+        [Obsolete("This property has been deprecated. Use IsRalteroEnabled(RalteroDeviceInfo) instead.")]
+        public bool RalteroEnabled
+        {
+            get { return MarkedRalteroEnabled; }
+        }
+
+        #pragma warning restore
+
         public bool IsRalteroEnabled(RalteroDeviceInfo deviceInfo)
         {
             if (!this.MarkedRalteroEnabled)

@@ -15,12 +15,12 @@ public class RalteroMenuUIController : UIBaseController
 	public static RalteroMenuUIController Inst;
 
 	public InputField nameInputField;
-	public Text clubNameTextUI;
-	public Text progressTextUI;
+	public UnityEngine.UI.Text clubNameTextUI;
+	public UnityEngine.UI.Text progressTextUI;
 	public Image clubImgUI;
-	public Text starCountTextUI;
-	public Text redStarCountTextUI;
-	public Text socialBtnTextUI;
+	public UnityEngine.UI.Text starCountTextUI;
+	public UnityEngine.UI.Text redStarCountTextUI;
+	public UnityEngine.UI.Text socialBtnTextUI;
 
 	public BetterButton exitBtn;
 	public BetterButton soundBtn;
@@ -31,7 +31,7 @@ public class RalteroMenuUIController : UIBaseController
 	public GameObject soundOffGO;
 
 	public BetterButton fbBtn;
-	public Text fbTextUI;
+	public UnityEngine.UI.Text fbTextUI;
 
 	public GameObject optionGrp;
 	public GameObject socialGrp;
@@ -41,7 +41,7 @@ public class RalteroMenuUIController : UIBaseController
 
     public BetterButton portraitBtn;
     public GameObject portraitNotifyGO;
-	public Text portraitBtnText;
+	public UnityEngine.UI.Text portraitBtnText;
 
     public ClubModel m_Club;
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Ixviro.V1_0;
 
 
 /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections;
 using Ixviro.V1_0;
+using EventStates = Ixviro.V1_1.EventStates;
 using UnityEngine;
 
 public class TriPeaksHugeWin : Dispatcher

@@ -78,7 +78,7 @@ public class TriPeaksRalteroButtons: ReloadableMonoBehaviour {
         bool canceled = false;
         // A delegate to use for a confirmation dialog.
         string forfeitDes1 = Text.Inst["forfeit_question"];
-        Ixviro.V1_1.Delegates.Action<bool> res = delegate(bool result)
+        Delegates.Action<bool> res = delegate(bool result)
         {
             if (result == true)
             {

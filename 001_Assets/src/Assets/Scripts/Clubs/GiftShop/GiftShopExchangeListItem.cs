@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Ixviro.V1_1;
 using System;
-using Delegates = Raltero.Core.Delegates;
 using System.Collections;
 using TimeUtils = Raltero.Core.TimeUtils;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Ixviro.V1_1;
 using TimeUtils = Raltero.Core.TimeUtils;
-using Delegates = Raltero.Core.Delegates;
 
 public class GiftShopFreeItemUIController : MonoBehaviour
 {

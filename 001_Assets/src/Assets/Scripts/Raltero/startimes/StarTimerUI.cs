@@ -5,8 +5,8 @@ using UnityEngine.UI;
 
 public class StarTimerUI : MonoBehaviour
 {
-    public Text timerTextUI;
-    public Text perkEffectTextUI;
+    public UnityEngine.UI.Text timerTextUI;
+    public UnityEngine.UI.Text perkEffectTextUI;
 
     public Animator anim;
 

@@ -33,20 +33,20 @@ public class TreasureShrineMachine : MonoBehaviour, ISynchronizedTimeSource
 	private WinomaticPlayback playback;
 
 	// Reward images
-	public Text[] leftRewardTexts;
-	public Text[] rightRewardTexts;
+	public UnityEngine.UI.Text[] leftRewardTexts;
+	public UnityEngine.UI.Text[] rightRewardTexts;
 	public Image[] leftRewardImages;
 	public Image[] rightRewardImages;
 	public Sprite[] rewardImages; 
 	private Dictionary<string, Sprite> imageIdToSprite;
 
 	public GameObject jackpotObj;
-	public Text jackpotAmountText;
+	public UnityEngine.UI.Text jackpotAmountText;
 	
 	public GameObject rewardsObj;
 	public GameObject coinMeterObj;
 	public Transform coinMeterXfm;
-	public Text coinMeterText;
+	public UnityEngine.UI.Text coinMeterText;
 
 	public GameObject exitButton;
 	

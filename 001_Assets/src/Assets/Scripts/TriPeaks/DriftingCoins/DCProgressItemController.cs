@@ -121,12 +121,12 @@ public class DCProgressItemController : MonoBehaviour
         }
     }
 
-    public CoroutineHandle DisplayWithProgress(GoalSyncBaseData goalSD, GameObject coinMeter, Text coinText)
+    public CoroutineHandle DisplayWithProgress(GoalSyncBaseData goalSD, GameObject coinMeter, UnityEngine.UI.Text coinText)
     {
         return UpdateMgr.Inst.StartSequence(this.gameObject, DoDisplayWithProgress(goalSD, coinMeter, coinText), SequenceType.Normal, true, false);
     }
 
-    private System.Collections.IEnumerator DoDisplayWithProgress(GoalSyncBaseData goalSD, GameObject coinMeter, Text coinText)
+    private System.Collections.IEnumerator DoDisplayWithProgress(GoalSyncBaseData goalSD, GameObject coinMeter, UnityEngine.UI.Text coinText)
     {
         if (goalSD == null || questDisplay == null)
         {

@@ -18,7 +18,7 @@ public class DCProgressMeterController : MonoBehaviour
 
     public Color disabledMeterColor;
     public Color activeMeterColor;
-    public Text status;
+    public UnityEngine.UI.Text status;
     public float fullRight;
     public float left;
     

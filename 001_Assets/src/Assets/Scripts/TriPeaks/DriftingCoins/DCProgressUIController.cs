@@ -14,7 +14,7 @@ public class DCProgressUIController : UIBaseModalDialogController {
     public GameObject questPrefab;
     public GameObject exitButton;
     public GameObject coinsMeter;
-    public Text coinText;
+    public UnityEngine.UI.Text coinText;
     public GameObject confetti;
     public bool isDisplaying = false;
 

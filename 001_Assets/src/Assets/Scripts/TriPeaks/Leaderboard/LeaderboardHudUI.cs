@@ -1,5 +1,6 @@
 using Facebook.Unity;
 using Ixviro.V1_0;
+using EventStates = Ixviro.V1_1.EventStates;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 using SharedState = Ixviro.V1_1.SharedState;
 using UIBaseContoller = Ixviro.V1_1.UIBaseController;
-using Dispatcher = Ixviro.V1_1.Dispatcher;
 using ButtonFsmState = Ixviro.V1_1.BetterButton;
 
 public class LeaderboardHudUINew : UIBaseContoller

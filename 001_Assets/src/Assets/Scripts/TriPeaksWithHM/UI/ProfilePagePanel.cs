@@ -8,7 +8,7 @@ using MiniJSON;
 using Facebook.Unity;
 
 
-[RequireComponent(typeof(Text))]
+[RequireComponent(typeof(UnityEngine.UI.Text))]
 [RequireComponent(typeof(InputField))]
 public class ProfilePagePanel : MonoBehaviour
 {

@@ -34,7 +34,7 @@ public class PowerUp : ReloadableMonoBehaviour {
 	public GameObject plusButtonGO;
 	public GameObject checkButtonGO;
 	public GameObject counterBadgeGO;
-	public Text counterText;
+	public UnityEngine.UI.Text counterText;
 	public Image powerUpIcon;
 	public Sprite[ ] icons;
 	public event Delegates.Action onPowerUpPurchased;

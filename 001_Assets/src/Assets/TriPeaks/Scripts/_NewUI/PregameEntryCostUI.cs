@@ -3,9 +3,9 @@ using UnityEngine.UI;
 
 public class PregameEntryCostUI : MonoBehaviour 
 {	
-	public Text priceTextUI;
-	public Text perkPriceTextUI;
-	public Text perkEffectTextUI;
+	public UnityEngine.UI.Text priceTextUI;
+	public UnityEngine.UI.Text perkPriceTextUI;
+	public UnityEngine.UI.Text perkEffectTextUI;
 	public Animator anim;
 	
 	public void SetupPrice (string price)

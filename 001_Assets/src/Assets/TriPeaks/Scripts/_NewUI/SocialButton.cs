@@ -15,7 +15,7 @@ public class SocialButton : MonoBehaviour
 	}
 	
 	public Button button;
-	public Text text;
+	public UnityEngine.UI.Text text;
 	public ButtonType type; 
 	public SocialContent socialContent;
 	public GameObject disable;

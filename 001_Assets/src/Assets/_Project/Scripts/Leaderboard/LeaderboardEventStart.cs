@@ -3,7 +3,7 @@ using System;
 
 public class LeaderboardEventStart : MonoBehaviour
 {
-    public Ixviro.V1_0.EventStates eventStartStates;
+    public Ixviro.V1_1.EventStates eventStartStates;
 
     public GameObject nextButton;
 

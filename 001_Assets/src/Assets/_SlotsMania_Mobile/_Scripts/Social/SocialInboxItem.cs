@@ -22,9 +22,9 @@ public class SocialInboxItem : MonoBehaviour
 	public InboxItemType inboxItemType;
 
 	public UrlToUIImage fbPic;
-	public Text messageText;
-	public Text buttonText;
-	public Text coinText;
+	public UnityEngine.UI.Text messageText;
+	public UnityEngine.UI.Text buttonText;
+	public UnityEngine.UI.Text coinText;
 
 	public Button button;
 	public GameObject buttonBlue;

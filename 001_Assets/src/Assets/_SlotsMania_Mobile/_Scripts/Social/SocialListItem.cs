@@ -11,7 +11,7 @@ using Raltero.Api;
 
 public class SocialListItem : MonoBehaviour
 {
-	public Text playerText;
+	public UnityEngine.UI.Text playerText;
 	public UrlToUIImage fbPic;
 	public bool selected;
 	public GameObject checkmark;

@@ -895,7 +895,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
         if (trackId == PlayfieldDataDB.EXPERT_TRACK_ID)
         {
-            bonusScrollviewEvents.Action("EnableScrollview");
+            bonusScrollviewEvents.DoJunction("EnableScrollview");
         }
     }
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Ixviro.V1_0;
+using EventStates = Ixviro.V1_1.EventStates;
 
 public class LeaderboardContainerUI : LeaderboardBaseUI
 {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 public class ClubInviteListItem : MonoBehaviour
 {
-	public Text friendName;
+	public UnityEngine.UI.Text friendName;
 	public GameObject userPortraitGO;
 	public Button profileButton;
 	public GameObject checkmark;

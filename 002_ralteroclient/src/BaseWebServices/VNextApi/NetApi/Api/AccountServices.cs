@@ -58,7 +58,7 @@ namespace Raltero.Api {
   /// <param name="gameDescriptor">The game in which the adjustment took place.</param>
   /// <param name="clientHandler">A block of code to be executed after the service call completes.
   /// The handler should expect to receive a transaction id (string) as the result.</param>
-  void AdjustPlayerTokenBalance(IUserSession userSession, long adjustment, IGameDescriptor gameDescriptor, Raltero.Utils.AsyncResultHandler clientHandler);
+  void AdjustPlayerTokenBalance(IUserSession userSession, long adjustment, IGameDescriptor gameDescriptor, Raltero.Utils.AsyncResultHandler clientHandler = null);
   
   /// <summary>Convenience method to logout the user.</summary>
   /// <exception cref="Exception">Throw if user session is null.</exception>

@@ -7,7 +7,6 @@ using System.Globalization;
 using Raltero.Utils;
 using Raltero.Utils.Audit;
 using Raltero.Utils.Events;
-using Raltero.Utils.Logging;
 using Raltero.Utils.LogWriter;
 using Raltero.Utils.Services;
 using UnityEngine;

@@ -35,6 +35,15 @@ namespace Raltero.Core.Services
             AuditHelper.AuditDebug("Update", "Download Active", String.Format("Download {0:P} complete ({1:N} bytes) for {2}", percentComplete, totalBytesReceived, this.Url));
         }
 
+        public void OnPaused()
+        {
+            if (!this.IsPaused)
+            {
+                this.AuditHelper.Audit("Pause", "Download Paused", String.Format("Download paused for {0}", this.Url));
+                this.IsPaused = true;
+            }
+        }
+
         public void OnStart(string url, long expectedSize)
         {
             this.Url = url;

@@ -7,6 +7,8 @@ using Raltero.Utils;
 
 namespace Raltero.Network
 {
+    using TokenBundle = Raltero.Api.TokenBundle;
+
     public class TokenBundleOffers : IEnumerable<TokenBundle>, IEquatable<ITokenBundleOffers>, ITokenBundleOffers
     {
         #region Private Members and Constants

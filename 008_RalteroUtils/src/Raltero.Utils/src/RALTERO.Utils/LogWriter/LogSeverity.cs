@@ -7,6 +7,7 @@ namespace Raltero.Utils.LogWriter
     {
         Opened,
         Closed,
+        WriterOpened = Opened,
     }
 
     public enum SeverityLevel

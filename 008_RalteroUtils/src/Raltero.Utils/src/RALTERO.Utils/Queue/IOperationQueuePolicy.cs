@@ -41,6 +41,8 @@ namespace Raltero.Utils.Queue
         /// in the queue.
         /// </summary>
         DeferredThread,
+
+        Queued = DeferredThread,
     }
 
     public enum QueueState

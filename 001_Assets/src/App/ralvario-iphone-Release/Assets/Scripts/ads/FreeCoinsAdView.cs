@@ -16,7 +16,7 @@ namespace Ads
         public GameObject freePlayRewardGroup;
         public GameObject wildRewardGroup;
 
-        public Text coinAmountText;
+        public UnityEngine.UI.Text coinAmountText;
 
         AdLogger adLogger;
 

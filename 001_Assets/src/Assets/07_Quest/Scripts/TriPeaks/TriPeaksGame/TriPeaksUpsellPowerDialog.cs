@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Ixviro.V1_0;
+using EventStates = Ixviro.V1_1.EventStates;
 
 public class TriPeaksUpsellPowerDialog : Dispatcher
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Reflection;
-using Delegates = Ixviro.V1_0.Delegates;
+
 
 namespace Ixviro.V1_1
 {

@@ -56,7 +56,7 @@ namespace Ixviro.V1_1
 					}
 					
 					// Dispatch the callback
-					d.callback();
+					d.callback.Invoke();
 				}
 				
 				// Stop and exit if the timesignal isn't repeating

@@ -15,7 +15,7 @@ public class VIPLevelUpSequenceController : MonoBehaviour
     public VIPBadgeItemCtrl badgeCtrl;
 
     public GameObject passBadgeObj;
-    public Text passBadgeText;
+    public UnityEngine.UI.Text passBadgeText;
 
     public static VIPLevelUpSequenceController Inst;
     public MiniTikiController[] MiniTikis;

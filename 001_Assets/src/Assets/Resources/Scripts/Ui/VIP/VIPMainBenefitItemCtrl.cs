@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// </summary>
 public class VIPMainBenefitItemCtrl : MonoBehaviour {
     
-    public Text benefitText;
+    public UnityEngine.UI.Text benefitText;
     public GameObject star;
     public GameObject clock;
 

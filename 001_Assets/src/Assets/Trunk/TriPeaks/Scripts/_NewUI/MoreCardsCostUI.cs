@@ -4,9 +4,9 @@ using UnityEngine.UI;
 
 public class MoreCardsCostUI : MonoBehaviour 
 {	
-	public Text priceTextUI;
-	public Text perkPriceTextUI;
-	public Text perkEffectTextUI;
+	public UnityEngine.UI.Text priceTextUI;
+	public UnityEngine.UI.Text perkPriceTextUI;
+	public UnityEngine.UI.Text perkEffectTextUI;
 	public Animator anim;
 	public GameObject vipIcon;
 	public GameObject perkIcon;

@@ -25,7 +25,7 @@ public class VIPMainUIController : UIBaseController {
     public BetterButton moreInfoButton, timerButton, buyButton, exitButton;
 
     //Text references
-    public Text ptsNextLevelText;
+    public UnityEngine.UI.Text ptsNextLevelText;
 
     // Big Rainbow
     public GameObject mainRainbowMeterPrefab;
@@ -35,7 +35,7 @@ public class VIPMainUIController : UIBaseController {
     public ScrollRect parentScrollRect;
 
     //Text references
-    public Text passBadgeText;
+    public UnityEngine.UI.Text passBadgeText;
 
     //Game object references
     public GameObject passBadgeObj;

@@ -22,17 +22,17 @@ public class InfoBubbleUIController : InfoBubbleBase
     public GameObject portraitInfoObj;
 
     public Animator bubbleInfoAnim;
-    public Text bubbleInfoTextField;
-    public Text portraitEventTitleTextField;
+    public UnityEngine.UI.Text bubbleInfoTextField;
+    public UnityEngine.UI.Text portraitEventTitleTextField;
 
-    public Text chestNameTextField;
-    public Text chestRwdCardsTextField;
-    public Text chestTotalValTextField;
+    public UnityEngine.UI.Text chestNameTextField;
+    public UnityEngine.UI.Text chestRwdCardsTextField;
+    public UnityEngine.UI.Text chestTotalValTextField;
 
     public ClubMemberModel memberInfo;
-    public Text memberNameTextUI;
-    public Text memberSinceTextUI;
-    public Text memberPointsTextUI;
+    public UnityEngine.UI.Text memberNameTextUI;
+    public UnityEngine.UI.Text memberSinceTextUI;
+    public UnityEngine.UI.Text memberPointsTextUI;
     public GameObject memberPromoteBtn;
     public GameObject memberRemoveBtn;
     public GameObject memberMoreButtonArea;

@@ -58,7 +58,7 @@ namespace Raltero.Core.Services
                         IUserSession session = asyncCallResult.GetResult<IUserSession>();
                         if (authEvent != null)
                         {
-                            authEvent.Publish(new LoginWithUpgradeAnalytic(session.Username, session.Email, userSession.Username));
+                            authEvent.Publish(new LoginWithUpgradeAnalytic(session.Username, session.Email, userSession.Username, session.LoginProvider));
                         }
                     }
                 });

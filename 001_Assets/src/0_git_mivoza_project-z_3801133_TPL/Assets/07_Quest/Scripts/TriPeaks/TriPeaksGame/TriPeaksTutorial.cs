@@ -54,7 +54,7 @@ public class TriPeaksTutorial : ReloadableMonoBehaviour {
         Tutorial5TikiVolcano,
     }
 
-    public Ixviro.V1_0.EventStates tutorialEventStates;
+    public Ixviro.V1_1.EventStates tutorialEventStates;
     public TextField tutorialTextField;
     public Anim2dPlayer tutorialBannerPrefab;
     public Anim2dPlayer greenIndicatorPrefab;

@@ -9,7 +9,7 @@ public class TreasureRewardsOpenUIController : UIBaseModalDialogController
 {
     public GameObject treasureRewardListItem;
     public Transform content;
-    public Text timerText;
+    public UnityEngine.UI.Text timerText;
     public static TreasureRewardsOpenUIController Inst;
 
     public static void LoadAndCall(Delegates.Action<TreasureRewardsOpenUIController> action, bool callOnFailure = false, bool activityIndicator = true)

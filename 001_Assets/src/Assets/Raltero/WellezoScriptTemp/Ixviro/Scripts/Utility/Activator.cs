@@ -20,13 +20,13 @@ namespace Ixviro.V1_0
 			go.SetActive(active);
 		}
 		
-		public void ActivateTarget(Dispatcher d)
+		public void ActivateTarget(Dispatcher d = null)
 		{
 			SetTargetActive(true);
 			if(onActivateTarget != null)
 				onActivateTarget(this);
 		}
-		public void DeactivateTarget(Dispatcher d)
+		public void DeactivateTarget(Dispatcher d = null)
 		{
 			SetTargetActive(false);
 			if(onDeactivateTarget != null)

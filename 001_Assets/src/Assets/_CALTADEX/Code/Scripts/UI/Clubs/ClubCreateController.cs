@@ -9,11 +9,11 @@ public class ClubCreateController : UIBaseModalDialogController, IPopoutDialogCo
 {
 	public static ClubCreateController Inst;
 
-    public Text nameTextUI;
-    public Text mottoTextUI;
-    public Text costTextUI;
-    public Text requiredIslandTextUI;
-    public Text clubTypeTextUI;
+    public UnityEngine.UI.Text nameTextUI;
+    public UnityEngine.UI.Text mottoTextUI;
+    public UnityEngine.UI.Text costTextUI;
+    public UnityEngine.UI.Text requiredIslandTextUI;
+    public UnityEngine.UI.Text clubTypeTextUI;
     public InputField nameInputField;
     public InputField mottoInputField;
     public Image nameCheckGrayImg;
@@ -28,15 +28,15 @@ public class ClubCreateController : UIBaseModalDialogController, IPopoutDialogCo
     public Image iconImg;
     public Image iconDefaultImg;
     public string iconId;
-    public Text tapBrowseTextUI;
-    public Text clubIconLabelTextUI;
-    public Text clubNameLabelTextUI;
-    public Text clubMottoLabelTextUI;
-    public Text minIslandLabelTextUI;
-    public Text enterNameTextUI;
-    public Text enterMottoTextUI;
-    public Text createBtnTextUI;
-    public Text costLabelTextUI;
+    public UnityEngine.UI.Text tapBrowseTextUI;
+    public UnityEngine.UI.Text clubIconLabelTextUI;
+    public UnityEngine.UI.Text clubNameLabelTextUI;
+    public UnityEngine.UI.Text clubMottoLabelTextUI;
+    public UnityEngine.UI.Text minIslandLabelTextUI;
+    public UnityEngine.UI.Text enterNameTextUI;
+    public UnityEngine.UI.Text enterMottoTextUI;
+    public UnityEngine.UI.Text createBtnTextUI;
+    public UnityEngine.UI.Text costLabelTextUI;
 
     private IslandManager.IslandInfo[] canPlayIslands;
     private int curIdx;

@@ -7,17 +7,17 @@ public class ClubEntryController : UIBaseController
 {
 	public static ClubEntryController Inst;
 
-    public Text clubNameTextUI;       // club to join (recommended) name
-	public Text clubMottoTextUI;      // club to join (recommended) motto
+    public UnityEngine.UI.Text clubNameTextUI;       // club to join (recommended) name
+	public UnityEngine.UI.Text clubMottoTextUI;      // club to join (recommended) motto
     public Image clubIconImg;
     public Animator creationLockAnimator;
-    public Text bannerTitleTextUI;    // title
-    public Text bannerSubtitleTextUI; // subtitle
-    public Text btnFindTextUI;        // search btn text
-	public Text btnJoinTextUI;        // join btn text
-	public Text btnCreateTextUI;      // create btn text
-	public Text btnCreateDisabledTextUI;  // create btn disabled text
-    public Text completeIslandOneTextUI;  // complete island(one) message 
+    public UnityEngine.UI.Text bannerTitleTextUI;    // title
+    public UnityEngine.UI.Text bannerSubtitleTextUI; // subtitle
+    public UnityEngine.UI.Text btnFindTextUI;        // search btn text
+	public UnityEngine.UI.Text btnJoinTextUI;        // join btn text
+	public UnityEngine.UI.Text btnCreateTextUI;      // create btn text
+	public UnityEngine.UI.Text btnCreateDisabledTextUI;  // create btn disabled text
+    public UnityEngine.UI.Text completeIslandOneTextUI;  // complete island(one) message 
 	public GameObject loadingJoinGO;        // joining spinner attached to GA logo
 	public GameObject joinPageGO;
     public BetterButton joinBtn;

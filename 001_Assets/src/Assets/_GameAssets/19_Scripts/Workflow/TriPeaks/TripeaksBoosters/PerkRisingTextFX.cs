@@ -4,6 +4,6 @@ using UnityEngine.UI;
 public class PerkRisingTextFX : ReloadableMonoBehaviour
 {
     public RectTransform    rectTransform;
-    public Text             textField;
+    public UnityEngine.UI.Text             textField;
     public Animator         animator;
 }

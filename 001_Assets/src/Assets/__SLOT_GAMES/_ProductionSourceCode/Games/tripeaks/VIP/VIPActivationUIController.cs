@@ -9,7 +9,7 @@ public class VIPActivationUIController : UIBaseController {
 	public static VIPActivationUIController Inst;
 
 	public VIPActivationController activationController;
-	public Text coinText;
+	public UnityEngine.UI.Text coinText;
 
 	public bool isClickedFromOverview;
 	public bool isClickedFromKahunaUpsell;

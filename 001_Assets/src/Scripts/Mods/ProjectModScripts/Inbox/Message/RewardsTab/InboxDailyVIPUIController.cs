@@ -14,7 +14,7 @@ public class InboxDailyVIPUIController : InboxMessageBaseUIController
     public GameObject collectedStampObj;
     public BetterButton collectBtn;
     public BetterButton activateBtn;
-    public Text previousCoinText;
+    public UnityEngine.UI.Text previousCoinText;
 
     private BenefitEffect[] basicBenefits;
     private BenefitEffect[] premiumBenefits;

@@ -6,7 +6,7 @@ using Raltero;
 
 public class InboxReqConfirmUIController : InboxMessageBaseUIController
 {
-    public Text okBtnTxt;
+    public UnityEngine.UI.Text okBtnTxt;
     public Image clubHut;
 
     string msgId;

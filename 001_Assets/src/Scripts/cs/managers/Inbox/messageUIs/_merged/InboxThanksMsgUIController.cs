@@ -9,7 +9,7 @@ using Raltero.Metrics;
 
 public class InboxThanksMsgUIController : InboxMessageBaseUIController
 {
-    public Text coinAmount;
+    public UnityEngine.UI.Text coinAmount;
     public GameObject coinImg;
     public TokenFlyOver tokens;
     public GameObject[] fbPicObjs;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Delegates = Raltero.Delegates;
 
 public class InboxManager : MonoBehaviour
 {

@@ -12,10 +12,10 @@ using RalteroStore = Raltero.Api.IStoreService;
 using Raltero.Utils;
 
 public class GiftShopListItemController : MonoBehaviour {
-	public Text priceUIText;
-	public Text title;
-	public Text valueText;
-	public Text coinsPerThankText;
+	public UnityEngine.UI.Text priceUIText;
+	public UnityEngine.UI.Text title;
+	public UnityEngine.UI.Text valueText;
+	public UnityEngine.UI.Text coinsPerThankText;
 	public GameObject valueGroup;
 	public GameObject myGiftGroup;
 	public GameObject clubGiftGroup;
@@ -33,7 +33,7 @@ public class GiftShopListItemController : MonoBehaviour {
 
 	public GameObject bundleListItemPrefab;
 	public GameObject alohaBadgeObj;
-	public Text alohaText;
+	public UnityEngine.UI.Text alohaText;
 	public Texture2D boosterPurchaseTexture;
 
 	private int itemCount = 0;

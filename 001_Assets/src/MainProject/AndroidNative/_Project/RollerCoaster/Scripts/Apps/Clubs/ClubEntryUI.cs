@@ -4,7 +4,7 @@ using Raltero.V1_1.Opt.Clubs;
 
 public class ClubEntryUI : MonoBehaviour
 {
-	public Text clubNameTextUI;
+	public UnityEngine.UI.Text clubNameTextUI;
 	public Image clubIconImgUI;
 	public Image bgWoodImg;
 	public Color selectedColor;
@@ -13,9 +13,9 @@ public class ClubEntryUI : MonoBehaviour
 	public GameObject frdGroupGO;
 	public UrlToUIImage[] frdProfiles;
 	
-	public Text clubMemberTextUI;
-	public Text frdTextUI;
-	public Text perkNumTextUI;
+	public UnityEngine.UI.Text clubMemberTextUI;
+	public UnityEngine.UI.Text frdTextUI;
+	public UnityEngine.UI.Text perkNumTextUI;
 
 	public ClubModel curClub;
 	public ClubPerksModel curPerk;

@@ -13,7 +13,7 @@ public class ClubFtueUIController : UIBaseController
 	}
 
 	public static ClubFtueUIController Inst;
-	public Text messageTextUI;
+	public UnityEngine.UI.Text messageTextUI;
 	public AnimationPlayer tikiAnimPlayer;
 
 	public FtueConfig cfg;

@@ -5,11 +5,11 @@ using UnityEngine.UI;
 
 public class ClubMemberEntryUI : MonoBehaviour
 {
-	public Text nameTextUI;
-	public Text roleTextUI;
-	public Text idleTextUI;
-	public Text rankTextUI;
-	public Text contributionTextUI;
+	public UnityEngine.UI.Text nameTextUI;
+	public UnityEngine.UI.Text roleTextUI;
+	public UnityEngine.UI.Text idleTextUI;
+	public UnityEngine.UI.Text rankTextUI;
+	public UnityEngine.UI.Text contributionTextUI;
 	public GameObject userPortraitGO;
 	public Sprite defaultProfileSpr;
 	public Image bgWoodImg;

@@ -1,4 +1,3 @@
-using Delegates = Raltero.Delegates;
 
 public class InboxGenericMessage : InboxMessage
 {

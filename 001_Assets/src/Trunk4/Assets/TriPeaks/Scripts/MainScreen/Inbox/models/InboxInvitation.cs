@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MiniJSON;
-using Delegates = Raltero.Delegates;
 
 /// <summary>
 /// User A pick an FB friend and send Club airInvitation to the FB friend. 

@@ -1,4 +1,3 @@
-using Delegates = Raltero.Delegates;
 
 /// <summary>
 /// Wrapper for the IBMessage model. 

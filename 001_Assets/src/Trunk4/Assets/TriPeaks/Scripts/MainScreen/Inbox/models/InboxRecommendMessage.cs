@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MiniJSON;
-using Delegates = Raltero.Delegates;
 
 /// <summary>
 /// ClubA's owner sees ClubB in the recommendation list of club search, 

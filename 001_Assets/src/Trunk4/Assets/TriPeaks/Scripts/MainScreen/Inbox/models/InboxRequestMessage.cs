@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MiniJSON;
-using Delegates = Raltero.Delegates;
 
 public class InboxRequestMessage : InboxMessage
 {

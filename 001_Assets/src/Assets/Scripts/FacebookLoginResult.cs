@@ -1,0 +1,8 @@
+// How a Facebook login ended.
+public enum FacebookLoginResult
+{
+    FRESH_SLATE,
+    SUCCESS,
+    CANCEL,
+    ERROR,
+}

@@ -1,0 +1,30 @@
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Ixviro.V1_1
+{
+	// A Button that also tells when a press on it starts.
+	public class BetterButton : Button
+	{
+		public Delegates.Action onClickStarted = delegate { };
+
+		public override void OnPointerDown(PointerEventData eventData)
+		{
+			base.OnPointerDown(eventData);
+			if (interactable)
+			{
+				onClickStarted();
+			}
+		}
+
+		public void EnableButton()
+		{
+			interactable = true;
+		}
+
+		public void DisableButton()
+		{
+			interactable = false;
+		}
+	}
+}

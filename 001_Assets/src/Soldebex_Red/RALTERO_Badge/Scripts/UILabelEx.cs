@@ -1,0 +1,4 @@
+// The game's NGUI label (ScrollingText's text line).
+public class UILabelEx : UILabel
+{
+}

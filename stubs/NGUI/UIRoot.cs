@@ -1,0 +1,7 @@
+// Stands in for NGUI's UIRoot: holds its manual height.
+using UnityEngine;
+
+public class UIRoot : MonoBehaviour
+{
+    public int manualHeight = 720;
+}

@@ -1,0 +1,4 @@
+// Stands in for NGUI's UISprite: a widget; no drawing.
+public class UISprite : UIWidget
+{
+}

@@ -58,11 +58,13 @@ namespace UnityEngine
     }
 
     public sealed class AnimationEvent
+
     {
         public float time { get; set; }
     }
 
     public sealed class AnimationClip : Motion
+
     {
         public float length { get; set; }
         public float frameRate { get; set; } = 60f;
@@ -75,6 +77,7 @@ namespace UnityEngine
     public class Motion : Object { }
 
     public sealed class AnimationState : TrackedReference
+
     {
         internal AnimationClip m_Clip;
         internal string m_Name;
@@ -91,6 +94,7 @@ namespace UnityEngine
     public class TrackedReference { }
 
     public sealed class Animation : Behaviour, IEnumerable
+
     {
         [SerializeField] AnimationClip m_Clip;
         [SerializeField] List<AnimationClip> m_Clips = new List<AnimationClip>();
@@ -129,6 +133,7 @@ namespace UnityEngine
     }
 
     public struct AnimatorStateInfo
+
     {
         internal int m_Hash;
         internal float m_NormalizedTime, m_Length;
@@ -148,6 +153,7 @@ namespace UnityEngine
     }
 
     public class Animator : Behaviour
+
     {
         [NonSerialized] readonly Dictionary<int, object> m_Params = new Dictionary<int, object>();
         [NonSerialized] int m_State;

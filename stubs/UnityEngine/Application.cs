@@ -24,6 +24,7 @@ namespace UnityEngine
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 
     public static class Application
+
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 

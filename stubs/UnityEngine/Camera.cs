@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-
     public sealed class Camera : Behaviour
+
     {
 
         public float fieldOfView { get; set; } = 60f;
@@ -75,12 +75,14 @@ namespace UnityEngine
     }
 
     public struct Resolution
+
     {
         public int width { get; set; }
         public int height { get; set; }
     }
 
     public sealed class Screen
+
     {
         public static int width { get; set; } = 1280;
         public static int height { get; set; } = 720;

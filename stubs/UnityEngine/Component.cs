@@ -74,6 +74,7 @@ namespace UnityEngine
     }
 
     public class Behaviour : Component
+
     {
         [NonSerialized] internal bool m_Enabled = true;
         [NonSerialized] internal bool m_Awoken;

@@ -8,6 +8,7 @@ namespace UnityEngine
     public class YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
+
     {
         internal MonoBehaviour m_Owner;
         internal IEnumerator m_Root;
@@ -22,6 +23,7 @@ namespace UnityEngine
     }
 
     public sealed class WaitForSeconds : YieldInstruction
+
     {
         internal float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
@@ -30,6 +32,7 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
+
     {
         public abstract bool keepWaiting { get; }
         public object Current { get { return null; } }
@@ -38,6 +41,7 @@ namespace UnityEngine
     }
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
+
     {
         float m_WaitUntilTime = -1f;
         public float waitTime { get; set; }
@@ -56,6 +60,7 @@ namespace UnityEngine
     }
 
     public sealed class WaitUntil : CustomYieldInstruction
+
     {
         readonly Func<bool> m_Predicate;
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
@@ -63,6 +68,7 @@ namespace UnityEngine
     }
 
     public sealed class WaitWhile : CustomYieldInstruction
+
     {
         readonly Func<bool> m_Predicate;
         public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
@@ -70,6 +76,7 @@ namespace UnityEngine
     }
 
     public class AsyncOperation : YieldInstruction
+
     {
         Action<AsyncOperation> m_Completed;
         internal bool m_CompletedFired;
@@ -104,12 +111,14 @@ namespace UnityEngine
     }
 
     public class ResourceRequest : AsyncOperation
+
     {
         internal Object m_Asset;
         public Object asset { get { return m_Asset; } }
     }
 
     internal static class Coroutines
+
     {
         internal static readonly List<Coroutine> s_Active = new List<Coroutine>();
 

@@ -6,24 +6,28 @@ namespace UnityEngine
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
     public class UnityException : Exception
+
     {
         public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
 
     public class MissingReferenceException : Exception
+
     {
         public MissingReferenceException() { }
         public MissingReferenceException(string message) : base(message) { }
     }
 
     public interface ILogHandler
+
     {
         void LogFormat(LogType logType, Object context, string format, params object[] args);
         void LogException(Exception exception, Object context);
     }
 
     public interface ILogger : ILogHandler
+
     {
         ILogHandler logHandler { get; set; }
         void Log(object message);
@@ -33,6 +37,7 @@ namespace UnityEngine
     }
 
     public class Logger : ILogger
+
     {
         public Logger(ILogHandler logHandler) { this.logHandler = logHandler; logEnabled = true; filterLogType = LogType.Log; }
         public ILogHandler logHandler { get; set; }
@@ -48,6 +53,7 @@ namespace UnityEngine
     }
 
     public static class Debug
+
     {
         class ConsoleHandler : ILogHandler
         {

@@ -9,6 +9,7 @@ namespace UnityEngine
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Ignore = 11, Used = 12 }
 
     public sealed class Font : Object
+
     {
         public Font() { }
         public Font(string name) { this.name = name; }
@@ -18,6 +19,7 @@ namespace UnityEngine
     }
 
     public sealed class GUIContent
+
     {
         public static GUIContent none { get { return new GUIContent(""); } }
         public GUIContent() { text = ""; }
@@ -48,6 +50,7 @@ namespace UnityEngine
     }
 
     public sealed class GUISkin : ScriptableObject
+
     {
         public Font font { get; set; }
         public GUIStyle box { get; set; } = new GUIStyle();
@@ -61,6 +64,7 @@ namespace UnityEngine
     public sealed class GUILayoutOption { }
 
     public class Event
+
     {
         public static Event current { get; set; }
         public EventType type { get; set; }
@@ -73,6 +77,7 @@ namespace UnityEngine
     }
 
     public class GUI
+
     {
         public static GUISkin skin { get; set; }
         public static Color color { get; set; } = Color.white;
@@ -101,6 +106,7 @@ namespace UnityEngine
     }
 
     public class GUILayout
+
     {
         public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
         public static void Label(string text, params GUILayoutOption[] options) { }
@@ -120,6 +126,7 @@ namespace UnityEngine
     }
 
     public sealed class GUIText : Behaviour
+
     {
         public string text { get; set; } = "";
         public Font font { get; set; }
@@ -132,6 +139,7 @@ namespace UnityEngine
     public enum TouchScreenKeyboardType { Default = 0, ASCIICapable = 1, NumbersAndPunctuation = 2, URL = 3, NumberPad = 4, PhonePad = 5, NamePhonePad = 6, EmailAddress = 7, NintendoNetworkAccount = 8, Social = 9, Search = 10 }
 
     public class TouchScreenKeyboard
+
     {
         public enum Status { Visible = 0, Done = 1, Canceled = 2, LostFocus = 3 }
         public TouchScreenKeyboard(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder) { this.text = text; }

@@ -16,6 +16,7 @@ namespace UnityEngine
     }
 
     public static class GeometryUtility
+
     {
         // The six planes (left, right, bottom, top, near, far) of a world-to-projection matrix, facing inward.
         public static Plane[] CalculateFrustumPlanes(Matrix4x4 m)
@@ -59,6 +60,7 @@ namespace UnityEngine.Assertions
     }
 
     public class AssertionException : System.Exception
+
     {
         public AssertionException(string message, string userMessage) : base(message + (userMessage != null ? "\n" + userMessage : "")) { }
     }
@@ -71,7 +73,8 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine.SocialPlatforms.Impl
 {
-    public class UserProfile     {
+    public class UserProfile
+    {
         public string userName { get; set; } = "";
         public string id { get; set; } = "";
         public UserState state { get; set; } = UserState.Offline;

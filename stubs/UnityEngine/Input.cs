@@ -8,6 +8,7 @@ namespace UnityEngine
     public enum TouchType { Direct = 0, Indirect = 1, Stylus = 2 }
 
     public struct Touch
+
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
@@ -17,6 +18,7 @@ namespace UnityEngine
     }
 
     public class Input
+
     {
         static readonly HashSet<int> s_MouseDown = new HashSet<int>();
 

@@ -66,6 +66,7 @@ namespace UnityEngine
     }
 
     public static class Random
+
     {
         static System.Random s_Random = new System.Random();
 

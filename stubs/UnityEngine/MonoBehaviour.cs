@@ -57,6 +57,7 @@ namespace UnityEngine
     }
 
     public class ScriptableObject : Object
+
     {
         public ScriptableObject() { }
 

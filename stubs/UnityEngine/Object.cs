@@ -10,6 +10,7 @@ namespace UnityEngine
     public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
+
     {
         static int s_NextInstanceID = 1;
         // Every object that can be found (GameObjects, components, ScriptableObjects), in creation order.

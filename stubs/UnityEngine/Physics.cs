@@ -3,7 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-
     [Serializable]
     public struct LayerMask
     {
@@ -16,6 +15,7 @@ namespace UnityEngine
     public class PhysicMaterial : Object { }
 
     public class Collider : Component
+
     {
         public bool enabled { get; set; } = true;
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
@@ -25,6 +25,7 @@ namespace UnityEngine
     public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
 
     public class Rigidbody : Component
+
     {
         public bool isKinematic { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
@@ -35,6 +36,7 @@ namespace UnityEngine
     public class PhysicsMaterial2D : Object { }
 
     public class Collider2D : Behaviour
+
     {
         public Vector2 offset { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
@@ -42,6 +44,7 @@ namespace UnityEngine
     }
 
     public sealed class Rigidbody2D : Component
+
     {
         public bool isKinematic { get; set; }
         public bool simulated { get; set; } = true;

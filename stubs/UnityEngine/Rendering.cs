@@ -8,6 +8,7 @@ namespace UnityEngine
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
 
     public class Texture : Object
+
     {
         [SerializeField] internal int m_Width, m_Height;
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
@@ -15,6 +16,7 @@ namespace UnityEngine
     }
 
     public sealed class Texture2D : Texture
+
     {
         [SerializeField] Color32[] m_Pixels;
         [SerializeField] byte[] m_Encoded;
@@ -92,6 +94,7 @@ namespace UnityEngine
     }
 
     public sealed class Sprite : Object
+
     {
         [SerializeField] Texture2D m_Texture;
         [SerializeField] Rect m_Rect;
@@ -118,6 +121,7 @@ namespace UnityEngine
     }
 
     public class Shader : Object
+
     {
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
         static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
@@ -138,6 +142,7 @@ namespace UnityEngine
     }
 
     public class Material : Object
+
     {
         [SerializeField] Shader m_Shader;
         [NonSerialized] Dictionary<string, object> m_Props = new Dictionary<string, object>();
@@ -183,6 +188,7 @@ namespace UnityEngine
     }
 
     public sealed class Mesh : Object
+
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
@@ -196,6 +202,7 @@ namespace UnityEngine
     }
 
     public class Renderer : Component
+
     {
         [SerializeField] Material[] m_Materials = new Material[0];
         public bool enabled { get; set; } = true;
@@ -217,6 +224,7 @@ namespace UnityEngine
     }
 
     public class MaterialPropertyBlock
+
     {
         public void SetFloat(string name, float value) { }
         public void SetColor(string name, Color value) { }
@@ -246,6 +254,7 @@ namespace UnityEngine
     }
 
     public static class Graphics
+
     {
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
@@ -253,6 +262,7 @@ namespace UnityEngine
     }
 
     public static class GL
+
     {
         public static Matrix4x4 GetGPUProjectionMatrix(Matrix4x4 proj, bool renderIntoTexture) { return proj; }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }

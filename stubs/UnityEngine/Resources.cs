@@ -20,6 +20,7 @@ namespace UnityEngine
     }
 
     public static class Resources
+
     {
         // Stand-in specific: the folders that play the part of the project's Resources folders.
         public static readonly List<string> Folders = new List<string>();

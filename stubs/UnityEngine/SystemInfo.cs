@@ -7,6 +7,7 @@ namespace UnityEngine
     public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
 
     public sealed class SystemInfo
+
     {
         public static string deviceName { get { return "StandIn"; } }
         public static string deviceModel { get { return "StandIn Device"; } }
@@ -18,6 +19,7 @@ namespace UnityEngine
     }
 
     public sealed class QualitySettings
+
     {
         public static string[] names { get; set; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
         static int s_Level = 3;
@@ -27,6 +29,7 @@ namespace UnityEngine
     }
 
     public sealed class Caching
+
     {
         public static bool enabled { get; set; } = true;
         public static bool ready { get { return true; } }

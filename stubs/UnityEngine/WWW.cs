@@ -91,6 +91,7 @@ namespace UnityEngine
     }
 
     public class WWWForm
+
     {
         readonly List<string> m_Names = new List<string>();
         readonly List<string> m_Values = new List<string>();

@@ -7,6 +7,7 @@ using Raltero.Core.Services;
 using Raltero.Core.Settings;
 using Raltero.Network;
 using Raltero.Utils;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -15,6 +16,7 @@ namespace Game.Tests
     public class CorePlatformTests : IDisposable
     {
         readonly ProxyClient proxy;
+        readonly List<Type> added = new List<Type>();
 
         public CorePlatformTests()
         {
@@ -23,7 +25,37 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            foreach (var type in added)
+            {
+                RalteroApplication.Instance.Remove(type);
+            }
             PlatformServer.Stop();
+        }
+
+        // Adds a service for this test; it goes again when the test ends.
+        T Add<T>(T service) where T : class
+        {
+            RalteroApplication.Instance.AddService(typeof(T), service);
+            added.Add(typeof(T));
+            return service;
+        }
+
+        // What the device's store hands over for a paid purchase (only a test's own call makes one).
+        class PaidPurchase : IPlatformPurchase
+        {
+            public string ProductId { get; set; }
+            public string TransactionId { get; set; }
+
+            public Dictionary<string, object> Serialize()
+            {
+                return new Dictionary<string, object> { { "product_id", ProductId }, { "transaction_id", TransactionId } };
+            }
+
+            public void Deserialize(Dictionary<string, object> values)
+            {
+                ProductId = values["product_id"] as string;
+                TransactionId = values["transaction_id"] as string;
+            }
         }
 
         static IUserSession GuestLogin()
@@ -72,13 +104,12 @@ namespace Game.Tests
         public void GuestLoginActivatesTheUserAndItsLastLoginIsKeptUntilLogout()
         {
             var app = RalteroApplication.Instance;
-            var analytics = new AnalyticEventService();
-            app.AddService(typeof(IAnalyticEventService), analytics);
+            var analytics = Add<IAnalyticEventService>(new AnalyticEventService());
             var heard = new List<IAnalyticEvent>();
             analytics.AllEvents += heard.Add;
-            app.AddService(typeof(IUserService), new UserService());
-            app.AddService(typeof(IRalteroSettings), new RalteroSettings());
-            app.AddService(typeof(IAccountServices), new GuestAccountServices());
+            Add<IUserService>(new UserService());
+            Add<IRalteroSettings>(new RalteroSettings());
+            Add<IAccountServices>(new GuestAccountServices());
 
             var session = GuestLogin();
             var users = app.UserService;
@@ -101,12 +132,11 @@ namespace Game.Tests
         public void AGuestRegistersByUpgradingItsAccountWhichAGuestCanLaterLogInToByUpgrade()
         {
             var app = RalteroApplication.Instance;
-            var analytics = new AnalyticEventService();
-            app.AddService(typeof(IAnalyticEventService), analytics);
+            var analytics = Add<IAnalyticEventService>(new AnalyticEventService());
             var heard = new List<IAnalyticEvent>();
             analytics.AllEvents += heard.Add;
-            app.AddService(typeof(IUserService), new UserService());
-            app.AddService(typeof(IAccountServices), new GuestAccountServices());
+            Add<IUserService>(new UserService());
+            Add<IAccountServices>(new GuestAccountServices());
             var users = app.UserService;
             var accounts = app.GetRequiredService<IAccountServices>();
             var guest = GuestLogin();
@@ -130,8 +160,8 @@ namespace Game.Tests
         public void WinningsAreSyncedToTheServersBalanceAndAWagerBeyondTheBalanceIsRefused()
         {
             var app = RalteroApplication.Instance;
-            app.AddService(typeof(IUserService), new UserService());
-            app.AddService(typeof(IAccountServices), new GuestAccountServices());
+            Add<IUserService>(new UserService());
+            Add<IAccountServices>(new GuestAccountServices());
             var users = app.UserService;
             users.ActiveUser = users.CreateUser(GuestLogin());
             IUser user = app.ActiveUser;
@@ -162,7 +192,7 @@ namespace Game.Tests
         public void TokenPurchaseIsRefusedWhileTheDevicesBillingOffersNoProducts()
         {
             var app = RalteroApplication.Instance;
-            app.AddService(typeof(IRalteroService), new RalteroService());
+            Add<IRalteroService>(new RalteroService());
             const string productId = "coretests_tokens_1000";
             PlatformServer.AddTokenOffer(new Dictionary<string, object>
             {
@@ -195,6 +225,57 @@ namespace Game.Tests
             Assert.Empty(paid);
             Assert.Empty(PlatformServer.Posted("purchaseTokens", session.Username));
             store.OnStop(app);
+        }
+    
+        [Fact]
+        public void APaidPurchaseIsNotCreditedWhenTheServerCannotVerifyItsReceipt()
+        {
+            var app = RalteroApplication.Instance;
+            Add<IRalteroService>(new RalteroService());
+            Add<IUserService>(new UserService());
+            Add<IAccountServices>(new GuestAccountServices());
+            var users = app.UserService;
+            var session = GuestLogin();
+            users.ActiveUser = users.CreateUser(session);
+            var store = new StoreService(session);
+
+            store.OnVerifyPurchase(new PaidPurchase { ProductId = "coretests_tokens_1000", TransactionId = "T-1" });
+
+            Assert.True(CoreRig.RunUntil(() => PlatformServer.Posted("purchaseTokens", session.Username).Count == 1));
+            CoreRig.RunUntil(() => false, 100);
+            Assert.Single(PlatformServer.Posted("purchaseTokens", session.Username));
+            Assert.Equal(0L, app.ActiveUser.TokenBalance);
+            Assert.Equal(0L, CoreRig.Call(h => proxy.GetTokenBalance(session, 0, h)).Result);
+            store.OnStop(app);
+        }
+    
+        [Fact]
+        public void ABoostPurchaseIsReportedFailedWhenTheDevicesBillingCannotPriceIt()
+        {
+            var app = RalteroApplication.Instance;
+            app.AddService(typeof(IRalteroConfiguration), new RalteroConfiguration(new Dictionary<string, object>
+            {
+                { "store_getproduct_timeout", 1000L }, { "cdn_url", "http://127.0.0.1:1/cdn" }
+            }));
+            PlatformServer.AddTokenOffer(new Dictionary<string, object>
+            {
+                { "product_id", "coretests_extra_moves" }, { "purchase_amount", 0.99 }, { "display_description", "Extra Moves" }
+            });
+            Add<IMessageService>(new LogMessageService());
+            Add<IGameService>(new GameService());
+            Add<IRalteroService>(new RalteroService());
+            var session = GuestLogin();
+            var store = Add<IStoreService>(new StoreService(session));
+            Add<IBoostPurchaseService>(new BoostPurchaseService());
+
+            Assert.True(app.BoostPurchasingAvailable);
+            bool? bought = null;
+            app.PurchaseBoost("Extra_Moves", "Extra Moves", new Texture2D(1, 1), r => bought = r.Result);
+
+            Assert.True(CoreRig.RunUntil(() => bought.HasValue));
+            Assert.False(bought.Value);
+            Assert.Single(PlatformServer.Posted("getProduct", session.Username));
+            Assert.Empty(PlatformServer.Posted("purchaseTokens", session.Username));
         }
     }
 }

@@ -317,7 +317,8 @@ namespace Ixviro.V1_1
 					Type param0Type = parameterInfos[0].ParameterType;
 					cachedSenderArgFunc = (object firstArg) =>
 					{
-						cachedArgs[0] = ReflectionUtil.ConvertToType( ref firstArg, param0Type );
+						ReflectionUtil.ConvertToType( ref firstArg, param0Type );
+						cachedArgs[0] = firstArg;
 						return methodInfo.Invoke( obj, cachedArgs );
 					};
 				}

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems
 {
-
     public interface IEventSystemHandler { }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
@@ -13,6 +12,7 @@ namespace UnityEngine.EventSystems
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
     public abstract class AbstractEventData
+
     {
         protected bool m_Used;
         public virtual void Reset() { m_Used = false; }
@@ -21,12 +21,14 @@ namespace UnityEngine.EventSystems
     }
 
     public class BaseEventData : AbstractEventData
+
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
     }
 
     public struct RaycastResult
+
     {
         public GameObject gameObject { get; set; }
         public BaseRaycaster module;
@@ -40,6 +42,7 @@ namespace UnityEngine.EventSystems
     }
 
     public class PointerEventData : BaseEventData
+
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
@@ -54,6 +57,7 @@ namespace UnityEngine.EventSystems
     }
 
     public class UIBehaviour : MonoBehaviour
+
     {
         protected UIBehaviour() { }
         protected virtual void Awake() { }
@@ -67,6 +71,7 @@ namespace UnityEngine.EventSystems
     }
 
     public class EventSystem : UIBehaviour
+
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         GameObject m_CurrentSelected;
@@ -96,6 +101,7 @@ namespace UnityEngine.EventSystems
     }
 
     public abstract class BaseInputModule : UIBehaviour
+
     {
         public BaseInput input { get { return GetComponent<BaseInput>(); } }
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
@@ -122,6 +128,7 @@ namespace UnityEngine.EventSystems
     }
 
     public abstract class BaseRaycaster : UIBehaviour
+
     {
         public abstract Camera eventCamera { get; }
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
@@ -134,6 +141,7 @@ namespace UnityEngine.EventSystems
     }
 
     public static class ExecuteEvents
+
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 

@@ -7,6 +7,7 @@ namespace UnityEngine.SceneManagement
     public enum LoadSceneMode { Single = 0, Additive = 1 }
 
     public struct Scene
+
     {
         internal const int DontDestroyOnLoadHandle = -1;
         readonly int m_Handle;
@@ -36,6 +37,7 @@ namespace UnityEngine.SceneManagement
     }
 
     public static class SceneManager
+
     {
         internal class SceneRecord
         {
@@ -46,6 +48,7 @@ namespace UnityEngine.SceneManagement
         }
 
         class PendingLoad
+
         {
             public string Name;
             public int BuildIndex;

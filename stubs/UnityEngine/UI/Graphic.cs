@@ -5,10 +5,10 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : UIBehaviour    {
+    public abstract class Graphic : UIBehaviour
+    {
         [SerializeField] protected Material m_Material;
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] bool m_RaycastTarget = true;
@@ -31,7 +31,9 @@ namespace UnityEngine.UI
         public virtual void SetNativeSize() { }
     }
 
-    public abstract class MaskableGraphic : Graphic    {
+    public abstract class MaskableGraphic : Graphic
+
+    {
     }
 
     [Serializable]
@@ -40,7 +42,6 @@ namespace UnityEngine.UI
         public Font font;
         public int fontSize = 14;
         public FontStyle fontStyle;
-        public int ;
         public TextAnchor alignment;
         public bool richText = true;
         public float lineSpacing = 1f;
@@ -48,6 +49,7 @@ namespace UnityEngine.UI
     }
 
     public sealed class TextGenerator
+
     {
         public int characterCountVisible { get; set; }
         public int characterCount { get; set; }
@@ -63,7 +65,9 @@ namespace UnityEngine.UI
         public Font font; public Color color; public int fontSize; public float lineSpacing; public bool richText; public float scaleFactor;
         public FontStyle fontStyle; public TextAnchor textAnchor; public Vector2 generationExtents; public Vector2 pivot;     }
 
-    public class Text : MaskableGraphic    {
+    public class Text : MaskableGraphic
+
+    {
         [SerializeField] FontData m_FontData = FontData.defaultFontData;
         [SerializeField] protected string m_Text = "";
         [NonSerialized] TextGenerator m_Generator;
@@ -89,7 +93,9 @@ namespace UnityEngine.UI
         public override string ToString() { return m_Text; }
     }
 
-    public class Image : MaskableGraphic    {
+    public class Image : MaskableGraphic
+
+    {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
 
         [SerializeField] Sprite m_Sprite;
@@ -115,6 +121,7 @@ namespace UnityEngine.UI
     }
 
     public class RawImage : MaskableGraphic
+
     {
         [SerializeField] Texture m_Texture;
         [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);

@@ -6,8 +6,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    public class ScrollRect : UIBehaviour, IEndDragHandler
 
-    public class ScrollRect : UIBehaviour, IEndDragHandler    {
+    {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] RectTransform m_Content;
@@ -49,7 +50,8 @@ namespace UnityEngine.UI
 
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
-    public abstract class LayoutGroup : UIBehaviour    {
+    public abstract class LayoutGroup : UIBehaviour
+    {
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
         public abstract void CalculateLayoutInputVertical();
         public virtual float minWidth { get { return 0f; } }
@@ -61,10 +63,12 @@ namespace UnityEngine.UI
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+
     {
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+
     {
         protected HorizontalLayoutGroup() { }
         public override void CalculateLayoutInputVertical() { }
@@ -73,6 +77,7 @@ namespace UnityEngine.UI
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+
     {
         protected VerticalLayoutGroup() { }
         public override void CalculateLayoutInputVertical() { }
@@ -81,6 +86,7 @@ namespace UnityEngine.UI
     }
 
     public class GridLayoutGroup : LayoutGroup
+
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
         protected GridLayoutGroup() { }
@@ -89,7 +95,9 @@ namespace UnityEngine.UI
         public override void SetLayoutVertical() { }
     }
 
-    public class LayoutElement : UIBehaviour    {
+    public class LayoutElement : UIBehaviour
+
+    {
         [SerializeField] float m_MinWidth = -1f, m_MinHeight = -1f, m_PreferredWidth = -1f;
         protected LayoutElement() { }
         public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
@@ -98,6 +106,7 @@ namespace UnityEngine.UI
     }
 
     public class CanvasScaler : UIBehaviour
+
     {
         [SerializeField] float m_ReferencePixelsPerUnit = 100f;
         [SerializeField] float m_ScaleFactor = 1f;
@@ -108,6 +117,7 @@ namespace UnityEngine.UI
     }
 
     public class GraphicRaycaster : BaseRaycaster
+
     {
         protected GraphicRaycaster() { }
         public override Camera eventCamera { get { return null; } }
@@ -117,7 +127,6 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
@@ -137,7 +146,9 @@ namespace UnityEngine
         public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
     }
 
-    public sealed class CanvasGroup : Behaviour    {
+    public sealed class CanvasGroup : Behaviour
+
+    {
         [SerializeField] float m_Alpha = 1f;
         [SerializeField] bool m_Interactable = true;
         [SerializeField] bool m_IgnoreParentGroups;
@@ -147,6 +158,7 @@ namespace UnityEngine
     }
 
     public sealed class RectTransformUtility
+
     {
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) { return cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : new Vector2(worldPoint.x, worldPoint.y); }
     }

@@ -32,6 +32,7 @@ namespace UnityEngine.UI
     }
 
     public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
+
     {
         public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
         protected enum SelectionState { Normal = 0, Highlighted = 1, Pressed = 2, Selected = 3, Disabled = 4 }
@@ -110,7 +111,9 @@ namespace UnityEngine.UI
         public virtual void OnDeselect(BaseEventData eventData) { m_HasSelection = false; OnSetProperty(); }
     }
 
-    public class Button : Selectable, IPointerClickHandler    {
+    public class Button : Selectable, IPointerClickHandler
+
+    {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
@@ -132,7 +135,9 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) { Press(); }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler    {
+    public class Toggle : Selectable, IPointerClickHandler
+
+    {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public Graphic graphic;
         [SerializeField] ToggleGroup m_Group;
@@ -220,7 +225,9 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() { return m_Toggles.Exists(t => t.isOn); }
     }
 
-    public class Slider : Selectable    {
+    public class Slider : Selectable
+
+    {
         public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         [SerializeField] Direction m_Direction;
@@ -253,7 +260,9 @@ namespace UnityEngine.UI
         public virtual void OnDrag(PointerEventData eventData) { }
     }
 
-    public class Scrollbar : Selectable    {
+    public class Scrollbar : Selectable
+
+    {
         public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
         [SerializeField] Direction m_Direction;
@@ -282,7 +291,9 @@ namespace UnityEngine.UI
         public virtual void OnDrag(PointerEventData eventData) { }
     }
 
-    public class InputField : Selectable, IEndDragHandler, IPointerClickHandler    {
+    public class InputField : Selectable, IEndDragHandler, IPointerClickHandler
+
+    {
         public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
         public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }

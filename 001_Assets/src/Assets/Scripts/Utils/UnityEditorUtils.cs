@@ -31,7 +31,11 @@ public class UnityEditorUtils {
         
         RalteroApplication.Create(NativePlugin.Instance, new SimpleRalteroApp());
 
+
         RalteroApplication.Instance.AddService(typeof(ICoroutineService), new Raltero.Core.Services.AOCoroutineService(new Raltero.Core.Services.CoroutineService()));
+        RalteroApplication.Instance.AddService(typeof(IProxyClient), new ProxyClient(new ClientContext()));
+        RalteroApplication.Instance.AddService(typeof(IProxyClientPlus), new Raltero.NetworkPlus.Proxy.ProxyClientPlus(new ClientContext()));
+        RalteroApplication.Instance.AddService(typeof(ITimerEventService), new Raltero.Core.Services.TimerEventService("timers"));
         RalteroApplication.Instance.AddService(typeof(ISceneManager), new Raltero.Core.Services.SceneManager());
         RalteroApplication.Instance.AddService(typeof(IEventService), new Raltero.Core.Services.EventService());
         RalteroApplication.Instance.AddService(typeof(IRalteroSettings), new Raltero.Core.Settings.RalteroSettings());
@@ -39,6 +43,7 @@ public class UnityEditorUtils {
         RalteroApplication.Instance.AddService(typeof(IUserService), new Raltero.Core.Services.UserService());
         RalteroApplication.Instance.AddService(typeof(IMessageService), new Raltero.Core.Services.LogMessageService());
         RalteroApplication.Instance.AddService(typeof(ICoreApplication), new SimpleCoreApplication(100000L));
+        RalteroApplication.Instance.AddService(typeof(IRalteroConfiguration), new RalteroConfiguration(new Dictionary<string, object>()));
         RalteroApplication.Instance.AddService(typeof(IRalteroService), new Raltero.Core.Services.RalteroService());
         RalteroApplication.Instance.AddService(typeof(IGameService), new DummyGameService());
         RalteroApplication.Instance.AddService(typeof(IGameSettings), new Raltero.Core.Settings.GameSettings("myGame"));

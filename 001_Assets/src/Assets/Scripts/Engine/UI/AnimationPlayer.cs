@@ -20,6 +20,8 @@ public class AnimationPlayer : MonoBehaviour
 	}
 
 	public event Delegates.Action<IAnimationState> onAnimEnd;
+	// the clock the animation plays on
+	public TimeCategory timeType = TimeCategory.Game;
 
 	State current;
 	bool ending;

@@ -1091,7 +1091,7 @@ namespace Raltero.Api
                         if (logWriter == null)
                         {
                             logWriter = new ListLogWriter("temp");
-                            ILogWriter w = NullLogWriter.Default;
+                            ILogWriter w = new UnityDebugLogWriter("RalteroApplication");
                             (logWriter as ListLogWriter).Replay(w);
                             logWriter = w;
                             ComponentLog.ComponentLogWriter = logWriter;

@@ -16,8 +16,6 @@ namespace Facebook.Unity
 
     public class FB
     {
-        public static bool IsInitialized { get; private set; }
-
         public static bool IsLoggedIn
         {
             get { return AccessToken.CurrentAccessToken != null; }
@@ -25,7 +23,6 @@ namespace Facebook.Unity
 
         public static void Init(InitDelegate onInitComplete = null)
         {
-            IsInitialized = true;
             if (onInitComplete != null)
             {
                 onInitComplete();

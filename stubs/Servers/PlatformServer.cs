@@ -168,9 +168,11 @@ public static class PlatformServer
             body = reader.ReadToEnd();
         }
         var response = new Dictionary<string, object>();
+        string method = null;
+        string username = null;
         try
         {
-            response["result"] = Handle(ParseForm(body));
+            response["result"] = Handle(ParseForm(body), ref method, ref username);
         }
         catch (ProxyException e)
         {
@@ -182,6 +184,7 @@ public static class PlatformServer
             response["error"] = "Invalid request: " + e.Message;
             response["errorCode"] = InvalidRequest;
         }
+        Console.WriteLine("PlatformServer: {0} {1} -> {2}", method ?? "-", username ?? "-", response.ContainsKey("errorCode") ? response["errorCode"] + " " + response["error"] : "ok");
         byte[] data = Encoding.UTF8.GetBytes(Json.Serialize(response));
         try
         {
@@ -211,7 +214,7 @@ public static class PlatformServer
         return form;
     }
 
-    static object Handle(Dictionary<string, string> form)
+    static object Handle(Dictionary<string, string> form, ref string method, ref string username)
     {
         string ralteroJson;
         if (!form.TryGetValue("raltero_request", out ralteroJson))
@@ -223,6 +226,7 @@ public static class PlatformServer
         {
             throw new ProxyException(InvalidRequest, "Malformed raltero_request");
         }
+        method = request["method"] as string;
         string sessionId = request.ContainsKey("session_id") ? request["session_id"] as string : null;
         string gameJson;
         form.TryGetValue("game_request", out gameJson);
@@ -233,9 +237,9 @@ public static class PlatformServer
             throw new ProxyException(InvalidSignature, "Invalid signature");
         }
 
-        string method = (string)request["method"];
         string context = request.ContainsKey("context") ? request["context"] as string : null;
         var parameters = (request.ContainsKey("params") ? request["params"] as Dictionary<string, object> : null) ?? new Dictionary<string, object>();
+        username = GetString(parameters, "username");
         lock (sync)
         {
             User user = null;
@@ -243,7 +247,11 @@ public static class PlatformServer
             {
                 throw new ProxyException(InvalidSession, "Invalid or expired session");
             }
-            Keep(method, user != null ? user.Username : GetString(parameters, "username"), parameters);
+            if (user != null)
+            {
+                username = user.Username;
+            }
+            Keep(method, username, parameters);
             return Dispatch(method, context, user, parameters);
         }
     }

@@ -12,14 +12,12 @@ namespace UnityEngine
     }
 
     public class AssetBundleRequest : AsyncOperation
-
     {
         internal Object m_Asset;
         public Object asset { get { return m_Asset; } }
     }
 
     public sealed class AssetBundle : Object
-
     {
         static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
         [NonSerialized] byte[] m_Bytes;

@@ -3,10 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
-
     public sealed class AudioClip : Object
-
     {
         [SerializeField] int m_Samples, m_Channels = 1, m_Frequency = 44100;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -23,7 +20,6 @@ namespace UnityEngine
     }
 
     public sealed class AudioSource : Behaviour
-
     {
         [SerializeField] AudioClip m_Clip;
         [SerializeField] float m_Volume = 1f, m_Pitch = 1f;
@@ -65,7 +61,6 @@ namespace UnityEngine
     }
 
     public sealed class AudioListener : Behaviour
-
     {
         static float s_Volume = 1f;
         public static float volume { get { return s_Volume; } set { s_Volume = value; } }

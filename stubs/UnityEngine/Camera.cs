@@ -1,13 +1,11 @@
-// Stand-in for the Unity engine: Camera, Screen and Display (hold values, draw nothing).
+// Stand-in for the Unity engine: Camera (world, viewport and screen points from its transform and projection) and Screen; nothing is drawn.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public sealed class Camera : Behaviour
-
     {
-
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
@@ -74,15 +72,7 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ViewportFromScreen(position)); }
     }
 
-    public struct Resolution
-
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-    }
-
     public sealed class Screen
-
     {
         public static int width { get; set; } = 1280;
         public static int height { get; set; } = 720;

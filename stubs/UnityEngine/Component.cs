@@ -65,8 +65,9 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
-            if (m_Destroyed) return;
+            if (m_Destroyed || m_BeingDestroyed) return;
             if (this is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
+            m_BeingDestroyed = true;
             BeforeDestroy();
             if (m_GameObject != null) m_GameObject.m_Components.Remove(this);
             MarkDestroyed();
@@ -74,7 +75,6 @@ namespace UnityEngine
     }
 
     public class Behaviour : Component
-
     {
         [NonSerialized] internal bool m_Enabled = true;
         [NonSerialized] internal bool m_Awoken;

@@ -8,7 +8,6 @@ namespace UnityEngine
     public class YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
-
     {
         internal MonoBehaviour m_Owner;
         internal IEnumerator m_Root;
@@ -23,7 +22,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForSeconds : YieldInstruction
-
     {
         internal float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
@@ -32,7 +30,6 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
-
     {
         public abstract bool keepWaiting { get; }
         public object Current { get { return null; } }
@@ -41,7 +38,6 @@ namespace UnityEngine
     }
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
-
     {
         float m_WaitUntilTime = -1f;
         public float waitTime { get; set; }
@@ -60,7 +56,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitUntil : CustomYieldInstruction
-
     {
         readonly Func<bool> m_Predicate;
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
@@ -68,7 +63,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitWhile : CustomYieldInstruction
-
     {
         readonly Func<bool> m_Predicate;
         public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
@@ -76,7 +70,6 @@ namespace UnityEngine
     }
 
     public class AsyncOperation : YieldInstruction
-
     {
         Action<AsyncOperation> m_Completed;
         internal bool m_CompletedFired;
@@ -111,14 +104,12 @@ namespace UnityEngine
     }
 
     public class ResourceRequest : AsyncOperation
-
     {
         internal Object m_Asset;
         public Object asset { get { return m_Asset; } }
     }
 
     internal static class Coroutines
-
     {
         internal static readonly List<Coroutine> s_Active = new List<Coroutine>();
 
@@ -145,6 +136,18 @@ namespace UnityEngine
             s_Active.Remove(c);
         }
 
+        // A coroutine that ran to its end: the ones that yielded it go on in the same frame.
+        static void End(Coroutine c)
+        {
+            Finish(c);
+            foreach (Coroutine w in s_Active.ToArray())
+            {
+                if (w.m_Done || w.m_Wait != (object)c) continue;
+                w.m_Wait = null;
+                Step(w);
+            }
+        }
+
         // Runs the coroutine until it yields something that has to be waited for.
         static void Step(Coroutine c)
         {
@@ -156,14 +159,14 @@ namespace UnityEngine
                 catch (Exception e)
                 {
                     Debug.LogException(e, c.m_Owner);
-                    Finish(c);
+                    End(c);
                     return;
                 }
                 if (c.m_Done) return;
                 if (!moved)
                 {
                     c.m_Stack.Pop();
-                    if (c.m_Stack.Count == 0) { Finish(c); return; }
+                    if (c.m_Stack.Count == 0) { End(c); return; }
                     continue;
                 }
                 object y = top.Current;

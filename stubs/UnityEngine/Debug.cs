@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Debug (logging to the console), LogType and UnityException.
+// Stand-in for the Unity engine: Debug (logging to the console, errors and exceptions marked), LogType and UnityException.
 using System;
 
 namespace UnityEngine
@@ -6,72 +6,17 @@ namespace UnityEngine
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
     public class UnityException : Exception
-
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
 
-    public class MissingReferenceException : Exception
-
-    {
-        public MissingReferenceException() { }
-        public MissingReferenceException(string message) : base(message) { }
-    }
-
-    public interface ILogHandler
-
-    {
-        void LogFormat(LogType logType, Object context, string format, params object[] args);
-        void LogException(Exception exception, Object context);
-    }
-
-    public interface ILogger : ILogHandler
-
-    {
-        ILogHandler logHandler { get; set; }
-        void Log(object message);
-        void Log(LogType logType, object message);
-        void LogError(string tag, object message);
-        void LogWarning(string tag, object message);
-    }
-
-    public class Logger : ILogger
-
-    {
-        public Logger(ILogHandler logHandler) { this.logHandler = logHandler; logEnabled = true; filterLogType = LogType.Log; }
-        public ILogHandler logHandler { get; set; }
-        public bool logEnabled { get; set; }
-        public LogType filterLogType { get; set; }
-        public bool IsLogTypeAllowed(LogType logType) { return logEnabled && (logType == LogType.Exception || logType <= filterLogType); }
-        public void Log(object message) { Log(LogType.Log, message); }
-        public void Log(LogType logType, object message) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, null, "{0}", Debug.Str(message)); }
-        public void LogError(string tag, object message) { if (IsLogTypeAllowed(LogType.Error)) logHandler.LogFormat(LogType.Error, null, "{0}: {1}", tag, Debug.Str(message)); }
-        public void LogWarning(string tag, object message) { if (IsLogTypeAllowed(LogType.Warning)) logHandler.LogFormat(LogType.Warning, null, "{0}: {1}", tag, Debug.Str(message)); }
-        public void LogFormat(LogType logType, Object context, string format, params object[] args) { if (IsLogTypeAllowed(logType)) logHandler.LogFormat(logType, context, format, args); }
-        public void LogException(Exception exception, Object context) { if (logEnabled) logHandler.LogException(exception, context); }
-    }
-
     public static class Debug
-
     {
-        class ConsoleHandler : ILogHandler
-        {
-            public void LogFormat(LogType logType, Object context, string format, params object[] args)
-            {
-                Write(logType, args == null || args.Length == 0 ? format : string.Format(format, args), Environment.StackTrace);
-            }
-            public void LogException(Exception exception, Object context)
-            {
-                Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.ToString());
-            }
-        }
-
         static readonly object s_Lock = new object();
-        static readonly ILogger s_Logger = new Logger(new ConsoleHandler());
+
         public static bool isDebugBuild { get { return false; } }
 
-        internal static string Str(object message) { return message == null ? "Null" : message.ToString(); }
+        static string Str(object message) { return message == null ? "Null" : message.ToString(); }
 
         static void Write(LogType type, string text, string stackTrace)
         {
@@ -88,20 +33,16 @@ namespace UnityEngine
             Application.RaiseLog(text, stackTrace, type);
         }
 
-        public static void Log(object message) { s_Logger.Log(LogType.Log, message); }
-        public static void Log(object message, Object context) { s_Logger.Log(LogType.Log, message); }
-        public static void LogFormat(string format, params object[] args) { s_Logger.LogFormat(LogType.Log, null, format, args); }
-        public static void LogFormat(Object context, string format, params object[] args) { s_Logger.LogFormat(LogType.Log, context, format, args); }
-        public static void LogWarning(object message) { s_Logger.Log(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { s_Logger.Log(LogType.Warning, message); }
-        public static void LogError(object message) { s_Logger.Log(LogType.Error, message); }
-        public static void LogError(object message, Object context) { s_Logger.Log(LogType.Error, message); }
-        public static void LogException(Exception exception) { s_Logger.LogException(exception, null); }
-        public static void LogException(Exception exception, Object context) { s_Logger.LogException(exception, context); }
-        public static void LogAssertion(object message) { s_Logger.Log(LogType.Assert, message); }
-        public static void Assert(bool condition) { if (!condition) s_Logger.Log(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
-        public static void Assert(bool condition, string message) { if (!condition) s_Logger.Log(LogType.Assert, message); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) s_Logger.Log(LogType.Assert, message); }
+        public static void Log(object message) { Write(LogType.Log, Str(message), Environment.StackTrace); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+        public static void LogWarning(object message) { Write(LogType.Warning, Str(message), Environment.StackTrace); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogError(object message) { Write(LogType.Error, Str(message), Environment.StackTrace); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.ToString()); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", Environment.StackTrace); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Str(message), Environment.StackTrace); }
     }
 }

@@ -284,12 +284,17 @@ namespace UnityEngine
         // ---- destroy ----
         internal override void DestroyNow()
         {
-            if (m_Destroyed) return;
+            if (m_Destroyed || m_BeingDestroyed) return;
+            m_BeingDestroyed = true;
             List<GameObject> all = new List<GameObject>();
             Collect(this, all);
             foreach (GameObject go in all)
                 foreach (Component c in go.m_Components.ToArray())
+                {
+                    if (c.m_Destroyed || c.m_BeingDestroyed) continue;
+                    c.m_BeingDestroyed = true;
                     c.BeforeDestroy();
+                }
             if (m_Transform.m_Parent != null) m_Transform.m_Parent.m_Children.Remove(m_Transform);
             m_Transform.m_Parent = null;
             foreach (GameObject go in all)

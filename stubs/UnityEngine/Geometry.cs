@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Plane and GeometryUtility (frustum planes and box tests).
+// Stand-in for the Unity engine: Plane and GeometryUtility (frustum planes and box tests); the Assertions and SocialPlatforms namespaces the files name.
 using System;
 
 namespace UnityEngine
@@ -16,7 +16,6 @@ namespace UnityEngine
     }
 
     public static class GeometryUtility
-
     {
         // The six planes (left, right, bottom, top, near, far) of a world-to-projection matrix, facing inward.
         public static Plane[] CalculateFrustumPlanes(Matrix4x4 m)
@@ -48,22 +47,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Assertions
 {
-    public static class Assert
-    {
-        public static bool raiseExceptions { get; set; }
-        static void Fail(string what, string message)
-        {
-            string m = "Assertion failure. " + what + (message != null ? "\n" + message : "");
-            if (raiseExceptions) throw new AssertionException(what, message);
-            Debug.LogAssertion(m);
-        }
-    }
-
-    public class AssertionException : System.Exception
-
-    {
-        public AssertionException(string message, string userMessage) : base(message + (userMessage != null ? "\n" + userMessage : "")) { }
-    }
+    public static class Assert { }
 }
 
 namespace UnityEngine.SocialPlatforms
@@ -73,11 +57,5 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine.SocialPlatforms.Impl
 {
-    public class UserProfile
-    {
-        public string userName { get; set; } = "";
-        public string id { get; set; } = "";
-        public UserState state { get; set; } = UserState.Offline;
-        public Texture2D image { get; set; }
-    }
+    public class UserProfile { }
 }

@@ -66,7 +66,6 @@ namespace UnityEngine
     }
 
     public static class Random
-
     {
         static System.Random s_Random = new System.Random();
 

@@ -57,7 +57,6 @@ namespace UnityEngine
     }
 
     public class ScriptableObject : Object
-
     {
         public ScriptableObject() { }
 

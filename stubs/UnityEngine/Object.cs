@@ -7,10 +7,9 @@ using System.Reflection;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, DontSave = 52 }
 
     public class Object
-
     {
         static int s_NextInstanceID = 1;
         // Every object that can be found (GameObjects, components, ScriptableObjects), in creation order.
@@ -18,6 +17,8 @@ namespace UnityEngine
         internal static readonly HashSet<Object> s_DontDestroy = new HashSet<Object>();
 
         [NonSerialized] internal bool m_Destroyed;
+        // Set while OnDisable/OnDestroy run, so a Destroy from inside them does not start over.
+        [NonSerialized] internal bool m_BeingDestroyed;
         [NonSerialized] internal int m_InstanceID;
         [NonSerialized] string m_Name;
 

@@ -7,7 +7,6 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
 
     public sealed class ParticleSystem : Component
-
     {
         [SerializeField] MainModuleData m_Main = new MainModuleData();
         [NonSerialized] bool m_Playing, m_Paused;
@@ -23,7 +22,6 @@ namespace UnityEngine
         }
 
         public struct MinMaxCurve
-
         {
             public float constant { get; set; }
             public float constantMin { get; set; }

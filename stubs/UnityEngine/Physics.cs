@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: colliders, rigidbodies, Physics/Physics2D and LayerMask (hold values, simulate nothing).
+// Stand-in for the Unity engine: colliders, rigidbodies and LayerMask (hold values, simulate nothing).
 using System;
 
 namespace UnityEngine
@@ -15,7 +15,6 @@ namespace UnityEngine
     public class PhysicMaterial : Object { }
 
     public class Collider : Component
-
     {
         public bool enabled { get; set; } = true;
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
@@ -25,7 +24,6 @@ namespace UnityEngine
     public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
 
     public class Rigidbody : Component
-
     {
         public bool isKinematic { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
@@ -36,7 +34,6 @@ namespace UnityEngine
     public class PhysicsMaterial2D : Object { }
 
     public class Collider2D : Behaviour
-
     {
         public Vector2 offset { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
@@ -44,7 +41,6 @@ namespace UnityEngine
     }
 
     public sealed class Rigidbody2D : Component
-
     {
         public bool isKinematic { get; set; }
         public bool simulated { get; set; } = true;

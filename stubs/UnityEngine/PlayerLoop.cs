@@ -178,7 +178,6 @@ namespace UnityEngine
             if (paused) Broadcast("OnApplicationFocus", false);
             Broadcast("OnApplicationPause", paused);
             if (!paused) Broadcast("OnApplicationFocus", true);
-            Application.RaiseFocusChanged(!paused);
         }
 
         static void Broadcast(string message, bool value)

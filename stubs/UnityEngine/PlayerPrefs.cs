@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 namespace UnityEngine
 {
     public class PlayerPrefs
-
     {
         static readonly object s_Lock = new object();
         static Dictionary<string, object> s_Values;

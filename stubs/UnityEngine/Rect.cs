@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Rect, RectOffset and Bounds.
+// Stand-in for the Unity engine: Rect and Bounds.
 using System;
 
 namespace UnityEngine

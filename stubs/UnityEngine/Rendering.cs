@@ -4,11 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34, ETC2_RGBA8 = 47, ATC_RGB4 = 35, ATC_RGBA8 = 36 }
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34, ATC_RGB4 = 35, ATC_RGBA8 = 36 }
 
     public class Texture : Object
-
     {
         [SerializeField] internal int m_Width, m_Height;
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
@@ -16,7 +14,6 @@ namespace UnityEngine
     }
 
     public sealed class Texture2D : Texture
-
     {
         [SerializeField] Color32[] m_Pixels;
         [SerializeField] byte[] m_Encoded;
@@ -94,22 +91,16 @@ namespace UnityEngine
     }
 
     public sealed class Sprite : Object
-
     {
         [SerializeField] Texture2D m_Texture;
         [SerializeField] Rect m_Rect;
         [SerializeField] Vector2 m_Pivot;
         [SerializeField] float m_PixelsPerUnit = 100f;
-        [SerializeField] Vector4 m_Border;
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) { return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) { return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             Sprite s = new Sprite();
-            s.m_Texture = texture; s.m_Rect = rect; s.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height); s.m_PixelsPerUnit = pixelsPerUnit; s.m_Border = border;
+            s.m_Texture = texture; s.m_Rect = rect; s.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
             if (texture != null) s.name = texture.name;
             return s;
         }
@@ -121,7 +112,6 @@ namespace UnityEngine
     }
 
     public class Shader : Object
-
     {
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
         static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
@@ -142,7 +132,6 @@ namespace UnityEngine
     }
 
     public class Material : Object
-
     {
         [SerializeField] Shader m_Shader;
         [NonSerialized] Dictionary<string, object> m_Props = new Dictionary<string, object>();
@@ -188,7 +177,6 @@ namespace UnityEngine
     }
 
     public sealed class Mesh : Object
-
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
@@ -202,7 +190,6 @@ namespace UnityEngine
     }
 
     public class Renderer : Component
-
     {
         [SerializeField] Material[] m_Materials = new Material[0];
         public bool enabled { get; set; } = true;
@@ -224,7 +211,6 @@ namespace UnityEngine
     }
 
     public class MaterialPropertyBlock
-
     {
         public void SetFloat(string name, float value) { }
         public void SetColor(string name, Color value) { }
@@ -254,7 +240,6 @@ namespace UnityEngine
     }
 
     public static class Graphics
-
     {
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
@@ -262,7 +247,6 @@ namespace UnityEngine
     }
 
     public static class GL
-
     {
         public static Matrix4x4 GetGPUProjectionMatrix(Matrix4x4 proj, bool renderIntoTexture) { return proj; }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }

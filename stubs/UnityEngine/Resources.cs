@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources (files under the folders in Resources.Folders), TextAsset and AssetBundle.
+// Stand-in for the Unity engine: Resources (files under the folders in Resources.Folders; absent: null) and TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +20,6 @@ namespace UnityEngine
     }
 
     public static class Resources
-
     {
         // Stand-in specific: the folders that play the part of the project's Resources folders.
         public static readonly List<string> Folders = new List<string>();

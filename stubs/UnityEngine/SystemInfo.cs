@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: SystemInfo, QualitySettings, Handheld, Caching and Profiler (plain values).
+// Stand-in for the Unity engine: SystemInfo, QualitySettings, Caching and Profiler (plain values).
 using System;
 
 namespace UnityEngine
@@ -7,7 +7,6 @@ namespace UnityEngine
     public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
 
     public sealed class SystemInfo
-
     {
         public static string deviceName { get { return "StandIn"; } }
         public static string deviceModel { get { return "StandIn Device"; } }
@@ -19,7 +18,6 @@ namespace UnityEngine
     }
 
     public sealed class QualitySettings
-
     {
         public static string[] names { get; set; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
         static int s_Level = 3;
@@ -29,7 +27,6 @@ namespace UnityEngine
     }
 
     public sealed class Caching
-
     {
         public static bool enabled { get; set; } = true;
         public static bool ready { get { return true; } }

@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum Space { World = 0, Self = 1 }
 
     public class Transform : Component, IEnumerable
-
     {
         [NonSerialized] internal Transform m_Parent;
         [NonSerialized] internal readonly List<Transform> m_Children = new List<Transform>();
@@ -195,7 +194,6 @@ namespace UnityEngine
     }
 
     public sealed class RectTransform : Transform
-
     {
         public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
         public enum Axis { Horizontal = 0, Vertical = 1 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Vector2, Vector3, Vector4, Vector2Int, Vector3Int.
+// Stand-in for the Unity engine: Vector2, Vector3, Vector4.
 using System;
 
 namespace UnityEngine

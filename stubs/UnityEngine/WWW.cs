@@ -81,17 +81,12 @@ namespace UnityEngine
             }
         }
         public void LoadImageIntoTexture(Texture2D tex) { if (tex != null && m_Transfer.Done) tex.LoadImage(m_Transfer.Body); }
-        public AudioClip GetAudioClip() { return AudioClip.Create(Path.GetFileNameWithoutExtension(m_Url), 0, 1, 44100, false); }
-        public AudioClip GetAudioClip(bool threeD) { return GetAudioClip(); }
-        public AudioClip GetAudioClip(bool threeD, bool stream) { return GetAudioClip(); }
-        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) { return GetAudioClip(); }
-        public AudioClip audioClip { get { return GetAudioClip(); } }
+        public AudioClip GetAudioClip(bool threeD) { return AudioClip.Create(Path.GetFileNameWithoutExtension(m_Url), 0, 1, 44100, false); }
         public AssetBundle assetBundle { get { return m_Transfer.Done && m_Transfer.Error == null ? AssetBundle.FromBytes(Path.GetFileName(m_Url), m_Transfer.Body) : null; } }
         public void Dispose() { if (!m_Transfer.Done) m_Transfer.Abort(); }
     }
 
     public class WWWForm
-
     {
         readonly List<string> m_Names = new List<string>();
         readonly List<string> m_Values = new List<string>();

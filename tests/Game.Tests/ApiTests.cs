@@ -50,6 +50,21 @@ namespace Game.Tests
             return published;
         }
 
+        // The events of the given kind among those published (other parts of the program publish too).
+        private static List<T> Only<T>(List<IAnalyticEvent> published, Predicate<T> mine) where T : class, IAnalyticEvent
+        {
+            var result = new List<T>();
+            foreach (var analyticEvent in published)
+            {
+                var match = analyticEvent as T;
+                if (match != null && mine(match))
+                {
+                    result.Add(match);
+                }
+            }
+            return result;
+        }
+
         [Fact]
         public void ServicesAreFoundByTypeAndDependentsHearOfThemComingAndGoing()
         {
@@ -167,15 +182,16 @@ namespace Game.Tests
             RalteroApplication.Instance.RemoveService<IAnalyticEventService>();
             for (int i = 0; i < 105; i++)
             {
-                RalteroApplication.Instance.SendAnalyticsEvent(new ErrorMessageAnalytic("error " + i));
+                RalteroApplication.Instance.SendAnalyticsEvent(new ErrorMessageAnalytic("queued error " + i));
             }
 
-            var published = StartAnalytics();
-            PlayerLoop.RunFrames(110);
+            var all = StartAnalytics();
+            PlayerLoop.RunFrames(120);
+            var published = Only<ErrorMessageAnalytic>(all, e => e.Message.StartsWith("queued error "));
 
             Assert.Equal(101, published.Count);
-            Assert.Equal("error 4", ((ErrorMessageAnalytic)published[0]).Message);
-            Assert.Equal("error 104", ((ErrorMessageAnalytic)published[100]).Message);
+            Assert.Equal("queued error 4", published[0].Message);
+            Assert.Equal("queued error 104", published[100].Message);
         }
 
         [Fact]
@@ -196,22 +212,24 @@ namespace Game.Tests
         [Fact]
         public void LoggedErrorsAreReportedAsErrorAnalytics()
         {
-            var published = StartAnalytics();
+            var all = StartAnalytics();
 
-            RalteroApplication.LogError("Purchase Error");
-            RalteroApplication.LogError(new InvalidOperationException("no store"));
-            PlayerLoop.RunFrames(5);
+            RalteroApplication.LogError("api tests: purchase error");
+            RalteroApplication.LogError(new InvalidOperationException("api tests: no store"));
+            PlayerLoop.RunFrames(10);
 
-            Assert.Equal(2, published.Count);
-            Assert.Equal(AnalyticEventClass.Error, published[0].EventClass);
-            Assert.Equal("Purchase Error", ((ErrorMessageAnalytic)published[0]).Message);
-            Assert.Equal("no store", ((ExceptionAnalytic)published[1]).Exception.Message);
+            var message = Only<ErrorMessageAnalytic>(all, e => e.Message == "api tests: purchase error");
+            var exception = Only<ExceptionAnalytic>(all, e => e.Exception.Message == "api tests: no store");
+            Assert.Single(message);
+            Assert.Equal(AnalyticEventClass.Error, message[0].EventClass);
+            Assert.Single(exception);
+            Assert.Equal(AnalyticEventClass.Error, exception[0].EventClass);
         }
 
         [Fact]
         public void ARegisteredUsersLoginTurnsGuestModeOffAndAGuestLoginLeavesItOn()
         {
-            var published = StartAnalytics();
+            var all = StartAnalytics();
             var device = RalteroApplication.Instance.PlatformProvider;
             device.GuestModeEnabled = true;
             try
@@ -223,7 +241,7 @@ namespace Game.Tests
                 RalteroApplication.Instance.SendAnalyticsEvent(new LoginUserAnalytic("sam", "sam@example.com", LoginProviderType.Facebook));
                 PlayerLoop.RunFrames(3);
                 Assert.False(device.GuestModeEnabled);
-                Assert.Equal(2, published.Count);
+                Assert.Equal(2, Only<LoginUserAnalytic>(all, e => e.Username == "guest_abc" || e.Username == "sam").Count);
             }
             finally
             {
@@ -248,7 +266,7 @@ namespace Game.Tests
         [Fact]
         public void PausingAndResumingTheAppIsAnnouncedAndReported()
         {
-            var published = StartAnalytics();
+            var all = StartAnalytics();
             var states = new List<ApplicationState>();
             EventHandler<ApplicationStateEventArgs> listener = (sender, e) => states.Add(e.ApplicationState);
             RalteroApplication.Instance.RalteroBehaviour.ApplicationStateChanged += listener;
@@ -264,7 +282,8 @@ namespace Game.Tests
             }
 
             Assert.Equal(new[] { ApplicationState.Background, ApplicationState.Active }, states);
-            Assert.Equal(new[] { ApplicationEventTypes.Pause, ApplicationEventTypes.Resume }, new[] { published[0].EventType, published[1].EventType });
+            var reported = Only<PauseResumeAnalytic>(all, e => true);
+            Assert.Equal(new[] { ApplicationEventTypes.Pause, ApplicationEventTypes.Resume }, reported.ConvertAll(e => e.EventType));
         }
 
         [Fact]

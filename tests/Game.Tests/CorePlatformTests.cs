@@ -257,9 +257,10 @@ namespace Game.Tests
             {
                 { "store_getproduct_timeout", 1000L }, { "cdn_url", "http://127.0.0.1:1/cdn" }
             }));
+            string productId = (app.ApplicationInfo.BoostPrefixId + "extra_moves").ToLower();
             PlatformServer.AddTokenOffer(new Dictionary<string, object>
             {
-                { "product_id", "coretests_extra_moves" }, { "purchase_amount", 0.99 }, { "display_description", "Extra Moves" }
+                { "product_id", productId }, { "purchase_amount", 0.99 }, { "display_description", "Extra Moves" }
             });
             Add<IMessageService>(new LogMessageService());
             Add<IGameService>(new GameService());
@@ -274,8 +275,14 @@ namespace Game.Tests
 
             Assert.True(CoreRig.RunUntil(() => bought.HasValue));
             Assert.False(bought.Value);
-            Assert.Single(PlatformServer.Posted("getProduct", session.Username));
             Assert.Empty(PlatformServer.Posted("purchaseTokens", session.Username));
+
+            // The store knows the server's product; the device's billing never priced it.
+            IRalteroProduct known = null;
+            store.GetProduct(productId, r => known = r.Result);
+            Assert.Equal(productId, known.ProductId);
+            Assert.Null(known.PlatformProduct);
+            Assert.Single(PlatformServer.Posted("getProduct", session.Username));
         }
     }
 }

@@ -325,6 +325,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PrefabInstance_HeldBack_InstantiatesOnceLetGo_ThenRemovesItself()
+        {
+            GameObject prefab = Make("prefab");
+            prefab.AddComponent<FrameworkProbe>();
+            GameObject holder = Make("holder");
+            PrefabInstance pi = holder.AddComponent<PrefabInstance>();
+            pi.prefab = prefab;
+            pi.pauseInstantiate = true;
+            Transform made = null;
+
+            pi.Instantiate(t => made = t);
+            PlayerLoop.RunFrames(3);
+            Assert.Null(made);
+            Assert.False(pi.activeAsyncLoad.IsDone);
+
+            pi.pauseInstantiate = false;
+            PlayerLoop.RunFrames(1);
+            Assert.NotNull(made);
+            Assert.Same(holder.transform, made.parent);
+            Assert.NotNull(made.GetComponent<FrameworkProbe>());
+            Assert.True(holder.GetComponent<PrefabInstance>() == null);
+        }
+
+        [Fact]
         public void ReflectionUtil_Eval_RunsTheConfiguredCode()
         {
             Assert.True(ReflectionUtil.Eval<bool>("Game.Tests.FrameworkEvalTarget.Eligible(\"lvl\", 5)"));

@@ -14,7 +14,6 @@ namespace UnityEngine.Networking
     }
 
     public class UnityWebRequest : IDisposable
-
     {
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
 
@@ -181,7 +180,6 @@ namespace UnityEngine.Networking
     }
 
     public class DownloadHandler : IDisposable
-
     {
         internal bool m_Received;
         internal byte[] m_Data;
@@ -198,13 +196,11 @@ namespace UnityEngine.Networking
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
-
     {
         public static string GetContent(UnityWebRequest www) { return www.downloadHandler != null ? www.downloadHandler.text : null; }
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler
-
     {
         Texture2D m_Texture;
         public DownloadHandlerTexture() { }
@@ -220,7 +216,6 @@ namespace UnityEngine.Networking
     }
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
-
     {
         readonly string m_Url;
         AssetBundle m_Bundle;
@@ -232,22 +227,7 @@ namespace UnityEngine.Networking
         public static AssetBundle GetContent(UnityWebRequest www) { DownloadHandlerAssetBundle h = www.downloadHandler as DownloadHandlerAssetBundle; return h != null ? h.assetBundle : null; }
     }
 
-    public sealed class DownloadHandlerFile : DownloadHandler
-
-    {
-        readonly string m_Path;
-        internal override void Receive(byte[] body, Dictionary<string, string> headers)
-        {
-            string dir = Path.GetDirectoryName(m_Path);
-            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            File.WriteAllBytes(m_Path, body);
-            m_Received = true;
-        }
-        protected override byte[] GetData() { throw new NotSupportedException("Raw data access is not supported"); }
-    }
-
     public class UploadHandler : IDisposable
-
     {
         internal byte[] m_Data;
         public byte[] data { get { return m_Data; } }
@@ -257,20 +237,17 @@ namespace UnityEngine.Networking
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
-
     {
         public UploadHandlerRaw(byte[] data) { m_Data = data; }
     }
 
     public static class UnityWebRequestTexture
-
     {
         public static UnityWebRequest GetTexture(string uri) { return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(), null); }
         public static UnityWebRequest GetTexture(string uri, bool nonReadable) { return GetTexture(uri); }
     }
 
     public static class UnityWebRequestAssetBundle
-
     {
         public static UnityWebRequest GetAssetBundle(string uri) { return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, 0), null); }
         public static UnityWebRequest GetAssetBundle(string uri, uint crc) { return GetAssetBundle(uri); }

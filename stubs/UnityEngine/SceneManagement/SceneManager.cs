@@ -7,7 +7,6 @@ namespace UnityEngine.SceneManagement
     public enum LoadSceneMode { Single = 0, Additive = 1 }
 
     public struct Scene
-
     {
         internal const int DontDestroyOnLoadHandle = -1;
         readonly int m_Handle;
@@ -37,18 +36,18 @@ namespace UnityEngine.SceneManagement
     }
 
     public static class SceneManager
-
     {
         internal class SceneRecord
         {
             public int Handle;
-            public string Name;
+            string m_Name;
+            // The first scene is the one at build index 0.
+            public string Name { get { return m_Name ?? (BuildScenes.Count > 0 ? BuildScenes[0] : "Main"); } set { m_Name = value; } }
             public int BuildIndex;
             public bool Loaded;
         }
 
         class PendingLoad
-
         {
             public string Name;
             public int BuildIndex;
@@ -72,7 +71,7 @@ namespace UnityEngine.SceneManagement
 
         static int CreateFirstScene()
         {
-            s_Active = new SceneRecord { Handle = s_NextHandle++, Name = "Main", BuildIndex = 0, Loaded = true };
+            s_Active = new SceneRecord { Handle = s_NextHandle++, BuildIndex = 0, Loaded = true };
             s_Scenes.Add(s_Active);
             return s_Active.Handle;
         }

@@ -41,6 +41,7 @@ public class UnityEditorUtils {
         RalteroApplication.Instance.AddService(typeof(IRalteroSettings), new Raltero.Core.Settings.RalteroSettings());
         RalteroApplication.Instance.AddService(typeof(ILoginService), new Raltero.Core.Services.LoginService());
         RalteroApplication.Instance.AddService(typeof(IUserService), new Raltero.Core.Services.UserService());
+        RalteroApplication.Instance.AddService(typeof(IUserSettings), new Raltero.Core.Settings.UserSettings());
         RalteroApplication.Instance.AddService(typeof(IMessageService), new Raltero.Core.Services.LogMessageService());
         RalteroApplication.Instance.AddService(typeof(ICoreApplication), new SimpleCoreApplication(100000L));
         RalteroApplication.Instance.AddService(typeof(IRalteroConfiguration), new RalteroConfiguration(new Dictionary<string, object>()));

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using Ixviro.V1_1;
 using System;
 using System.Collections;
-using TimeUtils = Raltero.Core.TimeUtils;
 
 public class GiftShopExchangeListItem : MonoBehaviour {
 	public UnityEngine.UI.Text titleTxt;

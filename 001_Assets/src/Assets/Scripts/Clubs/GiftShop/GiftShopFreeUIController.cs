@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Ixviro.V1_1;
-using TimeUtils = Raltero.Core.TimeUtils;
 
 public class GiftShopFreeItemUIController : MonoBehaviour
 {

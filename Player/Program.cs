@@ -20,6 +20,9 @@ public static class Program
         Environment.SetEnvironmentVariable(Raltero.Network.ClientContext.SecretKeySetting, "player");
         Raltero.Utils.CryptoUtility.Certificate = X509CertificateLoader.LoadCertificate(PlatformServer.Certificate);
         Debug.Log("Player: platform server stand-in at " + platformUrl);
+        string gameUrl = GameServer.Start();
+        Environment.SetEnvironmentVariable(GAENetwork.ServerUrlSetting, gameUrl);
+        Debug.Log("Player: game server stand-in at " + gameUrl);
 
         LoadFirstScene();
         Wait(1f);
@@ -71,6 +74,7 @@ public static class Program
     {
         PlayerLoop.Quit();
         PlatformServer.Stop();
+        GameServer.Stop();
     }
 
     static GameObject[] ActiveObjects()

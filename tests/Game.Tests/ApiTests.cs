@@ -375,7 +375,7 @@ namespace Game.Tests
         {
             var data = MiniJSON.Json.Deserialize("{\"product_id\":\"tokens_1\",\"tbm_id\":12,\"purchase_amount\":4.99,\"paid_tokens\":1000,\"free_tokens\":250,\"total_tokens\":1250,\"display_description\":\"1,250 coins\"}") as Dictionary<string, object>;
 
-            var bundle = new TokenBundle(data);
+            var bundle = new Raltero.Api.TokenBundle(data);
 
             Assert.Equal("tokens_1", bundle.ProductId);
             Assert.Equal(12, bundle.Id);

@@ -263,7 +263,12 @@ namespace Game.Tests
                 { "product_id", productId }, { "purchase_amount", 0.99 }, { "display_description", "Extra Moves" }
             });
             Add<IMessageService>(new LogMessageService());
+            bool hadSideloading = app.HasService(typeof(ISideloadingService));
             Add<IGameService>(new GameService());
+            if (!hadSideloading)
+            {
+                added.Add(typeof(ISideloadingService));
+            }
             Add<IRalteroService>(new RalteroService());
             var session = GuestLogin();
             var store = Add<IStoreService>(new StoreService(session));

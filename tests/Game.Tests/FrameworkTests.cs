@@ -20,11 +20,24 @@ namespace Game.Tests
             calls.Add("hit");
         }
 
+        public void Sent(Ixviro.V1_0.Dispatcher sender)
+        {
+            calls.Add("sent by " + sender.name);
+        }
+
         // a waitable call: the event goes on after that many seconds
         public float WaitHalf()
         {
             calls.Add("wait");
             return 0.5f;
+        }
+    }
+
+    public class FrameworkScreens : Ixviro.V1_0.DynamicDispatcher
+    {
+        public void Show(string screen)
+        {
+            Raise(screen);
         }
     }
 
@@ -252,6 +265,22 @@ namespace Game.Tests
 
             Assert.True(target.activeSelf);
             Assert.Same(activator, sender);
+        }
+
+        [Fact]
+        public void DynamicDispatcher_RaisesANamedEvent_ToItsWiredCalls_WithItselfAsSender()
+        {
+            FrameworkProbe probe = Make("probe").AddComponent<FrameworkProbe>();
+            FrameworkScreens screens = Make("screens").AddComponent<FrameworkScreens>();
+            Ixviro.V1_0.DynamicDispatcher.DynamicEvent intro = new Ixviro.V1_0.DynamicDispatcher.DynamicEvent();
+            intro.name = "Intro";
+            intro.callback = Calls(probe, "Sent");
+            screens.dynamicEvents = new[] { intro };
+
+            screens.Show("Outro");
+            screens.Show("Intro");
+
+            Assert.Equal(new[] { "sent by screens" }, probe.calls);
         }
 
         [Fact]

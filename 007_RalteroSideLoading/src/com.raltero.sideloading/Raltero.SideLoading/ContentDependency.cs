@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using Raltero.Utils;
+using Raltero.Utils.Xml;
 
 namespace Raltero.SideLoading
 {
@@ -69,6 +71,27 @@ namespace Raltero.SideLoading
 			get {
 				return IsRequired || (DateTime.UtcNow >= StartDate  && DateTime.UtcNow < EndDate);
 			}
+		}
+		
+		/// <summary>
+		/// Writes this dependency as an 'asset' element, the form RalteroAsset.FromXml reads.
+		/// </summary>
+		public XmlNode ToXml(){
+			XmlNode assetNode = new XmlNode("asset", new Dictionary<string, object> {
+				{ "name", Name },
+				{ "description", Description },
+				{ "type", FileType },
+				{ "required", IsRequired },
+				{ "url", ContentPath },
+				{ "targetName", TargetPath },
+				{ "md5Hash", MD5Hash },
+				{ "fileSize", Size },
+				{ "activeVersion", ActiveVersion },
+				{ "minVersion", MinimumVersion },
+				{ "startDate", StartDate },
+				{ "endDate", EndDate }
+			});
+			return assetNode;
 		}
 		
 		public bool IsExpired {

@@ -15,9 +15,17 @@ namespace Raltero.Utils.Diagnostics
         private double sumSquares;
 
         public StatsCollector(string name)
+            : this(name, AggregationType.Default)
+        {
+        }
+
+        public StatsCollector(string name, AggregationType aggregation)
         {
             Name = name;
+            Aggregation = aggregation;
         }
+
+        public AggregationType Aggregation { get; private set; }
 
         public string Name { get; private set; }
 

@@ -4,7 +4,6 @@ using Raltero;
 using Raltero.Api;
 using UnityEngine;
 using UnityEngine.UI;
-using Rennevan.Gaming;
 
 public class TreasureShrineBoard : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using Raltero.Api;
 using Ixviro.V1_1;
 using UnityEngine;
 using UnityEngine.UI;
-using Rennevan.Gaming;
 
 public class TreasureShrineButtonController : MonoBehaviour
 {

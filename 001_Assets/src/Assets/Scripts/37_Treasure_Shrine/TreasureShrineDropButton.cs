@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Rennevan.Gaming;
 
 public class TreasureShrineDropButton : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System.Collections;
 
 using UnityEngine;
 
-using TPSystems;
 
 ///<summary>Manages blue juice FX</summary>
 public class BlueJuiceFXController : MonoBehaviour

@@ -284,11 +284,11 @@ public partial class TriPeaks : Dispatcher
 
                                 string benefitText = string.Format("{0}% off", Mathf.RoundToInt(benefitMult * 100));
 
-                                HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(currentPrice), PriceHelper.AbbreviatePrice(benPrice), benefitText);
+                                HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(currentPrice), SmartMoney.AbbreviatePrice(benPrice), benefitText);
                             }
                             else
                             {
-                                HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(GetCurrentUndoPrice(true)), null, null);
+                                HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(GetCurrentUndoPrice(true)), null, null);
                             }
 
                             TriPeaksWildUI.Inst.ShowUndoUI();

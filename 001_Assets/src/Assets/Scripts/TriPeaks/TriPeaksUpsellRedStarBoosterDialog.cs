@@ -155,7 +155,7 @@ public class TriPeaksUpsellRedStarBoosterDialog : Ixviro.V1_0.Dispatcher
         }
         else
         {
-            this.rsbPrice = "[[tok]]" + PriceHelper.AbbreviatePrice(this.rsbTokenPrice);
+            this.rsbPrice = "[[tok]]" + SmartMoney.AbbreviatePrice(this.rsbTokenPrice);
         }
     }
 

@@ -8,8 +8,8 @@ public enum IrisType
 }
 
 // The circle wipe between scenes: TransitionOut closes to black, TransitionIn opens from it.
-// It waits waitAfterFrames frames and waitBefore seconds, holds while 'wait' is set, then wipes for 'duration'
-// (drawn only after waitBeforeVisible seconds; the stand-in draws nothing) and is done. Times are real time.
+// It waits waitAfterFrames frames, stays unseen for waitBeforeVisible seconds, shows for waitBefore seconds,
+// holds while 'wait' is set, then wipes for 'duration' and is done. Times are real time; the stand-in draws nothing.
 public class Iris : MonoBehaviour
 {
 	public IrisType type = IrisType.TransitionOut;
@@ -27,7 +27,7 @@ public class Iris : MonoBehaviour
 		{
 			yield return null;
 		}
-		for (float t = 0f; t < waitBefore; t += RealTime.DeltaTime)
+		for (float t = 0f; t < waitBeforeVisible + waitBefore; t += RealTime.DeltaTime)
 		{
 			yield return null;
 		}

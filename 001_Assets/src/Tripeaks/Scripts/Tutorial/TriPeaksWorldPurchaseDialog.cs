@@ -255,7 +255,7 @@ public class TriPeaksWorldPurchaseDialog : MonoBehaviour, IPopoutDialogControlle
       }
       else
       {
-        worldPrice = "[[tok]]" + PriceHelper.AbbreviatePrice(wConfig.worldTokenPrice);
+        worldPrice = "[[tok]]" + SmartMoney.AbbreviatePrice(wConfig.worldTokenPrice);
         getPriceResult.success = true;
       }
     }

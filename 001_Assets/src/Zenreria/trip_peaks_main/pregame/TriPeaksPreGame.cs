@@ -264,7 +264,7 @@ public class TriPeaksPreGame : UIBaseController
 		else
 		{
 			long entryCost = currentPlayfieldData.GetEntryCost();
-			wasPriceText.text = string.Format("{0:n0}", PriceHelper.AbbreviatePrice(entryCost));
+			wasPriceText.text = string.Format("{0:n0}", SmartMoney.AbbreviatePrice(entryCost));
 			long reducedEntryCost = currentPlayfieldData.GetEntryCost(true);
 			BenefitEffect benefitEffect = BenefitManager.Inst.CheckTotalBenefits(BenefitType.MULT_ENTRY_COST);
 			if (benefitEffect != null)
@@ -272,7 +272,7 @@ public class TriPeaksPreGame : UIBaseController
 				vipIcon.SetActive(benefitEffect.isVIPBenefit);
 				perkIcon.SetActive(benefitEffect.isClubBenefit);
 				benefitPercText.text = $"{Mathf.RoundToInt((1f - benefitEffect.percVal) * 100f)}% off";
-				benefitPriceText.text = $"{string.Format("{0:n0}", PriceHelper.AbbreviatePrice(reducedEntryCost))}";
+				benefitPriceText.text = $"{string.Format("{0:n0}", SmartMoney.AbbreviatePrice(reducedEntryCost))}";
 			}
 			if (reducedEntryCost < entryCost && (Object)benefitAnim != (Object)null && benefitAnim.gameObject.activeInHierarchy)
 			{

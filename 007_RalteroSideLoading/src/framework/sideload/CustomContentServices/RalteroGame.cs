@@ -359,6 +359,45 @@ namespace Raltero.SideLoading
             return game;
         }
 
+        /// <summary>
+        /// Writes this game as a 'game' element, the form FromXml reads.
+        /// </summary>
+        public XmlNode ToXml()
+        {
+            XmlNode gameNode = new XmlNode("game", new Dictionary<string, object> {
+                { "gameId", GameId },
+                { "gameMetricPath", GameMetricPath },
+                { "enabled", MarkedRalteroEnabled },
+                { "boostsEnabled", RalteroBoostsEnabled },
+                { "title", Title }
+            });
+            if (PrimaryScene != null)
+            {
+                gameNode.AddAttribute("scene", PrimaryScene);
+            }
+            if (VersionId != null)
+            {
+                gameNode.AddAttribute("versionId", VersionId);
+            }
+
+            XmlNode profilesNode = new XmlNode("profiles", string.Empty);
+            foreach (IList<RalteroProfile> profileList in InternalProfiles.Values)
+            {
+                foreach (RalteroProfile profile in profileList)
+                {
+                    profilesNode.AddChild(profile.ToXml());
+                }
+            }
+            gameNode.AddChild(profilesNode);
+
+            if (HasExtensions)
+            {
+                gameNode.AddChild(extensionNode);
+            }
+
+            return gameNode;
+        }
+
         private bool MarkedRalteroEnabled { get; set; }
 
         private Dictionary<string, IList<RalteroProfile>> InternalProfiles

@@ -64,6 +64,18 @@ namespace Raltero.SideLoading
             return gameTitle;
         }
 
+        public XmlNode ToXml()
+        {
+            XmlNode xmlNode = new XmlNode("gameTitle", new Dictionary<string, object> { { "name", Name } });
+
+            foreach (RalteroGame game in GameVersions)
+            {
+                xmlNode.AddChild(game.ToXml());
+            }
+
+            return xmlNode;
+        }
+
         private Dictionary<string, IGameDescriptor> gameVersions;
     }
 }

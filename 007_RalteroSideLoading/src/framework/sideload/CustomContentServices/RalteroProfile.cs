@@ -252,6 +252,53 @@ namespace Raltero.SideLoading
             return ralteroProfile;
         }
 
+        /// <summary>
+        /// Writes this profile as a 'profile' element with its assets, the form FromXml reads.
+        /// </summary>
+        public XmlNode ToXml()
+        {
+            XmlNode profileNode = new XmlNode("profile", new Dictionary<string, object> { { "platform", Platform } });
+            if (Model != null)
+            {
+                profileNode.AddAttribute("model", Model);
+            }
+            if (Device != null)
+            {
+                profileNode.AddAttribute("device", Device);
+            }
+            if (Resolution != null)
+            {
+                profileNode.AddAttribute("resolution", Resolution);
+            }
+            if (AspectRatio != null)
+            {
+                profileNode.AddAttribute("aspectRatio", AspectRatio);
+            }
+            if (PlatformVersion != null)
+            {
+                profileNode.AddAttribute("platformVersion", PlatformVersion);
+            }
+            if (RalteroEnabled != null)
+            {
+                profileNode.AddAttribute(RalteroEnabledPropertyAttribute, RalteroEnabled);
+            }
+            if (hideFromDashboard != null)
+            {
+                profileNode.AddAttribute(HideFromDashboardPropertyAttribute, hideFromDashboard);
+            }
+            if (RalteroDisabledMessage != null)
+            {
+                profileNode.AddAttribute(RalteroDisabledMessagePropertyAttribute, RalteroDisabledMessage);
+            }
+
+            foreach (ContentDependency asset in Assets)
+            {
+                profileNode.AddChild(asset.ToXml());
+            }
+
+            return profileNode;
+        }
+
         private IList<ContentDependency> assets;
         private bool? hideFromDashboard;
         private string profileKey;

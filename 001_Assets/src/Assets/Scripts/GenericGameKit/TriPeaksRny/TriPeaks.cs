@@ -1171,14 +1171,14 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 				float percentage = 1.0f - benEffect.percVal;
 				string effect = string.Format("{0}% off", Mathf.RoundToInt(percentage * 100f));
 				HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(
-					PriceHelper.AbbreviatePrice(beforePerkPrice),
-					PriceHelper.AbbreviatePrice(afterPerkPrice),
+					SmartMoney.AbbreviatePrice(beforePerkPrice),
+					SmartMoney.AbbreviatePrice(afterPerkPrice),
 					effect);
 			}
 			// Set the current undo price in the hud
 			else
 			{
-				HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(GetCurrentUndoPrice(true)), null, null);
+				HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(GetCurrentUndoPrice(true)), null, null);
 			}
 		}
 		

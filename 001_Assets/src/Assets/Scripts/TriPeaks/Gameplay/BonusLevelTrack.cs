@@ -1,3 +1,4 @@
+using Raltero.Utils.Weak;
 using UnityEngine;
 
 /// <summary>

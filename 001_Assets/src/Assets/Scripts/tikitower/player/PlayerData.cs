@@ -1,4 +1,3 @@
-using RSG.Types;
 using Ixviro.V1_1;
 using System;
 using System.Collections;

@@ -465,14 +465,14 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
             if (benEffect != null)
             {
                 long beforePerkPrice = GetCurrentBuyMoreStocksPrice(false);
-                HudBottomController.Inst.moreCardsGrp.moreCardsCostUI.SetupPrice(PriceHelper.AbbreviatePrice(beforePerkPrice));
+                HudBottomController.Inst.moreCardsGrp.moreCardsCostUI.SetupPrice(SmartMoney.AbbreviatePrice(beforePerkPrice));
                 float percentage = 1 - benEffect.percVal;
                 string effect = string.Format("{0}% off", Mathf.RoundToInt(percentage * 100));
-                HudBottomController.Inst.moreCardsGrp.moreCardsCostUI.SetupPerkPrice(PriceHelper.AbbreviatePrice(moreStockCost), effect);
+                HudBottomController.Inst.moreCardsGrp.moreCardsCostUI.SetupPerkPrice(SmartMoney.AbbreviatePrice(moreStockCost), effect);
             }
             else
             {
-                HudBottomController.Inst.moreCardsGrp.moreCardsCostUI.SetupPrice(PriceHelper.AbbreviatePrice(moreStockCost));
+                HudBottomController.Inst.moreCardsGrp.moreCardsCostUI.SetupPrice(SmartMoney.AbbreviatePrice(moreStockCost));
             }
 
             HudBottomController.Inst.moreCardsGrp.moreStockNumCardsText.text = "+" + (numMoreCardsCountGlobal + GetCurrentPlayfieldData().moreStockCardsCountAdjustment);

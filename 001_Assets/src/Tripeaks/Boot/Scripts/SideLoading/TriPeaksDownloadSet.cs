@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using Raltero.Utils;
 using Raltero.Utils.Net;
-using Raltero.Utils.Http;
-using Raltero.Utils.Net.Http;
 using Ixviro.V1_1;
 
 namespace Raltero.SideLoading

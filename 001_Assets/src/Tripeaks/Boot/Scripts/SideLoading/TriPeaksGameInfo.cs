@@ -1,5 +1,4 @@
 using Raltero.Api;
-using Raltero.MetaData.FileReceivers;
 using Raltero.SideLoading;
 using Raltero.Utils.Net;
 using Raltero.Utils;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Raltero.Api;
-using Raltero.MetaData.XmlParsers;
-using Raltero.WebService;
 using Raltero.Utils.Xml;
 using Raltero.Utils.Net;
 using Raltero.Utils;
-using Raltero.Utils.Comparer;
 
 namespace Raltero.SideLoading
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using AnimationOrTween;
 
 
 public abstract class GoalBaseData

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AnimationOrTween;
-using Raltero.Analytics;
 using UnityEngine;
 
 public class GoalSyncNamespace : SyncDataPlayerNamespace

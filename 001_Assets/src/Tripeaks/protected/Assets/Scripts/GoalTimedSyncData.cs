@@ -1,7 +1,5 @@
 using System;
-using AnimationOrTween;
 using Raltero;
-using TPUtilsForMetrics;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Ixviro;
 
-using Wellezo.Core.JsonWrapper;
 
 public class FriendsClubModel : GAEMetaDataModel {
     public ClubModel club;

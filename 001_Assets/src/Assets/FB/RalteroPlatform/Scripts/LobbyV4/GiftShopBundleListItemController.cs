@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LobbyV4;
 
 public class GiftShopBundleListItemController : MonoBehaviour
 {

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Fastnet.Core.Http;
 using System;
-using Fastnet.Core;
 using Raltero.Api;
 using Facebook.Unity;
 using Ixviro.V1_1;

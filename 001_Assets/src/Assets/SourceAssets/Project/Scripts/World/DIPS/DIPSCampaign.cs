@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Brivolio.GMTech;
 using Ixviro.V1_1;
 using UnityEngine;
 using Object = UnityEngine.Object;

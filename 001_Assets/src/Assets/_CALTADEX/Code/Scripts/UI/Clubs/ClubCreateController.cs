@@ -328,11 +328,11 @@ public class ClubCreateController : UIBaseModalDialogController, IPopoutDialogCo
             gotResult = true;
             if (error != null)
             {
-                if (error.code == CALTADEXNetworkError.MISS_PARA || error.code == CALTADEXNetworkError.WRONG_CMD)
+                if (error.code == GAENetworkError.MISS_PARA || error.code == GAENetworkError.WRONG_CMD)
                 {
                     TPL.Error("creating club " + error.ToString(), TPL.Topic.CLUBS);
                 }
-                if (error.code == CALTADEXNetworkError.AUTH_FAIL)
+                if (error.code == GAENetworkError.AUTH_FAIL)
                 {
                     error.alertMessage = ClubsText.MEMBER_ALREADY_JOINED;
                 }

@@ -118,7 +118,7 @@ public class ClubEntryController : UIBaseController
 			
 			if (error != null)
 			{
-				if (error.code == CALTADEXNetworkError.NOT_FOUND)
+				if (error.code == GAENetworkError.NOT_FOUND)
 				{
 					error.alertMessage = ClubsText.NO_RECOMMENDED_CLUB_MSG;
 				}
@@ -231,28 +231,28 @@ public class ClubEntryController : UIBaseController
             if (error != null)
             {
 				// custom error message based on code
-				if (error.code == CALTADEXNetworkError.MISS_PARA || error.code == CALTADEXNetworkError.WRONG_CMD)
+				if (error.code == GAENetworkError.MISS_PARA || error.code == GAENetworkError.WRONG_CMD)
 				{
 					TPL.Error("when join club" + error.ToString(), TPL.Topic.NONE);
 				}
 
-				if (error.code == CALTADEXNetworkError.NOT_FOUND)
+				if (error.code == GAENetworkError.NOT_FOUND)
 				{
 					error.alertMessage = ClubsText.CLUB_TO_JOIN_NON_EXIST;
 				}
-				else if (error.code == CALTADEXNetworkError.CLUB_FULL)
+				else if (error.code == GAENetworkError.CLUB_FULL)
 				{
 					error.alertMessage = ClubsText.CLUB_TO_JOIN_FULL;
 				}
-				else if (error.code == CALTADEXNetworkError.AUTH_FAIL)
+				else if (error.code == GAENetworkError.AUTH_FAIL)
 				{
 					error.alertMessage = ClubsText.MEMBER_ALREADY_JOINED;
 				}
-				else if (error.code == CALTADEXNetworkError.NOT_QUALIFIED)
+				else if (error.code == GAENetworkError.NOT_QUALIFIED)
 				{
 					error.alertMessage = ClubsText.CLUB_JOIN_NOT_QUALIFIED;
 				}
-				else if (error.code == CALTADEXNetworkError.INVALID_TARGET)
+				else if (error.code == GAENetworkError.INVALID_TARGET)
 				{
 					error.alertMessage = ClubsText.CLUB_INVITE_ONLY;
 				}

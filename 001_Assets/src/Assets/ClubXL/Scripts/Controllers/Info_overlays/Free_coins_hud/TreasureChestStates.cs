@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether the free-coins treasure chest can be collected now.
+/// </summary>
+public enum TreasureChestStates
+{
+    TreasureOpen,
+    TreasureClose
+}

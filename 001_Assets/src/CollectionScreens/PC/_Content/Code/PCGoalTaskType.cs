@@ -1,0 +1,23 @@
+/// <summary>
+/// The player actions a portrait collection goal counts.
+/// </summary>
+public enum PCGoalTaskType
+{
+	PLAY_GAME,
+	WIN_GAME,
+	WIN_GAME_TIME_LIMIT,
+	CARD_STREAK,
+	USE_WILD,
+	USE_BOOSTER,
+	USE_VOLCANO,
+	OPEN_WOOD,
+	COLLECT_TRIBUTE,
+	COLLECT_POIS_TREASURE,
+	COMPLETE_DAILY_QUEST,
+	LOGIN_FACEBOOK,
+	INVITE_FRIEND,
+	ASK_FOR_HELP,
+	HELP_FRIEND,
+	CLUB_LEADER,
+	LIFETIME_CONTRIBUTION
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Who may join a club.
+/// </summary>
+public enum ClubType
+{
+	public_club,
+	invite_only
+}

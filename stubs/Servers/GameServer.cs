@@ -1,0 +1,375 @@
+// Stands in for the game's own backend (what GAENetwork requests: player sync, daily bonus, inbox, chat, clubs …), on 127.0.0.1.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using MiniJSON;
+
+public static class GameServer
+{
+    public const string NotFound = "NOT_FOUND";
+    public const string MissingParameter = "MISS_PARA";
+
+    class Answer
+    {
+        public int Status = 200;
+        public object Body;
+    }
+
+    static readonly object sync = new object();
+    static HttpListener listener;
+    static List<Dictionary<string, object>> players;
+    static Dictionary<string, Dictionary<string, object>> dailyBonus;
+    static Dictionary<string, List<Dictionary<string, object>>> messages;
+    static Dictionary<string, Dictionary<string, object>> lastReads;
+    static Dictionary<string, Dictionary<string, List<object>>> posted;
+
+    // Starts the server on a free loopback port and returns its base URL.
+    public static string Start()
+    {
+        Stop();
+        lock (sync)
+        {
+            players = new List<Dictionary<string, object>>();
+            dailyBonus = new Dictionary<string, Dictionary<string, object>>();
+            messages = new Dictionary<string, List<Dictionary<string, object>>>();
+            lastReads = new Dictionary<string, Dictionary<string, object>>();
+            posted = new Dictionary<string, Dictionary<string, List<object>>>();
+        }
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        string url = string.Format("http://127.0.0.1:{0}/", port);
+        listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        var l = listener;
+        var thread = new Thread(() => Serve(l));
+        thread.IsBackground = true;
+        thread.Name = "GameServer";
+        thread.Start();
+        return url;
+    }
+
+    public static void Stop()
+    {
+        if (listener != null)
+        {
+            listener.Close();
+            listener = null;
+        }
+    }
+
+    // What was posted to a path (without query) by a user, in order; empty if nothing.
+    public static IList<object> Posted(string path, string user)
+    {
+        lock (sync)
+        {
+            Dictionary<string, List<object>> byUser;
+            List<object> list;
+            if (posted != null && posted.TryGetValue(path, out byUser) && byUser.TryGetValue(user ?? string.Empty, out list))
+            {
+                return list.ToArray();
+            }
+            return new object[0];
+        }
+    }
+
+    static void Serve(HttpListener l)
+    {
+        while (l.IsListening)
+        {
+            HttpListenerContext context;
+            try
+            {
+                context = l.GetContext();
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            ThreadPool.QueueUserWorkItem(_ => Respond(context));
+        }
+    }
+
+    static void Respond(HttpListenerContext context)
+    {
+        string path = context.Request.Url.AbsolutePath.Trim('/');
+        var query = new Dictionary<string, string>();
+        foreach (var pair in context.Request.Url.Query.TrimStart('?').Split('&'))
+        {
+            int eq = pair.IndexOf('=');
+            if (eq > 0)
+            {
+                query[WebUtility.UrlDecode(pair.Substring(0, eq))] = WebUtility.UrlDecode(pair.Substring(eq + 1));
+            }
+        }
+        string text;
+        using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+        {
+            text = reader.ReadToEnd();
+        }
+        Answer answer;
+        try
+        {
+            lock (sync)
+            {
+                answer = context.Request.HttpMethod == "POST" ? Post(path, query, Json.Deserialize(text)) : Get(path, query);
+            }
+        }
+        catch (Exception e)
+        {
+            answer = Error(400, MissingParameter, e.Message);
+        }
+        Console.WriteLine("GameServer: {0} {1} -> {2}", context.Request.HttpMethod, path, answer.Status);
+        byte[] data = Encoding.UTF8.GetBytes(Json.Serialize(answer.Body));
+        try
+        {
+            context.Response.StatusCode = answer.Status;
+            context.Response.ContentType = "application/json";
+            context.Response.ContentLength64 = data.Length;
+            context.Response.OutputStream.Write(data, 0, data.Length);
+            context.Response.Close();
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    static Answer Get(string path, Dictionary<string, string> query)
+    {
+        switch (path)
+        {
+            case "player/v2":
+                var found = new List<object>();
+                var player = FindPlayer(Value(query, "uuid"), Value(query, "facebookId"), Value(query, "deviceId"));
+                if (player != null)
+                {
+                    found.Add(player);
+                }
+                return Ok(found);
+            case "identifier/seed":
+                foreach (var body in AllPosted("identifier/account"))
+                {
+                    var account = body as Dictionary<string, object>;
+                    if (account != null && Identifies(account, query))
+                    {
+                        return Ok(new Dictionary<string, object> { { "seed", account["seed"] } });
+                    }
+                }
+                return Ok(new Dictionary<string, object> { { "seed", "not_found" } });
+            case "inbox":
+                return Ok(Meta(new Dictionary<string, object> { { "msgs", new List<object>() }, { "cursor", null } }));
+            case "messages":
+                List<Dictionary<string, object>> conversation;
+                messages.TryGetValue(Value(query, "conversationId") ?? string.Empty, out conversation);
+                Dictionary<string, object> read;
+                lastReads.TryGetValue(Value(query, "userId") + "/" + Value(query, "conversationId"), out read);
+                return Ok(Meta(new Dictionary<string, object> { { "messages", conversation != null ? new List<object>(conversation) : new List<object>() }, { "cursorStr", null }, { "lastReadMsg", read } }));
+            default:
+                return Error(404, NotFound, "Nothing at " + path);
+        }
+    }
+
+    static Answer Post(string path, Dictionary<string, string> query, object data)
+    {
+        var body = data as Dictionary<string, object> ?? new Dictionary<string, object>();
+        string user = Value(body, "uuid") ?? Value(body, "userId") ?? Value(query, "userId") ?? string.Empty;
+        Keep(path, user, data);
+        switch (path)
+        {
+            case "player/v1":
+                return Ok(SavePlayer(body));
+            case "player/dailybonus":
+                return Ok(DailyBonus(user, body));
+            case "player/dailybonus/claim":
+                var state = DailyBonusState(user);
+                state["dailyBonusStreak"] = Convert.ToInt64(state["dailyBonusStreak"]) + 1;
+                state["lastDailyBonus"] = Today();
+                return Ok(Meta(new Dictionary<string, object>()));
+            case "messages":
+                string conversationId = Value(body, "conversationId");
+                if (conversationId == null)
+                {
+                    return Error(400, MissingParameter, "conversationId is required");
+                }
+                List<Dictionary<string, object>> conversation;
+                if (!messages.TryGetValue(conversationId, out conversation))
+                {
+                    messages[conversationId] = conversation = new List<Dictionary<string, object>>();
+                }
+                var message = new Dictionary<string, object>(body);
+                message.Remove("message");
+                message["messageId"] = Guid.NewGuid().ToString("N");
+                message["content"] = Value(body, "message");
+                message["lastUpdate"] = DateTime.UtcNow.ToString("o");
+                conversation.Add(message);
+                return Ok(Meta(new Dictionary<string, object>(message)));
+            case "messages/lastread":
+                var lastRead = new Dictionary<string, object>(body);
+                lastRead["readTime"] = DateTime.UtcNow.ToString("o");
+                lastReads[user + "/" + Value(body, "conversationId")] = lastRead;
+                return Ok(Meta(new Dictionary<string, object>(lastRead)));
+            default:
+                return Ok(Meta(new Dictionary<string, object>()));
+        }
+    }
+
+    // A player sync: the posted player replaces the kept one when its version follows the kept version.
+    static Dictionary<string, object> SavePlayer(Dictionary<string, object> body)
+    {
+        var player = FindPlayer(Value(body, "uuid"), Value(body, "facebookId"), Value(body, "deviceId"));
+        long version = body.ContainsKey("version") ? Convert.ToInt64(body["version"]) : 1L;
+        if (player != null && version != Convert.ToInt64(player["version"]) + 1)
+        {
+            var refused = new Dictionary<string, object>(player);
+            refused["error"] = "version_mismatch";
+            return refused;
+        }
+        if (player == null)
+        {
+            player = new Dictionary<string, object>();
+            player["uuid"] = Guid.NewGuid().ToString();
+            player["created"] = DateTime.UtcNow.ToString("o");
+            players.Add(player);
+        }
+        foreach (var field in body)
+        {
+            if (field.Key != "uuid" && field.Key != "created" && field.Key != "error" && field.Value != null)
+            {
+                player[field.Key] = field.Value;
+            }
+        }
+        player["version"] = version;
+        player["updated"] = DateTime.UtcNow.ToString("o");
+        return player;
+    }
+
+    static Dictionary<string, object> FindPlayer(string uuid, string facebookId, string deviceId)
+    {
+        foreach (var player in players)
+        {
+            if ((uuid != null && uuid == Value(player, "uuid"))
+                || (facebookId != null && facebookId == Value(player, "facebookId"))
+                || (uuid == null && facebookId == null && deviceId != null && deviceId == Value(player, "deviceId")))
+            {
+                return player;
+            }
+        }
+        return null;
+    }
+
+    static Dictionary<string, object> DailyBonus(string user, Dictionary<string, object> body)
+    {
+        var state = DailyBonusState(user);
+        bool claimedToday = Value(state, "lastDailyBonus") == Today();
+        state["dailyBonusTimeZone"] = Value(body, "dailyBonusTimeZone");
+        var answer = new Dictionary<string, object>(state);
+        answer["uuid"] = user;
+        answer["dailyCoinClaimed"] = claimedToday;
+        answer["dailyPerkClaimed"] = claimedToday;
+        answer["dailyAdBonusClaimed"] = false;
+        answer["reward"] = false;
+        return answer;
+    }
+
+    static Dictionary<string, object> DailyBonusState(string user)
+    {
+        Dictionary<string, object> state;
+        if (!dailyBonus.TryGetValue(user, out state))
+        {
+            dailyBonus[user] = state = new Dictionary<string, object> { { "dailyBonusStreak", 0L }, { "lastDailyBonus", null } };
+        }
+        return state;
+    }
+
+    static bool Identifies(Dictionary<string, object> account, Dictionary<string, string> query)
+    {
+        var known = new List<string>();
+        known.Add(Value(account, "deviceId"));
+        known.Add(Value(account, "loginId"));
+        var identifiers = account.ContainsKey("identifiers") ? account["identifiers"] as List<object> : null;
+        if (identifiers != null)
+        {
+            foreach (var identifier in identifiers)
+            {
+                known.Add(Convert.ToString(identifier));
+            }
+        }
+        foreach (var value in query.Values)
+        {
+            if (!string.IsNullOrEmpty(value) && known.Contains(value))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    static void Keep(string path, string user, object body)
+    {
+        Dictionary<string, List<object>> byUser;
+        if (!posted.TryGetValue(path, out byUser))
+        {
+            posted[path] = byUser = new Dictionary<string, List<object>>();
+        }
+        List<object> list;
+        if (!byUser.TryGetValue(user, out list))
+        {
+            byUser[user] = list = new List<object>();
+        }
+        list.Add(body);
+    }
+
+    static IEnumerable<object> AllPosted(string path)
+    {
+        Dictionary<string, List<object>> byUser;
+        if (posted.TryGetValue(path, out byUser))
+        {
+            foreach (var list in byUser.Values)
+            {
+                foreach (var body in list)
+                {
+                    yield return body;
+                }
+            }
+        }
+    }
+
+    static Dictionary<string, object> Meta(Dictionary<string, object> model)
+    {
+        model["meta_info"] = new Dictionary<string, object> { { "status", "success" } };
+        return model;
+    }
+
+    static Answer Ok(object body)
+    {
+        return new Answer { Body = body };
+    }
+
+    static Answer Error(int status, string code, string message)
+    {
+        return new Answer { Status = status, Body = new Dictionary<string, object> { { "meta_info", new Dictionary<string, object> { { "status", code }, { "message", message } } } } };
+    }
+
+    static string Today()
+    {
+        return DateTime.UtcNow.ToString("yyyy-MM-dd");
+    }
+
+    static string Value(Dictionary<string, object> data, string key)
+    {
+        object value;
+        return data.TryGetValue(key, out value) && value != null ? Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) : null;
+    }
+
+    static string Value(Dictionary<string, string> data, string key)
+    {
+        string value;
+        return data.TryGetValue(key, out value) && !string.IsNullOrEmpty(value) ? value : null;
+    }
+}

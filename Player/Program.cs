@@ -65,9 +65,15 @@ public static class Program
         UnityEditorUtils.SetupRalteroAPIServices();
     }
 
+    // Runs the frames of that many seconds, each taking its time as the player's do, so that answers from the network come in.
     static void Wait(float seconds)
     {
-        PlayerLoop.RunFrames(Math.Max(1, (int)Math.Round(seconds / FrameTime)), FrameTime);
+        int frames = Math.Max(1, (int)Math.Round(seconds / FrameTime));
+        for (int i = 0; i < frames; i++)
+        {
+            PlayerLoop.RunFrames(1, FrameTime);
+            System.Threading.Thread.Sleep((int)(FrameTime * 1000));
+        }
     }
 
     static void Quit()

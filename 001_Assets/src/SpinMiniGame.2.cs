@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using P31.RestKit;
 
 public class QuestsDisplayManager : MonoBehaviour
 {

@@ -23,7 +23,7 @@ public class SyncDataRecovery
 		var namespaces = TripeaksSyncNamespaces.GetAllNamespaces();
 		foreach (var ns in namespaces)
 		{
-			var data = ns.GetPostData(lowFrequency:true, forceUpdate:false);
+			var data = ns.GetPostData(true, false);
 			if (data != null)
 			{
 				ns.Flush(); // write the local data to disk

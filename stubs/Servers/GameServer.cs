@@ -25,6 +25,7 @@ public static class GameServer
     static Dictionary<string, Dictionary<string, object>> dailyBonus;
     static Dictionary<string, List<Dictionary<string, object>>> messages;
     static Dictionary<string, Dictionary<string, object>> lastReads;
+    static Dictionary<string, Dictionary<string, Dictionary<string, object>>> syncData;
     static Dictionary<string, Dictionary<string, List<object>>> posted;
 
     // Starts the server on a free loopback port and returns its base URL.
@@ -37,6 +38,7 @@ public static class GameServer
             dailyBonus = new Dictionary<string, Dictionary<string, object>>();
             messages = new Dictionary<string, List<Dictionary<string, object>>>();
             lastReads = new Dictionary<string, Dictionary<string, object>>();
+            syncData = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
             posted = new Dictionary<string, Dictionary<string, List<object>>>();
         }
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -162,6 +164,8 @@ public static class GameServer
                     }
                 }
                 return Ok(new Dictionary<string, object> { { "seed", "not_found" } });
+            case "syncdata/v1":
+                return Ok(SyncAnswer(Value(query, "uuid") ?? string.Empty, (Value(query, "namespaces") ?? string.Empty).Split(',')));
             case "inbox":
                 return Ok(Meta(new Dictionary<string, object> { { "msgs", new List<object>() }, { "cursor", null } }));
             case "messages":
@@ -186,6 +190,8 @@ public static class GameServer
                 return Ok(SavePlayer(body));
             case "player/dailybonus":
                 return Ok(DailyBonus(user, body));
+            case "syncdata/v1":
+                return Ok(SyncPost(body));
             case "player/dailybonus/claim":
                 var state = DailyBonusState(user);
                 state["dailyBonusStreak"] = Convert.ToInt64(state["dailyBonusStreak"]) + 1;
@@ -285,6 +291,72 @@ public static class GameServer
             dailyBonus[user] = state = new Dictionary<string, object> { { "dailyBonusStreak", 0L }, { "lastDailyBonus", null } };
         }
         return state;
+    }
+
+    // The user's kept copies of the namespaces asked for (absent ones left out), with a token for the next request.
+    static Dictionary<string, object> SyncAnswer(string uuid, IEnumerable<string> names)
+    {
+        var embedded = new Dictionary<string, object>();
+        Dictionary<string, Dictionary<string, object>> kept;
+        if (syncData.TryGetValue(uuid, out kept))
+        {
+            foreach (string name in names)
+            {
+                Dictionary<string, object> copy;
+                if (kept.TryGetValue(name, out copy))
+                {
+                    var answer = new Dictionary<string, object>(copy);
+                    answer["jsonData"] = new Dictionary<string, object>((Dictionary<string, object>)copy["jsonData"]);
+                    answer["updated"] = false;
+                    answer["error"] = null;
+                    embedded[name] = answer;
+                }
+            }
+        }
+        return new Dictionary<string, object> { { "_embedded", embedded }, { "_token", Guid.NewGuid().ToString("N") } };
+    }
+
+    // Merges each posted namespace into the kept copy: a SyncIntData entry adds its delta, any other entry replaces the field.
+    static Dictionary<string, object> SyncPost(Dictionary<string, object> body)
+    {
+        var names = new List<string>();
+        string uuid = string.Empty;
+        foreach (var item in (body.ContainsKey("namespaces") ? body["namespaces"] as List<object> : null) ?? new List<object>())
+        {
+            var posted = (Dictionary<string, object>)item;
+            string name = Value(posted, "namespace");
+            uuid = Value(posted, "uuid") ?? string.Empty;
+            Dictionary<string, Dictionary<string, object>> kept;
+            if (!syncData.TryGetValue(uuid, out kept))
+            {
+                syncData[uuid] = kept = new Dictionary<string, Dictionary<string, object>>();
+            }
+            Dictionary<string, object> copy;
+            if (!kept.TryGetValue(name, out copy))
+            {
+                kept[name] = copy = new Dictionary<string, object> { { "uuid", uuid }, { "jsonData", new Dictionary<string, object>() } };
+            }
+            var jsonData = (Dictionary<string, object>)copy["jsonData"];
+            foreach (var field in (posted.ContainsKey("jsonData") ? posted["jsonData"] as Dictionary<string, object> : null) ?? new Dictionary<string, object>())
+            {
+                var entry = field.Value as Dictionary<string, object>;
+                object old;
+                if (entry != null && Value(entry, "_t_") == "SyncIntData" && jsonData.TryGetValue(field.Key, out old) && old is Dictionary<string, object>)
+                {
+                    long delta = Convert.ToInt64(((Dictionary<string, object>)entry["_v_"])["data"]);
+                    long stored = Convert.ToInt64(((Dictionary<string, object>)((Dictionary<string, object>)old)["_v_"])["data"]);
+                    jsonData[field.Key] = new Dictionary<string, object> { { "_t_", "SyncIntData" }, { "_v_", new Dictionary<string, object> { { "data", stored + delta } } } };
+                }
+                else
+                {
+                    jsonData[field.Key] = field.Value;
+                }
+            }
+            copy["versionKey"] = Value(posted, "versionKey");
+            copy["versionValue"] = posted.ContainsKey("versionValue") ? posted["versionValue"] : null;
+            names.Add(name);
+        }
+        return SyncAnswer(uuid, names);
     }
 
     static bool Identifies(Dictionary<string, object> account, Dictionary<string, string> query)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: ParticleSystem and its modules (hold values, emit nothing).
+// Stand-in for the Unity engine: ParticleSystem and its modules, the legacy ParticleEmitter/ParticleAnimator (hold values, emit nothing).
 using System;
 
 namespace UnityEngine
@@ -93,4 +93,8 @@ namespace UnityEngine
         public int GetParticles(Particle[] particles) { return 0; }
         public void SetParticles(Particle[] particles, int size) { }
     }
+
+    // The legacy particle components: only found as components.
+    public sealed class ParticleEmitter : Component { }
+    public sealed class ParticleAnimator : Component { }
 }

@@ -10,6 +10,7 @@ using Raltero.Api;
 using Raltero.SideLoading;
 using Raltero.Utils;
 using Raltero.Utils.Events;
+using Raltero.Utils.Xml;
 using Xunit;
 
 namespace Game.Tests
@@ -48,10 +49,9 @@ namespace Game.Tests
             get { return string.Format("/{0}/{0}_Manifest_{1}_{2}.xml", AppId, deviceInfo.Platform.ToString().ToLower(), AppVersion); }
         }
 
-        private void Publish(string appId, string assetVersion, string levels)
+        private string Manifest(string appId, string assetVersion, byte[] asset)
         {
-            byte[] asset = Encoding.UTF8.GetBytes(levels);
-            string manifest = string.Format(
+            return string.Format(
                 "<manifest appId=\"{0}\" appVersion=\"{1}\">" +
                 "<gameTitle name=\"tripeaks\"><game gameId=\"tripeaks\" gameMetricPath=\"Cards/TriPeaks\" title=\"TriPeaks\" versionId=\"default\">" +
                 "<profiles><profile platform=\"{2}\">" +
@@ -59,7 +59,12 @@ namespace Game.Tests
                 "targetName=\"levels.json\" md5Hash=\"{4}\" fileSize=\"{5}\" activeVersion=\"{6}\"/>" +
                 "</profile></profiles></game></gameTitle></manifest>",
                 appId, AppVersion, deviceInfo.Platform, AppId, Convert.ToHexString(MD5.HashData(asset)).ToLowerInvariant(), asset.Length, assetVersion);
-            cdn.Put(ManifestPath, Encoding.UTF8.GetBytes(manifest));
+        }
+
+        private void Publish(string appId, string assetVersion, string levels)
+        {
+            byte[] asset = Encoding.UTF8.GetBytes(levels);
+            cdn.Put(ManifestPath, Encoding.UTF8.GetBytes(Manifest(appId, assetVersion, asset)));
             cdn.Put("/" + AppId + "/assets/levels.json", asset);
         }
 
@@ -151,6 +156,26 @@ namespace Game.Tests
             Assert.Equal(2, progress.ManifestUpdates);
             Assert.True(check.RequiresUpdate(check.RalteroGamesManifest["tripeaks"], true));
             Assert.False(check.IsAssetActiveVersion("levels.json"));
+        }
+
+        [Fact]
+        public void AManifestWrittenBackToXmlReadsTheSame()
+        {
+            Directory.CreateDirectory(cacheFolder);
+            string file = Path.Combine(cacheFolder, "manifest.xml");
+            File.WriteAllText(file, Manifest(AppId, "1.2", Encoding.UTF8.GetBytes("{}")));
+            var read = (TriPeaksRalteroAppManifest)TriPeaksRalteroAppManifest.FromXml(XmlParser.ParseFile(file).RootNode);
+
+            var again = (TriPeaksRalteroAppManifest)TriPeaksRalteroAppManifest.FromXml(read.ToXml());
+
+            Assert.Equal(AppVersion, again.AppVersion);
+            var game = (RalteroGame)again["tripeaks"]["default"];
+            Assert.Equal("Cards/TriPeaks", game.GameMetricPath);
+            RalteroAsset asset = Assert.Single(game.SelectAssets(deviceInfo));
+            Assert.Equal(new DependencyKey("levels.json", new Version(1, 2)), asset.DependencyKey);
+            Assert.Equal("/" + AppId + "/assets/levels.json", asset.ContentPath);
+            Assert.True(asset.IsRequired && asset.IsActive);
+            Assert.Equal(2ul, asset.Size);
         }
 
         private void UpdateManifest(DependencyCheck check)

@@ -131,7 +131,7 @@ public class CurrentTime : MonoBehaviour {
             WWW www = null;
             try
             {
-                www = new TrackedWWW(url + "?" + timestamp);
+                www = new WWW(url + "?" + timestamp);
             }
             catch{ break; }
 

@@ -36,6 +36,10 @@ public class TripeaksGlobals : MonoBehaviour
 
 	public PoisTreasureConfig poisTreasureConfig;
 
+	public SpecialOfferProductGroups specialOfferProductGroups;
+
+	public ThreeOffersPopupCfgs threeOffersPopupCfgs;
+
 	public TopClubRewardCfgDB topClubRewardCfgDB;
 
 	public TriPeaksWorldPurchaseConfigDB worldPurchaseConfigDB;

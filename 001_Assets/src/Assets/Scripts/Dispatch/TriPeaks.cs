@@ -124,11 +124,11 @@ public partial class TriPeaks : Dispatcher
 
 					float percentageDiscount = 1 - undoRatio.percVal;
 					string discountText = $"{Mathf.RoundToInt(percentageDiscount * 100)}% off";
-					HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(originalPrice), PriceHelper.AbbreviatePrice(discountedPrice), discountText);
+					HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(originalPrice), SmartMoney.AbbreviatePrice(discountedPrice), discountText);
 				}
 				else
 				{
-					HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(this.GetCurrentUndoPrice(true)));
+					HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(this.GetCurrentUndoPrice(true)));
 				}
 
 				if (myWastePileCards.Count > 0)
@@ -456,11 +456,11 @@ public partial class TriPeaks : Dispatcher
 
 				          float percentageDiscount = 1 - undoRatio.percVal;
 				          string discountText = $"{Mathf.RoundToInt(percentageDiscount * 100)}% off";
-				          HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(originalPrice), PriceHelper.AbbreviatePrice(discountedPrice), discountText);
+				          HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(originalPrice), SmartMoney.AbbreviatePrice(discountedPrice), discountText);
 			          }
 			          else
 			          {
-				          HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(this.GetCurrentUndoPrice(true)));
+				          HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(this.GetCurrentUndoPrice(true)));
 			          }
 			          TriPeaksWildUI.Inst.ShowUndoUI();
 		          }

@@ -89,9 +89,13 @@ namespace Raltero.Utils.Events
             Value = propertyValue;
         }
 
-        private TKeyType Property
+        public TKeyType Property
         {
-            set
+            get
+            {
+                return property;
+            }
+            private set
             {
                 property = value;
             }

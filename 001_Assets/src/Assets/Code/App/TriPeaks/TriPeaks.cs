@@ -107,7 +107,7 @@ public partial class TriPeaks : Dispatcher
 			//Need surround with value with "%" sign
 			string benefitBonusValue = string.Format("{0}% off", Mathf.RoundToInt(decimalPercentageDiscount * 100));
 
-			HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(normalPrice), PriceHelper.AbbreviatePrice(GetCurrentUndoPrice()), benefitBonusValue);
+			HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(normalPrice), SmartMoney.AbbreviatePrice(GetCurrentUndoPrice()), benefitBonusValue);
 
 			PlayerData.GetPlayerData().ChangeCoins(-price, new PlayerData.TokenAdjustForLevelInfo("undo", -1, -1, "", benefitEffect.benefitId, (int)(normalPrice - price)), false);
 
@@ -115,7 +115,7 @@ public partial class TriPeaks : Dispatcher
 		}
 		else
 		{
-			HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(PriceHelper.AbbreviatePrice(GetCurrentUndoPrice(false)));
+			HudBottomController.Inst.undoGrp.undoCostUI.SetupPrice(SmartMoney.AbbreviatePrice(GetCurrentUndoPrice(false)));
 
 			PlayerData.GetPlayerData().ChangeCoins(-price, new PlayerData.TokenAdjustForLevelInfo("undo", -1, -1, "", "", 0), false);
 		}

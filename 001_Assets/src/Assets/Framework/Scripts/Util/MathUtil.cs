@@ -41,6 +41,12 @@ public static class MathUtil
 		return r < 0f ? r + n : r;
 	}
 
+	public static int Wrap0N(int v, int n)
+	{
+		int r = v % n;
+		return r < 0 ? r + n : r;
+	}
+
 	public static void Shuffle<T>(T[] array)
 	{
 		for (int i = array.Length - 1; i > 0; i--)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using RALTERO;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Ixviro.V1_0;

@@ -87,7 +87,7 @@ public class InboxMessagesManager : MonoBehaviour
             Destroy(this.gameObject);
         }
         Inst = this;
-        GamePrefs.Load(out savedData);
+        GamePrefs.Load(ref savedData);
     }
 
     public void UpdateInboxMsg(Delegates.Action handler = null, bool forceRefresh = true, int limit = 25)

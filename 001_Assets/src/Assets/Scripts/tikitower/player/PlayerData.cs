@@ -1,3 +1,4 @@
+using Raltero.Api;
 using Ixviro.V1_1;
 using System;
 using System.Collections;

@@ -99,7 +99,7 @@ public class TriPeaksUpsellBoosterUIController : UIBaseController
                 TriPeaksUpsellPowerDialog.Inst.powerPrices[idx] % 100);
 		}else {
 			wasPrice = TriPeaksUpsellPowerDialog.Inst.powerTokenPrices[idx];
-			wasPriceText.text = PriceHelper.AbbreviatePrice(wasPrice);
+			wasPriceText.text = SmartMoney.AbbreviatePrice(wasPrice);
 			
 			if (totalBenefits != null) {
 				curPrice = Mathf.RoundToInt(wasPrice  * totalBenefits.percVal);
@@ -108,7 +108,7 @@ public class TriPeaksUpsellBoosterUIController : UIBaseController
 			} 
 
 			if(curPrice != 0) {
-				curPriceText.text = PriceHelper.AbbreviatePrice(curPrice);
+				curPriceText.text = SmartMoney.AbbreviatePrice(curPrice);
 			}
 		}
 

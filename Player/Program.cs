@@ -63,6 +63,10 @@ public static class Program
     static void LoadFirstScene()
     {
         UnityEditorUtils.SetupRalteroAPIServices();
+        var services = new List<string>();
+        foreach (Type service in Raltero.Api.RalteroApplication.Instance.Services)
+            services.Add(service.Name);
+        Debug.Log("Player: services registered: " + string.Join(", ", services));
     }
 
     // Runs the frames of that many seconds, each taking its time as the player's do, so that answers from the network come in.

@@ -200,13 +200,13 @@ namespace Raltero.Core.Services
                     if ((RalteroDialogue.DialogueResult)result == RalteroDialogue.DialogueResult.OPTION2)
                 {
                     //Remind me later
-                    RalteroApplication.Instance.SendAnalyticsEvent(new AppRatingAnalytic(AppRatingAction.NORATES));
+                    RalteroApplication.Instance.SendAnalyticsEvent(new AppRatingAnalytic(AppRatingAction.REMINDLATER));
                     saveReminderRequestDate();
                 }
                 else
                 {
                     //No Thanks
-                    RalteroApplication.Instance.SendAnalyticsEvent(new AppRatingAnalytic(AppRatingAction.REMINDLATER));
+                    RalteroApplication.Instance.SendAnalyticsEvent(new AppRatingAnalytic(AppRatingAction.NORATES));
                     savePromptRequestDateAfterCancelPressed();
                 }
                 RalteroApplication.Instance.UserSettings.SetUserProperty(PROP_FLAG_DISPLAYED_PREFIX + RalteroApplication.Instance.ApplicationInfo.AppVersion, true);

@@ -74,8 +74,8 @@ public class TokenStoreCfg : ScriptableObject
 	public BundleInfo[] bundleInfos;
 
 	public bool isOnCoinSale() {
-		DateTime saleStartTime = TimeUtils.GetDateTimeFromString(onSaleStartDate, timeZone: TimeUtils.DefaultTimeZone.Pacific, defaultTime: TimeUtils.DefaultTime.Min);
-		DateTime saleEndTime   = TimeUtils.GetDateTimeFromString(onSaleEndDate, timeZone: TimeUtils.DefaultTimeZone.Pacific, defaultTime: TimeUtils.DefaultTime.Min);
+		DateTime saleStartTime = TimeUtils.GetDateTimeFromString(onSaleStartDate, TimeUtils.DefaultTimeZone.Pacific, TimeUtils.DefaultTime.Min);
+		DateTime saleEndTime   = TimeUtils.GetDateTimeFromString(onSaleEndDate, TimeUtils.DefaultTimeZone.Pacific, TimeUtils.DefaultTime.Min);
 
 		TimeSpan saleStart = saleStartTime - CurrentTime.Now();
 		TimeSpan saleEnd = saleEndTime - CurrentTime.Now();
@@ -85,7 +85,7 @@ public class TokenStoreCfg : ScriptableObject
 	public string[] getStoreButtonBannerText() {
 		string str = storeButtonBannerText2;
 		if( str == null ||str.Equals(string.Empty) ) {
-			DateTime saleEndTime = TimeUtils.GetDateTimeFromString(onSaleEndDate, timeZone: TimeUtils.DefaultTimeZone.Pacific, defaultTime: TimeUtils.DefaultTime.Min);
+			DateTime saleEndTime = TimeUtils.GetDateTimeFromString(onSaleEndDate, TimeUtils.DefaultTimeZone.Pacific, TimeUtils.DefaultTime.Min);
 			TimeSpan saleEnd = saleEndTime - CurrentTime.Now();
 			str = TimeUtils.GetTimeString(saleEnd);
 

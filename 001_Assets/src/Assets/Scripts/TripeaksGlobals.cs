@@ -40,6 +40,8 @@ public class TripeaksGlobals : MonoBehaviour
 
 	public ThreeOffersPopupCfgs threeOffersPopupCfgs;
 
+	public TokenStoreCfg tokenStoreCfg;
+
 	public TopClubRewardCfgDB topClubRewardCfgDB;
 
 	public TriPeaksWorldPurchaseConfigDB worldPurchaseConfigDB;

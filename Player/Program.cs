@@ -15,6 +15,7 @@ public static class Program
     public static int Main(string[] args)
     {
         Application.SetDataFolder(Path.Combine(Directory.GetCurrentDirectory(), "PlayerData"));
+        Resources.Folders.Add(Path.Combine(AppContext.BaseDirectory, "Resources"));
         string platformUrl = PlatformServer.Start();
         Environment.SetEnvironmentVariable(Raltero.Network.ClientContext.ProxyServerUrlSetting, platformUrl);
         Environment.SetEnvironmentVariable(Raltero.Network.ClientContext.SecretKeySetting, "player");

@@ -1,5 +1,4 @@
 using System;
-using P31RestKit;
 using UnityEngine;
 
 public class TriPeaksWildUI : ReloadableMonoBehaviour

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using m2m.unity.databag;
 using UnityEngine.UI;
 using System;
 using Facebook.Unity;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Delegates;
 using UnityEngine;
-using TMPro;
 using Raltero;
 using Raltero.V1_1;
 using Ixviro.V1_1;

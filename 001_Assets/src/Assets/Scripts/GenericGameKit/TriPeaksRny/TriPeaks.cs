@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Applifier.Impact;
-using Soomla;
-using Soomla.Profile;
 
 
 using Raltero;

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using jalderix;
 using MiniJSON;
 using cylato;
-using DG.Tweening;
-using BestHTTP;
 
 // TikiBoardController controls the TikiBoard animation
 public class TikiBoardController : Ixviro.V1_1.AutoUnparentOnPrefabInstanceUnload

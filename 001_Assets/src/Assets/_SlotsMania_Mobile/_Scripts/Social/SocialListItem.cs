@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using jalderix;
 using MiniJSON;
 using Facebook.Unity;
-using P31RestKit;
 using Zenmetor.ProfilePageData;
 using Raltero.Api;
 

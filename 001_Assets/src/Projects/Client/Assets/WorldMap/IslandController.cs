@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Raltero.Api;
-using Facebook.MiniJSON;
 using Com.Raltero;
 using Ixviro.V1_1;
 using Raltero.Metrics;

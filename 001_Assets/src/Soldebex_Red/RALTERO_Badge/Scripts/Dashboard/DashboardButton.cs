@@ -1,5 +1,4 @@
 using Raltero.Api;
-using P31RestKit;
 using Raltero.NetworkPlus;
 using Raltero.Utils;
 using Raltero.Utils.Events;

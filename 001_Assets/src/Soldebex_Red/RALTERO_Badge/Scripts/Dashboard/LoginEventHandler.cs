@@ -1,7 +1,6 @@
 using Raltero.Api;
 using Raltero.Initialization;
 using Raltero.Utils;
-using P31RestKit;
 
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using Raltero.Api;
 using Raltero.Core.Services;
 using Raltero.Utils;
-using IFacebook;
 using UnityEngine;
 
 public class TestBoostPurchase : MonoBehaviour

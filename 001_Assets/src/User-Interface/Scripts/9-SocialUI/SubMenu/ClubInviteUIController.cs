@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Facebook.Unity;
 using Ixviro.V1_1;
-using P31RestKit;
 using System.Collections.Generic;
 
 public class ClubInviteUIController : UIBaseController

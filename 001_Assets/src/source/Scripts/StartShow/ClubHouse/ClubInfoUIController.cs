@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Ixviro.V1_1;
 using UnityEngine;
 using UnityEngine.UI;
-using LibTowerOfFantasy;
 
 public class ClubInfoUIController : UIBaseController
 {

@@ -1,5 +1,3 @@
-using DarkTonic.MasterAudio;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleJSON;
 using System;
 using Newtonsoft.Json;
 using Raltero.Api;

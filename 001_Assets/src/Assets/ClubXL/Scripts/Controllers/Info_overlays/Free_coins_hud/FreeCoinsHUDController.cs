@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Prime31.ZestKit;
 using Ixviro.V1_1;
 using Swrve;
 using Swrve.Messaging;

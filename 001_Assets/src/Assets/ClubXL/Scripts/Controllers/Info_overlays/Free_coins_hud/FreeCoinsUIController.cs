@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using Ixviro.V1_1;
 using Swrve;
 using Swrve.Messaging;
-using Prime31.ZestKit;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Ixviro.V1_1;
-using Brivolio.GMTech;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -120,7 +120,7 @@ public static class Program
             Console.WriteLine("  " + l);
     }
 
-    // A click on the named object (its name or its path): its click handlers, else its OnClick method.
+    // A touch on the named object (its name or its path): pointer down, then its click handlers, else its OnClick method.
     static void Tap(string name)
     {
         GameObject target = null;
@@ -137,13 +137,9 @@ public static class Program
             Console.WriteLine("no active object named " + name);
             return;
         }
-        var handlers = target.GetComponents<IPointerClickHandler>();
-        if (handlers.Length > 0)
-        {
-            foreach (IPointerClickHandler handler in handlers)
-                handler.OnPointerClick(new PointerEventData(EventSystem.current));
-        }
-        else
+        var touch = new PointerEventData(EventSystem.current);
+        ExecuteEvents.Execute(target, touch, ExecuteEvents.pointerDownHandler);
+        if (!ExecuteEvents.Execute(target, touch, ExecuteEvents.pointerClickHandler))
         {
             target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
         }

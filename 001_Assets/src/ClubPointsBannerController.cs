@@ -1,4 +1,3 @@
-using Stride;
 using UnityEngine;
 using UnityEngine.UI;
 

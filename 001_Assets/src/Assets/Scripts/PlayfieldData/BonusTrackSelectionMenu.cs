@@ -1,5 +1,4 @@
 using System;
-using TPSystems;
 using UnityEngine;
 
 public class BonusCaseSelectionMenu : MonoBehaviour

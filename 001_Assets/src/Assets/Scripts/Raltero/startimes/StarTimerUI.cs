@@ -1,4 +1,3 @@
-using cylato;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,9 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 
-using jalderix;
 using MiniJSON;
-using cylato;
 
 // TikiBoardController controls the TikiBoard animation
 public class TikiBoardController : Ixviro.V1_1.AutoUnparentOnPrefabInstanceUnload

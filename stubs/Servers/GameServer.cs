@@ -3,9 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using MiniJSON;
 
 public static class GameServer
@@ -41,19 +39,8 @@ public static class GameServer
             syncData = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
             posted = new Dictionary<string, Dictionary<string, List<object>>>();
         }
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        string url = string.Format("http://127.0.0.1:{0}/", port);
-        listener = new HttpListener();
-        listener.Prefixes.Add(url);
-        listener.Start();
-        var l = listener;
-        var thread = new Thread(() => Serve(l));
-        thread.IsBackground = true;
-        thread.Name = "GameServer";
-        thread.Start();
+        string url;
+        listener = LoopbackListener.Start("GameServer", Respond, out url);
         return url;
     }
 
@@ -78,23 +65,6 @@ public static class GameServer
                 return list.ToArray();
             }
             return new object[0];
-        }
-    }
-
-    static void Serve(HttpListener l)
-    {
-        while (l.IsListening)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = l.GetContext();
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            ThreadPool.QueueUserWorkItem(_ => Respond(context));
         }
     }
 

@@ -3,11 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using MiniJSON;
 
 public static class PlatformServer
@@ -50,7 +48,6 @@ public static class PlatformServer
 
     static readonly object sync = new object();
     static HttpListener listener;
-    static Thread thread;
     static Dictionary<string, User> users;
     static Dictionary<string, User> sessions;
     static Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>> posted;
@@ -92,19 +89,8 @@ public static class PlatformServer
             tokenOffers = new List<Dictionary<string, object>>();
             nextUserId = 1000;
         }
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        string url = string.Format("http://127.0.0.1:{0}/", port);
-        listener = new HttpListener();
-        listener.Prefixes.Add(url);
-        listener.Start();
-        var l = listener;
-        thread = new Thread(() => Serve(l));
-        thread.IsBackground = true;
-        thread.Name = "PlatformServer";
-        thread.Start();
+        string url;
+        listener = LoopbackListener.Start("PlatformServer", Answer, out url);
         return url;
     }
 
@@ -115,7 +101,6 @@ public static class PlatformServer
             listener.Close();
             listener = null;
         }
-        thread = null;
     }
 
     // Adds a token bundle (product_id, purchase_amount, paid_tokens, free_tokens, total_tokens, display_description ...)
@@ -140,23 +125,6 @@ public static class PlatformServer
                 return list.ToArray();
             }
             return new Dictionary<string, object>[0];
-        }
-    }
-
-    static void Serve(HttpListener l)
-    {
-        while (l.IsListening)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = l.GetContext();
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            ThreadPool.QueueUserWorkItem(_ => Answer(context));
         }
     }
 

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 
 public static class Program
 {
@@ -60,14 +61,155 @@ public static class Program
         return 0;
     }
 
-    // The first scene: what the game does when it starts standalone.
+    // The first scene of the build: its objects with the game's components, as the scene file holds them.
+    // Each object is built inactive, its serialized fields set, then activated, so that Awake sees them.
     static void LoadFirstScene()
     {
+        // The container hands the game its platform services before the scene, with the game in this scene
+        // (no hub level to load after login) and its assets shipped with the player (no CDN).
         UnityEditorUtils.SetupRalteroAPIServices();
+        Raltero.Api.RalteroApplication raltero = Raltero.Api.RalteroApplication.Instance;
+        raltero.RalteroConfiguration.CdnUrl = Raltero.Api.RalteroApplication.StreamingAssetsPath;
+        raltero.AddService(typeof(Raltero.Api.IGameService), new SameLevelGameService());
+        raltero.AddService(typeof(IHubLevelDescriptorService), new HubLevel(SceneManager.GetActiveScene().name));
         var services = new List<string>();
-        foreach (Type service in Raltero.Api.RalteroApplication.Instance.Services)
+        foreach (Type service in raltero.Services)
             services.Add(service.Name);
         Debug.Log("Player: services registered: " + string.Join(", ", services));
+
+        GameObject camera = Create("Main Camera", null, typeof(Camera));
+        camera.tag = "MainCamera";
+        Activate(camera);
+        Activate(Create("UpdateMgr", null, typeof(UpdateMgr)));
+        Activate(Create("Text", null, typeof(Text)));
+        Activate(Create("TripeaksGlobals", null, typeof(TripeaksGlobals)));
+        Activate(Create("euInput", null, typeof(euInput)));
+        Activate(Create("DialogueController", null, typeof(ContainerScripts.DialogueController)));
+
+        Activate(Create("InputMgr", null, typeof(InputMgr)));
+        Activate(Create("SeasonalController", null, typeof(SeasonalController)));
+        Activate(Create("FlareMgr", null, typeof(FlareMgr)));
+
+        // The deck's card prefab (its renderers as blank parts), kept under an inactive holder.
+        GameObject prefabs = Create("Prefabs", null);
+        Card card = Create("Card", prefabs.transform, typeof(Card)).GetComponent<Card>();
+        Activate(card.gameObject);
+
+        GameObject game = Create("TriPeaks", null, typeof(TriPeaks), typeof(TriPeaksActiveGameInfo), typeof(TriPeaksLoadPlayfield), typeof(TriPeaksDeco), typeof(TriPeaksCutSceneLoader));
+        TriPeaks triPeaks = game.GetComponent<TriPeaks>();
+        triPeaks.cardPrefab = card;
+        triPeaks.hudEventStates = States(Create("HUD", game.transform, typeof(Ixviro.V1_1.EventStates)), "showingMap", "showingInGame");
+        triPeaks.starTimerUI = Create("StarTimer", game.transform, typeof(StarTimerUI)).GetComponent<StarTimerUI>();
+        Activate(triPeaks.starTimerUI.gameObject);
+        Activate(game);
+        Activate(Create("Cards", null, typeof(CachedCards)));
+        Activate(Create("HUD", null, typeof(TriPeaksHUD), typeof(TriPeaksRalteroButtons), typeof(TriPeaksWildUI), typeof(TriPeaksTutorial)));
+        Activate(Create("Dialogs", null, typeof(TriPeaksUpsellWildDialog)));
+        Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
+
+        // The screens the game instantiates on demand, each from its prefab.
+        Holder(prefabs, typeof(TriPeaksPreGame), typeof(Canvas));
+        GameObject islands = Create("Islands", null, typeof(IslandInitializerHelper));
+        islands.GetComponent<IslandInitializerHelper>().islandInstantiators = new[] { Holder(prefabs, typeof(IslandController)) };
+        Activate(islands);
+
+        GameObject login = Create("Login", null, typeof(LoginMain), typeof(PreLoginEventHandler), typeof(Ixviro.V1_1.OnStartEvent));
+        LoginMain loginMain = login.GetComponent<LoginMain>();
+        OnStart(login, loginMain, "CustomStart");
+        loginMain.onLoginDone += s => { try { triPeaks.StartAfterLogin(s); } catch (Exception e) { Debug.LogException(e); } };
+        loginMain.onLoginDone += s => { try { triPeaks.SetupMap(s); } catch (Exception e) { Debug.LogException(e); } };
+        Activate(login);
+    }
+
+    // The level after login that the container names: this very scene.
+    class HubLevel : IHubLevelDescriptorService
+    {
+        public HubLevel(string scene) { sceneAfterLogin = scene; }
+        public string sceneAfterLogin { get; private set; }
+    }
+
+    static GameObject Create(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null)
+            go.transform.SetParent(parent, false);
+        foreach (Type t in components)
+            Wire(go.AddComponent(t));
+        return go;
+    }
+
+    // The scene's references of a component to its parts: each serialized field still empty that holds a
+    // GameObject, a Transform or an engine component gets a blank child object of that name to point at.
+    static void Wire(Component c)
+    {
+        for (Type t = c.GetType(); t != null && t.Assembly == typeof(TriPeaks).Assembly; t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || (UnityEngine.Object)(f.GetValue(c) as UnityEngine.Object) != null)
+                    continue;
+                Type ft = f.FieldType;
+                if (ft == typeof(GameObject))
+                    f.SetValue(c, Part(c, f.Name));
+                else if (ft == typeof(Transform))
+                    f.SetValue(c, Part(c, f.Name).transform);
+                else if (typeof(Component).IsAssignableFrom(ft) && ft.Assembly != typeof(TriPeaks).Assembly && !ft.IsAbstract && ft != typeof(RectTransform))
+                    f.SetValue(c, Part(c, f.Name).AddComponent(ft));
+            }
+        }
+    }
+
+    static GameObject Part(Component owner, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(owner.transform, false);
+        return go;
+    }
+
+    // A prefab with these components (the first names it) under the inactive holder, and its PrefabInstance in the scene.
+    static Ixviro.V1_1.PrefabInstance Holder(GameObject prefabs, params Type[] components)
+    {
+        GameObject prefab = Create(components[0].Name, prefabs.transform, components);
+        Activate(prefab);
+        GameObject holder = Create(components[0].Name + "Instance", null, typeof(Ixviro.V1_1.PrefabInstance));
+        var instance = holder.GetComponent<Ixviro.V1_1.PrefabInstance>();
+        instance.prefab = prefab;
+        instance.selfDestruct = Ixviro.V1_1.PrefabInstance.DestructionMode.KeepAround;
+        Activate(holder);
+        return instance;
+    }
+
+    static void Activate(GameObject go)
+    {
+        go.SetActive(true);
+    }
+
+    // An EventStates with these states (the first is the current one), no handlers.
+    static Ixviro.V1_1.EventStates States(GameObject go, params string[] names)
+    {
+        var states = go.GetComponent<Ixviro.V1_1.EventStates>();
+        states.states = new Ixviro.V1_1.EventStates.State[names.Length];
+        for (int i = 0; i < names.Length; i++)
+            states.states[i] = new Ixviro.V1_1.EventStates.State { state = names[i], onEnter = new Ixviro.V1_1.EventCallback() };
+        states.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        states.conditionalActions = new Ixviro.V1_1.EventStates.ConditionalAction[0];
+        go.SetActive(true);
+        return states;
+    }
+
+    // The scene's OnStartEvent calls this method of the target at Start.
+    static void OnStart(GameObject go, Component target, string method)
+    {
+        var call = new Ixviro.V1_1.SerializedCall
+        {
+            target = new Ixviro.V1_1.ObjectByPath { obj = target, componentName = target.GetType().Name },
+            methodName = method,
+            args = new Ixviro.V1_1.SerializablePrimitive[0],
+        };
+        var onStart = go.GetComponent<Ixviro.V1_1.OnStartEvent>();
+        onStart.onStart = new Ixviro.V1_1.EventCallback();
+        onStart.onStart.Add(call);
     }
 
     // Runs the frames of that many seconds, each taking its time as the player's do, so that answers from the network come in.
@@ -98,10 +240,12 @@ public static class Program
         return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     }
 
-    // Lists the active objects with the texts their components show.
+    static readonly List<GameObject> s_Looked = new List<GameObject>();
+
+    // Lists the active objects, numbered, with the texts their components show (a card: its face when face up).
     static void Look()
     {
-        var lines = new List<string>();
+        var lines = new List<KeyValuePair<string, GameObject>>();
         foreach (GameObject go in ActiveObjects())
         {
             string texts = string.Empty;
@@ -111,20 +255,31 @@ public static class Program
                 string value = text != null && text.CanRead ? text.GetValue(c, null) as string : null;
                 if (!string.IsNullOrEmpty(value))
                     texts += " \"" + value.Replace("\n", " ") + "\"";
+                Card card = c as Card;
+                if (card != null)
+                    texts += card.FaceUp ? " [" + card.faceValue + " of " + card.suit + "]" : " [face down]";
             }
-            lines.Add(PathOf(go.transform) + texts);
+            lines.Add(new KeyValuePair<string, GameObject>(PathOf(go.transform) + texts, go));
         }
-        lines.Sort(StringComparer.Ordinal);
+        lines.Sort((x, y) => string.CompareOrdinal(x.Key, y.Key));
+        s_Looked.Clear();
         Console.WriteLine(lines.Count + " active objects:");
-        foreach (string l in lines)
-            Console.WriteLine("  " + l);
+        foreach (KeyValuePair<string, GameObject> l in lines)
+        {
+            s_Looked.Add(l.Value);
+            Console.WriteLine("  " + s_Looked.Count + " " + l.Key);
+        }
     }
 
-    // A touch on the named object (its name or its path): pointer down, then its click handlers, else its OnClick method.
+    // A touch on the named object (its number in the last look, its name or its path): its click handlers,
+    // else its OnClick method, else a touch on the screen where the camera shows it.
     static void Tap(string name)
     {
         GameObject target = null;
-        foreach (GameObject go in ActiveObjects())
+        int number;
+        if (int.TryParse(name, out number) && number >= 1 && number <= s_Looked.Count && s_Looked[number - 1] && s_Looked[number - 1].activeInHierarchy)
+            target = s_Looked[number - 1];
+        foreach (GameObject go in target == null ? ActiveObjects() : new GameObject[0])
         {
             if (go.name == name || PathOf(go.transform) == name)
             {
@@ -139,10 +294,25 @@ public static class Program
         }
         var touch = new PointerEventData(EventSystem.current);
         ExecuteEvents.Execute(target, touch, ExecuteEvents.pointerDownHandler);
-        if (!ExecuteEvents.Execute(target, touch, ExecuteEvents.pointerClickHandler))
+        if (ExecuteEvents.Execute(target, touch, ExecuteEvents.pointerClickHandler))
+        {
+        }
+        else if (HasMethod(target, "OnClick"))
         {
             target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
         }
+        else if (Camera.main != null)
+        {
+            Input.Press(Camera.main.WorldToScreenPoint(target.transform.position));
+        }
         Console.WriteLine("tapped " + PathOf(target.transform));
+    }
+
+    static bool HasMethod(GameObject go, string method)
+    {
+        foreach (Component c in go.GetComponents<Component>())
+            if (c != null && c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return true;
+        return false;
     }
 }

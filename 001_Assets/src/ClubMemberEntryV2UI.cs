@@ -17,7 +17,7 @@ public class ClubMemberEntryV2UI : MonoBehaviour
 
 	public Image helpingPerkImgUI;
 	public UnityEngine.UI.Text tributeNumTextUI;
-	public InfoBubbleUIClubMemberCaller infoButtonMember;
+	public InfoMemberBubbleUICaller infoButtonMember;
 
 	public ClubMemberModel clubMember;
 	public ClubModel curClub;

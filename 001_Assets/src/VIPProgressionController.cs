@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using TriPeaksSolitaire;
 
 public class VIPProgressionController : MonoBehaviour
 {
@@ -64,7 +63,7 @@ public class VIPProgressionController : MonoBehaviour
 			else
             {
 				// Just progress to the next level
-				rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetCurrentVIPLevel(), true);
+				rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetVIPLevel(), true);
 				
 				// Incrememting the meter
 				DoRainbowProgression(newPoints - prevPoints, targetDelta, currentProgressionPoints, pointsToAdd, rainbowController);
@@ -101,7 +100,7 @@ public class VIPProgressionController : MonoBehaviour
 
 				yield return levelUpProgression;
 
-				rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetCurrentVIPLevel(), false);
+				rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetVIPLevel(), false);
 				rainbowController.PlayScaleAnim();
 
 				rainbowController.SetLastLevelRainbowState();
@@ -113,7 +112,7 @@ public class VIPProgressionController : MonoBehaviour
 				ResetRainbow(rainbowController);
 
 			    // Then, begin next level target progression
-				var nextLvlTarget = VIPMainController.Inst.GetLevelTargetGoal((level + 1));
+				var nextLvlTarget = VIPManager.GetLevelTargetDelta((level + 1));
 
 				// If the spent points before were still more than the Target
 				// points of the current level
@@ -124,9 +123,9 @@ public class VIPProgressionController : MonoBehaviour
 					yield return levelUpProgression;
 
 					int bufferCarryOver = newPoints - targetLevelPoints;
-					int newTarget = VIPMainController.Inst.GetLevelTargetGoal(newLevel);
+					int newTarget = VIPManager.GetLevelTargetDelta(newLevel);
 
-					rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetCurrentVIPLevel(), true);
+					rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetVIPLevel(), true);
 
 					int diff = newTarget - targetLevelPoints;
 
@@ -140,7 +139,7 @@ public class VIPProgressionController : MonoBehaviour
 
 					while (finalLevelToProgress < VIPLevelupCfgDB.Inst.MAX_VIP_LEVELS)
 					{
-						nextLvlTarget = VIPMainController.Inst.GetLevelTargetGoal(finalLevelToProgress + 1);
+						nextLvlTarget = VIPManager.GetLevelTargetDelta(finalLevelToProgress + 1);
 
 						if (newPoints < nextLvlTarget)
 							break;
@@ -152,8 +151,8 @@ public class VIPProgressionController : MonoBehaviour
 
 					finalLevelToProgress = level;
 
-					var curLevelTarget = VIPMainController.Inst.GetLevelTargetGoal(finalLevelToProgress);
-					var nextLevelTarget = VIPMainController.Inst.GetLevelTargetGoal(finalLevelToProgress + 1);
+					var curLevelTarget = VIPManager.GetLevelTargetDelta(finalLevelToProgress);
+					var nextLevelTarget = VIPManager.GetLevelTargetDelta(finalLevelToProgress + 1);
 
 
 					rainbowController.SetVIPLevelStatus(finalLevelToProgress + 1, true);
@@ -173,8 +172,8 @@ public class VIPProgressionController : MonoBehaviour
 						finalLevelToProgress += 1;
 						rainbowController.SetVIPLevelStatus(finalLevelToProgress + 1, true);
 
-						curLevelTarget = VIPMainController.Inst.GetLevelTargetGoal(finalLevelToProgress);
-						nextLevelTarget = VIPMainController.Inst.GetLevelTargetGoal(finalLevelToProgress + 1);
+						curLevelTarget = VIPManager.GetLevelTargetDelta(finalLevelToProgress);
+						nextLevelTarget = VIPManager.GetLevelTargetDelta(finalLevelToProgress + 1);
 
 						rainbowController.PlayRiseUp();
 						rainbowController.PlayScaleAnim();
@@ -196,9 +195,9 @@ public class VIPProgressionController : MonoBehaviour
 					UpdateRainbowProgressionsSpeed(rainbowController, 2);
 					// Update status to max level progression
 
-					rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetCurrentVIPLevel(), true);
+					rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetVIPLevel(), true);
 
-					if (VIPSyncNamespace.Inst.GetCurrentVIPLevel() == VIPLevelupCfgDB.Inst.MAX_VIP_LEVELS)
+					if (VIPSyncNamespace.Inst.GetVIPLevel() == VIPLevelupCfgDB.Inst.MAX_VIP_LEVELS)
                     {
 						yield break;
 					}
@@ -229,7 +228,7 @@ public class VIPProgressionController : MonoBehaviour
 
 	public IEnumerator ProcessLevelUpSequence(int fromlevel, int tolevel)
 	{
-		if (VIPManager.canSkipLevelUpSeq)
+		if (VIPMainController.Inst.canSkipLevelUpSeq)
 			yield break;
 
 		if (!canPlayLevelUpSequence)
@@ -237,7 +236,7 @@ public class VIPProgressionController : MonoBehaviour
 			canPlayLevelUpSequence = true;
 		}
 
-		if (TriPeaks.Inst.isPlayingGame)
+		if (TriPeaks.Inst.IsPlayingGame)
 		{
 			fromLevel = fromlevel;
 			toLevel = tolevel;
@@ -312,7 +311,7 @@ public class VIPProgressionController : MonoBehaviour
 
 		rainbowController.ResetRainbowMeter();
 
-		var level = VIPSyncNamespace.Inst.GetCurrentVIPLevel();
+		var level = VIPSyncNamespace.Inst.GetVIPLevel();
 
 		if (isLastLevel)
 		{
@@ -330,8 +329,8 @@ public class VIPProgressionController : MonoBehaviour
 		else
 		{
 			// Get total points
-			var pts = VIPSyncNamespace.Inst.GetCurrentVIPPoints();
-			var targetLevelPts = VIPMainController.Inst.GetLevelTargetGoal(level);
+			var pts = VIPSyncNamespace.Inst.GetCurrentLevelProgress();
+			var targetLevelPts = VIPManager.GetLevelTargetDelta(level);
 
             // Set the initial
             if (VIPMainUIController.Inst != null && VIPMainUIController.Inst.IsShowing()
@@ -345,7 +344,7 @@ public class VIPProgressionController : MonoBehaviour
 					}
 					else
 					{
-						var prevLevelPts = VIPMainController.Inst.GetLevelTargetGoal(level - 1);
+						var prevLevelPts = VIPManager.GetLevelTargetDelta(level - 1);
 
 						var delta = targetLevelPts - prevLevelPts; 
 
@@ -369,7 +368,7 @@ public class VIPProgressionController : MonoBehaviour
 						yield break;
                     }
 
-					nextLvlTarget = VIPMainController.Inst.GetLevelTargetGoal(finalLevelToProgress + 1);
+					nextLvlTarget = VIPManager.GetLevelTargetDelta(finalLevelToProgress + 1);
 
 					finalLevelToProgress += 1;
 
@@ -384,7 +383,7 @@ public class VIPProgressionController : MonoBehaviour
 					
 				}
 
-                var finalTargetPts = VIPMainController.Inst.GetLevelTargetGoal(finalLevelToProgress);
+                var finalTargetPts = VIPManager.GetLevelTargetDelta(finalLevelToProgress);
 				var remPts = pts - finalTargetPts;
 				var targetDelta = nextLvlTarget - finalTargetPts;
 
@@ -395,9 +394,9 @@ public class VIPProgressionController : MonoBehaviour
 
 			// Get updated points
 			// If points are greater than current level target goal
-			pts = VIPSyncNamespace.Inst.GetCurrentVIPPoints();
-			level = VIPSyncNamespace.Inst.GetCurrentVIPLevel();
-			targetLevelPts = VIPMainController.Inst.GetLevelTargetGoal(level);
+			pts = VIPSyncNamespace.Inst.GetCurrentLevelProgress();
+			level = VIPSyncNamespace.Inst.GetVIPLevel();
+			targetLevelPts = VIPManager.GetLevelTargetDelta(level);
 
 			// Progress the rainbow (if there is any point left - means the character has a subscription...)
 			if (pts > 0 && pts < targetLevelPts)
@@ -429,7 +428,7 @@ public class VIPProgressionController : MonoBehaviour
 					}
 					else
 					{
-						var prevLevelTarget = VIPMainController.Inst.GetLevelTargetGoal(level - 1);
+						var prevLevelTarget = VIPManager.GetLevelTargetDelta(level - 1);
 						targetDelta = targetLevelPts - prevLevelTarget;
 
 						DoRainbowProgression(pts - prevLevelTarget, targetDelta, 0, pts - prevLevelTarget, rainbowController);
@@ -440,6 +439,78 @@ public class VIPProgressionController : MonoBehaviour
 
 			yield return null;
 		}
+	}
+
+	// Daily VIP inbox reward: the meter first stands where the player's points were before the reward
+	public IEnumerator DirectRainbowProgressionForDailyInboxRewards(VIPRainbowController rainbowController, bool noAlohaPoints)
+	{
+		if (rainbowController == null)
+			yield break;
+
+		rainbowController.ResetRainbowMeter();
+
+		RainbowVisualProgData data = VIPManager.dailyInboxRainbowVisualProgData;
+
+		if (noAlohaPoints || data == null || data.dailyVIPProgressionValues == null || data.dailyVIPProgressionValues.Count == 0)
+		{
+			var level = VIPSyncNamespace.Inst.GetVIPLevel();
+			var pts = VIPSyncNamespace.Inst.GetCurrentLevelProgress();
+			var targetDelta = VIPManager.GetLevelTargetDelta(level);
+
+			rainbowController.SetVIPLevelStatus(level, true);
+			rainbowController.SetRainbowMeterToAngle(GetProgressionIncrementAngle(pts, targetDelta));
+			rainbowController.SetRainbowMeterStatusText(pts, targetDelta);
+			yield break;
+		}
+
+		var startPts = data.dailyVIPProgressionValues[0];
+
+		rainbowController.SetVIPLevelStatus(data.upgradeStartLevel, true);
+		rainbowController.SetRainbowMeterToAngle(GetProgressionIncrementAngle(startPts, data.curLevelTarget));
+		rainbowController.SetRainbowMeterStatusText(startPts, data.curLevelTarget);
+	}
+
+	// Daily VIP inbox reward: the meter runs through each step the rewards added, then levels up and shows the new level's points
+	public IEnumerator ProcessDailyInboxRainbowProgression(VIPRainbowController rainbowController)
+	{
+		RainbowVisualProgData data = VIPManager.dailyInboxRainbowVisualProgData;
+
+		if (rainbowController == null || data == null || data.dailyVIPProgressionValues == null)
+			yield break;
+
+		var values = data.dailyVIPProgressionValues;
+
+		while (data.dailyVIPProgressionIndex + 1 < values.Count)
+		{
+			var fromPts = values[data.dailyVIPProgressionIndex];
+			var toPts = values[data.dailyVIPProgressionIndex + 1];
+
+			DoRainbowProgression(toPts - fromPts, data.curLevelTarget, fromPts, toPts - fromPts, rainbowController);
+
+			yield return WaitForRainbowProgressions(rainbowController);
+
+			data.dailyVIPProgressionIndex += 1;
+		}
+
+		if (data.isLevelUprade)
+		{
+			rainbowController.PlayScaleAnim();
+			rainbowController.PlayRiseUp();
+
+			levelUpProgression = ProcessLevelUpSequence(data.upgradeStartLevel, data.upgradeFinishLevel);
+
+			yield return levelUpProgression;
+
+			ResetRainbow(rainbowController);
+
+			rainbowController.SetVIPLevelStatus(VIPSyncNamespace.Inst.GetVIPLevel(), true);
+
+			DoBufferCarryOver(data.newLevelBufferPts, data.newLevelTarget, rainbowController);
+
+			yield return WaitForRainbowProgressions(rainbowController);
+		}
+
+		VIPManager.dailyInboxRainbowVisualProgData = null;
 	}
 
 	private void DoRainbowProgression(int points, int targetPoints, int currentProgressionPoints, int pointsToAdd, VIPRainbowController rainbowController)

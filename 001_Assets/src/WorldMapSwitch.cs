@@ -12,6 +12,11 @@ public class WorldMapSwitch : MonoBehaviour
 
 	public PrefabInstance[] PrefabInstances;
 
+	public TriPeaksWorldPurchaseConfig world2Config
+	{
+		get { return TriPeaksWorldPurchaseConfigDB.Inst.GetWorldPurchaseConfigByTrack(PlayfieldDataDB.TIKISKIES_TRACK_ID); }
+	}
+
 	private WorldMapController cachedActiveController;
 	private WorldMapController.WorldType curWorldType = WorldMapController.WorldType.NONE;
 	private WorldMapController.WorldType initialWorldType = WorldMapController.WorldType.NONE;
@@ -214,7 +219,7 @@ public class WorldMapSwitch : MonoBehaviour
 		if(prevWorldMapController)
 		{
 			prevWorldType = prevWorldMapController.worldType;
-			prevWorldMapController.Hide(hide: true, centerBoard: !andHide);
+			prevWorldMapController.Hide();
 			if(initialWorldType == WorldMapController.WorldType.NONE)
 			{
 				initialWorldType = prevWorldMapController.worldType;
@@ -263,7 +268,7 @@ public class WorldMapSwitch : MonoBehaviour
 		{
 			switchShowConfig.updateTikiBoardPos = true;
 			switchShowConfig.showWorldSelectorButton = false;
-			nextWorldMapController.Hide(hide: true, centerBoard: false);
+			nextWorldMapController.Hide();
 			yield return null;
 		}
 		else
@@ -289,7 +294,7 @@ public class WorldMapSwitch : MonoBehaviour
 	{
 		foreach(var wmc in WorldMapCtrls)
 		{
-			wmc.Hide(hide: true, centerBoard: false);
+			wmc.Hide();
 		}
 	}
 }

@@ -25,6 +25,8 @@ public static class GameServer
     static Dictionary<string, Dictionary<string, object>> lastReads;
     static Dictionary<string, Dictionary<string, Dictionary<string, object>>> syncData;
     static Dictionary<string, Dictionary<string, List<object>>> posted;
+    static Dictionary<string, Dictionary<string, Dictionary<string, object>>> leaderboards;
+    static Dictionary<string, object> treasureShrineWinner;
 
     // Starts the server on a free loopback port and returns its base URL.
     public static string Start()
@@ -38,6 +40,8 @@ public static class GameServer
             lastReads = new Dictionary<string, Dictionary<string, object>>();
             syncData = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
             posted = new Dictionary<string, Dictionary<string, List<object>>>();
+            leaderboards = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
+            treasureShrineWinner = null;
         }
         string url;
         listener = LoopbackListener.Start("GameServer", Respond, out url);
@@ -77,7 +81,9 @@ public static class GameServer
             int eq = pair.IndexOf('=');
             if (eq > 0)
             {
-                query[WebUtility.UrlDecode(pair.Substring(0, eq))] = WebUtility.UrlDecode(pair.Substring(eq + 1));
+                string key = WebUtility.UrlDecode(pair.Substring(0, eq));
+                string value = WebUtility.UrlDecode(pair.Substring(eq + 1));
+                query[key] = query.ContainsKey(key) ? query[key] + "," + value : value;
             }
         }
         string text;
@@ -124,6 +130,62 @@ public static class GameServer
                     found.Add(player);
                 }
                 return Ok(found);
+            case "player/v1":
+                var byParam = new List<object>();
+                foreach (var kept in players)
+                {
+                    if (Value(query, "paramValue") != null && Value(kept, Value(query, "paramType") ?? "uuid") == Value(query, "paramValue"))
+                    {
+                        byParam.Add(kept);
+                    }
+                }
+                return Ok(byParam);
+            case "player/facebook/friends":
+                var friends = new List<object>();
+                var ids = new List<string>((Value(query, "ids") ?? string.Empty).Split(','));
+                foreach (var kept in players)
+                {
+                    if (Value(kept, "facebookId") != null && ids.Contains(Value(kept, "facebookId")))
+                    {
+                        friends.Add(kept);
+                    }
+                }
+                return Ok(friends);
+            case "leaderboard/player":
+                var ranked = Ranked(Value(query, "eventId"));
+                foreach (var entry in ranked)
+                {
+                    if (Value(entry, "playerId") == Value(query, "playerId"))
+                    {
+                        return Ok(Meta(new Dictionary<string, object>(entry)));
+                    }
+                }
+                return Ok(Meta(new Dictionary<string, object> { { "eventId", Value(query, "eventId") }, { "playerId", Value(query, "playerId") }, { "eventPoints", 0L }, { "rank", 0 } }));
+            case "leaderboard/top":
+                var all = Ranked(Value(query, "eventId"));
+                int first = Math.Max(0, Convert.ToInt32(Value(query, "rank") ?? "1") - 13);
+                return Ok(all.GetRange(Math.Min(first, all.Count), Math.Min(25, all.Count - Math.Min(first, all.Count))));
+            case "clubs":
+                if (Value(query, "clubName") == null)
+                {
+                    return Error(404, NotFound, "No such club");
+                }
+                return Ok(Meta(new Dictionary<string, object> { { "array", new List<object>() } }));
+            case "clubs/members":
+            case "clubs/gifts/thanks":
+            case "clubs/perks/rank/top":
+            case "clubs/perks/rank/aroundme":
+                return Ok(Meta(new Dictionary<string, object> { { "array", new List<object>() } }));
+            case "clubs/recommended":
+                return Ok(Meta(new Dictionary<string, object> { { "clubs", new List<object>() }, { "perks", new List<object>() } }));
+            case "clubs/search":
+                return Ok(Meta(new Dictionary<string, object> { { "clubs", new List<object>() }, { "perks", new List<object>() }, { "cursor", null }, { "exactSearch", Value(query, "exactSearch") == "yes" } }));
+            case "treasureshrine/winner":
+                if (treasureShrineWinner == null)
+                {
+                    return Error(404, NotFound, "No winner yet");
+                }
+                return Ok(Meta(new Dictionary<string, object>(treasureShrineWinner)));
             case "identifier/seed":
                 foreach (var body in AllPosted("identifier/account"))
                 {
@@ -162,6 +224,13 @@ public static class GameServer
                 return Ok(DailyBonus(user, body));
             case "syncdata/v1":
                 return Ok(SyncPost(body));
+            case "treasureshrine/winner":
+                treasureShrineWinner = body;
+                return Ok(Meta(new Dictionary<string, object>()));
+            case "clubs/fbfriends":
+                return Ok(Meta(new Dictionary<string, object> { { "array", new List<object>() } }));
+            case "leaderboard/score":
+                return Ok(Meta(Score(body)));
             case "player/dailybonus/claim":
                 var state = DailyBonusState(user);
                 state["dailyBonusStreak"] = Convert.ToInt64(state["dailyBonusStreak"]) + 1;
@@ -223,6 +292,45 @@ public static class GameServer
         player["version"] = version;
         player["updated"] = DateTime.UtcNow.ToString("o");
         return player;
+    }
+
+    // A leaderboard score: the delta is added to the player's points in the event.
+    static Dictionary<string, object> Score(Dictionary<string, object> body)
+    {
+        string eventId = Value(body, "eventId") ?? string.Empty;
+        string playerId = Value(body, "playerId") ?? string.Empty;
+        Dictionary<string, Dictionary<string, object>> board;
+        if (!leaderboards.TryGetValue(eventId, out board))
+        {
+            leaderboards[eventId] = board = new Dictionary<string, Dictionary<string, object>>();
+        }
+        Dictionary<string, object> entry;
+        if (!board.TryGetValue(playerId, out entry))
+        {
+            board[playerId] = entry = new Dictionary<string, object> { { "eventId", eventId }, { "playerId", playerId }, { "eventPoints", 0L } };
+        }
+        entry["eventPoints"] = Convert.ToInt64(entry["eventPoints"]) + (body.ContainsKey("scoreDelta") ? Convert.ToInt64(body["scoreDelta"]) : 0L);
+        entry["redStarBoosterTimestamp"] = body.ContainsKey("redStarBoosterTimestamp") ? body["redStarBoosterTimestamp"] : 0L;
+        entry["levelData"] = body.ContainsKey("levelData") ? body["levelData"] : null;
+        Ranked(eventId);
+        return new Dictionary<string, object>(entry);
+    }
+
+    // The event's players by points, highest first, each given its rank.
+    static List<Dictionary<string, object>> Ranked(string eventId)
+    {
+        Dictionary<string, Dictionary<string, object>> board;
+        var list = new List<Dictionary<string, object>>();
+        if (eventId != null && leaderboards.TryGetValue(eventId, out board))
+        {
+            list.AddRange(board.Values);
+        }
+        list.Sort((a, b) => Convert.ToInt64(b["eventPoints"]).CompareTo(Convert.ToInt64(a["eventPoints"])));
+        for (int i = 0; i < list.Count; i++)
+        {
+            list[i]["rank"] = i + 1;
+        }
+        return list;
     }
 
     static Dictionary<string, object> FindPlayer(string uuid, string facebookId, string deviceId)

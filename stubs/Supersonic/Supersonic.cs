@@ -42,6 +42,15 @@ public class Supersonic
     public void showRewardedVideo(string placementName)
     {
     }
+
+    public bool isInterstitialReady()
+    {
+        return false;
+    }
+
+    public void showInterstitial(string placementName)
+    {
+    }
 }
 
 public class SupersonicEvents

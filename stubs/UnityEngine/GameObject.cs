@@ -126,6 +126,7 @@ namespace UnityEngine
             catch (System.Reflection.TargetInvocationException e) { throw e.InnerException; }
             finally { Component.s_Constructing = null; }
             c.m_GameObject = this;
+            SerializedFields.Fill(c);
             if (c is RectTransform && !(m_Transform is RectTransform))
             {
                 Transform old = m_Transform;

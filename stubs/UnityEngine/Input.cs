@@ -10,9 +10,11 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    // No touches and no keys; the mouse stays where it is put.
+    // No touches and no keys; the mouse stays where it is put, and its button goes down only when the start presses it.
     public class Input
     {
+        static int s_PressFrame = -1;
+
         public static Vector3 mousePosition { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static int touchCount { get { return 0; } }
@@ -20,8 +22,17 @@ namespace UnityEngine
         public static bool anyKey { get { return false; } }
         public static bool anyKeyDown { get { return false; } }
         public static Vector3 acceleration { get { return new Vector3(0f, 0f, -1f); } }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && s_PressFrame >= 0 && Time.frameCount == s_PressFrame; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && s_PressFrame >= 0 && Time.frameCount == s_PressFrame + 1; }
+
+        // A press of the left button at a screen position: down during the next frame, up the frame after.
+        public static void Press(Vector3 screenPosition)
+        {
+            mousePosition = screenPosition;
+            s_PressFrame = Time.frameCount + 1;
+        }
+
+        internal static void ResetPress() { s_PressFrame = -1; }
         public static bool GetKeyDown(KeyCode key) { return false; }
     }
 

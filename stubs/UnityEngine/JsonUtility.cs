@@ -36,7 +36,8 @@ namespace UnityEngine
             }
         }
 
-        // References to engine objects are written as Unity writes them ({"instanceID":n}) and not read back.
+        // References to engine objects are written as Unity writes them ({"instanceID":n}) and not read back;
+        // a ScriptableObject written inline (an object without "instanceID") is read as a new asset with those fields.
         class ObjectReferenceConverter : JsonConverter
         {
             public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
@@ -49,6 +50,15 @@ namespace UnityEngine
             }
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
+                if (reader.TokenType == JsonToken.StartObject && typeof(ScriptableObject).IsAssignableFrom(objectType) && !objectType.IsAbstract)
+                {
+                    Newtonsoft.Json.Linq.JObject o = Newtonsoft.Json.Linq.JObject.Load(reader);
+                    if (o["instanceID"] != null) return existingValue;
+                    return ScriptableObject.CreateInstance(objectType, so =>
+                    {
+                        using (JsonReader r = o.CreateReader()) serializer.Populate(r, so);
+                    });
+                }
                 reader.Skip();
                 return existingValue;
             }

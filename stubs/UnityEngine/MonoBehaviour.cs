@@ -71,12 +71,16 @@ namespace UnityEngine
             Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
             return null;
         }
-        public static ScriptableObject CreateInstance(Type type)
+        public static ScriptableObject CreateInstance(Type type) { return CreateInstance(type, null); }
+        // populate fills the new asset's fields (as its serialized data would) before Awake.
+        internal static ScriptableObject CreateInstance(Type type, Action<ScriptableObject> populate)
         {
             ScriptableObject so;
             try { so = (ScriptableObject)Activator.CreateInstance(type, true); }
             catch (TargetInvocationException e) { throw e.InnerException; }
             Register(so);
+            SerializedFields.Fill(so);
+            if (populate != null) populate(so);
             Messages.Call(so, "Awake");
             Messages.Call(so, "OnEnable");
             return so;

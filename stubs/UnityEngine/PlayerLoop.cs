@@ -206,6 +206,7 @@ namespace UnityEngine
             s_FixedAccumulator = 0f;
             s_QuitRequested = false;
             Time.ResetClock();
+            Input.ResetPress();
             SceneManagement.SceneManager.ResetScenes();
         }
     }

@@ -68,7 +68,7 @@ public class GiftboxSimulator
             }
             
             var rewardType = item.rewardType;
-            var rewardAmount = Random.Range(item.amountMin, item.amountMax);
+            long rewardAmount = Random.Range((int)item.amountMin, (int)item.amountMax);
             switch (rewardType)
             {
                 case PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins:

@@ -115,7 +115,7 @@ public class SyncIntData : SyncPrimitiveBaseData
         }
 
         if (realServerData.ContainsKey (SyncBaseData.REAL_VALUE_MARK)) {
-            int serverInt = (int)realServerData[SyncBaseData.REAL_VALUE_MARK];
+            int serverInt = System.Convert.ToInt32(realServerData[SyncBaseData.REAL_VALUE_MARK]);
             this.lastServerValue = serverInt;
             
             if (isServerDataOld_) {

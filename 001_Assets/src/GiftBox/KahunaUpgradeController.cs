@@ -59,7 +59,7 @@ public class KahunaUpsellController : MonoBehaviour
         {
             yield return null;
         }                 
-        UpdateMgr.Inst.StartSequence(VIPRainbowProgressionController.Inst.DirectRainbowProgressionForDailyInboxRewards(controller, noAlohaPoints));
+        UpdateMgr.Inst.StartSequence(VIPProgressionController.Inst.DirectRainbowProgressionForDailyInboxRewards(controller, noAlohaPoints));
     }
 
     public IEnumerator ProgressRainbow()
@@ -71,7 +71,7 @@ public class KahunaUpsellController : MonoBehaviour
             VIPRainbowController controller = GetRainbowController();
             if (controller != null)
             {
-                yield return UpdateMgr.Inst.StartSequence(VIPRainbowProgressionController.Inst.ProcessDailyInboxRainbowProgression(controller));
+                yield return UpdateMgr.Inst.StartSequence(VIPProgressionController.Inst.ProcessDailyInboxRainbowProgression(controller));
             }
     }
 

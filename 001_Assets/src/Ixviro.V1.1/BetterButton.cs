@@ -17,6 +17,16 @@ namespace Ixviro.V1_1
 			}
 		}
 
+		// a click from code, as a tap does it
+		public void onClicked()
+		{
+			if (interactable)
+			{
+				onClickStarted();
+				onClick.Invoke();
+			}
+		}
+
 		public void EnableButton()
 		{
 			interactable = true;

@@ -31,6 +31,10 @@ namespace Ixviro.V1_1
 				}
 				return obj;
 			}
+			set
+			{
+				obj = value;
+			}
 		}
 
 		public GameObject GetGameObject()

@@ -3,8 +3,7 @@ using System.Collections;
 using System;
 using Ixviro.V1_0;
 using Ixviro.V1_1;
-using P31.Login;
-using P31.Promo;
+using Raltero.Utils.Events;
 
 using Raltero.Core;
 using Raltero.Utils;
@@ -293,7 +292,7 @@ public class LoginMain : Dispatcher
       }
       else if (slgs != null)
       {
-        slgs.LaunchGame(null, true);
+        slgs.LaunchGame((IGameDescriptor)null, true);
       }
       else
       {

@@ -7,13 +7,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using Raltero.Api;
-using Raltero.BenefitsPrefab;
-using Raltero.Error;
 using Raltero.Utils;
 using Raltero.Utils.Weak;
-using Lvl.Core;
-using Lvl.Utils;
-using Lvl.Utils.Threading;
 using Ixviro.V1_0;
 using Ixviro.V1_1;
 
@@ -572,7 +567,7 @@ public partial class TriPeaks {
     #endregion
     ////////////////////
     #region class-Dispatcher Callbacks<i>
-    public void StopTimers(Dispatcher sender)
+    public void StopTimers(Dispatcher sender = null)
     {
         ///pause dynamite animation as well
         
@@ -594,7 +589,7 @@ public partial class TriPeaks {
         }
     }
 
-    public void StartTimers(Dispatcher sender)
+    public void StartTimers(Dispatcher sender = null)
     {
         if (!isGamePaused)
             return;
@@ -615,7 +610,7 @@ public partial class TriPeaks {
         }
     }
 
-    public void OnDismissTokenStore(Dispatcher sender)
+    public void OnDismissTokenStore(Dispatcher sender = null)
     {
         if (HudBottomController.Inst.moreCardsGrp.IsShowing)
         {
@@ -938,12 +933,12 @@ public partial class TriPeaks {
 
 
     #region class-Vessel<i>
-    public void checkInputOn(Dispatcher sender)
+    public void checkInputOn(Dispatcher sender = null)
     {
         checkInput = true;
     }
 
-    public void checkInputOff(Dispatcher sender)
+    public void checkInputOff(Dispatcher sender = null)
     {
         checkInput = false;
     }

@@ -58,7 +58,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 		}, activityIndicator, false, 0);
 	}
 
-	public static World2Config world2Config {
+	public static TriPeaksWorldPurchaseConfig world2Config {
 		get{return WorldMapSwitch.Inst ? WorldMapSwitch.Inst.world2Config : null;} 
 	}
 
@@ -158,7 +158,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 
 	private IEnumerator DoUpdatePrice(Result getPriceResult)
 	{
-		world2CoinBonusText.text = string.Format("{0:n0}",world2Config.world2BonusCoinAmount);
+		world2CoinBonusText.text = string.Format("{0:n0}",world2Config.worldPurchaseBonusCoinAmount);
 		world2CoinBonusPercentText.text = "BONUS";
 
 		if(!useTokenPrice)
@@ -183,7 +183,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 
 			IRalteroProduct product = null;
 			bool isDone = false;
-			string productId = TriPeaksRalteroApp.GetBoostPrefixId() + world2Config.world2ProductId;
+			string productId = TriPeaksRalteroApp.GetBoostPrefixId() + world2Config.worldProductId;
 			
 			timer = 0;
 			Log("Waiting for TripeaksIAPManager.CanGetProduct...");
@@ -291,7 +291,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 		euInput.ignoreAllInputs = true;
 		TripeaksAnalyticsV2.SendUIEvent("world2_purchase", "buy_clicked");
 
-		if(!RalteroApplication.Instance.BoostPurchasingAvailable || !IsIAPAvailable.isIAPAvailable)
+		if(!RalteroApplication.Instance.BoostPurchasingAvailable || !IsIAPAvailable.Inst.isIAPAvailable)
 		{
             yield return WaitTimer.Wait(0.2f);
             yield return UpdateMgr.Inst.StartSequence(null, TriPeaks.ShowNoIAP(), SequenceType.RealTime);
@@ -299,7 +299,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 		}
 
 		yield return WaitTimer.Wait(0.2f);
-		string productIdNoPrefix = world2Config.world2ProductId;
+		string productIdNoPrefix = world2Config.worldProductId;
 		string productId = TriPeaksRalteroApp.GetBoostPrefixId() + productIdNoPrefix;
 
 		PurchaseRecovery.ignoreCallback = productId;
@@ -326,7 +326,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 	}
 
 	public static CoroutineHandle TryShowWorld2UnlockableNotification(bool show = false) {
-		if(!world2Config.IsWorld2Enabled()) {
+		if(!world2Config.worldEnabled) {
 			return null;
 		}
 		
@@ -381,7 +381,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 	
 	private void ProcessPendingPurchase()
 	{
-		List<IPlatformPurchase> purchases = TripeaksIAPManager.GetPendingPurchases(world2Config.world2ProductId);
+		List<IPlatformPurchase> purchases = TripeaksIAPManager.GetPendingPurchases(world2Config.worldProductId);
 		if(purchases == null || purchases.Count == 0)
 			return;
 
@@ -421,7 +421,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 				onWorld2Purchased(intPrice);
 			}
 			
-			TripeaksIAPSyncNamespace.Inst.AddTransaction(purchase.TransactionId, purchase.ProductId, cents, world2Config.world2BonusCoinAmount, 0);	
+			TripeaksIAPSyncNamespace.Inst.AddTransaction(purchase.TransactionId, purchase.ProductId, cents, world2Config.worldPurchaseBonusCoinAmount, 0);	
 			TripeaksIAPManager.ConsumePurchase(purchase);
 		}
 	}
@@ -429,7 +429,7 @@ public class TriPeaksUpsellWorld2Dialog : MonoBehaviour, Ixviro.V1_1.IPopoutDial
 
 	private void AwardBonusCoins()
 	{
-		long bonusCoinAmount = world2Config.world2BonusCoinAmount;
+		long bonusCoinAmount = world2Config.worldPurchaseBonusCoinAmount;
 		PlayerData.GetPlayerData().ChangeCoins(bonusCoinAmount);
 
 		TripeaksAnalyticsV2.SendTokenAdjustEvent("world2_unlock", bonusCoinAmount);

@@ -47,10 +47,10 @@ public class UnlockNowFreeController : MonoBehaviour, Ixviro.V1_1.IPopoutDialogC
 	}
 
     public static bool TryShowWorld2Unlock() {
-        if ((Inst && Inst.displayed) || !TriPeaksUpsellWorld2Dialog.world2Config.IsWorld2Enabled()) {
+        if ((Inst && Inst.displayed) || !TriPeaksUpsellWorld2Dialog.world2Config.worldEnabled) {
             return false;
         }
-        int world2FreeUnlockedLevel = TriPeaksUpsellWorld2Dialog.world2Config.world2UnlockedForFreeAtLevel;
+        int world2FreeUnlockedLevel = TriPeaksUpsellWorld2Dialog.world2Config.worldUnlockedForFreeLevel;
 		if(TriPeaks.Inst.GetCurrentLevelId() == world2FreeUnlockedLevel && TriPeaks.savedData.GetExistingLevelStatus(world2FreeUnlockedLevel).completed)
 		{
 

@@ -44,7 +44,15 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
 
-        public static EventSystem current { get { return s_Systems.Count > 0 ? s_Systems[0] : null; } }
+        public static EventSystem current
+        {
+            get { return s_Systems.Count > 0 ? s_Systems[0] : null; }
+            set
+            {
+                int index = s_Systems.IndexOf(value);
+                if (index >= 0) { s_Systems.RemoveAt(index); s_Systems.Insert(0, value); }
+            }
+        }
 
         protected override void OnEnable() { base.OnEnable(); s_Systems.Add(this); }
         protected override void OnDisable() { s_Systems.Remove(this); base.OnDisable(); }

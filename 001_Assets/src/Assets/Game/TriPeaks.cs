@@ -10,6 +10,8 @@ using UnityEngine;
 /// </summary>
 public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 {
+    private Delegates.Action<TriPeaks> bkf;
+
     /// <summary>
     /// check powerup inventory and the buttons state
     /// </summary>

@@ -3,11 +3,9 @@ using Ixviro.V1_1;
 using Ixviro.V1_0;
 using Raltero;
 using Raltero.Api;
-using Raltero.Event;
 using Raltero.Utils;
 using Raltero.Metrics;
 using Raltero.Core.Services;
-using Raltero.Api.Services;
 using Raltero.Core;
 
 public class FacebookNotification : MonoBehaviour {

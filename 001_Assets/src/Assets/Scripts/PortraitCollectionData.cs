@@ -108,7 +108,7 @@ public class PortraitCollectionData : MonoBehaviour
 
     }
 
-    public void GetSpriteById(string picId, Delegates.Action<Sprite> handle, string fbId)
+    public void GetSpriteById(string picId, Delegates.Action<Sprite> handle, string fbId = null)
     {
         if (string.IsNullOrEmpty(picId))
         {

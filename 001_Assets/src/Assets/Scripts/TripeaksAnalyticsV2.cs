@@ -22,6 +22,23 @@ public static class TripeaksAnalyticsV2
         "DontDestroyOnLoad only work for root"
     };
 
+    // ui_name categories and ui_event_data views of the marketing (Swrve, push) events
+    public static class cat
+    {
+        public const string push_notification = "push_notification";
+        public const string swrve = "swrve";
+        public const string swrve_iam = "swrve_iam";
+    }
+
+    public static class ViewName
+    {
+        public const string SHOW = "show";
+        public const string DISMISS = "dismiss";
+        public const string ONCLICK = "onclick";
+        public const string OPENED = "opened";
+        public const string RECEIVED = "received";
+    }
+
     static Raltero.Api.IProxyClientPlus proxyClient = null;
 
     static bool registeredLogCallback = false;
@@ -91,7 +108,7 @@ public static class TripeaksAnalyticsV2
     static DateTime ftueStepTime = DateTime.MinValue;
     static TimeSpan cumulativeStepTime = TimeSpan.Zero;
     //   TripeaksAnalyticsV2.SentFtueEvent( "happening", i );
-    public static void SentFtueEvent(string funnel,int step)
+    public static void SentFtueEvent(string funnel,int step = 0)
     {
         Dictionary<string,object> eventData = new Dictionary<string, object>();
         eventData.Add("steps", step);
@@ -187,7 +204,7 @@ public static class TripeaksAnalyticsV2
 			}
 			catch(Exception e )
 			{
-				TPL.Warn(String.Format("cannot parse {0} {1} as TokenEvent", action, diff), TPL.Topic.ANALYTICS, e);
+				TPL.Warn(String.Format("cannot parse {0} {1} as TokenEvent", action, diff), TPL.Topic.ANALYTICS, false, e);
 				type = LeaderboardEventPlayerData.TokenEventType.unknown;
 			}
 			led.AddTokenEvent(diff, type, levelTrack, levelNumber);
@@ -355,6 +372,33 @@ public static class TripeaksAnalyticsV2
     {
         SendUIEvent(ui_name, ui_event_data, ui_event_data2, ui_event_data3, ui_event_data4, ui_int_data1, 0);
     }
+    public static void SendUIEvent(string screenId, string elementId, string elementText, string elementValue = "", string elementStage = "", int progressCurrent = 0, int progressTotal = 0)
+    {
+        SendUIEvent(screenId, elementId, elementText, elementValue, elementStage, progressCurrent, progressTotal, attr36: null);
+    }
+    // A UI event of a feature's session (campaign, state, the level it is at) with up to ten key-value pairs of its own.
+    public static void SendUIEvent(string ui_name, string ui_event_data, string sessionId, string campaign, string state, int currentTrack, int currentLevel, string type,
+                                   string k1, string v1, string k2, string v2, string k3, string v3, string k4, string v4, string k5, string v5,
+                                   string k6, string v6, string k7, string v7, string k8, string v8, string k9, string v9, string k10, string v10)
+    {
+        Dictionary<string, object> eventData = new Dictionary<string, object>();
+        eventData.Add("ui_event_data", ui_event_data);
+        eventData.Add("session_id", sessionId);
+        eventData.Add("campaign", campaign);
+        eventData.Add("state", state);
+        eventData.Add("type", type);
+        eventData.Add("location", GetCurrentScreen());
+        eventData.Add("level_track", currentTrack);
+        eventData.Add("level_number", currentLevel);
+        eventData.Add("level_session_id", levelSessionId);
+        string[] pairs = { k1, v1, k2, v2, k3, v3, k4, v4, k5, v5, k6, v6, k7, v7, k8, v8, k9, v9, k10, v10 };
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            if (!string.IsNullOrEmpty(pairs[i])) { eventData[pairs[i]] = pairs[i + 1]; }
+        }
+
+        SendAnalyticEvent( UI_EVENT_TYPE, ui_name, eventData, ui_event_data, sessionId, campaign, state );
+    }
     public static void SendUIEvent(string ui_name, string ui_event_data, string ui_event_data2, string ui_event_data3,
                                    string ui_event_data4, int ui_int_data1, int ui_int_data2, 
                                    string attr36 = null, string attr37 = null, string attr38 = null, string attr39 = null, string attr40 = null,
@@ -398,7 +442,7 @@ public static class TripeaksAnalyticsV2
 /// DIPS
     static readonly Raltero.Api.AnalyticEventType DIPS_EVENT_TYPE = new Raltero.Api.AnalyticEventType("dips");
     public static void SendDIPSEvent(string verb, string campaignId, string campaignGroup, string goal, string campaignInstanceId,
-            string value_varchar5, string value_varchar6, int value_int, int value_int2)
+            string value_varchar5 = null, string value_varchar6 = null, int value_int = 0, int value_int2 = 0)
     {
         Dictionary<string, object> eventData = new Dictionary<string, object>();
         eventData.Add("level_track", TriPeaks.trackId);

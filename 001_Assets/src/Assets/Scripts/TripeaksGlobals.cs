@@ -12,37 +12,103 @@ public class TripeaksGlobals : MonoBehaviour
 
 	public static TripeaksGlobals Inst { get; private set; }
 
+	public AdsCfg adsCfg;
+
+	public AnnouncementCfgCollection announcementCfgCollection;
+
 	public BenefitsDBCfg benefitsDBCfg;
 
+	public CardGlobals cardGlobals;
+
 	public ClubABCfg clubAbCfg;
+
+	public ClubPerksEventsCfg clubEventsCfg;
 
 	public ClubPerksDBCfg clubPerksDBCfg;
 
 	public ClubsCfg clubsCfg;
 
+	public CollectionDataDB collectionDb;
+
 	public DailyAnalyticsTrackerDB dailyAnalyticsTrackerDB;
+
+	public DIPSCfg dipsCfg;
+
+	public GenericDialogCfgDb genericDialogCfg;
+
+	public GiftBoxDBCfg giftBoxDBCfg;
+
+	public GiftShopDBCfg giftShopCfg;
 
 	public GiftShopGemCfgDB giftShopGemCfgDB;
 
 	public GiftShopProductGroupDB giftShopProductGroupDB;
 
+	public DynamicBalancing globalDynamicBalancing;
+
+	public GoalDataDB goalDb;
+
+	public HoldCardConfig holdCardConfig;
+
+	public HudCfg hudCfg;
+
 	public InboxCfg inboxCfg;
 
 	public InstallationDetectDb installationDetectionDb;
 
+	public IslandCfg islandCfg;
+
 	public IslandSectorCfgDB islandSectorCfgDB;
+
+	public LeaderboardEventStaticDB leaderboardEventsDB;
 
 	public ProfilePageNameChangeCfg nameChangeCfg;
 
+	public PerkFtueCfgDB perkFtueDBCfg;
+
+	public PlayfieldDataDB playfieldDataDB;
+
 	public PoisTreasureConfig poisTreasureConfig;
+
+	public RedStarBoosterConfig redstarCfg;
+
+	public RewardCfgDB rewardCfg;
+
+	public RisingTextFX risingTextPrefab;
+
+	public ScoringTable scoringTable;
+
+	public SegmentAggregationDB segmentAggregationDB;
+
+	public SegmentConditionCfgDB segmentConditionCfgDB;
+
+	public SegmentDB segmentDB;
 
 	public SpecialOfferProductGroups specialOfferProductGroups;
 
+	public StarterPackCfg starterPackCfg;
+
+	public Vector3 streakBonusOffset;
+
 	public ThreeOffersPopupCfgs threeOffersPopupCfgs;
+
+	public TimerCfgDB timerCfgDB;
+
+	public BonusFXTable tokenFXTable;
 
 	public TokenStoreCfg tokenStoreCfg;
 
 	public TopClubRewardCfgDB topClubRewardCfgDB;
+
+	public TreasureShrineCfgDB treasureShrineCgfDB;
+
+	public VIPEntrySeedingsCfgDB vipEntrySeedingsCfg;
+
+	public VIPFaqCfgDB vipFaqCfg;
+
+	public VIPLevelupCfgDB vipLevelUpCfg;
+
+	public VolcanoCardCfg volcanoCardCfg;
 
 	public TriPeaksWorldPurchaseConfigDB worldPurchaseConfigDB;
 

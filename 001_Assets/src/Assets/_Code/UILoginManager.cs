@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Raltero;
-using Raltero.Apis;
 using Raltero.Network;
 using Raltero.NetworkPlus;
 using Raltero.Utils;

@@ -43,7 +43,7 @@ public class DailyAnalyticsTrackerDB : ScriptableObject
     /// Returns the first DailyAnalyticsCfg that the parameters fall into.  Empty strings in a config
     /// act as wildcards and match any value.
     /// </summary>
-    public DailyAnalyticsCfg GetDailyAnalyticsCfg(string eventName, string action, string value_varchar2, string value_varchar3, string value_varchar4, string value_varchar5)
+    public DailyAnalyticsCfg GetDailyAnalyticsCfg(string eventName, string action, string value_varchar2 = null, string value_varchar3 = null, string value_varchar4 = null, string value_varchar5 = null)
     {
         foreach(DailyAnalyticsCfg cfg in analyticsCfgs)
         {

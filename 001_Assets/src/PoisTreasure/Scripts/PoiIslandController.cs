@@ -3,8 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using TriPeaksGetAways;
-using P31.UsrProfile;
+using static TriPeaksGetAways;
 
 public class PoiIslandController : AutoUnparentOnPrefabInstanceUnload {
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using Ixviro.V1_1;
-using P31.UsrProfile;
 
 public class PoisTreasure : MonoBehaviour {
 

@@ -2,9 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using TriPeaksGetAways;
+using static TriPeaksGetAways;
 
-using FoodChainMagnate;
 
 public class PoisTreasureCard : MonoBehaviour {
 

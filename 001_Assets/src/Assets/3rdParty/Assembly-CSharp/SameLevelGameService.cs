@@ -37,7 +37,7 @@ public class SameLevelGameService : IGameService, IServiceExtender
         if (gameDescriptor == null)
         {
             TPL.Error("DESCRIPTOR IS NULL! STARTING GAME WITH DEFAULT DESCRIPTOR.", TPL.Topic.NONE);
-            ActiveGame = defaultGameOverride ?? new RalteroGame("raltero_tripeaks", "devgame_metric_path", true, true, "dev_game", SceneManager.GetActiveScene().name, "dev_game_ver1");
+            ActiveGame = defaultGameOverride ?? new RalteroGame("raltero_tripeaks", "devgame_metric_path", true, true, "dev_game", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name, "dev_game_ver1");
             StartGameInternal();
             return;
         }

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Raltero.Api.Utils;
 
 using Newtonsoft.Json.Linq;
 

@@ -366,10 +366,7 @@ public class TriPeaksResults : UIBaseController
 				}
 				// charge
 				PlayerData.GetPlayerData().ChangeCoins(-(tributeRefreshPrice), 
-				                                       new PlayerData.TokenAdjustInfo("tribute_refresh", string.Empty, string.Empty, string.Empty, 0),
-				                                       allowWavingBadgeOnRewards:true,
-				                                       useCommit:true,
-				                                       isCommit:true);
+				                                       new PlayerData.TokenAdjustInfo("tribute_refresh", string.Empty, string.Empty, string.Empty, 0));
 				// generate new tribute and re-paint
 				tributeMgr.GenerateNewTributeLocationsIfShould (true);
 				ShowNextTributeButtonIfAvailable (true);
@@ -385,7 +382,7 @@ public class TriPeaksResults : UIBaseController
 		                                        string.Empty,
 		                                        onComplete,
 		                                        true,
-		                                        callback:delegate() {
+		                                        callbackTimer_:delegate() {
 			ClubPerksEventsCfg.EventData currentEvent = ClubPerksCfgManager.Inst.CurrentEvent;
 			if (currentEvent == null)
 			{

@@ -153,7 +153,7 @@ public class TreasureShrineBoard : MonoBehaviour
 		boardLowerText.gameObject.SetActive(false);
 		winningsText.gameObject.SetActive(true);
 		winningsText.text = rItem.DisplayText();
-		if (rItem.rewardType == RewardItem.RewardType.COINS)
+		if (rItem.rewardType == RewardType.COIN)
 		{
 			tokenFly.Fly(coinMeter, coinText, true);
 		}

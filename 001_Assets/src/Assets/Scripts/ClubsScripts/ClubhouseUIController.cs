@@ -626,9 +626,8 @@ public class ClubhouseUIController : UIBaseController
 						memberUI.userPortraitGO,
 						spr,
 						playerPicId,
-						useBorder: false,
-						useGlitter: true,
-						isMysteryGirl: false);
+						withAnim: true,
+						addStroke: false);
 
 					if (curSelectedMember.userId == memberUI.clubMember.userId)
 					{
@@ -636,14 +635,13 @@ public class ClubhouseUIController : UIBaseController
 							selectedMemberPortraitGO,
 							spr,
 							playerPicId,
-							useBorder: false,
-							useGlitter: true,
-							isMysteryGirl: false);
+							withAnim: true,
+							addStroke: false);
 					}
 				};
 
 				// playerData.facebookId is not reliable.
-				PortraitCollectionData.Inst.GetSpriteById(playerPicId, onPortraitFinished, fallbackUrl: playerFBId);
+				PortraitCollectionData.Inst.GetSpriteById(playerPicId, onPortraitFinished, fbId: playerFBId);
 				break;
 			}
 		}

@@ -56,7 +56,7 @@ public class BoostPurchaseHelper : IBoostPurchaseHelper
                 "succesful_purchase_title",
                 "succesful_purchase_msg",
                 "OK",
-                onPostCloseAction: null);
+                callback_: null);
         }
 
         clientHandler(new AsyncCallResult<RalteroDialogue.DialogueResult>(RalteroDialogue.DialogueResult.Cancel));
@@ -74,7 +74,7 @@ public class BoostPurchaseHelper : IBoostPurchaseHelper
                     "purchase_fail_title",
                     "purchase_fail_msg",
                     "OK",
-                    onPostCloseAction: null);
+                    callback_: null);
             }
             else
             {
@@ -82,7 +82,7 @@ public class BoostPurchaseHelper : IBoostPurchaseHelper
                     title,
                     exception.Message,
                     "OK",
-                    onPostCloseAction: null);
+                    callback_: null);
             }
         }
 

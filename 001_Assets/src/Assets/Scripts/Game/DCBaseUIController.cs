@@ -355,7 +355,7 @@ public class DCBaseUIController : UIBaseController
         WorldMapController wmc = WorldMapSwitch.Inst.GetActiveWorldMapController();
         if (wmc != null && wmc.IsShowing())
         {
-            wmc.Hide(needLoadingClouds: false);
+            wmc.Hide();
             fromContext = wmc;
         }
         else

@@ -3,7 +3,7 @@ using UnityEngine;
 /**
  * Manage UI for ThreeOffersPopup UI (MU30)
  */
-public class ThreeOffersPopupUIController : Ixviro.V1_1.UIBaseController, IDIPSUIController
+public class ThreeOffersPopupUIController : Ixviro.V1_1.UIBaseController, IDIPSPanel
 {
 	public static ThreeOffersPopupUIController 	Inst;
 	public GameObject							panelV1; // V1 popup

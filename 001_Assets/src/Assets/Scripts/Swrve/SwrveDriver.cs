@@ -226,7 +226,7 @@ public class SwrveDriver : MonoBehaviour
         // Main Track level completed
         if (TriPeaks.Inst != null)
         {
-            int MTunlockedLevel = TriPeaks.Inst.GetUnlockedLevel((int)SharoAccessor.TrackName.MainTrack);
+            int MTunlockedLevel = TriPeaks.Inst.GetUnlockedLevel(TriPeaks.MAIN_TRACK_ID);
             swrveUserProps.Add("MainTrackUnlockedLevel", MTunlockedLevel.ToString());
         }
 

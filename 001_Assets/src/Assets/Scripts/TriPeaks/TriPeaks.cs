@@ -392,7 +392,7 @@ public partial class TriPeaks : Dispatcher
                         if (!logicOnly)
                         {
                             card.animPlayer.isPaused = false;
-                            card.PlayGameEndAnim(fade: false);
+                            card.PlayGameEndAnim(false);
                         }
 
                         // Open up any cards covered by this card

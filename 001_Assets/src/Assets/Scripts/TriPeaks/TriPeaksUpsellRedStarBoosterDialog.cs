@@ -255,11 +255,11 @@ public class TriPeaksUpsellRedStarBoosterDialog : Ixviro.V1_0.Dispatcher
         else
         {
             // Yes, we are going to ask for money!
-            this.euInput.ignoreAllInputs = true;
+            euInput.ignoreAllInputs = true;
             bool dialogResult = false;
 
             string title = (!freebee) ? this.rsbTitle : RedStarBooster.Inst.rsbTutorialBtnText;
-            var purchaseCoro = GenericDialog.Inst.Confirm(title, descriptionText, rsbPrice, string.Empty, (res) => { dialogResult = res; this.euInput.ignoreAllInputs = false; },
+            var purchaseCoro = GenericDialog.Inst.Confirm(title, descriptionText, rsbPrice, string.Empty, (res) => { dialogResult = res; euInput.ignoreAllInputs = false; },
                 true);
 
             TripeaksAnalyticsV2.SendUIEvent("red_star_booster_dialog", "show");

@@ -298,7 +298,7 @@ private IEnumerator VIPBadgeNotifiationLoop() {
     ProcessActivationPassCfgForLevel(level, passes);
 
     if (!IsActivationIAPValidForLevel(level, passes)) {
-      ((INativeInterface)RalteroApplication.Instance.PlatformProvider).StartActivity();
+      RalteroApplication.Instance.PlatformProvider.StartActivity();
       activationPassIAPData = new Dictionary<string, ActivationIAPData>();
       yield return UpdateMgr.Inst.StartSequence(ProcessIAPPasses(passes, level));
       ((INativeInterface)RalteroApplication.Instance.PlatformProvider).StopActivity();
@@ -719,8 +719,8 @@ private IEnumerator VIPBadgeNotifiationLoop() {
 
   #region Rainbow
   public IEnumerator ProcessMainEntryRainbowProgression(VIPRainbowController rainbowController) {
-        if (VIPRainbowProgressionController.Inst != null) {
-          yield return VIPRainbowProgressionController.Inst.DirectRainbowProgressionForVIPMain(isLastLevel, rainbowController);
+        if (VIPProgressionController.Inst != null) {
+          yield return VIPProgressionController.Inst.ProcessMainEntryRainbowProgression(isLastLevel, rainbowController);
         }
   }
   #endregion

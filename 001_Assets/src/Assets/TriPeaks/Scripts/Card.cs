@@ -22,7 +22,8 @@ public class Card : ReloadableMonoBehaviour
         Ten,
         Jack,
         Queen,
-        King
+        King,
+        None = Joker
     }
 
     public enum Suit
@@ -31,7 +32,9 @@ public class Card : ReloadableMonoBehaviour
         Spade,
         Heart,
         Club,
-        Diamond
+        Diamond,
+        Wild,
+        none = None
     }
 
     public enum CardType
@@ -55,6 +58,8 @@ public class Card : ReloadableMonoBehaviour
         HazardMultiLock,
         HazardCrystal,
         Volcano,
+        Norm = Normal,
+        NUMBER = Normal,
     }
 
     public enum CardGraphic

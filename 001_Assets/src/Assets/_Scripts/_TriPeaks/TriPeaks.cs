@@ -2,9 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using P31;
 using Ixviro.V1_0;
-using TPQ;
 using Raltero;
 using Random = UnityEngine.Random;
 
@@ -163,7 +161,7 @@ public partial class TriPeaks : Dispatcher {
 		if(dynamiteCard == null) TPL.Warn("TriPeaks.DoIgniteDynamite dynamiteCard is null. B");
 		else if(dynamiteCard.isActiveAndEnabled)
 		{
-			Spawner explosionFX = dynamiteCard.FastGetComponentInChildren<Spawner>();
+			Spawner explosionFX = dynamiteCard.gameObject.FastGetComponentInChildren<Spawner>();
 			
 			if(explosionFX == null)
 			{

@@ -109,7 +109,7 @@ public class ClubPerkRecovery: IStorable, IStorableRoot
             if (!string.IsNullOrEmpty(perkRecovery.helpId))
             { 
                 //there is no need to check if currentPerk of full, as CollectPointsForPerk will ignore changes
-                long pointsMissing = current.GetPerkModelById(perkRecovery.helpId).max - current.GetPerkModelById(perkRecovery.helpId).progress;
+                long pointsMissing = (long)(current.GetPerkModelById(perkRecovery.helpId).max - current.GetPerkModelById(perkRecovery.helpId).progress);
 
                 UpdateMgr.Inst.StartSequence(UIController.Inst.DoCollectClubPoints(perkRecovery.helpId, false), SequenceType.LongtimeNet);
 
@@ -120,7 +120,7 @@ public class ClubPerkRecovery: IStorable, IStorableRoot
             if (perkRecovery.coinNum > 0)
             {
                 Debug.LogWarning("Recovering coins.."+ perkRecovery.coinNum);
-                PlayerData.GetPlayerData().AddCoin(perkRecovery.coinNum);
+                PlayerData.GetPlayerData().ChangeCoins(perkRecovery.coinNum);
                 ThoughtDataShower.Inst.PopUpDataIncrement(ThoughtDataType.Coin, perkRecovery.coinNum, "0", false);
             }
             if (perkRecovery.tributeNum > 0)

@@ -146,7 +146,7 @@ public class TriPeaksLoadPlayfield : MonoBehaviour
 			}
 			else if (StoreInventory.Inst != null && FreeTicketUIController.Inst != null && StoreInventory.Inst.entryTicketCount.Data > 0)
 			{
-				StoreInventory.Inst.ApplyEntryTicketDelta(-1, AnalyticsConstants.Inventory.SOURCE_INGAME_USE, isPaidLevel: true); 
+				StoreInventory.Inst.ApplyEntryTicketDelta(-1, AnalyticsConstants.Inventory.SOURCE_INGAME_USE); 
 			
 				// No playerdata adjustment, so the Credits are not double-counted in analytics
 				
@@ -374,7 +374,7 @@ public class TriPeaksLoadPlayfield : MonoBehaviour
 
 		}
 		if(TriPeaks.Inst!=null)
-			TriPeaks.Inst.SetBriefcaseViewsToPassthrough();
+			TriPeaks.Inst.SetBriefcaseViewsToPassthrough(null);
 		InboxHudButtonUIController.Inst.Hide();
 		ClubHudButtonController.Inst.Hide();
 		FreeCoinsHUDController.Inst.Hide();

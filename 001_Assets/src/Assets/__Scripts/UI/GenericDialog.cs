@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 using Delegates;
 using Ixviro.V1_1;
-using Fb.RalteroPlatform;
-using LobbyV4;
 
 public class GenericDialog : UIBaseModalDialogController
 {

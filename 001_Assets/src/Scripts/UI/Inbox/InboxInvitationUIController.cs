@@ -63,7 +63,7 @@ public class InboxInvitationUIController : InboxMessageBaseUIController
                         inst.Show();
                     }, false, true);
                 }
-            }, useCache: false);
+            }, forceFetch: true);
         }
     }
 
@@ -110,10 +110,10 @@ public class InboxInvitationUIController : InboxMessageBaseUIController
                                     DoJoinClub();
                                }
                           },
-                          dialogType: Ixviro.V1_1.DialogType.DIALOG
+                          type_: Ixviro.V1_1.DialogType.DIALOG
                     );
                 }
-            }, useCache:false);
+            }, forceFetch: true);
         }
         else
         {
@@ -198,7 +198,7 @@ public class InboxInvitationUIController : InboxMessageBaseUIController
                         }
 
                     }, false, true);
-                }, useCache:false);
+                }, forceFetch: true);
             };
 
             InboxInvitationMessage invitationMsg = (InboxInvitationMessage)msg;

@@ -1,4 +1,3 @@
-using ValterenOperationError;
 
 public class ChatOperationError
 {

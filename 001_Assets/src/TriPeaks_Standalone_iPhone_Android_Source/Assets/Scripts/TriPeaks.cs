@@ -8,15 +8,11 @@ using UnityEngine;
 using Raltero.Api;
 using Raltero.Core;
 using Raltero.Metrics;
-using Raltero.Metrics.Timber;
 using Raltero.Utils.Events;
-using Raltero.Utils.Extensions;
 using Raltero.SideLoading;
 using Ixviro.V1_0;
 using Ixviro.V1_1;
-using Raltero.Api.Compliance;
 using Raltero.Utils;
-using Ixviro.V1_4;
 
 public partial class TriPeaks : Dispatcher {
 	//tweak parms
@@ -583,8 +579,8 @@ public partial class TriPeaks : Dispatcher {
 			luckiness = RalteroApplication.Instance.UserSettings.GetPropertyAsInt32("TriPeaksLuck", luckiness);
         }
 
-        RalteroApplication.Instance.UserService.SessionTimeout += this.HandleSessionTimeout;
-		RalteroApplication.Instance.UserService.UserDeactivated += this.HandleUserDeactivated;
+        RalteroApplication.Instance.UserService.SessionTimeout += HandleSessionTimeout;
+		RalteroApplication.Instance.UserService.UserDeactivated += HandleUserDeactivated;
 		hookedUserDeactivated = true;
 		disableRestartFromUserDeactivate = false;
 

@@ -123,7 +123,7 @@ public class ClubhouseUIV2Controller : UIBaseController
                     );
                 });
             }
-        }, useCache:true);
+        }, forceFetch:false);
     }
 
     IEnumerator DoShowFromAnnouncement()
@@ -462,7 +462,7 @@ public class ClubhouseUIV2Controller : UIBaseController
                         membersLoadingGO.SetActive(false);
                     }
                 }
-            }, useCache  : true);
+            }, forceFetch  : false);
 
             ClubsOperationManager.Inst.GetClubRank(club.clubId, null, delegate (ClubPerkRankModel rank, ClubsOperationError rankError)
             {
@@ -519,7 +519,7 @@ public class ClubhouseUIV2Controller : UIBaseController
 			}
 
             myClubLoaded = true;
-        },useCache  : true);
+        },forceFetch  : false);
     }
 
     public void SwitchToTopTab()
@@ -583,7 +583,7 @@ public class ClubhouseUIV2Controller : UIBaseController
 
                     curClub = club;
                     RefreshWithClubsAroundMe(curClub.clubId);
-                }, useCache:false);
+                }, forceFetch:true);
             }
             else
             {
@@ -700,7 +700,7 @@ public class ClubhouseUIV2Controller : UIBaseController
                 }
 
                 UpdateFriendsClubs();
-            }, useCache:false);
+            }, forceFetch:true);
         }
 
         ClubsOperationManager.Inst.GetTailoredRecommendedClubs(10, 3, (ClubRecommendationModel clubRec, ClubsOperationError error) =>
@@ -1274,7 +1274,7 @@ public class ClubhouseUIV2Controller : UIBaseController
                             searchCursorStr = clubSearch.cursor;
                             exactSearch = clubSearch.exactSearch;
                             UpdateSearchClubResult(clubSearch);
-                        },useCache:false);
+                        },forceFetch:true);
                     }
 
                 }
@@ -1348,7 +1348,7 @@ public class ClubhouseUIV2Controller : UIBaseController
                             searchCursorStr = clubSearch.cursor;
                             exactSearch = clubSearch.exactSearch;
                             AddSearchResult(clubSearch);
-                        },useCache:false);
+                        },forceFetch:true);
                     }
 
                 }
@@ -1648,7 +1648,7 @@ public class ClubhouseUIV2Controller : UIBaseController
                 false);
             }
         }
-        ,useCache : true);
+        ,forceFetch : false);
 
         while (!finishOrStopLeaveProcess)
         {

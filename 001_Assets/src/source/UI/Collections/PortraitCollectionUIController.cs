@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Raltero.Api;
-using IXVIRO.UnityUtilities;
 using Ixviro;
 using Ixviro.V1_1;
 using UnityEngine;
@@ -284,7 +283,7 @@ public class PortraitCollectionUIController : UIBaseController
         PortraitCollectionData.Inst.GetSpriteById(picId, (spr) =>
         {
             if (!this) return;
-            this.userPortrait.SetSprite(spr, picId, showLevel: true, showAvatarFrame: true);
+            this.userPortrait.SetSprite(spr, picId);
             this.userPortraitPI.SetActive(true);
         }, fbId);
 

@@ -123,6 +123,89 @@ public partial class TriPeaks : Dispatcher
 		UpdateMgr.Inst.StartSequence(DoUndo());
 	}
 
+	// takes back the last move: the card goes back where it came from, with the streak (and the coins) it had
+	private IEnumerator DoUndo()
+	{
+		if (myUndoInfos.Count == 0)
+			yield break;
+
+		checkInput = false;
+		lastUndoFlickTime = Time.time;
+
+		while (moveCardCoro != null && !moveCardCoro.IsDone)
+			yield return null;
+
+		UndoInfo undoInfo = myUndoInfos[myUndoInfos.Count - 1];
+		myUndoInfos.RemoveAt(myUndoInfos.Count - 1);
+		Card card = undoInfo.undoCard;
+
+		myWastePileCards.Remove(card);
+		currentCardStreak = undoInfo.undoCardStreak;
+		meterCardStreak = undoInfo.undoCardStreakMeter;
+
+		if (undoInfo.undoType == UndoInfo.UndoType.Stock)
+		{
+			// move the remaining stock cards back
+			int index = myStockCards.Count;
+			for (int i = 0; i < myStockCards.Count; i++)
+			{
+				index--;
+				UpdateMgr.Inst.StartSequence(null,
+					DoMoveCardRelative(myStockCards[i], new Vector3(-myPlayField.stockStaggerX[index], 0f, 0f), 20f));
+			}
+
+			myStockCards.Add(card);
+			card.FlipFromStockReverse();
+		}
+		else
+		{
+			// the cards it uncovered are covered again
+			for (int i = 0; i < undoInfo.undoCoversCards.Count; ++i)
+			{
+				Card coveredCard = undoInfo.undoCoversCards[i];
+				if (coveredCard.coveredByCards.Count == 0)
+				{
+					myPlayablePFCards.Remove(coveredCard);
+					if (coveredCard.FaceUp)
+					{
+						coveredCard.Flip();
+					}
+				}
+				coveredCard.coveredByCards.Add(card);
+			}
+
+			myPFCards.Add(card);
+			myPlayablePFCards.Add(card);
+
+			if (undoInfo.undoTokensAdded > 0)
+			{
+				streakBonus -= undoInfo.undoTokensAdded;
+				PlayerData.GetPlayerData().NO_ANALYTIC_ChangeCoins(-undoInfo.undoTokensAdded, false, true, true);
+			}
+
+			ClubPerkTributeManager m = ClubPerkTributeManager.Inst;
+			if (m != null && m.tributeSessionActive)
+			{
+				m.BottomCardUndo(card);
+			}
+
+			card.PlayPeakToWasteAnim(-undoInfo.undoXDiff);
+		}
+
+		SortWastePile();
+
+		moveCardCoro = UpdateMgr.Inst.StartSequence(null,
+			DoMoveCard(card, undoInfo.undoCardLocalPosition, 3.0f, -0.75f, 0.0f, undoInfo.undoCardLocalRotationZ, false));
+		yield return moveCardCoro;
+
+		if (myUndoInfos.Count == 0)
+		{
+			TriPeaksWildUI.Inst.HideUndoUI();
+		}
+
+		checkInput = true;
+	}
+
 	public void OnClickRedStarBooster(Dispatcher sender)
 	{
 		StartBuyRedStarBooster();

@@ -103,4 +103,10 @@ public class RalteroHud : MonoBehaviour
 	{
 		pcBadge.SetActive(false);
 	}
+
+	// the VIP button: opens the VIP main screen
+	public void OnVIPHudButtonClick()
+	{
+		VIPMainUIController.LoadAndCall(inst => { }, true);
+	}
 }

@@ -5,7 +5,6 @@ using Raltero;
 using Ixviro.V1_1;
 using Raltero.Api;
 using UnityEngine.UI;
-using Raltero.Social;
 using MiniJSON;
 using System.Collections;
 using System.Text;
@@ -263,7 +262,7 @@ public class RalteroMenuUIController : UIBaseController
                             return;
                         }
 
-						UserPortraitUIController.SetSpriteWithGO(protraitBtnRoot, sprite_, picId, selectable: true, playAnim: false, authorized: false);
+						UserPortraitUIController.SetSpriteWithGO(protraitBtnRoot, sprite_, picId, withAnim: false, isRaycast: true);
 					},
                     fbId);
 
@@ -297,7 +296,7 @@ public class RalteroMenuUIController : UIBaseController
                             return;
                         }
 
-						UserPortraitUIController.SetSpriteWithGO(protraitBtnRoot, sprite_, picId, selectable: true, playAnim: false, authorized: false);
+						UserPortraitUIController.SetSpriteWithGO(protraitBtnRoot, sprite_, picId, withAnim: false, isRaycast: true);
 					},
                     fbId);
 			}, fbId, false));
@@ -320,7 +319,7 @@ public class RalteroMenuUIController : UIBaseController
                     return;
                 }
 
-                UserPortraitUIController.SetSpriteWithGO(protraitBtnRoot, sprite_, picId, selectable: true, playAnim: false, authorized: false);
+                UserPortraitUIController.SetSpriteWithGO(protraitBtnRoot, sprite_, picId, withAnim: false, isRaycast: true);
             },
             fbId);
     }
@@ -801,13 +800,13 @@ public class RalteroMenuUIController : UIBaseController
                 PortraitCollectionData.Inst.GetSpriteById(
                     "facebook", (Sprite sprite) =>
                     {
-                        portrait.SetSprite(sprite, pd.picId, selectable: false, playAnim: false, authorized: false);
+                        portrait.SetSprite(sprite, pd.picId, withAnim: false, isRaycast: false);
                     },
                     Facebook.Unity.AccessToken.CurrentAccessToken.UserId);
             }
             else
             {
-                portrait.SetSprite(spr, pd.picId, selectable: false, playAnim: false, authorized: false);
+                portrait.SetSprite(spr, pd.picId, withAnim: false, isRaycast: false);
             }
         }
 

@@ -67,7 +67,7 @@ public class StarterPackButtonController : UIBaseController
         }
 
         TriPeaks tp = TriPeaks.Inst;
-        if (tp.isPlayingGame)
+        if (tp.IsPlayingGame)
         {
             Hide();
             return;

@@ -28,7 +28,7 @@ public class StarterPackCfg : ScriptableObject
             {
                 return true;
             }
-            IslandInfo islandInfo = IslandManager.Inst.GetLatestIslandInfo(PlayfieldDataDB.MAIN_TRACK_ID);
+            IslandManager.IslandInfo islandInfo = IslandManager.Inst.GetLatestIslandInfo(PlayfieldDataDB.MAIN_TRACK_ID);
             return islandInfo.CurrentLevelNum > titleChangingLevel;
         }
     }

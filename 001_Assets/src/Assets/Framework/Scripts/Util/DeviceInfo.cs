@@ -18,4 +18,16 @@ public static class DeviceInfo
     {
         get { return Screen.height; }
     }
+
+    // the device's language
+    public static string Language
+    {
+        get { return Application.systemLanguage.ToString(); }
+    }
+
+    // good enough for the full effects: more than two cores
+    public static bool IsDecent
+    {
+        get { return SystemInfo.processorCount > 2; }
+    }
 }

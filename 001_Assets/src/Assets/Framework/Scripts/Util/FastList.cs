@@ -10,4 +10,19 @@ public class FastList<T> : List<T>
 	public FastList(int capacity) : base(capacity)
 	{
 	}
+
+	// removes the item by moving the last one into its place: the order is not kept
+	public void RemoveAtFast(int index)
+	{
+		int last = Count - 1;
+		this[index] = this[last];
+		RemoveAt(last);
+	}
+
+	// keeps the first of equal items
+	public void RemoveDuplicates()
+	{
+		HashSet<T> seen = new HashSet<T>();
+		RemoveAll(item => !seen.Add(item));
+	}
 }

@@ -17,7 +17,7 @@ public static class SceneHelper
 		Object.Destroy(obj, delay);
 	}
 
-	public static T Duplicate<T>(T original) where T : Object
+	public static T Duplicate<T>(this T original) where T : Object
 	{
 		return (T)Object.Instantiate(original);
 	}
@@ -58,7 +58,7 @@ public static class SceneHelper
 		return go.GetComponentInChildren<T>();
 	}
 
-	public static T GetComponentInChildrenIncludingDisabled<T>(GameObject go) where T : Component
+	public static T GetComponentInChildrenIncludingDisabled<T>(this GameObject go) where T : Component
 	{
 		T[] all = go.GetComponentsInChildren<T>(true);
 		return all.Length > 0 ? all[0] : null;

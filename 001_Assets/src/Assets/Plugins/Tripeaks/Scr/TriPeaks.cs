@@ -8,6 +8,16 @@ using UnityEngine;
 
 public partial class TriPeaks : Dispatcher
 {
+	private Delegates.Action<TriPeaks> bkg;
+
+	private Delegates.Action<TriPeaksPreGame> bkl;
+
+	private Delegates.Action<TriPeaksPreGame> bkm;
+
+	private Delegates.Action<TriPeaksPreGame> bkn;
+
+	private Delegates.Action<TriPeaksPreGame> bko;
+
 	private IEnumerator DoGameEnded(bool logicOnly = false)
 	{
 		int num = (int)(CurrentTime.Now() - this.levelStartTime).TotalSeconds;
@@ -150,8 +160,8 @@ public partial class TriPeaks : Dispatcher
 				{
 					currentLSD.completed = true;
 					PCCompleteLevelsData.CheckProgress();
-					this.savedData.lastCompletedTrackId = this.trackId;
-					this.savedData.lastCompletedLevelId = this.GetCurrentLevelId();
+					TriPeaks.savedData.lastCompletedTrackId = TriPeaks.trackId;
+					TriPeaks.savedData.lastCompletedLevelId = this.GetCurrentLevelId();
 					nextLevelUnlocked = true;
 				}
 				if (this.streakStar)
@@ -313,7 +323,7 @@ public partial class TriPeaks : Dispatcher
 				if (nextLevelUnlocked)
 				{
 					int currentLevelId = this.GetCurrentLevelId();
-					TripeaksAnalyticsV2.SendLevelEvent("unlocked", 0, this.trackId, currentLevelId + 1);
+					TripeaksAnalyticsV2.SendLevelEvent("unlocked", 0, TriPeaks.trackId, currentLevelId + 1);
 				}
 			}
 			else
@@ -354,7 +364,7 @@ public partial class TriPeaks : Dispatcher
 				bool completionRedStar = true;
 				bool timeRedStar = this.currentResultsTime > 0f;
 				bool streakRedStar = this.streakStar;
-				if (LeaderboardEventPlayerDB.Inst.ReportPlayerProgress(this.trackId, this.GetCurrentLevelId(), flag, num5, completionRedStar, timeRedStar, streakRedStar) && this.bkg != null)
+				if (LeaderboardEventPlayerDB.Inst.ReportPlayerProgress(TriPeaks.trackId, this.GetCurrentLevelId(), flag, num5, completionRedStar, timeRedStar, streakRedStar) && this.bkg != null)
 				{
 					this.bkg(this);
 				}
@@ -371,7 +381,7 @@ public partial class TriPeaks : Dispatcher
 			}
 			GamePrefs.Save<TriPeaksAnalyticsHelper.SavedData>(TriPeaksAnalyticsHelper.savedData, false);
 			yield return null;
-			GamePrefs.Save<TriPeaks.SavedData>(this.savedData, false);
+			GamePrefs.Save<TriPeaks.SavedData>(TriPeaks.savedData, false);
 			GamePrefs.FlushAll();
 			this.uiRoot.gameObject.SetActive(false);
 			if (SeasonalController.Inst != null)
@@ -509,48 +519,48 @@ public partial class TriPeaks : Dispatcher
 		yield break;
 	}
 
-	public void onNextButtonClicked(Dispatcher sender)
+	public void onNextButtonClicked(Dispatcher sender = null)
 	{
-		if (this.trackId == TriPeaks.MAIN_TRACK_ID)
+		if (TriPeaks.trackId == TriPeaks.MAIN_TRACK_ID)
 		{
-			if (this.currentLevelText < TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB.Length && this.currentLevelText < IslandManager.Inst.LastAvailableLevelNum(this.trackId))
+			if (TriPeaks.currentLevelText < TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB.Length && TriPeaks.currentLevelText < IslandManager.Inst.LastAvailableLevelNum(TriPeaks.trackId))
 			{
-				this.currentLevelText++;
+				TriPeaks.currentLevelText++;
 				this.nextButtonClicked = true;
 			}
 		}
-		else if (this.trackId == PlayfieldDataDB.TIKISKIES_TRACK_ID)
+		else if (TriPeaks.trackId == PlayfieldDataDB.TIKISKIES_TRACK_ID)
 		{
-			if (this.bonusLevelId < TripeaksGlobals.Inst.playfieldDataDB.GetTrack(this.trackId).playfieldDatas.Length && this.currentLevelText < IslandManager.Inst.LastAvailableLevelNum(this.trackId))
+			if (TriPeaks.bonusLevelId < TripeaksGlobals.Inst.playfieldDataDB.GetTrack(TriPeaks.trackId).playfieldDatas.Length && TriPeaks.currentLevelText < IslandManager.Inst.LastAvailableLevelNum(TriPeaks.trackId))
 			{
-				this.bonusLevelId++;
+				TriPeaks.bonusLevelId++;
 				this.nextButtonClicked = true;
 			}
 		}
-		else if (this.trackId == PlayfieldDataDB.TIKISEAS_TRACK_ID)
+		else if (TriPeaks.trackId == PlayfieldDataDB.TIKISEAS_TRACK_ID)
 		{
-			if (this.bonusLevelId == IslandManager.Inst.LastAvailableLevelNum(this.trackId))
+			if (TriPeaks.bonusLevelId == IslandManager.Inst.LastAvailableLevelNum(TriPeaks.trackId))
 			{
-				this.endCutSceneIndex = IslandManager.Inst.GetIslandInfoThroughLevelNum(this.trackId, this.bonusLevelId, true).endCutSceneIndex;
+				this.endCutSceneIndex = IslandManager.Inst.GetIslandInfoThroughLevelNum(TriPeaks.trackId, TriPeaks.bonusLevelId, true).endCutSceneIndex;
 				this.doEndCutScene = true;
 			}
-			else if (IslandController.CurrentController != null && IslandController.CurrentController.islandSectorCtrl != null && this.bonusLevelId == IslandSectorCfgDB.Inst.GetCfg(PlayfieldDataDB.TIKISEAS_TRACK_ID, IslandController.CurrentController.islandID).LastAvailableLevelNum() && this.bonusLevelId != IslandController.CurrentController.IslandInfo.endLevelNum)
+			else if (IslandController.CurrentController != null && IslandController.CurrentController.islandSectorCtrl != null && TriPeaks.bonusLevelId == IslandSectorCfgDB.Inst.GetCfg(PlayfieldDataDB.TIKISEAS_TRACK_ID, IslandController.CurrentController.islandID).LastAvailableLevelNum() && TriPeaks.bonusLevelId != IslandController.CurrentController.IslandInfo.endLevelNum)
 			{
 				this.doMoreLevelCutScene = true;
 			}
-			else if (this.bonusLevelId < TripeaksGlobals.Inst.playfieldDataDB.GetTrack(this.trackId).playfieldDatas.Length && this.currentLevelText < IslandManager.Inst.LastAvailableLevelNum(this.trackId))
+			else if (TriPeaks.bonusLevelId < TripeaksGlobals.Inst.playfieldDataDB.GetTrack(TriPeaks.trackId).playfieldDatas.Length && TriPeaks.currentLevelText < IslandManager.Inst.LastAvailableLevelNum(TriPeaks.trackId))
 			{
-				this.bonusLevelId++;
+				TriPeaks.bonusLevelId++;
 				this.nextButtonClicked = true;
 			}
 		}
 		else
 		{
-			PlayfieldTrack track = TripeaksGlobals.Inst.playfieldDataDB.GetTrack(this.trackId);
-			if (this.bonusLevelId < track.NumAvailableLevels)
+			PlayfieldTrack track = TripeaksGlobals.Inst.playfieldDataDB.GetTrack(TriPeaks.trackId);
+			if (TriPeaks.bonusLevelId < track.NumAvailableLevels)
 			{
 				this.nextButtonClicked = true;
-				this.bonusLevelId++;
+				TriPeaks.bonusLevelId++;
 			}
 		}
 		this.onResultsExitToMap(false);
@@ -588,7 +598,7 @@ public partial class TriPeaks : Dispatcher
 		yield break;
 	}
 
-	public void SetBriefcaseViewsToPassthrough(Dispatcher sender)
+	public void SetBriefcaseViewsToPassthrough(Dispatcher sender = null)
 	{
 		foreach (Briefcase briefcase in this.briefcases)
 		{
@@ -596,7 +606,7 @@ public partial class TriPeaks : Dispatcher
 		}
 	}
 
-	public void SetBriefcaseViewsToClickable(Dispatcher sender)
+	public void SetBriefcaseViewsToClickable(Dispatcher sender = null)
 	{
 		foreach (Briefcase briefcase in this.briefcases)
 		{
@@ -606,14 +616,14 @@ public partial class TriPeaks : Dispatcher
 
 	public void SetToMainTrack(Dispatcher sender)
 	{
-		this.trackId = 0;
+		TriPeaks.trackId = 0;
 	}
 
 	public void SetLevelToBeLoaded(int trackID_, int levelNum_, bool showPreGame_, bool preload_)
 	{
-		this.trackId = trackID_;
-		this.currentLevelText = levelNum_;
-		this.bonusLevelId = levelNum_;
+		TriPeaks.trackId = trackID_;
+		TriPeaks.currentLevelText = levelNum_;
+		TriPeaks.bonusLevelId = levelNum_;
 		if (TriPeaksTutorial.Inst)
 		{
 			TriPeaksTutorial.Inst.HideArrow();
@@ -647,7 +657,7 @@ public partial class TriPeaks : Dispatcher
 				}
 				TriPeaksPreGame.LoadAndCall(this.bkm, false, true);
 				PerkFtueDataMgr instance = PerkFtueDataMgr.Inst;
-				if (ClubPerkTributeManager.Inst.LevelContainTributes(this.trackId, this.GetCurrentLevelId()) && instance != null && instance.IsCategoryFinished(PerkFtueCfgDB.Category.TRIBUTE_INTRO))
+				if (ClubPerkTributeManager.Inst.LevelContainTributes(TriPeaks.trackId, this.GetCurrentLevelId()) && instance != null && instance.IsCategoryFinished(PerkFtueCfgDB.Category.TRIBUTE_INTRO))
 				{
 					PerkFtueCfgDB.PerkFtueCfg perkFtueCfg = instance.CheckShow(PerkFtueCfgDB.Category.TRIBUTE_INTRO_PREGAME, null);
 					if (perkFtueCfg != null)
@@ -678,15 +688,15 @@ public partial class TriPeaks : Dispatcher
 				{
 					"lvl"
 				}, StringSplitOptions.RemoveEmptyEntries);
-				if (this.trackId == 0)
+				if (TriPeaks.trackId == 0)
 				{
-					if (!int.TryParse(array[array.Length - 1], out this.currentLevelText))
+					if (!int.TryParse(array[array.Length - 1], out TriPeaks.currentLevelText))
 					{
 						Debug.LogError("could not parse level name: " + name, sender);
 						return false;
 					}
 				}
-				else if (!int.TryParse(array[array.Length - 1], out this.bonusLevelId))
+				else if (!int.TryParse(array[array.Length - 1], out TriPeaks.bonusLevelId))
 				{
 					Debug.LogError("could not parse level name: " + name, sender);
 					return false;
@@ -733,31 +743,31 @@ public partial class TriPeaks : Dispatcher
 		PlayfieldDataDB playfieldDataDB = (!(TripeaksGlobals.Inst != null)) ? null : TripeaksGlobals.Inst.playfieldDataDB;
 		if (playfieldDataDB != null && playfieldDataDB.playfieldDataDB != null)
 		{
-			if (this.trackId == TriPeaks.MAIN_TRACK_ID)
+			if (TriPeaks.trackId == TriPeaks.MAIN_TRACK_ID)
 			{
-				int num = this.currentLevelText - 1;
+				int num = TriPeaks.currentLevelText - 1;
 				int num2 = playfieldDataDB.playfieldDataDB.Length;
 				if (num >= 0 && num < num2)
 				{
 					return playfieldDataDB.playfieldDataDB[num];
 				}
-				TPL.Warn("mainTrackLevelId: " + this.currentLevelText + " is invalid", TPL.Topic.NONE, true, null);
+				TPL.Warn("mainTrackLevelId: " + TriPeaks.currentLevelText + " is invalid", TPL.Topic.NONE, true, null);
 				return null;
 			}
 			else
 			{
-				PlayfieldTrack track = playfieldDataDB.GetTrack(this.trackId);
+				PlayfieldTrack track = playfieldDataDB.GetTrack(TriPeaks.trackId);
 				if (track == null || track.playfieldDatas == null)
 				{
 					TPL.Warn(string.Concat(new object[]
 					{
 						"Could not find PlayfieldTrack with trackId: ",
-						this.trackId,
+						TriPeaks.trackId,
 						", or track.playfieldDatas is null!"
 					}), TPL.Topic.NONE, true, null);
 					return null;
 				}
-				int num3 = this.bonusLevelId - 1;
+				int num3 = TriPeaks.bonusLevelId - 1;
 				if (num3 < 0 || num3 >= track.playfieldDatas.Length)
 				{
 					TPL.Warn("bonusLevelIdx: " + num3 + " is invalid when checking (bonusLevelIdx < 0 || bonusLevelIdx >= track.playfieldDatas.Length)", TPL.Topic.NONE, true, null);
@@ -766,7 +776,7 @@ public partial class TriPeaks : Dispatcher
 				PlayfieldData playfieldData = track.playfieldDatas[num3];
 				if (playfieldData == null)
 				{
-					TPL.Warn("playfieldData is null from track.playfieldDatas[bonusLevelIdx] where bonusLevelIdx = " + this.bonusLevelId, TPL.Topic.NONE, true, null);
+					TPL.Warn("playfieldData is null from track.playfieldDatas[bonusLevelIdx] where bonusLevelIdx = " + TriPeaks.bonusLevelId, TPL.Topic.NONE, true, null);
 				}
 				return playfieldData;
 			}

@@ -35,12 +35,12 @@ public class TriPeaksDebug : Dispatcher{
     public string				debugGuestUsername = string.Empty;
 
 
-    public void ShowDebugMenuButton(Dispatcher sender)
+    public void ShowDebugMenuButton(Dispatcher sender = null)
     {
         showDebugMenu = true;
     }
 
-    public void HideDebugMenuButton(Dispatcher sender)
+    public void HideDebugMenuButton(Dispatcher sender = null)
     {
         showDebugMenu = false;
     }

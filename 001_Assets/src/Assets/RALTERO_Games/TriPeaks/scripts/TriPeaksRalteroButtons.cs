@@ -39,12 +39,12 @@ public class TriPeaksRalteroButtons: ReloadableMonoBehaviour {
         yield return null;
     }
 	
-	public void OnFeedbackClicked( Dispatcher sender )
+	public void OnFeedbackClicked( Dispatcher sender = null)
     {
         TriPeaksWufooFeedback.ShowFeedback();
     }
 
-    public void SoundOn(Dispatcher sender)
+    public void SoundOn(Dispatcher sender = null)
     {
         soundOn = true;
         Jukebox.Inst.SoundEnabled = true;
@@ -54,7 +54,7 @@ public class TriPeaksRalteroButtons: ReloadableMonoBehaviour {
         PlayerPrefs.SetInt("mute", 0);
     }//SoundOn
 
-    public void SoundOff(Dispatcher sender)
+    public void SoundOff(Dispatcher sender = null)
     {
         soundOn = false;
         Jukebox.Inst.SoundEnabled = false;
@@ -63,7 +63,7 @@ public class TriPeaksRalteroButtons: ReloadableMonoBehaviour {
         PlayerPrefs.SetInt("mute", 1);
     }//SoundOff
 	
-	public void QuitGame(Dispatcher sender){
+	public void QuitGame(Dispatcher sender = null){
         if ((forfeitGameCoro == null) || forfeitGameCoro.IsDone)
         {
             forfeitGameCoro = UpdateMgr.Inst.StartSequence(null, DoQuitGame());

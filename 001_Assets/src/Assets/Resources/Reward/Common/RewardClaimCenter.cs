@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PoisTreasureCard;
 
 public static class RewardClaimCenter 
 {
@@ -20,7 +19,7 @@ public static class RewardClaimCenter
 			{
 			case RewardType.COIN:
 				PlayerData.GetPlayerData().ChangeCoins(reward.amount, 
-				                                       new PlayerData.TokenAdjustInfo(){From = sourceType, FromWhere = "", FromWhereSpecial = sourceId, BoostType = ""},
+				                                       new PlayerData.TokenAdjustInfo(sourceType, "", sourceId),
 				                                       true, true);
 				break;
 			case RewardType.BOOSTER:
@@ -115,7 +114,7 @@ public static class RewardClaimCenter
 			break;
 		case BenefitType.DAILY_CLUB_COINS:
 			PlayerData.GetPlayerData().ChangeCoins(benefit.countVal,
-			                                       new PlayerData.TokenAdjustInfo() { From = action, FromWhere = "", FromWhereSpecial = source, BoostType = "" },
+			                                       new PlayerData.TokenAdjustInfo(action, "", source),
 			                                       flush, true);
 			itemCfgs = new GiftboxItemCfg[] { new GiftboxItemCfg(benefit.strVal, PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, PowerUp.PowerUpType.None, null, benefit.countVal, benefit.countVal) };
 			TripeaksAnalyticsV2.SendUIEvent(action, "coins", benefit.strVal, source, benefit.benefitId, benefit.countVal);
@@ -123,7 +122,7 @@ public static class RewardClaimCenter
 		case BenefitType.DAILY_COIN_VIP:
 			int vipCoins = (Mathf.RoundToInt(benefit.countVal * benefit.percVal));
 			PlayerData.GetPlayerData().ChangeCoins(vipCoins,
-			                                       new PlayerData.TokenAdjustInfo() { From = action, FromWhere = "", FromWhereSpecial = source, BoostType = "" },
+			                                       new PlayerData.TokenAdjustInfo(action, "", source),
 			                                       flush, true);
 			itemCfgs = new GiftboxItemCfg[] { new GiftboxItemCfg(benefit.strVal, PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, PowerUp.PowerUpType.None, null, vipCoins, vipCoins) };
 			TripeaksAnalyticsV2.SendUIEvent(action, "coins", benefit.strVal, source, benefit.benefitId, benefit.countVal);

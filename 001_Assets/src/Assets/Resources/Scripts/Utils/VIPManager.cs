@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Delegates;
 using UnityEngine;
 using Raltero;
-using Raltero.V1_1;
 using Ixviro.V1_1;
 
 public static class VIPManager {
@@ -568,7 +567,7 @@ public static class VIPManager {
 
             if (mainController.isRainbowProgressing) { yield break; }
 
-            yield return VIPRainbowProgressionController.Inst.DirectRainbowProgressionForVIPMain (VIPMainController.Inst.isLastLevel, 
+            yield return VIPProgressionController.Inst.ProcessMainEntryRainbowProgression (VIPMainController.Inst.isLastLevel, 
                                                                                             mainController); 
         }
     }

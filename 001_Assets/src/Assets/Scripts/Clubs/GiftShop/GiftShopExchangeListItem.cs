@@ -127,7 +127,7 @@ public class GiftShopExchangeListItem : MonoBehaviour {
  			if (inst){
 				GiftBoxRewardManager.ShowCfg showCfg = new GiftBoxRewardManager.ShowCfg();
 				showCfg.isBringbackInbox = false;
-				inst.InitializedAndShow(prevCoins, rewardCfgList, giftbox.giftboxType, showCfg: showCfg);
+				inst.InitializedAndShow(prevCoins, rewardCfgList, giftbox.giftboxType, showCfg_: showCfg);
 			}
 		});
 		

@@ -24,6 +24,15 @@ public class Anim2dPlayer : MonoBehaviour
 		playing = true;
 	}
 
+	// moves the playing state on by the given time: with no frames, any step ends it
+	public void Step(float deltaTime)
+	{
+		if (!isPaused)
+		{
+			playing = false;
+		}
+	}
+
 	void Update()
 	{
 		if (!isPaused)

@@ -21,8 +21,8 @@ public class TextField : MonoBehaviour
 		get { return transform; }
 	}
 
-	// text that is already translated
-	public void DrawLocalizedText(string localizedText)
+	// text that is already translated; immediate: the mesh is built now, not at the end of the frame (nothing is drawn here)
+	public void DrawLocalizedText(string localizedText, bool immediate = false)
 	{
 		currentText = localizedText;
 	}

@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Raltero.Api;
+using Ixviro.V1_1;
 using ExtensionMethods;
 
 // Allows tracking of descriptors (labels) representing the current environment,

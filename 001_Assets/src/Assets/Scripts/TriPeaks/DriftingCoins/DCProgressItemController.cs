@@ -150,7 +150,7 @@ public class DCProgressItemController : MonoBehaviour
 
             DCProgressUIController.Inst.confetti.SetActive(true);
 
-            if (goalSD.RewardType == GoalBaseData.RewardType.COIN)
+            if (goalSD.RewardType == GoalRewardData.RewardType.COINS)
             {
                 // Initialize coin balanace
                 coinMeter.SetActive(true);

@@ -2,9 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using SharedState = Ixviro.V1_1.SharedState;
 using UIBaseContoller = Ixviro.V1_1.UIBaseController;
 using ButtonFsmState = Ixviro.V1_1.BetterButton;
+using PrefabInstance = Ixviro.V1_1.PrefabInstance;
 
 public class LeaderboardHudUINew : UIBaseContoller
 {

@@ -2,18 +2,13 @@ using System;
 using UnityEngine;
 using Ixviro.V1_0;
 
-using FacebookDialogObject = Raltero.FacebookDialogObject;
-using SharedState = Ixviro.V1_0.SharedState;
 using Dispatcher = Ixviro.V1_0.Dispatcher;
 using euScrollView = Ixviro.V1_0.euScrollView;
 using euSizeType = Ixviro.V1_0.euSizeType;
-using FacebookLogin = Raltero.Unity.FacebookLogin;
 using euView = Ixviro.V1_0.euView;
 using SubView = Ixviro.V1_0.euScrollView.SubView;
 using ScrollView = Ixviro.V1_0.euScrollView;
 using euViewRow = Ixviro.V1_0.euScrollView.euViewRow;
-using QuadNode = Ixviro.V1_1.QuadNode;
-using QuadRenderer = Ixviro.V1_1.QuadRenderer;
 
 public class LeaderboardRankView : MonoBehaviour
 {

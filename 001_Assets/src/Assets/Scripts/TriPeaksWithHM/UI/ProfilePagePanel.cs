@@ -187,7 +187,7 @@ public class ProfilePagePanel : MonoBehaviour
 				{
 					handler();
 				}
-			}, init: true);
+			});
 	}
 	
 	public void DoOnClickInvite(string inviteeId, Delegates.Action handler = null)
@@ -245,7 +245,7 @@ public class ProfilePagePanel : MonoBehaviour
 							handler();
 						}
 					});
-			}, init: true);
+			});
 	}
 
 	public void DoOnClickRecommend(string inviteeId, Delegates.Action handler = null)
@@ -303,7 +303,7 @@ public class ProfilePagePanel : MonoBehaviour
 							handler();
 						}
 					});
-			}, init: true);
+			});
 	}
 
 	public void OnEditPlayerName()
@@ -661,7 +661,7 @@ public class ProfilePagePanel : MonoBehaviour
 					TurnOnClub();
 					InlinePicText.DrawLocalizedText(clubName, club.name);
 				}
-			}, init: true);
+			});
 	}
 
 	public void SaveProfileData()

@@ -444,6 +444,45 @@ public partial class SocialContent : MonoBehaviour
 		yield return 0;
 	}
 
+	// adds a list item for the friend below the ones shown; a friend still cooling down shows a full progress
+	void CreateFriendObject(Dictionary<string, object> friend)
+	{
+		if (!this.friends.Contains(friend))
+		{
+			this.friends.Add(friend);
+		}
+
+		RectTransform itemRect = this.listItem.GetComponent<RectTransform>();
+		float dy = itemRect.sizeDelta.y * itemRect.localScale.y + 10;
+		GameObject newObject = (GameObject)Instantiate(this.listItem);
+		newObject.transform.SetParent(this.contentPage);
+		newObject.transform.localScale = this.listItem.transform.localScale;
+		newObject.transform.localPosition = new Vector3(0, -dy * this.displayedFriends.Count, 0);
+		SocialListItem item = newObject.GetComponent<SocialListItem>();
+		item.content = this;
+		item.SetFriend(friend, this.cooldownFriends.Contains(friend) ? 1f : 0f, this.contentType);
+		this.friendGameObjects[friend] = newObject;
+		this.displayedFriends.Add(friend);
+	}
+
+	// puts the friend in the list after the friends that score as high or higher
+	void SortedScoreHelper(Dictionary<string, object> friend, Dictionary<Dictionary<string, object>, int> scoreTable)
+	{
+		int score;
+		scoreTable.TryGetValue(friend, out score);
+		int i = 0;
+		for (; i < this.friends.Count; i++)
+		{
+			int otherScore;
+			scoreTable.TryGetValue((Dictionary<string, object>)this.friends[i], out otherScore);
+			if (score > otherScore)
+			{
+				break;
+			}
+		}
+		this.friends.Insert(i, friend);
+	}
+
 	public void SelectAll()
 	{
 		UpdateMgr.Inst.StartSequence(DoSelectAll(), SequenceType.Normal);

@@ -1,5 +1,4 @@
 using System;
-using ValterenOperationError;
 
 public class ChatManager
 {

@@ -92,9 +92,14 @@ public class PlayerData : IStorable, IStorableRoot
         InternalChangeCoins(delta, flush, withAnim, withSFX);
     }
 
-    private void ChangeCoins(long delta, bool flush = true, string source = "misc") 
+    public void ChangeCoins(long delta, bool flush = true, string source = "misc") 
     {
         ChangeCoins(delta, new TokenAdjustInfo(source), flush);
+    }
+
+    public void AddCoin(long amount)
+    {
+        ChangeCoins(amount);
     }
 
     private void InternalChangeCoins(long delta, bool flush = true, bool withAnim = true, bool withSFX = true)
@@ -208,7 +213,7 @@ public class PlayerData : IStorable, IStorableRoot
         }
 
         Save();
-        PlayerNetwork.Inst.Post(null, inlineAlert:true);
+        PlayerNetwork.Inst.Post(null);
     }
 
     public void SyncRemoteCoins()

@@ -76,7 +76,7 @@ public class SocialButton : MonoBehaviour
 					foreach (Transform child in socialContent.contentPage)
 					{
 						SocialInboxItem itemInfo = child.GetComponent <SocialInboxItem>();
-						if (itemInfo.inboxItemType == SocialInboxItem.InboxItemType.Gift || itemInfo.inboxItemType == SocialInboxItem.InboxItemType.Invite)
+						if (itemInfo.inboxItemType == SocialInboxItem.InboxItemType.Gift || itemInfo.inboxItemType == SocialInboxItem.InboxItemType.Invited)
 						{
 							interactable = true;
 							break;

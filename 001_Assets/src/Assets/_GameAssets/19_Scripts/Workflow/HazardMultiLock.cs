@@ -52,7 +52,7 @@ public class HazardMultiLock : MonoBehaviour
 	[System.Serializable]
 	public class MultiLockReward
 	{
-		public enum MultiLockRewardType { PercentageOfEntryCost, WildCard, RandomReward }
+		public enum MultiLockRewardType { PercentageOfEntryCost, WildCard, RandomReward, CoinsAndStars = PercentageOfEntryCost }
 		
 		public MultiLockRewardType	rewardType = MultiLockRewardType.PercentageOfEntryCost;
 		public float				percentageOfEntryCost = 15.0f;
@@ -212,7 +212,7 @@ public class HazardMultiLock : MonoBehaviour
 			// suit
 			if (suitList.Count > 0)
 			{
-				var		suit = isTutorial ? Card.Suit.Clubs : suitList[Random.Range(0, suitList.Count)];
+				var		suit = isTutorial ? Card.Suit.Club : suitList[Random.Range(0, suitList.Count)];
 				mls.suit = suit;
 				suitList.Remove(suit);
 			}

@@ -116,7 +116,7 @@ public class ClubABTest
         }
 
 		var enrollHash = Md5Sum(this.name + clubId);
-		var enrollment = enrollHash.GetHashCode() % 100;
+		var enrollment = StableHashCode(enrollHash) % 100;
 		if (enrollment < 0)
 		{
 			enrollment += 100;
@@ -133,7 +133,7 @@ public class ClubABTest
 		}
 
 		var hash = Md5Sum(clubId + this.name);
-        var hc = hash.GetHashCode();
+        var hc = StableHashCode(hash);
 		var hv = hc % totalWeight;
 		if (hv < 0)
 		{
@@ -151,6 +151,24 @@ public class ClubABTest
 		}
 
         return this.cohorts[0];
+	}
+
+	// string.GetHashCode as the game's Mono runtime computes it: the same in every run and on every device
+	// (.NET's string hash changes from run to run, which would move a club to another cohort).
+	private static int StableHashCode(string str)
+	{
+		int h = 0;
+		int i = 0;
+		for (; i < str.Length - 1; i += 2)
+		{
+			h = (h << 5) - h + str[i];
+			h = (h << 5) - h + str[i + 1];
+		}
+		if (i < str.Length)
+		{
+			h = (h << 5) - h + str[i];
+		}
+		return h;
 	}
 
 	private static string Md5Sum(string strToEncrypt)

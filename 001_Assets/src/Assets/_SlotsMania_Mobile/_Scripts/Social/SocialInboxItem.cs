@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using MiniJSON;
 using Facebook.Unity;
-using Zenmetor.ProfilePageData;
 using Raltero.Api;
 
 public class SocialInboxItem : MonoBehaviour

@@ -25,6 +25,14 @@ public class SocialUI : MonoBehaviour
     public int collectHelpLimit = 500;
     [NonSerialized]
     public bool askHelpDelayInSeconds = false;
+    // debug: invites cool down for Const.D_InviteMinDelayOverrideInMinutes only
+    [NonSerialized]
+    public bool speedUp = false;
+	// minutes between two invites to a friend
+	public double friendsMinDelay { get { return hoursPerInvite * 60.0; } }
+	// hours between two asks for help to a friend (in seconds when askHelpDelayInSeconds)
+	public double askHelpMinDelay { get { return hoursPerAskHelp; } }
+	public double askHelpMinDelayInSeconds { get { return hoursPerAskHelp * 3600.0; } }
 
 	public List<object> invitableFriends = new List<object>();
 	public List<object> friends = new List<object>();
@@ -187,12 +195,12 @@ public class SocialUI : MonoBehaviour
 
     public string JoinedRewardString()
     {
-        return PriceHelper.FormatToK(joinedReward);
+        return SmartMoney.AbbreviatePrice(joinedReward);
     }
 
     public string GiftRewardString()
     {
-        return PriceHelper.FormatToK(giftReward);
+        return SmartMoney.AbbreviatePrice(giftReward);
     }
 
     public void Show()

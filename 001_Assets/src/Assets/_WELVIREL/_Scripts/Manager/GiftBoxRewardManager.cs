@@ -94,9 +94,9 @@ public class GiftBoxRewardManager : UIBaseModalDialogController
     public static void LoadAndCall(Delegates.Action<GiftBoxRewardManager> action, bool callOnFailure = false, bool activityIndicator = true)
     {
         PrefabInstance.UseType<GiftBoxRewardManager>(
-            checkFn: () => Inst != null,
+            isLoaded: () => Inst != null,
             onReady: () => action(Inst),
-            necessary: callOnFailure,
+            callOnFailure: callOnFailure,
             activityIndicator: activityIndicator
         );
     }
@@ -106,14 +106,14 @@ public class GiftBoxRewardManager : UIBaseModalDialogController
         bool loaded = false;
         object result = null;
         PrefabInstance.UseType<GiftBoxRewardManager>(
-            checkFn: () => Inst != null,
+            isLoaded: () => Inst != null,
             onReady: () => {
                 loaded = true;
                 if (Inst != null || callOnFailure) {
                     result = action(Inst);
                 }
             },
-            necessary: true,
+            callOnFailure: true,
             activityIndicator: activityIndicator
         );
         while (!loaded) yield return null;
@@ -278,7 +278,7 @@ public class GiftBoxRewardManager : UIBaseModalDialogController
             cardAnimator.Play("Hide");
 
             //Initialize Card Content
-            PoisTreasureCard.PoisTreasureCardReward treasureCardReward = new PoisTreasureCard.PoisTreasureCardReward();
+            PoisTreasureCard.PoisTreasureCardReward treasureCardReward = new PoisTreasureCard.PoisTreasureCardReward(rewardCfg.item.rewardType);
 
             GiftboxItemCfg rewardItem = rewardCfg.item;
 
@@ -291,9 +291,9 @@ public class GiftBoxRewardManager : UIBaseModalDialogController
             switch (rewardItem.rewardType) 
             {
                 case PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins:
-                    if (rewardCfg.coinAmnt <= 500) {
+                    if (rewardCfg.amnt <= 500) {
                         rewardIcon = coinPile;
-                    } else if (rewardCfg.coinAmnt <= 1000) {
+                    } else if (rewardCfg.amnt <= 1000) {
                         rewardIcon = coinBag;
                     } else {
                         rewardIcon = coinChest;
@@ -314,7 +314,7 @@ public class GiftBoxRewardManager : UIBaseModalDialogController
                 break;
             }
 
-            treasureCardReward.coinRewardAmount = rewardCfg.coinAmnt;
+            treasureCardReward.coinRewardAmount = rewardCfg.amnt;
 
             giftCard.SetupGiftCard(treasureCardReward, powerupType, rewardIcon, giftboxIcon, cardStartPos, rewardCfg.isActive, rewardCfg.isPremiumVIP);
             UpdateMgr.Inst.StartSequence(MoveCard(goCard.transform, goCard.transform.position, TreasureListItems[i]));

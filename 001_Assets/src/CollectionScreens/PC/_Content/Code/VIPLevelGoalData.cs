@@ -12,7 +12,7 @@ public class VIPLevelGoalData : GoalStateBased
 		return typeof(VIPLevelGoalSyncData);
 	}
 
-	public static void CheckProgress(int toLevel)
+	public static void CheckProgress(int toLevel = -1)
 	{
 		List<VIPLevelGoalData> vipGoals = CollectionDataDB.Inst.GetGoalsOfType<VIPLevelGoalData>();
 		foreach (VIPLevelGoalData goal in vipGoals)

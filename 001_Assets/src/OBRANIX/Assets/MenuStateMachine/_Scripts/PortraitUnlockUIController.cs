@@ -148,7 +148,7 @@ public class PortraitUnlockUIController : UIBaseModalDialogController
         if (userPortraitGO.transform.childCount > 0)
         {
             PortraitItem portraitIcon = userPortraitGO.transform.GetChild(0).GetComponent<PortraitItem>();
-            portraitIcon.Initialize(curGoalSyncData.Id);
+            portraitIcon.Initialize(curGoalSyncData.Id, false, true);
             portraitIcon.button.interactable = false;
             portraitIcon.anim.Play("portraitUnlock_unlock", -1, 0f);
             Jukebox.Inst.PlaySFX("SFX_magicExplosion");
@@ -160,7 +160,7 @@ public class PortraitUnlockUIController : UIBaseModalDialogController
 
             pi.Instantiate((t) => {
                 PortraitItem portraitIcon = t.GetComponent<PortraitItem>();
-                portraitIcon.Initialize(curGoalSyncData.Id);
+                portraitIcon.Initialize(curGoalSyncData.Id, false, true);
                 portraitIcon.button.interactable = false;
                 portraitIcon.anim.Play("portraitUnlock_unlock", -1, 0f);
                 Jukebox.Inst.PlaySFX("SFX_magicExplosion");

@@ -483,7 +483,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
         HudBottomController.Inst.undoGrp.EnableClick();
     }
 
-    public void OnRetryButtonClicked(Ixviro.V1_0.Dispatcher sender)
+    public void OnRetryButtonClicked(Ixviro.V1_0.Dispatcher sender = null)
     {
         UpdateMgr.Inst.StartSequence(gameObject, OnExitResults(true), SequenceType.RealTime);
     }
@@ -538,11 +538,11 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
             if (showTikiCheer)
             {
-                MoveTikiGuyResults();
+                MoveTikiGuyResults(null);
             }
             else
             {
-                MoveTikiGuyResultsLoss();
+                MoveTikiGuyResultsLoss(null);
             }
         }
     }
@@ -556,7 +556,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
         }
 
         yield return WaitTimer.Wait(0.25f);
-        MoveTikiGuyBackResults();
+        MoveTikiGuyBackResults(null);
 
         if (doEndCutScene)
         {
@@ -629,7 +629,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
         if (VIPManager.IsVIPAvailable())
         {
-            VIPRainbowProgressionController controller = VIPRainbowProgressionController.Inst != null ? VIPRainbowProgressionController.Inst : null;
+            VIPProgressionController controller = VIPProgressionController.Inst != null ? VIPProgressionController.Inst : null;
 
             if (controller != null && controller.canPlayLevelUpSequence && controller.levelUpInGame)
             {
@@ -814,7 +814,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
             if (retry || next)
             {
                 islandShowCfg.enterLevel = true;
-                yield return ContextSwitch.PresentBaseUI<IslandController>(showCfg: islandShowCfg);
+                yield return ContextSwitch.PresentBaseUI<IslandController>(uiShowCfg: islandShowCfg);
                 yield return 0.3f;
                 if (levelId == -1)
                 {
@@ -837,7 +837,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
             }
             else if (!findTribute)
             {
-                ContextSwitch.PresentBaseUI<IslandController>(showCfg: islandShowCfg);
+                ContextSwitch.PresentBaseUI<IslandController>(uiShowCfg: islandShowCfg);
             }
         }
         else

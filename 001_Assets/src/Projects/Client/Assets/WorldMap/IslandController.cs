@@ -2,11 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Raltero.Api;
-using Com.Raltero;
 using Ixviro.V1_1;
 using Raltero.Metrics;
-using TriPeaks;
-using MMarketingUtility;
 
 
 [CanUnloadPrefabInstance]
@@ -286,7 +283,7 @@ public class IslandController : MonoBehaviour, IContextSwitchUI {
         // handle new bonus level
         if (showCfg_.checkUnlockBonusLevel && TriPeaks.trackId == PlayfieldDataDB.MAIN_TRACK_ID) {
             if (TikiIslandController.Inst && TikiIslandController.Inst.curLevelNode != null) {
-                var lsd = TriPeaks.TriPeaks.savedData.GetExistingLevelStatus(TikiIslandController.Inst.curLevelNode.LevelNum - 1);
+                var lsd = TriPeaks.savedData.GetExistingLevelStatus(TikiIslandController.Inst.curLevelNode.LevelNum - 1);
                 if (lsd != null && lsd.completed) {
                     var track = TripeaksGlobals.Inst.playfieldDataDB.GetTrackByUnlockLevel(TikiIslandController.Inst.curLevelNode.LevelNum - 1);
                     if (track != null) {
@@ -378,7 +375,7 @@ public class IslandController : MonoBehaviour, IContextSwitchUI {
                                 TriPeaksWorldPurchaseDialog.LoadAndCall(inst => {
                                     inst.checkOutW2 = true;
                                     inst.GoToWorldSelector();
-                                }, removeOthers: false, cacheIt: true);
+                                });
                             }
                         }
                     );
@@ -388,35 +385,35 @@ public class IslandController : MonoBehaviour, IContextSwitchUI {
 
         // world unlock: w2
         var w2Cfg = TriPeaksWorldPurchaseConfigDB.Inst.GetWorldPurchaseConfigByTrack(PlayfieldDataDB.TIKISKIES_TRACK_ID);
-        if (w2Cfg != null && TriPeaks.TriPeaks.Inst.GetCurrentLevelId() == w2Cfg.worldUnlockedForFreeLevel && TriPeaks.trackId == w2Cfg.worldUnlockedForFreeTrackId && w2Cfg.worldEnabled) {
-            var lsd = TriPeaks.TriPeaks.savedData.GetExistingLevelStatus(w2Cfg.worldUnlockedForFreeLevel);
+        if (w2Cfg != null && TriPeaks.Inst.GetCurrentLevelId() == w2Cfg.worldUnlockedForFreeLevel && TriPeaks.trackId == w2Cfg.worldUnlockedForFreeTrackId && w2Cfg.worldEnabled) {
+            var lsd = TriPeaks.savedData.GetExistingLevelStatus(w2Cfg.worldUnlockedForFreeLevel);
             if (lsd != null && lsd.completed) {
                 TriPeaksWorldUnlockEnterDialog.LoadAndCall(inst => {
                     if (!inst.EverShownW2ProgressUnlock) {
                         inst.ShowWorldUnlockEnterDialog(w2Cfg, false);
                         inst.EverShownW2ProgressUnlock = true;
                     }
-                }, removeOthers: false, cacheIt: true);
+                });
             }
         }
 
         // world unlock: w3
         var w3Cfg = TriPeaksWorldPurchaseConfigDB.Inst.GetWorldPurchaseConfigByTrack(PlayfieldDataDB.TIKISEAS_TRACK_ID);
-        if (w3Cfg != null && TriPeaks.TriPeaks.Inst.GetCurrentLevelId() == w3Cfg.worldUnlockedForFreeLevel && TriPeaks.trackId == w3Cfg.worldUnlockedForFreeTrackId && w3Cfg.worldEnabled) {
-            var lsd = TriPeaks.TriPeaks.savedData.GetExistingLevelStatus(w3Cfg.worldUnlockedForFreeTrackId, w3Cfg.worldUnlockedForFreeLevel);
+        if (w3Cfg != null && TriPeaks.Inst.GetCurrentLevelId() == w3Cfg.worldUnlockedForFreeLevel && TriPeaks.trackId == w3Cfg.worldUnlockedForFreeTrackId && w3Cfg.worldEnabled) {
+            var lsd = TriPeaks.savedData.GetExistingLevelStatus(w3Cfg.worldUnlockedForFreeTrackId, w3Cfg.worldUnlockedForFreeLevel);
             if (lsd != null && lsd.completed) {
                 TriPeaksWorldUnlockEnterDialog.LoadAndCall(inst => {
                     if (!inst.EverShownW3ProgressUnlock) {
                         inst.ShowWorldUnlockEnterDialog(w3Cfg, false);
                         inst.EverShownW3ProgressUnlock = true;
                     }
-                }, removeOthers: false, cacheIt: true);
+                });
             }
         }
 
         LeaderboardHudUINew.LoadAndCall(inst => {
             inst.OnTransitionEnd();
-        }, destroyAfterScene: false, cacheIt: false);
+        });
         
         ChatManager.Inst.TryShow();
 
@@ -623,7 +620,7 @@ public class IslandController : MonoBehaviour, IContextSwitchUI {
 
         LeaderboardHudUINew.LoadAndCall(inst => {
             inst.OnTransitionBegin();
-        }, destroyAfterScene: false, cacheIt: false);
+        });
 
         NewUICompatibilityHelper.Inst.CloseAllBriefcases();
 
@@ -715,7 +712,7 @@ public class IslandController : MonoBehaviour, IContextSwitchUI {
 
             bool levelUnlockingAnimationPlayed = IslandInfo.IsLevelUnlockAnimationPlayed(lNode_.LevelNum);
             UpdateMgr.Inst.StartSequence(gameObject, DoPanTo(lNode_), SequenceType.Normal, true, false);
-            var movingTikiCo = TikiIslandController.Inst.MoveTiki(lNode_, levelUnlockingAnimationPlayed, resetPathRoot: false);
+            var movingTikiCo = TikiIslandController.Inst.MoveTiki(lNode_, levelUnlockingAnimationPlayed, false);
             while (movingTikiCo != null && !movingTikiCo.IsDone) {
                 yield return null;
             }

@@ -1,5 +1,4 @@
 using Raltero.Api;
-using Raltero.Initialization;
 using Raltero.Utils;
 
 using UnityEngine;

@@ -154,7 +154,7 @@ public class LeaderboardEventPlayerDB
 			eventPlayerData.score += tokensWon;
 			eventPlayerData.scoreDelta += tokensWon;
 			updateScore = true;
-		} else if (studEventData.scoreType == LeaderboardEventStaticData.LeaderboardEventScoreType.NUM_GAMES_WON) {
+		} else if (studEventData.scoreType == LeaderboardEventStaticData.LeaderboardEventScoreType.NUM_WINS) {
 			if (wonGame) {
 				eventPlayerData.score++;
 				eventPlayerData.scoreDelta++;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using Wellezo.Core.Util;
 
 public class ClubBrowseUIController : Ixviro.V1_1.UIBaseModalDialogController
 {

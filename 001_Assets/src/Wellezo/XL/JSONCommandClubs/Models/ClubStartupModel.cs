@@ -1,6 +1,4 @@
 using UnityEngine;
-using Json = Wellezo.Core.Util.HybridJson;
-using Wellezo.Core.Util;
 
 public class ClubStartupModel : GAEMetaDataModel
 {

@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 
-using Wellezo.Core.JsonWrapper;
-using Wellezo.Core.Util;
-using Wellezo.Core.Networking;
 
 public class ClubsOperationError
 {

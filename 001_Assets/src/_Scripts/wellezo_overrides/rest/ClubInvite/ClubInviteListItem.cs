@@ -107,7 +107,7 @@ public class ClubInviteListItem : MonoBehaviour
 
 			inst.profileShowCfg = new RalteroMenuUIController.ProfileShowCfg(friendID, null, null, profileType);
 			inst.Show();
-		}, needDarken: false, priority: true);
+		});
 	}
 
 	public void ToggleSelection ()

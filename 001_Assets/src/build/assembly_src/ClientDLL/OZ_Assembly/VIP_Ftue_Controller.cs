@@ -164,8 +164,8 @@ public class VIPFtueController : MonoBehaviour {
 
 					VIPRainbowController controller = VIPMainUIController.Inst.GetMainRainbowController();
 					if (controller != null) {
-						yield return VIPRainbowProgressionController.Inst.
-						DirectRainbowProgressionForVIPMain(VIPMainController.Inst.isLastLevel, controller);
+						yield return VIPProgressionController.Inst.
+						ProcessMainEntryRainbowProgression(VIPMainController.Inst.isLastLevel, controller);
 					}
 				}
 

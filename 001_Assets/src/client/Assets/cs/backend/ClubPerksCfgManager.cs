@@ -35,6 +35,16 @@ public class ClubPerksCfgManager {
 		}	
 	}
 
+	// the player's club perks of the event running now
+	public ClubPerksModel CurrentClubPerks {
+		get{
+			ClubPerksModel perks = ClubsCachedDataCenter.Inst.GetCurrentClubPerksModelEvenExpired();
+			if(perks == null || perks.eventGroupId != CurrentEventGroupId)
+				return null;
+			return perks;
+		}
+	}
+
 	public string CurrentEventGroupId {
 		get{
 			if(!ClubsCfg.Inst || !ClubsCfg.Inst.PERK_FEATURE_ON)

@@ -13,6 +13,11 @@ public class StarterPackInventory : SyncDataPlayerNamespace
     [SerializeField]
     SyncPrimitiveData<string> productID = new SyncPrimitiveData<string>();
 
+    public System.DateTime EndTime
+    {
+        get { return TimeUtils.GetDateTimeFromString(endTimeString.Data, TimeUtils.DefaultTimeZone.UTC, TimeUtils.DefaultTime.Min); }
+    }
+
     private static StarterPackInventory inst = null;
     
     public static StarterPackInventory Inst

@@ -385,7 +385,7 @@ public class FlagInventory : SyncDataPlayerNamespace, IFlagInventory
         return dateObjs.Count;
     }
     
-    public int GetTotalNumEvents(string key, int daysAgoStart, int daysAgoEnd)
+    public int GetTotalNumEvents(string key, int daysAgoStart = 0, int daysAgoEnd = 0)
     {
         List<SyncDictData> dateObjs = GetDateObjs(key,  daysAgoStart,  daysAgoEnd);
         int count = 0;

@@ -1,6 +1,5 @@
 using Raltero.Api;
 using MiniJSON;
-using LoggedInUser = Ixviro.V1_1.LoggedInUserFeature;
 using System;
 using System.Collections;
 using System.Collections.Generic;

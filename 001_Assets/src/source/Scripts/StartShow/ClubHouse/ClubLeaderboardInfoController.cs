@@ -1,4 +1,3 @@
-using LoggedInUser = Ixviro.V1_1.LoggedInUserFeature;
 using System.Collections;
 using Ixviro.V1_1;
 using UnityEngine;

@@ -78,7 +78,7 @@ public class ProfilePageUIController : UIBaseModalDialogController
 
             if (isNameChanged || isPicChanged)
             {
-                PlayerNetwork.Inst.Post(doForaceUpdate : true, doSkipLocal : true);
+                PlayerNetwork.Inst.Post(null);
                 var tp = TriPeaks.Inst;
                 if (tp != null)
                 {

@@ -193,9 +193,9 @@ public class NewUICompatibilityHelper : MonoBehaviour
 	
 	public void UpdateBriefcaseNodes()
 	{
-		expertOpenBriefcase.UpdateNodes();
-		ralteroOpenBriefcase.UpdateNodes();
-		bashOpenBriefcase.UpdateNodes();
+		expertOpenBriefcase.UpdateNodes(null);
+		ralteroOpenBriefcase.UpdateNodes(null);
+		bashOpenBriefcase.UpdateNodes(null);
 	}
 
 	public bool IsShowingAnnouncement 
@@ -259,7 +259,7 @@ public class NewUICompatibilityHelper : MonoBehaviour
 			if(expertLevelBriefcaseES.currentState == "show")
 			{
 				expertLevelBriefcaseES.ChangeStateTo("hide");
-				expertBriefcase.ShowBriefcase ();
+				expertBriefcase.ShowBriefcase (null);
 			}
 		}
 		
@@ -279,7 +279,7 @@ public class NewUICompatibilityHelper : MonoBehaviour
 				CrossPromo crossPromo = bashLevelBriefcaseES.GetComponent< CrossPromo >();
 				if (crossPromo != null)
 				{
-					crossPromo.LogCrossPromoNoAnalyticsEvent ();
+					crossPromo.LogCrossPromoNoAnalyticsEvent (null);
 				}
 			}
 		}

@@ -230,7 +230,7 @@ public class VIPMainUIController : UIBaseController {
         if(benefitsController != null && VIPMainController.Inst != null)
         {
             // Show Main Overview information.
-            VIPMainController.Inst.SetupMainBenefits(benefitsController, ptsNextLevelText, passBadgeText, passBadgeObj, true, isFromLevelUpgrade);
+            VIPMainController.Inst.SetupMainBenefits(benefitsController, ptsNextLevelText, passBadgeText, passBadgeObj, true, isFromLevelUpgrade, false);
         }
     }
     

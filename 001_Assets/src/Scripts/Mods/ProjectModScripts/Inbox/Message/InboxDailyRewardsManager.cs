@@ -472,7 +472,7 @@ public class InboxDailyRewardsManager : MonoBehaviour
         {
             listOfBenefits.AddRange(DailyGiftBoxBenefit);
         }
-        BenefitEffect[] DailyWeeklyTreasureHuntV2Benefit = DailyBoostersBenefit;
+        BenefitEffect[] DailyWeeklyTreasureHuntV2Benefit = this.DailyBoostersBenefit;
         if (DailyWeeklyTreasureHuntV2Benefit != null && DailyWeeklyTreasureHuntV2Benefit.Length > 0)
         {
             listOfBenefits.AddRange(DailyWeeklyTreasureHuntV2Benefit);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
-using RALTERO.Common;
 
 public class ClubPerkIslandUIController : Ixviro.V1_1.UIBaseController {
     public class HideCfg
@@ -675,7 +674,7 @@ public class ClubPerkIslandUIController : Ixviro.V1_1.UIBaseController {
     }
 
     private IEnumerator DoShowActualPerkSituation() {
-        LoadingClouds.Inst.StartLoading(startClouded: true, midPointAction: null);
+        LoadingClouds.Inst.StartLoading(true, null);
         while (LoadingClouds.Inst.IsCloudClosing) {
             yield return null;
         }
@@ -695,7 +694,7 @@ public class ClubPerkIslandUIController : Ixviro.V1_1.UIBaseController {
         while (true) {
             float current = Mathf.Lerp(startPoint, targetPoint, passedTime / time);
             perkModel.progress = current;
-            perkMeter.Setup(perkModel, 1, 1, true);
+            perkMeter.Setup(perkModel, 1, 1, true, false);
             if (current >= targetPoint) {
                 break;
             }

@@ -6,6 +6,9 @@ public class ClubPerksDBCfg : ScriptableObject {
 	
 	public PerkCfgData[] perks;
 
+	// perk points one tribute is estimated to give
+	public long ESTIMATED_TRIBUTE_PERK_POINTS_AWARD;
+
 	public PerkCfgData GetPerkById(string perkId) {
 		foreach(PerkCfgData data in Inst.perks) {
 			if(data.perkId == perkId)

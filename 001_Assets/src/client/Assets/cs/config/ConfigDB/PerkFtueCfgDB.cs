@@ -128,17 +128,20 @@ public class PerkFtueCfgDB : ScriptableObject {
 	public enum SyncMethod{
 		DEVICE,
 		PLAYER,
+		LOCAL = DEVICE,
 	};
 	
 	public enum FINISH_METHOD{
 		AUTO,
 		MANUAL,
+		CLICK,
 	};
 	public enum FTUE_SOURCE{
 		VIP,
 		CLUB,
 		INGAME,
 		VOLCANOCARD,
+		DEV,
 	};
 
 	public enum BLOCK_CLICK{

@@ -219,7 +219,7 @@ public class TreasureChestManager : MonoBehaviour
                 string.Empty, 
                 string.Empty,
                 multEffect.benefitId,
-                coinsAmt - originalCoin), addTransaction:true, sendHudAnimation:true);
+                coinsAmt - originalCoin), flush:true, withAnim:true);
         }
         else {
             PlayerData.GetPlayerData().ChangeCoins(coinsAmt, new PlayerData.TokenAdjustInfo(
@@ -227,7 +227,7 @@ public class TreasureChestManager : MonoBehaviour
                 string.Empty, 
                 string.Empty,
                 string.Empty,
-                0), addTransaction:true, sendHudAnimation:true);
+                0), flush:true, withAnim:true);
         }
 
         //turn off red badge next to HUD icon

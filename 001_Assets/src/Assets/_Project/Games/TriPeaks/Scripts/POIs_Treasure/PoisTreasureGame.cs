@@ -110,7 +110,7 @@ public class PoisTreasureGame : MonoBehaviour
 		RalteroHud.Inst.ToggleVIPHud(false);
 
 		//NOTE: Decorations
-		yield return TriPeaksDeco.Inst.LoadDecoScene(currentLevelData.newGetAwayID.ToString());
+		yield return TriPeaksDeco.Inst.LoadDecoScene(currentLevelData.newGetAwayID.ToString(), true);
 
 		//NOTE: POI Tiki
 		if (SceneryChanger.Inst != null)
@@ -420,7 +420,7 @@ public class PoisTreasureGame : MonoBehaviour
 			Iris irisOut = Instantiate(irisPrefab);
 			irisOut.type = IrisType.TransitionOut;
 			irisOut.duration = 0.5f;
-			irisOut.waitAfterFrames = 4.0f;
+			irisOut.waitAfterFrames = 4;
 			yield return WaitTimer.Wait(irisOut.duration);
 		}
 

@@ -321,7 +321,7 @@ public class VIPAccessPass {
 	public string productId;
 	public string productPrice;
 
-	public VIPAccessPass(string tickId, bool isBenefitType, int cost, string prodId, string productPrice) {
+	public VIPAccessPass(string tickId, bool isBenefitType, int cost = 0, string prodId = null, string productPrice = null) {
 		this.ticketId = tickId;
 		this.isBenefitType = isBenefitType;
 		this.cost = cost;

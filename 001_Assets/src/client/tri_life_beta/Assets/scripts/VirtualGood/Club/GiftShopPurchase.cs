@@ -91,9 +91,9 @@ public class GiftShopPurchase {
             GenericDialog.Inst.Alert(title, msg, "OK", delegate () {} );
         } else {
             VIPManager.UpgradeVIPPoints(
-                pointsToAdd: bundleCfg.alohaPoints, 
-                mechanism: "giftshop",
-                uniqueIdentifier: bundleCfg.bundleId
+                points: bundleCfg.alohaPoints, 
+                source: "giftshop",
+                source_id: bundleCfg.bundleId
             );
             VIPPurchaseUIController.LoadAndCall( Inst => {
 				Inst.InitializeAndShow(0, 0, 0, Text.Inst.TranslateIfContains(bundleCfg.title), bundleCfg.alohaPoints);

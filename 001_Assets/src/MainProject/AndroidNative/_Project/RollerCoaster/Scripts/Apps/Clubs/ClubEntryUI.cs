@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Raltero.V1_1.Opt.Clubs;
 
 public class ClubEntryUI : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using Raltero.V1_1.Opt.Clubs;
 using Ixviro.V1_1;
 using UnityEngine;
 using UnityEngine.UI;

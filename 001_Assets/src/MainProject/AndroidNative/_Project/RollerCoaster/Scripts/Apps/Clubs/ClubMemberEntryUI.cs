@@ -1,5 +1,4 @@
 using System.Collections;
-using Raltero.V1_1.Opt.Clubs;
 using UnityEngine;
 using UnityEngine.UI;
 

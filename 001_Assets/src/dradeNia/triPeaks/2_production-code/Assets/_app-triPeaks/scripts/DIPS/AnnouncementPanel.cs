@@ -362,7 +362,7 @@ public class AnnouncementPanel : MonoBehaviour
 			{
 				long timeLeft = dipsCampaign.GetSecondsLeft();
 				if (timeLeft >= 0)
-					updatedTimeStr = TimeUtils.GetTimeString(new TimeSpan(timeLeft * TimeUtils.TicksPerSecond));
+					updatedTimeStr = TimeUtils.GetTimeString(new TimeSpan(timeLeft * TimeSpan.TicksPerSecond));
 			}
 			if (updatedTimeStr == null)
 			{

@@ -82,7 +82,7 @@ public class TriPeaksWorldUnlockEnterDialog : MonoBehaviour, IPopoutDialogContro
 			wConfig = wCfg;
 			UnlockWorld(wConfig.trackId);
 			isShowing = true;
-			return PopoutDialogMgr.Inst.StartDialog(DoShowWorldUnlockEnterDialog(wCfg, progressionUnlock));
+			return PopoutDialogMgr.Inst.StartDialog(DoShowWorldUnlockEnterDialog(wCfg, progressionUnlock), SequenceType.Normal, true, DialogType.DIALOG, this);
 		}
 		return null;
 	}

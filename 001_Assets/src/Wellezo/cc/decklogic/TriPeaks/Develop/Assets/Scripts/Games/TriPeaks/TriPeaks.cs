@@ -5,23 +5,9 @@ using Raltero.Api;
 using Raltero.Core;
 using Raltero.Metrics;
 using Raltero.Utils.Events;
-using Raltero.Platforms;
-using Raltero.Toolbox;
-using Raltero.Toolbox.Reactive;
 using Ixviro;
 using Ixviro.V1_0;
-using Ixviro.V1_0.Common;
-using Ixviro.V1_0.Economy;
 using Ixviro.V1_1;
-using Ixviro.V1_1.WorldMap;
-using Ixviro.V1_1.WorldMap.Model;
-using Ixviro.V1_1.WorldMap.Views;
-using Ixviro.V1_1.WorldMap.DefaultImpl.Controllers;
-using Ixviro.V1_1.WorldMap.DefaultImpl.Views.Island;
-using Ixviro.V1_1.WorldMap.DefaultImpl.Views.Tutorial;
-using Ixviro.V1_1.Decor;
-using Ixviro.V1_1.Common.WebCasino;
-using Ixviro.V1_1.GlobalPlaySessionMgr.Model;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -918,6 +904,6 @@ public partial class TriPeaks : Dispatcher
                 TPL.Error("slot3PowerUpPrefab is null when it should never be!");
             }
 
-        }, includeInactive: false, throwOnFail: false);
+        });
     }
 }

@@ -1,0 +1,5 @@
+public enum VIPTimerStates
+{
+	TIMER_RUNNING,
+	TIMER_EXPIRED
+}

@@ -1,0 +1,7 @@
+public enum EnumTimeType
+{
+    Seconds,
+    Minutes,
+    Hours,
+    Days
+}

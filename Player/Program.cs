@@ -82,7 +82,11 @@ public static class Program
         Activate(camera);
         Activate(Create("UpdateMgr", null, typeof(UpdateMgr)));
         Activate(Create("Text", null, typeof(Text)));
-        Activate(Create("TripeaksGlobals", null, typeof(TripeaksGlobals)));
+        GameObject prefabs = Create("Prefabs", null);
+        GameObject globals = Create("TripeaksGlobals", null, typeof(TripeaksGlobals));
+        globals.GetComponent<TripeaksGlobals>().risingTextPrefab = Create("RisingText", prefabs.transform, typeof(RisingTextFX), typeof(TextField)).GetComponent<RisingTextFX>();
+        Activate(globals.GetComponent<TripeaksGlobals>().risingTextPrefab.gameObject);
+        Activate(globals);
         Activate(Create("euInput", null, typeof(euInput)));
         Activate(Create("DialogueController", null, typeof(ContainerScripts.DialogueController)));
 
@@ -91,33 +95,57 @@ public static class Program
         Activate(Create("FlareMgr", null, typeof(FlareMgr)));
 
         // The deck's card prefab (its renderers as blank parts), kept under an inactive holder.
-        GameObject prefabs = Create("Prefabs", null);
         Card card = Create("Card", prefabs.transform, typeof(Card)).GetComponent<Card>();
+        Activate(Create("Anim", card.transform, typeof(Anim2dPlayer)));
+        Activate(Create("numbers", card.numberRendererGO.transform, typeof(MeshRenderer)));
+        Activate(Create("suits", card.suitRendererGO.transform, typeof(MeshRenderer)));
+        card.cardFronts = Blanks(5);
+        card.cardBacks = Blanks(3);
         Activate(card.gameObject);
 
         GameObject game = Create("TriPeaks", null, typeof(TriPeaks), typeof(TriPeaksActiveGameInfo), typeof(TriPeaksLoadPlayfield), typeof(TriPeaksDeco), typeof(TriPeaksCutSceneLoader));
         TriPeaks triPeaks = game.GetComponent<TriPeaks>();
         triPeaks.cardPrefab = card;
-        triPeaks.hudEventStates = States(Create("HUD", game.transform, typeof(Ixviro.V1_1.EventStates)), "showingMap", "showingInGame");
+        triPeaks.hudEventStates = States(Create("HudStates", game.transform, typeof(Ixviro.V1_1.EventStates)), "showingMap", "showingInGame");
         triPeaks.starTimerUI = Create("StarTimer", game.transform, typeof(StarTimerUI)).GetComponent<StarTimerUI>();
         Activate(triPeaks.starTimerUI.gameObject);
         Activate(game);
         Activate(Create("Cards", null, typeof(CachedCards)));
         Activate(Create("HUD", null, typeof(TriPeaksHUD), typeof(TriPeaksRalteroButtons), typeof(TriPeaksWildUI), typeof(TriPeaksTutorial)));
-        Activate(Create("Dialogs", null, typeof(TriPeaksUpsellWildDialog)));
+        Activate(Create("Dialogs", null, 1, typeof(TriPeaksUpsellWildDialog), typeof(TriPeaksUpsellPowerDialog)));
+        Activate(Create("WorldMapSwitch", null, typeof(WorldMapSwitch)));
+        Activate(Create("HudBottom", null, 2, typeof(HudBottomController)));
+        Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
 
         // The screens the game instantiates on demand, each from its prefab.
-        Holder(prefabs, typeof(TriPeaksPreGame), typeof(Canvas));
+        Holder(Prefab(prefabs, typeof(TriPeaksPreGame)));
+        Holder(Prefab(prefabs, typeof(TriPeaksUpsellBoosterUIController)));
+
+        // The island map of the main track: one island with a node for each level of the playfield DB.
+        int levels = TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB.Length;
+        GameObject islandManager = Create("IslandManager", null, typeof(IslandManager));
+        islandManager.GetComponent<IslandManager>().islandInfos = new[] { new IslandManager.IslandInfo { islandName = "island_1", trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 1, startLevelNum = 1, endLevelNum = levels } };
+        Activate(islandManager);
+        GameObject island = Prefab(prefabs, typeof(IslandController));
+        var islandController = island.GetComponent<IslandController>();
+        islandController.trackID = PlayfieldDataDB.MAIN_TRACK_ID;
+        islandController.islandID = 1;
+        Transform panel = islandController.islandPanel.transform;
+        panel.gameObject.AddComponent<Canvas>();
+        for (int level = 1; level <= levels; level++)
+            Activate(Create("Node", Create("Level_" + level, panel, 0).transform, 1, typeof(TikiLevelNode)));
+        foreach (Transform t in panel)
+            Activate(t.gameObject);
         GameObject islands = Create("Islands", null, typeof(IslandInitializerHelper));
-        islands.GetComponent<IslandInitializerHelper>().islandInstantiators = new[] { Holder(prefabs, typeof(IslandController)) };
+        islands.GetComponent<IslandInitializerHelper>().islandInstantiators = new[] { Holder(island) };
         Activate(islands);
 
         GameObject login = Create("Login", null, typeof(LoginMain), typeof(PreLoginEventHandler), typeof(Ixviro.V1_1.OnStartEvent));
         LoginMain loginMain = login.GetComponent<LoginMain>();
         OnStart(login, loginMain, "CustomStart");
-        loginMain.onLoginDone += s => { try { triPeaks.StartAfterLogin(s); } catch (Exception e) { Debug.LogException(e); } };
-        loginMain.onLoginDone += s => { try { triPeaks.SetupMap(s); } catch (Exception e) { Debug.LogException(e); } };
+        loginMain.onLoginDone += triPeaks.StartAfterLogin;
+        loginMain.onLoginDone += triPeaks.SetupMap;
         Activate(login);
     }
 
@@ -130,18 +158,24 @@ public static class Program
 
     static GameObject Create(string name, Transform parent, params Type[] components)
     {
+        return Create(name, parent, 0, components);
+    }
+
+    static GameObject Create(string name, Transform parent, int depth, params Type[] components)
+    {
         var go = new GameObject(name);
         go.SetActive(false);
         if (parent != null)
             go.transform.SetParent(parent, false);
         foreach (Type t in components)
-            Wire(go.AddComponent(t));
+            Wire(go.AddComponent(t), depth);
         return go;
     }
 
     // The scene's references of a component to its parts: each serialized field still empty that holds a
-    // GameObject, a Transform or an engine component gets a blank child object of that name to point at.
-    static void Wire(Component c)
+    // GameObject, a Transform or an engine component gets a blank child object of that name to point at;
+    // with depth, so does a field holding one of the game's components (not a singleton), wired in turn.
+    static void Wire(Component c, int depth)
     {
         for (Type t = c.GetType(); t != null && t.Assembly == typeof(TriPeaks).Assembly; t = t.BaseType)
         {
@@ -151,13 +185,41 @@ public static class Program
                     continue;
                 Type ft = f.FieldType;
                 if (ft == typeof(GameObject))
-                    f.SetValue(c, Part(c, f.Name));
+                {
+                    GameObject part = Part(c, f.Name);
+                    part.SetActive(false);
+                    f.SetValue(c, part);
+                }
+                else if (ft == typeof(Material))
+                    f.SetValue(c, new Material((Shader)null) { name = f.Name });
+                else if (ft == typeof(Texture2D))
+                    f.SetValue(c, new Texture2D(1, 1) { name = f.Name });
                 else if (ft == typeof(Transform))
                     f.SetValue(c, Part(c, f.Name).transform);
                 else if (typeof(Component).IsAssignableFrom(ft) && ft.Assembly != typeof(TriPeaks).Assembly && !ft.IsAbstract && ft != typeof(RectTransform))
-                    f.SetValue(c, Part(c, f.Name).AddComponent(ft));
+                {
+                    Component part = Part(c, f.Name).AddComponent(ft);
+                    Renderer renderer = part as Renderer;
+                    if (renderer != null)
+                        renderer.sharedMaterial = new Material((Shader)null) { name = f.Name };
+                    f.SetValue(c, part);
+                }
+                else if (depth > 0 && typeof(MonoBehaviour).IsAssignableFrom(ft) && !ft.IsAbstract && ft.GetField("Inst", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) == null && ft.GetProperty("Inst", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) == null)
+                {
+                    Component part = Part(c, f.Name).AddComponent(ft);
+                    Wire(part, depth - 1);
+                    f.SetValue(c, part);
+                }
             }
         }
+    }
+
+    static Texture2D[] Blanks(int count)
+    {
+        var textures = new Texture2D[count];
+        for (int i = 0; i < count; i++)
+            textures[i] = new Texture2D(1, 1);
+        return textures;
     }
 
     static GameObject Part(Component owner, string name)
@@ -167,12 +229,20 @@ public static class Program
         return go;
     }
 
-    // A prefab with these components (the first names it) under the inactive holder, and its PrefabInstance in the scene.
-    static Ixviro.V1_1.PrefabInstance Holder(GameObject prefabs, params Type[] components)
+    // A screen's prefab with these components (the first names it) and its parts, on a canvas, under the inactive holder.
+    static GameObject Prefab(GameObject prefabs, params Type[] components)
     {
-        GameObject prefab = Create(components[0].Name, prefabs.transform, components);
+        GameObject prefab = Create(components[0].Name, prefabs.transform, 1, components);
+        if (prefab.GetComponent<Canvas>() == null)
+            prefab.AddComponent<Canvas>();
+        return prefab;
+    }
+
+    // The prefab's PrefabInstance in the scene, which instantiates it on demand.
+    static Ixviro.V1_1.PrefabInstance Holder(GameObject prefab)
+    {
         Activate(prefab);
-        GameObject holder = Create(components[0].Name + "Instance", null, typeof(Ixviro.V1_1.PrefabInstance));
+        GameObject holder = Create(prefab.name + "Instance", null, typeof(Ixviro.V1_1.PrefabInstance));
         var instance = holder.GetComponent<Ixviro.V1_1.PrefabInstance>();
         instance.prefab = prefab;
         instance.selfDestruct = Ixviro.V1_1.PrefabInstance.DestructionMode.KeepAround;
@@ -257,9 +327,11 @@ public static class Program
                     texts += " \"" + value.Replace("\n", " ") + "\"";
                 Card card = c as Card;
                 if (card != null)
-                    texts += card.FaceUp ? " [" + card.faceValue + " of " + card.suit + "]" : " [face down]";
+                    texts += (card.FaceUp ? " [" + card.faceValue + " of " + card.suit + "]" : " [face down]") + " at " + card.transform.localPosition.ToString("F1");
             }
-            lines.Add(new KeyValuePair<string, GameObject>(PathOf(go.transform) + texts, go));
+            // an object without texts shows when it is a root or can be tapped
+            if (texts.Length > 0 || go.transform.parent == null || Tappable(go))
+                lines.Add(new KeyValuePair<string, GameObject>(PathOf(go.transform) + texts, go));
         }
         lines.Sort((x, y) => string.CompareOrdinal(x.Key, y.Key));
         s_Looked.Clear();
@@ -306,6 +378,11 @@ public static class Program
             Input.Press(Camera.main.WorldToScreenPoint(target.transform.position));
         }
         Console.WriteLine("tapped " + PathOf(target.transform));
+    }
+
+    static bool Tappable(GameObject go)
+    {
+        return go.GetComponent<IPointerClickHandler>() != null || HasMethod(go, "OnClick");
     }
 
     static bool HasMethod(GameObject go, string method)

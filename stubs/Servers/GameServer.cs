@@ -264,7 +264,9 @@ public static class GameServer
         }
     }
 
-    // A player sync: the posted player replaces the kept one when its version follows the kept version.
+    // A player sync: the posted player replaces the kept one when its version follows the kept version;
+    // its tokenBalance is the coins won or spent since the last sync, added to the kept balance.
+    // A new player posted without a device or Facebook id gets a device id.
     static Dictionary<string, object> SavePlayer(Dictionary<string, object> body)
     {
         var player = FindPlayer(Value(body, "uuid"), Value(body, "facebookId"), Value(body, "deviceId"));
@@ -280,14 +282,21 @@ public static class GameServer
             player = new Dictionary<string, object>();
             player["uuid"] = Guid.NewGuid().ToString();
             player["created"] = DateTime.UtcNow.ToString("o");
+            player["tokenBalance"] = 0L;
             players.Add(player);
         }
+        long balance = Convert.ToInt64(player["tokenBalance"]) + (body.ContainsKey("tokenBalance") ? Convert.ToInt64(body["tokenBalance"]) : 0L);
         foreach (var field in body)
         {
             if (field.Key != "uuid" && field.Key != "created" && field.Key != "error" && field.Value != null)
             {
                 player[field.Key] = field.Value;
             }
+        }
+        player["tokenBalance"] = balance;
+        if (string.IsNullOrEmpty(Value(player, "deviceId")) && string.IsNullOrEmpty(Value(player, "facebookId")))
+        {
+            player["deviceId"] = Guid.NewGuid().ToString("N");
         }
         player["version"] = version;
         player["updated"] = DateTime.UtcNow.ToString("o");

@@ -40,7 +40,7 @@ public static class TimeUtils
 	        }
 			
 		    DateTime value;
-		    if(!DateTime.TryParse(time, english, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out value))
+		    if(!DateTime.TryParse(time, english, DateTimeStyles.AdjustToUniversal, out value))
 		    {
 		    	return GetDefaultTime(defaultTime);
 			}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using Raltero.Api;
+using Raltero.Core.Services;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // A wild card bought in the store and completed while no purchase waited for it (the game was closed, say):
+    // the wild dialog hands it out once, records the transaction and consumes the purchase. Needs CoreTests.cs (CoreRig).
+    public class WildPurchaseTests : IDisposable
+    {
+        class CompletedPurchase : IPlatformPurchase
+        {
+            public string ProductId { get; set; }
+            public string TransactionId { get; set; }
+
+            public Dictionary<string, object> Serialize()
+            {
+                return new Dictionary<string, object> { { "product_id", ProductId }, { "transaction_id", TransactionId } };
+            }
+
+            public void Deserialize(Dictionary<string, object> values)
+            {
+                ProductId = values["product_id"] as string;
+                TransactionId = values["transaction_id"] as string;
+            }
+        }
+
+        readonly List<GameObject> made = new List<GameObject>();
+        readonly string resources = GameResources();
+
+        public WildPurchaseTests()
+        {
+            Application.SetDataFolder(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+            CoreRig.StartServer();
+            RalteroApplication.Instance.AddService(typeof(IRalteroService), new RalteroService());
+            var session = CoreRig.Call(h => new LoginService().LoginGuestUser(h)).GetResult<IUserSession>();
+            RalteroApplication.Instance.AddService(typeof(IStoreService), new StoreService(session));
+            TripeaksIAPManager.StoreReady = true;
+            Resources.Folders.Add(resources);
+        }
+
+        public void Dispose()
+        {
+            for (int i = made.Count - 1; i >= 0; i--)
+                UnityEngine.Object.DestroyImmediate(made[i]);
+            TripeaksIAPManager.StaticCleanUp();
+            RalteroApplication.Instance.RemoveService<IStoreService>();
+            RalteroApplication.Instance.RemoveService<IRalteroService>();
+            PlatformServer.Stop();
+            Resources.Folders.Remove(resources);
+        }
+
+        private static string GameResources([CallerFilePath] string thisFile = null)
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "001_Assets", "Resources"));
+        }
+
+        private GameObject Make(string name, params Type[] components)
+        {
+            var go = new GameObject(name);
+            made.Add(go);
+            foreach (Type t in components)
+                go.AddComponent(t);
+            return go;
+        }
+
+        [Fact]
+        public void ACompletedWildPurchaseIsHandedOutOnceAndConsumed()
+        {
+            // the scene: the config root, the game, its wild button (showing the wild count), the analytics keeper, the wild dialog
+            Make("TripeaksGlobals", typeof(TripeaksGlobals));
+            Make("TriPeaks", typeof(TriPeaks));
+            GameObject bottom = Make("HudBottom");
+            bottom.SetActive(false);
+            InGameWildButtonController wildButton = bottom.AddComponent<InGameWildButtonController>();
+            bottom.AddComponent<HudBottomController>().wildGrp = wildButton;
+            wildButton.saleBannerObj = Make("sale");
+            wildButton.priceObj = Make("price");
+            wildButton.counterObj = Make("counter");
+            wildButton.wildCountTextUI = wildButton.counterObj.AddComponent<UnityEngine.UI.Text>();
+            bottom.SetActive(true);
+            made.Add(TriPeaksAnalyticsHelper.Inst.gameObject);
+            TriPeaksUpsellWildDialog dialog = Make("Dialogs", typeof(TriPeaksUpsellWildDialog)).GetComponent<TriPeaksUpsellWildDialog>();
+            dialog.wildPrice = 99;
+            int paid = 0;
+            dialog.onWildPurchased += cents => paid += cents;
+            int wilds = StoreInventory.Inst.wildCount.Data;
+            string transaction = "W-" + Guid.NewGuid().ToString("N");
+            IPlatformStore deviceStore = RalteroApplication.Instance.PlatformProvider.PlatformStore;
+
+            deviceStore.CompletePurchase(new CompletedPurchase { ProductId = "tripeaks_wild_1", TransactionId = transaction });
+            Assert.Equal(wilds + 1, StoreInventory.Inst.wildCount.Data);
+            Assert.Equal((wilds + 1).ToString(), wildButton.wildCountTextUI.text);
+            Assert.Equal(99, paid);
+            Assert.False(TripeaksIAPSyncNamespace.Inst.IsValidNewTransactionId(transaction));
+            Assert.Empty(TripeaksIAPManager.GetPendingPurchases("wild"));
+
+            // the store hands the same transaction over again: consumed, not paid out twice
+            deviceStore.CompletePurchase(new CompletedPurchase { ProductId = "tripeaks_wild_1", TransactionId = transaction });
+            Assert.Equal(wilds + 1, StoreInventory.Inst.wildCount.Data);
+            Assert.Equal(99, paid);
+            Assert.Empty(TripeaksIAPManager.GetPendingPurchases("wild"));
+        }
+    }
+}

@@ -15,14 +15,15 @@ public static class Program
 
     public static int Main(string[] args)
     {
-        Application.SetDataFolder(Path.Combine(Directory.GetCurrentDirectory(), "PlayerData"));
+        string dataFolder = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
+        Application.SetDataFolder(dataFolder);
         Resources.Folders.Add(Path.Combine(AppContext.BaseDirectory, "Resources"));
         string platformUrl = PlatformServer.Start();
         Environment.SetEnvironmentVariable(Raltero.Network.ClientContext.ProxyServerUrlSetting, platformUrl);
         Environment.SetEnvironmentVariable(Raltero.Network.ClientContext.SecretKeySetting, "player");
         Raltero.Utils.CryptoUtility.Certificate = X509CertificateLoader.LoadCertificate(PlatformServer.Certificate);
         Debug.Log("Player: platform server stand-in at " + platformUrl);
-        string gameUrl = GameServer.Start();
+        string gameUrl = GameServer.Start(Path.Combine(dataFolder, "GameServer.json"));
         Environment.SetEnvironmentVariable(GAENetwork.ServerUrlSetting, gameUrl);
         Debug.Log("Player: game server stand-in at " + gameUrl);
 
@@ -106,15 +107,33 @@ public static class Program
         GameObject game = Create("TriPeaks", null, typeof(TriPeaks), typeof(TriPeaksActiveGameInfo), typeof(TriPeaksLoadPlayfield), typeof(TriPeaksDeco), typeof(TriPeaksCutSceneLoader));
         TriPeaks triPeaks = game.GetComponent<TriPeaks>();
         triPeaks.cardPrefab = card;
-        triPeaks.hudEventStates = States(Create("HudStates", game.transform, typeof(Ixviro.V1_1.EventStates)), "showingMap", "showingInGame");
+        triPeaks.hudEventStates = Create("HudStates", game.transform, typeof(Ixviro.V1_1.EventStates)).GetComponent<Ixviro.V1_1.EventStates>();
+        Activate(triPeaks.hudEventStates.gameObject);
+        // the streak meter: its animation with the three bars, beside the bar it scales
+        GameObject streakMeter = Create("StreakMeter", game.transform);
+        Activate(Create("streakBar", streakMeter.transform));
+        triPeaks.streakAnimPlayer = Create("StreakAnim", streakMeter.transform, typeof(Anim2dPlayer)).GetComponent<Anim2dPlayer>();
+        GameObject back = Create("Back", triPeaks.streakAnimPlayer.transform);
+        for (int bar = 1; bar <= 3; bar++)
+            Activate(Create("Bar" + bar, back.transform));
+        Activate(back);
+        Activate(triPeaks.streakAnimPlayer.gameObject);
+        Activate(streakMeter);
         triPeaks.starTimerUI = Create("StarTimer", game.transform, typeof(StarTimerUI)).GetComponent<StarTimerUI>();
         Activate(triPeaks.starTimerUI.gameObject);
         Activate(game);
         Activate(Create("Cards", null, typeof(CachedCards)));
         Activate(Create("HUD", null, typeof(TriPeaksHUD), typeof(TriPeaksRalteroButtons), typeof(TriPeaksWildUI), typeof(TriPeaksTutorial)));
-        Activate(Create("Dialogs", null, 1, typeof(TriPeaksUpsellWildDialog), typeof(TriPeaksUpsellPowerDialog)));
+        Activate(Create("Dialogs", null, 1, typeof(TriPeaksUpsellWildDialog), typeof(TriPeaksUpsellPowerDialog), typeof(TriPeaksHugeWin)));
         Activate(Create("WorldMapSwitch", null, typeof(WorldMapSwitch)));
-        Activate(Create("HudBottom", null, 2, typeof(HudBottomController)));
+        GameObject hudBottom = Create("HudBottom", null, 2, typeof(HudBottomController));
+        HudBottomController hud = hudBottom.GetComponent<HudBottomController>();
+        hud.moreCardsGrp.btn.onClick.AddListener(() => triPeaks.BuyMoreStockCards(null));
+        hud.wildGrp = Create("wildGrp", hudBottom.transform, 1, typeof(InGameWildButtonController)).GetComponent<InGameWildButtonController>();
+        Activate(hud.wildGrp.gameObject);
+        Activate(hudBottom);
+        Activate(Create("PoiAnim", null, 1, typeof(TriPeaksPoiAnimController)));
+        Activate(Create("TriPeaksAnalyticsHelper", null, typeof(TriPeaksAnalyticsHelper)));
         Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
 
@@ -255,19 +274,6 @@ public static class Program
         go.SetActive(true);
     }
 
-    // An EventStates with these states (the first is the current one), no handlers.
-    static Ixviro.V1_1.EventStates States(GameObject go, params string[] names)
-    {
-        var states = go.GetComponent<Ixviro.V1_1.EventStates>();
-        states.states = new Ixviro.V1_1.EventStates.State[names.Length];
-        for (int i = 0; i < names.Length; i++)
-            states.states[i] = new Ixviro.V1_1.EventStates.State { state = names[i], onEnter = new Ixviro.V1_1.EventCallback() };
-        states.transitions = new Ixviro.V1_1.EventStates.Transition[0];
-        states.conditionalActions = new Ixviro.V1_1.EventStates.ConditionalAction[0];
-        go.SetActive(true);
-        return states;
-    }
-
     // The scene's OnStartEvent calls this method of the target at Start.
     static void OnStart(GameObject go, Component target, string method)
     {
@@ -277,9 +283,7 @@ public static class Program
             methodName = method,
             args = new Ixviro.V1_1.SerializablePrimitive[0],
         };
-        var onStart = go.GetComponent<Ixviro.V1_1.OnStartEvent>();
-        onStart.onStart = new Ixviro.V1_1.EventCallback();
-        onStart.onStart.Add(call);
+        go.GetComponent<Ixviro.V1_1.OnStartEvent>().onStart.Add(call);
     }
 
     // Runs the frames of that many seconds, each taking its time as the player's do, so that answers from the network come in.
@@ -327,7 +331,7 @@ public static class Program
                     texts += " \"" + value.Replace("\n", " ") + "\"";
                 Card card = c as Card;
                 if (card != null)
-                    texts += (card.FaceUp ? " [" + card.faceValue + " of " + card.suit + "]" : " [face down]") + " at " + card.transform.localPosition.ToString("F1");
+                    texts += (card.FaceUp ? " [" + card.faceValue + " of " + card.suit + "]" : " [face down]") + " at " + card.transform.localPosition.ToString("F2");
             }
             // an object without texts shows when it is a root or can be tapped
             if (texts.Length > 0 || go.transform.parent == null || Tappable(go))

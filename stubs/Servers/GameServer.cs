@@ -27,9 +27,16 @@ public static class GameServer
     static Dictionary<string, Dictionary<string, List<object>>> posted;
     static Dictionary<string, Dictionary<string, Dictionary<string, object>>> leaderboards;
     static Dictionary<string, object> treasureShrineWinner;
+    static string dataFile;
 
     // Starts the server on a free loopback port and returns its base URL.
     public static string Start()
+    {
+        return Start(null);
+    }
+
+    // As Start(); the server's state is read from dataFile (when there) and written back after each change.
+    public static string Start(string dataFile)
     {
         Stop();
         lock (sync)
@@ -42,6 +49,11 @@ public static class GameServer
             posted = new Dictionary<string, Dictionary<string, List<object>>>();
             leaderboards = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
             treasureShrineWinner = null;
+            GameServer.dataFile = dataFile;
+            if (dataFile != null && File.Exists(dataFile))
+            {
+                Load((Dictionary<string, object>)Json.Deserialize(File.ReadAllText(dataFile)));
+            }
         }
         string url;
         listener = LoopbackListener.Start("GameServer", Respond, out url);
@@ -97,6 +109,10 @@ public static class GameServer
             lock (sync)
             {
                 answer = context.Request.HttpMethod == "POST" ? Post(path, query, Json.Deserialize(text)) : Get(path, query);
+                if (dataFile != null && context.Request.HttpMethod == "POST")
+                {
+                    Save();
+                }
             }
         }
         catch (Exception e)
@@ -497,6 +513,64 @@ public static class GameServer
                 }
             }
         }
+    }
+
+    static void Load(Dictionary<string, object> state)
+    {
+        foreach (var player in (List<object>)state["players"])
+        {
+            players.Add((Dictionary<string, object>)player);
+        }
+        foreach (var entry in (Dictionary<string, object>)state["dailyBonus"])
+        {
+            dailyBonus[entry.Key] = (Dictionary<string, object>)entry.Value;
+        }
+        foreach (var entry in (Dictionary<string, object>)state["messages"])
+        {
+            messages[entry.Key] = ((List<object>)entry.Value).ConvertAll(message => (Dictionary<string, object>)message);
+        }
+        foreach (var entry in (Dictionary<string, object>)state["lastReads"])
+        {
+            lastReads[entry.Key] = (Dictionary<string, object>)entry.Value;
+        }
+        foreach (var entry in (Dictionary<string, object>)state["syncData"])
+        {
+            syncData[entry.Key] = ByName(entry.Value);
+        }
+        foreach (var entry in (Dictionary<string, object>)state["leaderboards"])
+        {
+            leaderboards[entry.Key] = ByName(entry.Value);
+        }
+        foreach (var entry in (Dictionary<string, object>)state["posted"])
+        {
+            var byUser = new Dictionary<string, List<object>>();
+            foreach (var list in (Dictionary<string, object>)entry.Value)
+            {
+                byUser[list.Key] = (List<object>)list.Value;
+            }
+            posted[entry.Key] = byUser;
+        }
+        treasureShrineWinner = state["treasureShrineWinner"] as Dictionary<string, object>;
+    }
+
+    static Dictionary<string, Dictionary<string, object>> ByName(object value)
+    {
+        var byName = new Dictionary<string, Dictionary<string, object>>();
+        foreach (var entry in (Dictionary<string, object>)value)
+        {
+            byName[entry.Key] = (Dictionary<string, object>)entry.Value;
+        }
+        return byName;
+    }
+
+    static void Save()
+    {
+        var state = new Dictionary<string, object>
+        {
+            { "players", players }, { "dailyBonus", dailyBonus }, { "messages", messages }, { "lastReads", lastReads },
+            { "syncData", syncData }, { "leaderboards", leaderboards }, { "posted", posted }, { "treasureShrineWinner", treasureShrineWinner },
+        };
+        File.WriteAllText(dataFile, Json.Serialize(state));
     }
 
     static Dictionary<string, object> Meta(Dictionary<string, object> model)

@@ -218,6 +218,6 @@ public class LeaderboardEventPlayerDB
 	{
 		PlayerPrefs.DeleteKey (LEADERBOARD_SAVED_DATA_PP_KEY);
 		PlayerPrefs.Save ();
-		inst.savedData = new LeaderboardSavedData ();
+		Inst.savedData = new LeaderboardSavedData ();
 	}
 }

@@ -847,7 +847,7 @@ namespace Raltero.SideLoading
                             {
                                 foreach (RalteroAsset asset in assets)
                                 {
-                                    if (asset != null && asset.Name == assetInfo.Name && asset.ActiveVersion == assetInfo.Version)
+                                    if (asset != null && asset.TargetPath == assetInfo.Name && asset.ActiveVersion == assetInfo.Version)
                                     {
                                         return true;
                                     }

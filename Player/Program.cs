@@ -109,21 +109,24 @@ public static class Program
         triPeaks.cardPrefab = card;
         triPeaks.hudEventStates = Create("HudStates", game.transform, typeof(Ixviro.V1_1.EventStates)).GetComponent<Ixviro.V1_1.EventStates>();
         Activate(triPeaks.hudEventStates.gameObject);
-        // the streak meter: its animation with the three bars, beside the bar it scales
-        GameObject streakMeter = Create("StreakMeter", game.transform);
-        Activate(Create("streakBar", streakMeter.transform));
-        triPeaks.streakAnimPlayer = Create("StreakAnim", streakMeter.transform, typeof(Anim2dPlayer)).GetComponent<Anim2dPlayer>();
-        GameObject back = Create("Back", triPeaks.streakAnimPlayer.transform);
-        for (int bar = 1; bar <= 3; bar++)
-            Activate(Create("Bar" + bar, back.transform));
-        Activate(back);
-        Activate(triPeaks.streakAnimPlayer.gameObject);
-        Activate(streakMeter);
+        triPeaks.tikiGuy = Create("TikiGuy", game.transform, 1, typeof(Rig)).GetComponent<Rig>();
+        Activate(triPeaks.tikiGuy.gameObject);
         triPeaks.starTimerUI = Create("StarTimer", game.transform, typeof(StarTimerUI)).GetComponent<StarTimerUI>();
         Activate(triPeaks.starTimerUI.gameObject);
         Activate(game);
         Activate(Create("Cards", null, typeof(CachedCards)));
-        Activate(Create("HUD", null, typeof(TriPeaksHUD), typeof(TriPeaksRalteroButtons), typeof(TriPeaksWildUI), typeof(TriPeaksTutorial)));
+        GameObject hudObject = Create("HUD", null, typeof(TriPeaksHUD), typeof(TriPeaksRalteroButtons), typeof(TriPeaksWildUI), typeof(TriPeaksTutorial));
+        // the streak meter: its animation with the three bars, beside the bar it scales
+        TriPeaksHUD hudTop = hudObject.GetComponent<TriPeaksHUD>();
+        GameObject streakMeter = hudTop.newStreakMeter;
+        Activate(Create("streakBar", streakMeter.transform));
+        hudTop.newStreakAnimPlayer = Create("StreakAnim", streakMeter.transform, typeof(Anim2dPlayer)).GetComponent<Anim2dPlayer>();
+        GameObject back = Create("Back", hudTop.newStreakAnimPlayer.transform);
+        for (int bar = 1; bar <= 3; bar++)
+            Activate(Create("Bar" + bar, back.transform));
+        Activate(back);
+        Activate(hudTop.newStreakAnimPlayer.gameObject);
+        Activate(hudObject);
         Activate(Create("Dialogs", null, 1, typeof(TriPeaksUpsellWildDialog), typeof(TriPeaksUpsellPowerDialog), typeof(TriPeaksHugeWin)));
         Activate(Create("WorldMapSwitch", null, typeof(WorldMapSwitch)));
         GameObject hudBottom = Create("HudBottom", null, 2, typeof(HudBottomController));
@@ -134,12 +137,21 @@ public static class Program
         Activate(hudBottom);
         Activate(Create("PoiAnim", null, 1, typeof(TriPeaksPoiAnimController)));
         Activate(Create("TriPeaksAnalyticsHelper", null, typeof(TriPeaksAnalyticsHelper)));
+        GameObject perkNumerals = Create("PerkNumeralData", null, typeof(PerkNumeralData));
+        perkNumerals.GetComponent<PerkNumeralData>().icons = new[] { new PerkNumeralData.PerkNumIcon { id = "1" } };
+        Activate(perkNumerals);
         Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
 
         // The screens the game instantiates on demand, each from its prefab.
         Holder(Prefab(prefabs, typeof(TriPeaksPreGame)));
         Holder(Prefab(prefabs, typeof(TriPeaksUpsellBoosterUIController)));
+        GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
+        TriPeaksResults resultsScreen = results.GetComponent<TriPeaksResults>();
+        resultsScreen.nextBtn.onClick.AddListener(() => TriPeaksResults.Inst.OnNextButtonClick());
+        resultsScreen.retryBtn.onClick.AddListener(() => TriPeaksResults.Inst.OnRetryButtonClick());
+        resultsScreen.exitBtn.onClick.AddListener(() => TriPeaksResults.Inst.OnCloseButtonClick());
+        Holder(results);
 
         // The island map of the main track: one island with a node for each level of the playfield DB.
         int levels = TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB.Length;
@@ -200,7 +212,7 @@ public static class Program
         {
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || (UnityEngine.Object)(f.GetValue(c) as UnityEngine.Object) != null)
+                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || (UnityEngine.Object)(f.GetValue(c) as UnityEngine.Object) != null)
                     continue;
                 Type ft = f.FieldType;
                 if (ft == typeof(GameObject))

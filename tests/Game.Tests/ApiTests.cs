@@ -47,6 +47,7 @@ namespace Game.Tests
             var service = new AnalyticEventService();
             service.AllEvents += published.Add;
             RalteroApplication.Instance.AddService(typeof(IAnalyticEventService), service);
+            PlayerLoop.RunFrames(102);      // what was sent while there was none (up to 101 events) is handed on first
             return published;
         }
 

@@ -33,8 +33,7 @@ namespace Game.Tests
             Assert.NotNull(UpdateMgr.InstGuaranteed);
             // the container's platform services, as the start registers them (the coins are posted with its balance)
             UnityEditorUtils.SetupRalteroAPIServices();
-            if (RalteroApplication.Instance.GetService<ICoreApplication>() == null)
-                RalteroApplication.Instance.AddService(typeof(ICoreApplication), new ContainerScripts.SimpleCoreApplication(100000L));
+            RalteroApplication.Instance.AddService(typeof(ICoreApplication), new ContainerScripts.SimpleCoreApplication(100000L));
             Make("TripeaksGlobals", typeof(TripeaksGlobals));
             Make("Text", typeof(Text));
             Make("SeasonalController", typeof(SeasonalController));

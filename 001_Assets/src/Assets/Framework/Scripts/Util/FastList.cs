@@ -19,6 +19,16 @@ public class FastList<T> : List<T>
 		RemoveAt(last);
 	}
 
+	// walks the items by index, as the array-backed list does: a sequence that yields inside its foreach
+	// while others add to the list goes on
+	public new IEnumerator<T> GetEnumerator()
+	{
+		for (int i = 0; i < Count; i++)
+		{
+			yield return this[i];
+		}
+	}
+
 	// keeps the first of equal items
 	public void RemoveDuplicates()
 	{

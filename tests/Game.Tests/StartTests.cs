@@ -24,7 +24,7 @@ namespace Game.Tests
         public void Dispose()
         {
             UnityEngine.Object.Destroy(login);
-            CoreRig.RunUntil(() => false, 2);
+            CoreRig.RunUntil(() => false, 400);     // the guest login's wait (1.5 s, longer after each try) ends while its user is still there
             foreach (var type in added)
             {
                 RalteroApplication.Instance.Remove(type);

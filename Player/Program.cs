@@ -107,6 +107,8 @@ public static class Program
         GameObject game = Create("TriPeaks", null, typeof(TriPeaks), typeof(TriPeaksActiveGameInfo), typeof(TriPeaksLoadPlayfield), typeof(TriPeaksDeco), typeof(TriPeaksCutSceneLoader));
         TriPeaks triPeaks = game.GetComponent<TriPeaks>();
         triPeaks.cardPrefab = card;
+        triPeaks.irisPrefab = Create("Iris", prefabs.transform, typeof(Iris)).GetComponent<Iris>();
+        Activate(triPeaks.irisPrefab.gameObject);
         triPeaks.hudEventStates = Create("HudStates", game.transform, typeof(Ixviro.V1_1.EventStates)).GetComponent<Ixviro.V1_1.EventStates>();
         Activate(triPeaks.hudEventStates.gameObject);
         triPeaks.tikiGuy = Create("TikiGuy", game.transform, 1, typeof(Rig)).GetComponent<Rig>();
@@ -142,16 +144,25 @@ public static class Program
         Activate(perkNumerals);
         Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
+        Activate(Create("IslandBackButton", null, typeof(IslandBackButtonController)));
+        GameObject compatibility = Create("NewUICompatibilityHelper", null, typeof(NewUICompatibilityHelper));
+        compatibility.GetComponent<NewUICompatibilityHelper>().hudES = triPeaks.hudEventStates;
+        Activate(compatibility);
+        TikiIslandController tiki = Create("TikiIsland", null, typeof(RectTransform), typeof(TikiIslandController)).GetComponent<TikiIslandController>();
+        tiki.animationPlayer = Create("Tiki", tiki.transform, typeof(AnimationPlayer)).GetComponent<AnimationPlayer>();
+        Activate(tiki.animationPlayer.gameObject);
+        Activate(tiki.gameObject);
 
         // The screens the game instantiates on demand, each from its prefab.
         Holder(Prefab(prefabs, typeof(TriPeaksPreGame)));
         Holder(Prefab(prefabs, typeof(TriPeaksUpsellBoosterUIController)));
         GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
         TriPeaksResults resultsScreen = results.GetComponent<TriPeaksResults>();
-        resultsScreen.nextBtn.onClick.AddListener(() => TriPeaksResults.Inst.OnNextButtonClick());
-        resultsScreen.retryBtn.onClick.AddListener(() => TriPeaksResults.Inst.OnRetryButtonClick());
-        resultsScreen.exitBtn.onClick.AddListener(() => TriPeaksResults.Inst.OnCloseButtonClick());
+        OnClick(resultsScreen.nextBtn, resultsScreen, "OnNextButtonClick");
+        OnClick(resultsScreen.retryBtn, resultsScreen, "OnRetryButtonClick");
+        OnClick(resultsScreen.exitBtn, resultsScreen, "OnCloseButtonClick");
         Holder(results);
+        Holder(Prefab(prefabs, typeof(LeaderboardHudUINew)));
 
         // The island map of the main track: one island with a node for each level of the playfield DB.
         int levels = TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB.Length;
@@ -162,6 +173,7 @@ public static class Program
         var islandController = island.GetComponent<IslandController>();
         islandController.trackID = PlayfieldDataDB.MAIN_TRACK_ID;
         islandController.islandID = 1;
+        islandController.islandSectorCtrl = null;
         Transform panel = islandController.islandPanel.transform;
         panel.gameObject.AddComponent<Canvas>();
         for (int level = 1; level <= levels; level++)
@@ -296,6 +308,25 @@ public static class Program
             args = new Ixviro.V1_1.SerializablePrimitive[0],
         };
         go.GetComponent<Ixviro.V1_1.OnStartEvent>().onStart.Add(call);
+    }
+
+    // A button's On Click entry in a prefab: the method of a component there, which each copy of the prefab keeps.
+    static void OnClick(Component button, Component target, string method)
+    {
+        OnClickCall call = button.gameObject.AddComponent<OnClickCall>();
+        call.target = target;
+        call.method = method;
+    }
+
+    public class OnClickCall : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+
+        void Awake()
+        {
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method));
+        }
     }
 
     // Runs the frames of that many seconds, each taking its time as the player's do, so that answers from the network come in.

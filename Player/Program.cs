@@ -143,6 +143,7 @@ public static class Program
         perkNumerals.GetComponent<PerkNumeralData>().icons = new[] { new PerkNumeralData.PerkNumIcon { id = "1" } };
         Activate(perkNumerals);
         Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
+        Activate(Create("InboxHudButton", null, 1, typeof(InboxHudButtonUIController)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
         Activate(Create("IslandBackButton", null, typeof(IslandBackButtonController)));
         GameObject compatibility = Create("NewUICompatibilityHelper", null, typeof(NewUICompatibilityHelper));

@@ -100,7 +100,7 @@ public static class Program
         Activate(Create("Anim", card.transform, typeof(Anim2dPlayer)));
         Activate(Create("numbers", card.numberRendererGO.transform, typeof(MeshRenderer)));
         Activate(Create("suits", card.suitRendererGO.transform, typeof(MeshRenderer)));
-        card.cardFronts = Blanks(5);
+        card.cardFronts = Blanks(10);
         card.cardBacks = Blanks(3);
         Activate(card.gameObject);
 
@@ -144,8 +144,22 @@ public static class Program
         Activate(perkNumerals);
         Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
         Activate(Create("InboxHudButton", null, 1, typeof(InboxHudButtonUIController)));
+        Activate(Create("ClubHudButton", null, 1, typeof(ClubHudButtonController)));
+        Activate(Create("FreeCoinsHUD", null, 1, typeof(FreeCoinsHUDController)));
+        Activate(Create("TreasureChest", null, 1, typeof(TreasureChestManager)));
+        Activate(Create("DCHudButton", null, 1, typeof(DCHudButtonUIController)));
+        Activate(Create("ShareAppHudButton", null, 1, typeof(ShareAppHudButtonUICtrl)));
+        Activate(Create("Inbox", null, 1, typeof(InboxMessagesManager), typeof(InboxFBMsgManager), typeof(InboxDailyRewardsManager), typeof(GiftBoxRewardData)));
+        GenericDialog dialog = Create("GenericDialog", null, 1, typeof(GenericDialog)).GetComponent<GenericDialog>();
+        OnClick(dialog.btnOKObj.AddComponent<UnityEngine.UI.Button>(), dialog, "OnClickOKButton");
+        Activate(dialog.gameObject);
+        Activate(Create("PopoutDialogMgr", null, typeof(PopoutDialogMgr), typeof(Ixviro.V1_1.UIEventModalStack)));
+        Activate(Create("SupersonicManager", null, typeof(SupersonicManager)));
+        Activate(Create("LocalNotificationManager", null, typeof(LocalNotificationManager)));
+        Activate(Create("CurrentTime", null, typeof(CurrentTime)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
         Activate(Create("IslandBackButton", null, typeof(IslandBackButtonController)));
+        Activate(Create("ClubPerkTributeIsland", null, typeof(ClubPerkTributeIslandUIController)));
         GameObject compatibility = Create("NewUICompatibilityHelper", null, typeof(NewUICompatibilityHelper));
         compatibility.GetComponent<NewUICompatibilityHelper>().hudES = triPeaks.hudEventStates;
         Activate(compatibility);
@@ -155,7 +169,12 @@ public static class Program
         Activate(tiki.gameObject);
 
         // The screens the game instantiates on demand, each from its prefab.
-        Holder(Prefab(prefabs, typeof(TriPeaksPreGame)));
+        TriPeaksPreGame preGame = Prefab(prefabs, typeof(TriPeaksPreGame)).GetComponent<TriPeaksPreGame>();
+        foreach (PowerUp slot in new[] { preGame.slot1PowerUpPrefab, preGame.slot2PowerUpPrefab, preGame.slot3PowerUpPrefab })
+            slot.icons = BlankSprites(Enum.GetValues(typeof(PowerUp.PowerUpType)).Length);
+        ScreenButton(preGame, "playBtn", "OnPlayButtonClick");
+        ScreenButton(preGame, "closeBtn", "OnCloseButtonClick");
+        Holder(preGame.gameObject);
         Holder(Prefab(prefabs, typeof(TriPeaksUpsellBoosterUIController)));
         GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
         TriPeaksResults resultsScreen = results.GetComponent<TriPeaksResults>();
@@ -175,10 +194,16 @@ public static class Program
         islandController.trackID = PlayfieldDataDB.MAIN_TRACK_ID;
         islandController.islandID = 1;
         islandController.islandSectorCtrl = null;
+        islandController.islandPanel.gameObject.AddComponent<Canvas>();
         Transform panel = islandController.islandPanel.transform;
-        panel.gameObject.AddComponent<Canvas>();
+        var nodeAnimations = new RuntimeAnimatorController { name = "LevelNode" };
+        nodeAnimations.exitTransitions.Add("LevelNode_unlock", "LevelNode_idle");
         for (int level = 1; level <= levels; level++)
-            Activate(Create("Node", Create("Level_" + level, panel, 0).transform, 1, typeof(TikiLevelNode)));
+        {
+            GameObject node = Create("Node", Create("Level_" + level, panel, 0).transform, 1, typeof(Animator), typeof(TikiLevelNode));
+            node.GetComponent<Animator>().runtimeAnimatorController = nodeAnimations;
+            Activate(node);
+        }
         foreach (Transform t in panel)
             Activate(t.gameObject);
         GameObject islands = Create("Islands", null, typeof(IslandInitializerHelper));
@@ -218,10 +243,13 @@ public static class Program
 
     // The scene's references of a component to its parts: each serialized field still empty that holds a
     // GameObject, a Transform or an engine component gets a blank child object of that name to point at;
-    // with depth, so does a field holding one of the game's components (not a singleton), wired in turn.
+    // with depth, so does a field holding one of the game's components (not a singleton), wired in turn; the base class's fields first.
     static void Wire(Component c, int depth)
     {
+        var types = new List<Type>();
         for (Type t = c.GetType(); t != null && t.Assembly == typeof(TriPeaks).Assembly; t = t.BaseType)
+            types.Insert(0, t);
+        foreach (Type t in types)
         {
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
@@ -256,6 +284,18 @@ public static class Program
                 }
             }
         }
+        // a screen of the scene shows and hides its panel at once: the engine stand-in plays no animator clips
+        var screen = c as Ixviro.V1_1.UIBaseController;
+        if (screen != null && screen.showCfg != null)
+            screen.showCfg.withAnimation = false;
+    }
+
+    static Sprite[] BlankSprites(int count)
+    {
+        var sprites = new Sprite[count];
+        for (int i = 0; i < count; i++)
+            sprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        return sprites;
     }
 
     static Texture2D[] Blanks(int count)
@@ -266,10 +306,12 @@ public static class Program
         return textures;
     }
 
+    // A screen's parts stand under its panel, which it shows and hides.
     static GameObject Part(Component owner, string name)
     {
         var go = new GameObject(name);
-        go.transform.SetParent(owner.transform, false);
+        var screen = owner as Ixviro.V1_1.UIBaseController;
+        go.transform.SetParent(screen != null && screen.panel != null ? screen.panel.transform : owner.transform, false);
         return go;
     }
 
@@ -317,6 +359,14 @@ public static class Program
         OnClickCall call = button.gameObject.AddComponent<OnClickCall>();
         call.target = target;
         call.method = method;
+    }
+
+    // A button on a screen's panel whose On Click calls that method of the screen.
+    static void ScreenButton(Ixviro.V1_1.UIBaseController screen, string name, string method)
+    {
+        GameObject button = Create(name, screen.panel.transform, typeof(UnityEngine.UI.Button));
+        OnClick(button.GetComponent<UnityEngine.UI.Button>(), screen, method);
+        Activate(button);
     }
 
     public class OnClickCall : MonoBehaviour

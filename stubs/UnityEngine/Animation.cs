@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator (parameters and the state last played; no controller graph) and AnimationCurve.
+// Stand-in for the Unity engine: Animator (parameters, the state last played and its controller's exit transitions) and AnimationCurve.
 using System;
 using System.Collections.Generic;
 
@@ -64,12 +64,36 @@ namespace UnityEngine
         public void SetTrigger(int id) { m_Params[id] = true; }
         public void ResetTrigger(string name) { m_Params.Remove(StringToHash(name)); }
         public void ResetTrigger(int id) { m_Params.Remove(id); }
-        // There is no controller graph: the current state is the one last played.
-        public void Play(string stateName) { m_State = StringToHash(stateName); }
-        public void Play(string stateName, int layer) { m_State = StringToHash(stateName); }
-        public void Play(string stateName, int layer, float normalizedTime) { m_State = StringToHash(stateName); }
-        public void Play(int stateNameHash) { m_State = stateNameHash; }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { m_Hash = m_State }; }
+        [NonSerialized] int m_PlayedFrame;
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        // The current state is the one last played; clips draw nothing, so a state with an exit transition
+        // in the controller has played through by the next frame and moves on.
+        public void Play(string stateName) { Play(StringToHash(stateName)); }
+        public void Play(string stateName, int layer) { Play(StringToHash(stateName)); }
+        public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName)); }
+        public void Play(int stateNameHash) { m_State = stateNameHash; m_PlayedFrame = Time.frameCount; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            string next;
+            if (runtimeAnimatorController != null && Time.frameCount > m_PlayedFrame && runtimeAnimatorController.TryGetExit(m_State, out next))
+                Play(next);
+            return new AnimatorStateInfo { m_Hash = m_State };
+        }
         public void StopPlayback() { }
+    }
+
+    // The controller asset: which state follows a state once its clip has played (its exit-time transition).
+    public class RuntimeAnimatorController : Object
+    {
+        public readonly Dictionary<string, string> exitTransitions = new Dictionary<string, string>();
+
+        internal bool TryGetExit(int state, out string next)
+        {
+            foreach (KeyValuePair<string, string> t in exitTransitions)
+                if (Animator.StringToHash(t.Key) == state) { next = t.Value; return true; }
+            next = null;
+            return false;
+        }
     }
 }

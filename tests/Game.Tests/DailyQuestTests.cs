@@ -30,7 +30,8 @@ namespace Game.Tests
 
         static void StartDayAgo(GoalSyncNamespace quests, int days)
         {
-            DateTime day = DateTime.Now.AddDays(-days);
+            // a quest day begins at the reset hour
+            DateTime day = DateTime.Now.AddHours(-GoalDataDB.Inst.RESET_HOURS_PAST_MIDNIGHT).AddDays(-days);
             quests.lastActivateYear.Data = day.Year;
             quests.lastActivateMonth.Data = day.Month;
             quests.lastActivateDay.Data = day.Day;

@@ -113,6 +113,7 @@ namespace Ixviro.V1_1
 				{
 					GameObject go = new GameObject(type.Name);
 					go.AddComponent(type);
+					instances[go] = null;
 				}
 			}
 			if (isLoaded() || callOnFailure)
@@ -167,7 +168,7 @@ namespace Ixviro.V1_1
 			}
 			GameObject go = component.gameObject;
 			PrefabInstance holder;
-			if (instances.TryGetValue(go, out holder) && variant != -1 && holder != null && holder.variant != variant)
+			if (!instances.TryGetValue(go, out holder) || (variant != -1 && holder != null && holder.variant != variant))
 			{
 				return;
 			}

@@ -167,6 +167,7 @@ public static class Program
         tiki.animationPlayer = Create("Tiki", tiki.transform, typeof(AnimationPlayer)).GetComponent<AnimationPlayer>();
         Activate(tiki.animationPlayer.gameObject);
         Activate(tiki.gameObject);
+        Activate(Create("PoiIsland", null, 1, typeof(RectTransform), typeof(PoiIslandController)));
 
         // The screens the game instantiates on demand, each from its prefab.
         TriPeaksPreGame preGame = Prefab(prefabs, typeof(TriPeaksPreGame)).GetComponent<TriPeaksPreGame>();

@@ -299,8 +299,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PrefabInstance_UseType_MakesTheMissingDialog_AndUnloadsIt()
+        public void PrefabInstance_UseType_MakesTheMissingDialog_AndUnloadsIt_ButNotASceneObject()
         {
+            GameObject scene = new GameObject("SceneDialog");
+            made.Add(scene);
+            PrefabInstance.UnloadInstance(scene.AddComponent<FrameworkDialog>());
+            PlayerLoop.RunFrames(1);
+            Assert.True(scene != null);
+            FrameworkDialog.Inst = null;
+
             bool ready = false;
             PrefabInstance.UseType<FrameworkDialog>(() => FrameworkDialog.Inst, () => ready = true);
             Assert.True(ready);

@@ -40,24 +40,6 @@ namespace Game.Tests
             return service;
         }
 
-        // What the device's store hands over for a paid purchase (only a test's own call makes one).
-        class PaidPurchase : IPlatformPurchase
-        {
-            public string ProductId { get; set; }
-            public string TransactionId { get; set; }
-
-            public Dictionary<string, object> Serialize()
-            {
-                return new Dictionary<string, object> { { "product_id", ProductId }, { "transaction_id", TransactionId } };
-            }
-
-            public void Deserialize(Dictionary<string, object> values)
-            {
-                ProductId = values["product_id"] as string;
-                TransactionId = values["transaction_id"] as string;
-            }
-        }
-
         static IUserSession GuestLogin()
         {
             return CoreRig.Call(h => new LoginService().LoginGuestUser(h)).GetResult<IUserSession>();

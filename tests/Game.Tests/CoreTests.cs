@@ -15,6 +15,24 @@ using Xunit;
 
 namespace Game.Tests
 {
+    // What the device's store hands over for a paid purchase (only a test's own call makes one).
+    class PaidPurchase : IPlatformPurchase
+    {
+        public string ProductId { get; set; }
+        public string TransactionId { get; set; }
+
+        public Dictionary<string, object> Serialize()
+        {
+            return new Dictionary<string, object> { { "product_id", ProductId }, { "transaction_id", TransactionId } };
+        }
+
+        public void Deserialize(Dictionary<string, object> values)
+        {
+            ProductId = values["product_id"] as string;
+            TransactionId = values["transaction_id"] as string;
+        }
+    }
+
     // Boots RalteroApplication on the device stand-in with the core services the jobs run on, as
     // UnityEditorUtils.SetupRalteroAPIServices does, and runs the engine stand-in's loop for them.
     static class CoreRig
@@ -71,6 +89,12 @@ namespace Game.Tests
                 Thread.Sleep(1);
             }
             return done();
+        }
+
+        // Runs frames until done; the test fails if it never is.
+        public static void AssertRunsUntil(Func<bool> done)
+        {
+            Assert.True(RunUntil(done, 2000));
         }
 
         public static AsyncCallResult Call(Action<AsyncResultHandler> call)

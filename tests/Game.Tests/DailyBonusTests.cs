@@ -27,16 +27,6 @@ namespace Game.Tests
             GameServer.Stop();
         }
 
-        static void RunUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 2000 && !done(); i++)
-            {
-                PlayerLoop.RunFrames(1, 0.02f);
-                Thread.Sleep(2);
-            }
-            Assert.True(done());
-        }
-
         [Fact]
         public void TodaysCoinsAreReadyUntilClaimedThenNot_ACheckSoonAfterAnotherAsksNothing()
         {
@@ -44,13 +34,13 @@ namespace Game.Tests
             PlayerLoop.RunFrames(1, 0.02f);                              // the game has run a while
             bool checkedIn = false;
             daily.CheckDailyBonus(true, () => checkedIn = true);
-            RunUntil(() => checkedIn);
+            CoreRig.AssertRunsUntil(() => checkedIn);
             Assert.True(daily.IsDailyBonusReady);
 
             GAENetworkError claimError = null;
             bool claimed = false;
             daily.ClaimDailyCoins(e => { claimError = e; claimed = true; });
-            RunUntil(() => claimed);
+            CoreRig.AssertRunsUntil(() => claimed);
             Assert.Null(claimError);
             Assert.False(daily.IsDailyBonusReady);
             Assert.Single(GameServer.Posted("player/dailybonus/claim", PlayerData.GetPlayerData().userId));
@@ -63,7 +53,7 @@ namespace Game.Tests
 
             checkedIn = false;
             daily.CheckDailyBonus(true, () => checkedIn = true);
-            RunUntil(() => checkedIn);
+            CoreRig.AssertRunsUntil(() => checkedIn);
             Assert.False(daily.IsDailyBonusReady);
         }
     }

@@ -21,16 +21,6 @@ namespace Game.Tests
             GameServer.Stop();
         }
 
-        static void RunUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 2000 && !done(); i++)
-            {
-                PlayerLoop.RunFrames(1, 0.02f);
-                Thread.Sleep(2);
-            }
-            Assert.True(done());
-        }
-
         static LeaderboardServerPlayer Send(string userId, LeaderboardEventPlayerData data, long points)
         {
             PlayerData.GetPlayerData().userId = userId;
@@ -39,7 +29,7 @@ namespace Game.Tests
             LeaderboardServerPlayer answer = null;
             bool done = false;
             LeaderboardNetwork.UpdateScore(data.eventId, data, p => { answer = p; done = true; });
-            RunUntil(() => done);
+            CoreRig.AssertRunsUntil(() => done);
             return answer;
         }
 
@@ -63,14 +53,14 @@ namespace Game.Tests
 
             BaseNetworkResponse top = null;
             LeaderboardNetwork.GetTopScores("ev1", 1, r => top = r);
-            RunUntil(() => top != null);
+            CoreRig.AssertRunsUntil(() => top != null);
             Assert.Equal(new[] { "ann", "bob" }, Array.ConvertAll((LeaderboardServerPlayer[])top.response, p => p.playerId));
 
             GameServer.Stop();
             LeaderboardServerPlayer lost = new LeaderboardServerPlayer();
             bool failed = false;
             LeaderboardNetwork.GetPlayer("ev1", "ann", p => { lost = p; failed = true; });
-            RunUntil(() => failed);
+            CoreRig.AssertRunsUntil(() => failed);
             Assert.Null(lost);
         }
     }

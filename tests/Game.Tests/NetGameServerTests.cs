@@ -17,23 +17,13 @@ namespace Game.Tests
             GameServer.Stop();
         }
 
-        static void RunUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 2000 && !done(); i++)
-            {
-                PlayerLoop.RunFrames(1, 0.02f);
-                Thread.Sleep(2);
-            }
-            Assert.True(done());
-        }
-
         [Fact]
         public void APostedChatMessageComesBackDecodedIntoItsModels()
         {
             ChatMessageModel posted = null;
             GAENetworkError postError = new GAENetworkError();
             ChatNetwork.Inst.PostMessage("u1", null, "pic", "Ann", "club1", "tmp1", "hello", (m, e) => { posted = m; postError = e; });
-            RunUntil(() => posted != null || postError == null);
+            CoreRig.AssertRunsUntil(() => posted != null || postError == null);
 
             Assert.Null(postError);
             Assert.Equal("hello", posted.content);
@@ -41,7 +31,7 @@ namespace Game.Tests
 
             ChatMessagesPagingModel page = null;
             ChatNetwork.Inst.GetMessages("club1", "u1", (m, e) => page = m);
-            RunUntil(() => page != null);
+            CoreRig.AssertRunsUntil(() => page != null);
             Assert.Equal(new[] { posted.messageId }, Array.ConvertAll(page.messages, m => m.messageId));
             Assert.Single(GameServer.Posted("messages", "u1"));
         }
@@ -51,13 +41,13 @@ namespace Game.Tests
         {
             GAENetworkError refused = null;
             ChatNetwork.Inst.Request<GAEMetaDataModel>("clubs/member?userId=u1", null, (m, e) => refused = e);
-            RunUntil(() => refused != null);
+            CoreRig.AssertRunsUntil(() => refused != null);
             Assert.Equal(GAENetworkError.NOT_FOUND, refused.code);
 
             GameServer.Stop();
             GAENetworkError unreachable = null;
             ChatNetwork.Inst.PostMessage("u1", null, "pic", "Ann", "club1", "tmp2", "lost", (m, e) => unreachable = e);
-            RunUntil(() => unreachable != null);
+            CoreRig.AssertRunsUntil(() => unreachable != null);
             Assert.Equal(GAENetworkError.NO_INTERNET, unreachable.code);
         }
     }

@@ -10,24 +10,6 @@ namespace Game.Tests
     // The game's purchases (TripeaksIAPManager) over the Raltero store service and the device's store.
     public class TripeaksIAPTests : IDisposable
     {
-        // What the device's store hands over for a completed purchase (only a test's own call makes one).
-        class CompletedPurchase : IPlatformPurchase
-        {
-            public string ProductId { get; set; }
-            public string TransactionId { get; set; }
-
-            public Dictionary<string, object> Serialize()
-            {
-                return new Dictionary<string, object> { { "product_id", ProductId }, { "transaction_id", TransactionId } };
-            }
-
-            public void Deserialize(Dictionary<string, object> values)
-            {
-                ProductId = values["product_id"] as string;
-                TransactionId = values["transaction_id"] as string;
-            }
-        }
-
         readonly StoreService store;
 
         public TripeaksIAPTests()
@@ -61,7 +43,7 @@ namespace Game.Tests
             Assert.Empty(TripeaksIAPManager.GetPendingPurchases("wild"));
             Assert.Equal(0, told + completed);
 
-            deviceStore.CompletePurchase(new CompletedPurchase { ProductId = "tripeaks_wild_1", TransactionId = "T-1" });
+            deviceStore.CompletePurchase(new PaidPurchase { ProductId = "tripeaks_wild_1", TransactionId = "T-1" });
             var pending = TripeaksIAPManager.GetPendingPurchases("WILD");
             Assert.Single(pending);
             Assert.Equal("T-1", pending[0].TransactionId);

@@ -13,23 +13,6 @@ namespace Game.Tests
     // the wild dialog hands it out once, records the transaction and consumes the purchase. Needs CoreTests.cs (CoreRig).
     public class WildPurchaseTests : IDisposable
     {
-        class CompletedPurchase : IPlatformPurchase
-        {
-            public string ProductId { get; set; }
-            public string TransactionId { get; set; }
-
-            public Dictionary<string, object> Serialize()
-            {
-                return new Dictionary<string, object> { { "product_id", ProductId }, { "transaction_id", TransactionId } };
-            }
-
-            public void Deserialize(Dictionary<string, object> values)
-            {
-                ProductId = values["product_id"] as string;
-                TransactionId = values["transaction_id"] as string;
-            }
-        }
-
         readonly List<GameObject> made = new List<GameObject>();
         readonly string resources = GameResources();
 
@@ -93,7 +76,7 @@ namespace Game.Tests
             string transaction = "W-" + Guid.NewGuid().ToString("N");
             IPlatformStore deviceStore = RalteroApplication.Instance.PlatformProvider.PlatformStore;
 
-            deviceStore.CompletePurchase(new CompletedPurchase { ProductId = "tripeaks_wild_1", TransactionId = transaction });
+            deviceStore.CompletePurchase(new PaidPurchase { ProductId = "tripeaks_wild_1", TransactionId = transaction });
             Assert.Equal(wilds + 1, StoreInventory.Inst.wildCount.Data);
             Assert.Equal((wilds + 1).ToString(), wildButton.wildCountTextUI.text);
             Assert.Equal(99, paid);
@@ -101,7 +84,7 @@ namespace Game.Tests
             Assert.Empty(TripeaksIAPManager.GetPendingPurchases("wild"));
 
             // the store hands the same transaction over again: consumed, not paid out twice
-            deviceStore.CompletePurchase(new CompletedPurchase { ProductId = "tripeaks_wild_1", TransactionId = transaction });
+            deviceStore.CompletePurchase(new PaidPurchase { ProductId = "tripeaks_wild_1", TransactionId = transaction });
             Assert.Equal(wilds + 1, StoreInventory.Inst.wildCount.Data);
             Assert.Equal(99, paid);
             Assert.Empty(TripeaksIAPManager.GetPendingPurchases("wild"));

@@ -9,9 +9,14 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
-public static class Program
+public static partial class Program
 {
     const float FrameTime = 1f / 30f;
+
+    // The scene's objects that each feature's part of the scene (Player/Scene.*.cs) hangs its own on.
+    static GameObject s_Prefabs;
+    static TriPeaks s_Game;
+    static HudBottomController s_HudBottom;
 
     public static int Main(string[] args)
     {
@@ -46,6 +51,20 @@ public static class Program
                     Tap(arg);
                     Wait(0.5f);
                     break;
+                case "back":
+                    Input.PressKey(KeyCode.Escape);
+                    Wait(0.5f);
+                    break;
+                case "pause":
+                case "resume":
+                    PlayerLoop.Pause(words[0] == "pause");
+                    Wait(0.5f);
+                    break;
+                case "type":
+                    string[] field = arg.Split(new[] { ' ' }, 2);
+                    TypeInto(field[0], field.Length > 1 ? field[1] : string.Empty);
+                    Wait(0.5f);
+                    break;
                 case "wait":
                     float seconds;
                     Wait(float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds) ? seconds : 1f);
@@ -54,7 +73,7 @@ public static class Program
                     Quit();
                     return 0;
                 default:
-                    Console.WriteLine("commands: look, tap <object>, wait <seconds>, quit");
+                    Console.WriteLine("commands: look, tap <object>, type <object> <text>, back, pause, resume, wait <seconds>, quit");
                     break;
             }
         }
@@ -70,6 +89,7 @@ public static class Program
         // (no hub level to load after login) and its assets shipped with the player (no CDN).
         UnityEditorUtils.SetupRalteroAPIServices();
         Raltero.Api.RalteroApplication raltero = Raltero.Api.RalteroApplication.Instance;
+        LoadPlatformServices();
         raltero.RalteroConfiguration.CdnUrl = Raltero.Api.RalteroApplication.StreamingAssetsPath;
         raltero.AddService(typeof(Raltero.Api.IGameService), new SameLevelGameService());
         raltero.AddService(typeof(IHubLevelDescriptorService), new HubLevel(SceneManager.GetActiveScene().name));
@@ -83,7 +103,7 @@ public static class Program
         Activate(camera);
         Activate(Create("UpdateMgr", null, typeof(UpdateMgr)));
         Activate(Create("Text", null, typeof(Text)));
-        GameObject prefabs = Create("Prefabs", null);
+        GameObject prefabs = s_Prefabs = Create("Prefabs", null);
         GameObject globals = Create("TripeaksGlobals", null, typeof(TripeaksGlobals));
         globals.GetComponent<TripeaksGlobals>().risingTextPrefab = Create("RisingText", prefabs.transform, typeof(RisingTextFX), typeof(TextField)).GetComponent<RisingTextFX>();
         Activate(globals.GetComponent<TripeaksGlobals>().risingTextPrefab.gameObject);
@@ -105,7 +125,7 @@ public static class Program
         Activate(card.gameObject);
 
         GameObject game = Create("TriPeaks", null, typeof(TriPeaks), typeof(TriPeaksActiveGameInfo), typeof(TriPeaksLoadPlayfield), typeof(TriPeaksDeco), typeof(TriPeaksCutSceneLoader));
-        TriPeaks triPeaks = game.GetComponent<TriPeaks>();
+        TriPeaks triPeaks = s_Game = game.GetComponent<TriPeaks>();
         triPeaks.cardPrefab = card;
         triPeaks.irisPrefab = Create("Iris", prefabs.transform, typeof(Iris)).GetComponent<Iris>();
         Activate(triPeaks.irisPrefab.gameObject);
@@ -131,12 +151,7 @@ public static class Program
         Activate(hudObject);
         Activate(Create("Dialogs", null, 1, typeof(TriPeaksUpsellWildDialog), typeof(TriPeaksUpsellPowerDialog), typeof(TriPeaksHugeWin)));
         Activate(Create("WorldMapSwitch", null, typeof(WorldMapSwitch)));
-        GameObject hudBottom = Create("HudBottom", null, 2, typeof(HudBottomController));
-        HudBottomController hud = hudBottom.GetComponent<HudBottomController>();
-        hud.moreCardsGrp.btn.onClick.AddListener(() => triPeaks.BuyMoreStockCards(null));
-        hud.wildGrp = Create("wildGrp", hudBottom.transform, 1, typeof(InGameWildButtonController)).GetComponent<InGameWildButtonController>();
-        Activate(hud.wildGrp.gameObject);
-        Activate(hudBottom);
+        LoadRound();
         Activate(Create("PoiAnim", null, 1, typeof(TriPeaksPoiAnimController)));
         Activate(Create("TriPeaksAnalyticsHelper", null, typeof(TriPeaksAnalyticsHelper)));
         GameObject perkNumerals = Create("PerkNumeralData", null, typeof(PerkNumeralData));
@@ -210,6 +225,13 @@ public static class Program
         GameObject islands = Create("Islands", null, typeof(IslandInitializerHelper));
         islands.GetComponent<IslandInitializerHelper>().islandInstantiators = new[] { Holder(island) };
         Activate(islands);
+
+        // Each feature's part of the scene.
+        LoadIslandHud();
+        LoadMenu();
+        LoadClubs();
+        LoadWorld();
+        LoadPlatform();
 
         GameObject login = Create("Login", null, typeof(LoginMain), typeof(PreLoginEventHandler), typeof(Ixviro.V1_1.OnStartEvent));
         LoginMain loginMain = login.GetComponent<LoginMain>();
@@ -446,23 +468,9 @@ public static class Program
     // else its OnClick method, else a touch on the screen where the camera shows it.
     static void Tap(string name)
     {
-        GameObject target = null;
-        int number;
-        if (int.TryParse(name, out number) && number >= 1 && number <= s_Looked.Count && s_Looked[number - 1] && s_Looked[number - 1].activeInHierarchy)
-            target = s_Looked[number - 1];
-        foreach (GameObject go in target == null ? ActiveObjects() : new GameObject[0])
-        {
-            if (go.name == name || PathOf(go.transform) == name)
-            {
-                target = go;
-                break;
-            }
-        }
+        GameObject target = Find(name);
         if (target == null)
-        {
-            Console.WriteLine("no active object named " + name);
             return;
-        }
         var touch = new PointerEventData(EventSystem.current);
         ExecuteEvents.Execute(target, touch, ExecuteEvents.pointerDownHandler);
         if (ExecuteEvents.Execute(target, touch, ExecuteEvents.pointerClickHandler))
@@ -477,6 +485,44 @@ public static class Program
             Input.Press(Camera.main.WorldToScreenPoint(target.transform.position));
         }
         Console.WriteLine("tapped " + PathOf(target.transform));
+    }
+
+    // The named object (its number in the last look, its name or its path), active; null, said, if there is none.
+    static GameObject Find(string name)
+    {
+        GameObject target = null;
+        int number;
+        if (int.TryParse(name, out number) && number >= 1 && number <= s_Looked.Count && s_Looked[number - 1] && s_Looked[number - 1].activeInHierarchy)
+            target = s_Looked[number - 1];
+        foreach (GameObject go in target == null ? ActiveObjects() : new GameObject[0])
+        {
+            if (go.name == name || PathOf(go.transform) == name)
+            {
+                target = go;
+                break;
+            }
+        }
+        if (target == null)
+            Console.WriteLine("no active object named " + name);
+        return target;
+    }
+
+    // Text typed into the named object's input field, ended with the keyboard's Done.
+    static void TypeInto(string name, string text)
+    {
+        GameObject target = Find(name);
+        if (target == null)
+            return;
+        var input = target.GetComponent<UnityEngine.UI.InputField>();
+        if (input == null)
+        {
+            Console.WriteLine(name + " takes no text");
+            return;
+        }
+        input.ActivateInputField();
+        input.text = text;
+        input.EndEdit();
+        Console.WriteLine("typed \"" + text + "\" into " + PathOf(target.transform));
     }
 
     static bool Tappable(GameObject go)

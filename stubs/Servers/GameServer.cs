@@ -6,7 +6,7 @@ using System.Net;
 using System.Text;
 using MiniJSON;
 
-public static class GameServer
+public static partial class GameServer
 {
     public const string NotFound = "NOT_FOUND";
     public const string MissingParameter = "MISS_PARA";

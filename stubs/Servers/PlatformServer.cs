@@ -8,7 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using MiniJSON;
 
-public static class PlatformServer
+public static partial class PlatformServer
 {
     // The secret key the requests are signed with, shared with the client through the environment.
     public const string SecretKeySetting = "RALTERO_PROXY_SECRET_KEY";

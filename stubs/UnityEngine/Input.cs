@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input (no touches, no keys, a mouse position), Touch, KeyCode.
+// Stand-in for the Unity engine: Input (no touches, a mouse position, a key pressed by the start), Touch, KeyCode.
 
 namespace UnityEngine
 {
@@ -10,10 +10,12 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    // No touches and no keys; the mouse stays where it is put, and its button goes down only when the start presses it.
+    // No touches; the mouse stays where it is put, and its button or a key goes down only when the start presses it.
     public class Input
     {
         static int s_PressFrame = -1;
+        static int s_KeyFrame = -1;
+        static KeyCode s_Key;
 
         public static Vector3 mousePosition { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;
@@ -32,8 +34,15 @@ namespace UnityEngine
             s_PressFrame = Time.frameCount + 1;
         }
 
-        internal static void ResetPress() { s_PressFrame = -1; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        // A press of a key: down during the next frame.
+        public static void PressKey(KeyCode key)
+        {
+            s_Key = key;
+            s_KeyFrame = Time.frameCount + 1;
+        }
+
+        internal static void ResetPress() { s_PressFrame = -1; s_KeyFrame = -1; }
+        public static bool GetKeyDown(KeyCode key) { return key == s_Key && s_KeyFrame >= 0 && Time.frameCount == s_KeyFrame; }
     }
 
     public enum KeyCode { Escape = 27 }

@@ -113,9 +113,11 @@ namespace UnityEngine.UI
     public class InputField : Selectable, IPointerClickHandler
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] Text m_TextComponent;
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] string m_Text = "";
 
         protected InputField() { }
@@ -134,10 +136,19 @@ namespace UnityEngine.UI
         }
         public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public bool isFocused { get; private set; }
         public bool wasCanceled { get; private set; }
 
         public void ActivateInputField() { if (IsActive() && IsInteractable()) isFocused = true; }
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
+
+        // The player's Done on the keyboard: the edit ends with the text typed.
+        public void EndEdit()
+        {
+            isFocused = false;
+            wasCanceled = false;
+            m_OnEndEdit.Invoke(m_Text);
+        }
     }
 }

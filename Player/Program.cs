@@ -158,13 +158,8 @@ public static partial class Program
         perkNumerals.GetComponent<PerkNumeralData>().icons = new[] { new PerkNumeralData.PerkNumIcon { id = "1" } };
         Activate(perkNumerals);
         Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
-        Activate(Create("InboxHudButton", null, 1, typeof(InboxHudButtonUIController)));
         Activate(Create("ClubHudButton", null, 1, typeof(ClubHudButtonController)));
-        Activate(Create("FreeCoinsHUD", null, 1, typeof(FreeCoinsHUDController)));
-        Activate(Create("TreasureChest", null, 1, typeof(TreasureChestManager)));
-        Activate(Create("DCHudButton", null, 1, typeof(DCHudButtonUIController)));
         Activate(Create("ShareAppHudButton", null, 1, typeof(ShareAppHudButtonUICtrl)));
-        Activate(Create("Inbox", null, 1, typeof(InboxMessagesManager), typeof(InboxFBMsgManager), typeof(InboxDailyRewardsManager), typeof(GiftBoxRewardData)));
         GenericDialog dialog = Create("GenericDialog", null, 1, typeof(GenericDialog)).GetComponent<GenericDialog>();
         OnClick(dialog.btnOKObj.AddComponent<UnityEngine.UI.Button>(), dialog, "OnClickOKButton");
         Activate(dialog.gameObject);

@@ -49,6 +49,7 @@ public static partial class GameServer
             posted = new Dictionary<string, Dictionary<string, List<object>>>();
             leaderboards = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
             treasureShrineWinner = null;
+            LoadInbox(null);
             GameServer.dataFile = dataFile;
             if (dataFile != null && File.Exists(dataFile))
             {
@@ -215,7 +216,7 @@ public static partial class GameServer
             case "syncdata/v1":
                 return Ok(SyncAnswer(Value(query, "uuid") ?? string.Empty, (Value(query, "namespaces") ?? string.Empty).Split(',')));
             case "inbox":
-                return Ok(Meta(new Dictionary<string, object> { { "msgs", new List<object>() }, { "cursor", null } }));
+                return Inbox(query);
             case "messages":
                 List<Dictionary<string, object>> conversation;
                 messages.TryGetValue(Value(query, "conversationId") ?? string.Empty, out conversation);
@@ -248,10 +249,11 @@ public static partial class GameServer
             case "leaderboard/score":
                 return Ok(Meta(Score(body)));
             case "player/dailybonus/claim":
-                var state = DailyBonusState(user);
-                state["dailyBonusStreak"] = Convert.ToInt64(state["dailyBonusStreak"]) + 1;
-                state["lastDailyBonus"] = Today();
-                return Ok(Meta(new Dictionary<string, object>()));
+                return ClaimDailyBonus(user);
+            case "inbox/delete":
+                return DeleteFromInbox(user, body);
+            case "clubs/invite":
+                return Invite(user, body);
             case "messages":
                 string conversationId = Value(body, "conversationId");
                 if (conversationId == null)
@@ -551,6 +553,7 @@ public static partial class GameServer
             posted[entry.Key] = byUser;
         }
         treasureShrineWinner = state["treasureShrineWinner"] as Dictionary<string, object>;
+        LoadInbox(state);
     }
 
     static Dictionary<string, Dictionary<string, object>> ByName(object value)
@@ -569,6 +572,7 @@ public static partial class GameServer
         {
             { "players", players }, { "dailyBonus", dailyBonus }, { "messages", messages }, { "lastReads", lastReads },
             { "syncData", syncData }, { "leaderboards", leaderboards }, { "posted", posted }, { "treasureShrineWinner", treasureShrineWinner },
+            { "inbox", inbox },
         };
         File.WriteAllText(dataFile, Json.Serialize(state));
     }

@@ -5,12 +5,17 @@ using UnityEngine;
 
 public static partial class Program
 {
+    // The free coins screen, whose treasureShrineObj holds the place of the Treasure Shrine's button.
+    static FreeCoinsUIController s_FreeCoins;
+
     static void LoadIslandHud()
     {
         // The HUD's buttons, each with its On Click.
-        HudButton("InboxHudButton", typeof(InboxHudButtonUIController), "OnClickInboxHudButton");
+        var inboxButton = (InboxHudButtonUIController)HudButton("InboxHudButton", typeof(InboxHudButtonUIController), "OnClickInboxHudButton");
+        inboxButton.badgeText.transform.SetParent(inboxButton.badgeObj.transform, false);
         HudButton("FreeCoinsHUD", typeof(FreeCoinsHUDController), "OnClickFreeCoinsButton");
-        HudButton("DCHudButton", typeof(DCHudButtonUIController), "OnClickDCHudButton");
+        var questsButton = (DCHudButtonUIController)HudButton("DCHudButton", typeof(DCHudButtonUIController), "OnClickDCHudButton");
+        questsButton.badgeTextUI.transform.SetParent(questsButton.badgeObj.transform, false);
         Activate(Create("Inbox", null, 1, typeof(InboxMessagesManager), typeof(InboxFBMsgManager), typeof(InboxDailyRewardsManager), typeof(GiftBoxRewardData)));
 
         // The inbox: its three tabs, each with its button, and the list item that shows a message of each kind.
@@ -18,9 +23,10 @@ public static partial class Program
         InboxUIController inboxScreen = inbox.GetComponent<InboxUIController>();
         InboxManager manager = inbox.GetComponent<InboxManager>();
         ScreenButton(inboxScreen, "closeBtn", "OnCloseButtonClick");
-        OnClick(inboxScreen.rewardBtn, manager, "OnClickRewardTab");
-        OnClick(inboxScreen.msgBtn, manager, "OnClickMsgTab");
-        OnClick(inboxScreen.newsBtn, manager, "OnClickNewsTab");
+        // each tab's button reloads its tab (forceRefresh)
+        OnClickWith(inboxScreen.rewardBtn, manager, "OnClickRewardTab", true);
+        OnClickWith(inboxScreen.msgBtn, manager, "OnClickMsgTab", true);
+        OnClickWith(inboxScreen.newsBtn, manager, "OnClickNewsTab", true);
         foreach (InboxTabManager tab in new[] { manager.rewardsTab, manager.msgTab, manager.newsTab })
         {
             tab.transform.SetParent(inboxScreen.panel.transform, false);
@@ -50,13 +56,56 @@ public static partial class Program
         Activate(item);
         manager.inboxListItemPrefab = item;
         Holder(inbox);
+
+        // The free coins screen in the scene: the treasure chest's collect button, the rewarded ad's button and its views.
+        GameObject freeCoins = Create("FreeCoinsUIController", null, 1, typeof(Canvas), typeof(FreeCoinsUIController));
+        FreeCoinsUIController freeCoinsScreen = s_FreeCoins = freeCoins.GetComponent<FreeCoinsUIController>();
+        OnClick(freeCoinsScreen.exitButton, freeCoinsScreen, "OnCloseButtonClick");
+        GameObject ads = Create("FreeCoinsAdController", freeCoinsScreen.panel.transform, 1, typeof(Ads.FreeCoinsAdController));
+        OnClick(freeCoinsScreen.adWatchButton, ads.GetComponent<Ads.FreeCoinsAdController>(), "PlayVideo");
+        Activate(ads);
+        Activate(Create("FreeCoinsAdView", freeCoinsScreen.panel.transform, 1, typeof(Ads.FreeCoinsAdView)));
+        var meter = Create("AdViewMeterGroupView", freeCoinsScreen.panel.transform, 1, typeof(Ads.AdViewMeterGroupView)).GetComponent<Ads.AdViewMeterGroupView>();
+        meter.meter.AddComponent<RectTransform>();
+        meter.meterTick.AddComponent<RectTransform>();
+        Activate(meter.gameObject);
+        GameObject chest = Create("TreasureChest", null);
+        TreasureChestManager chestManager = chest.AddComponent<TreasureChestManager>();
+        chestManager.CollectButton = freeCoinsScreen.treasureChestButton;
+        Wire(chestManager, 1);
+        OnClick(chestManager.CollectButton, chestManager, "CollectCoins");
+        Activate(chest);
+        Activate(freeCoins);
+        Activate(Create("SSRewardVideoMgr", null, typeof(SSRewardVideoMgr)));
+    }
+
+    // A button's On Click entry with an argument: the method of a component in the prefab, called with that value.
+    static void OnClickWith(Component button, Component target, string method, bool value)
+    {
+        OnClickCallWith call = button.gameObject.AddComponent<OnClickCallWith>();
+        call.target = target;
+        call.method = method;
+        call.value = value;
+    }
+
+    public class OnClickCallWith : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+        public bool value;
+
+        void Awake()
+        {
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, value));
+        }
     }
 
     // A HUD button: the controller's object, whose On Click calls that handler.
-    static void HudButton(string name, System.Type controller, string method)
+    static Component HudButton(string name, System.Type controller, string method)
     {
         GameObject button = Create(name, null, 1, controller);
         OnClick(button.AddComponent<UnityEngine.UI.Button>(), button.GetComponent(controller), method);
         Activate(button);
+        return button.GetComponent(controller);
     }
 }

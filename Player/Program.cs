@@ -118,6 +118,7 @@ public static partial class Program
         // The deck's card prefab (its renderers as blank parts), kept under an inactive holder.
         Card card = Create("Card", prefabs.transform, typeof(Card)).GetComponent<Card>();
         Activate(Create("Anim", card.transform, typeof(Anim2dPlayer)));
+        Activate(Create("CardMovement", card.transform));
         Activate(Create("numbers", card.numberRendererGO.transform, typeof(MeshRenderer)));
         Activate(Create("suits", card.suitRendererGO.transform, typeof(MeshRenderer)));
         card.cardFronts = Blanks(10);
@@ -135,6 +136,9 @@ public static partial class Program
         Activate(triPeaks.tikiGuy.gameObject);
         triPeaks.starTimerUI = Create("StarTimer", game.transform, typeof(StarTimerUI)).GetComponent<StarTimerUI>();
         Activate(triPeaks.starTimerUI.gameObject);
+        // its other parts, each with its own (the player's leaderboard entry, which opens the profile page; the rate prompt; the rank view …)
+        Wire(triPeaks, 2);
+        triPeaks.playerInfo.gameObject.AddComponent<ProfilePageHelper>();
         Activate(game);
         Activate(Create("Cards", null, typeof(CachedCards)));
         GameObject hudObject = Create("HUD", null, typeof(TriPeaksHUD), typeof(TriPeaksRalteroButtons), typeof(TriPeaksWildUI), typeof(TriPeaksTutorial));
@@ -167,6 +171,11 @@ public static partial class Program
         Activate(Create("Inbox", null, 1, typeof(InboxMessagesManager), typeof(InboxFBMsgManager), typeof(InboxDailyRewardsManager), typeof(GiftBoxRewardData)));
         GenericDialog dialog = Create("GenericDialog", null, 1, typeof(GenericDialog)).GetComponent<GenericDialog>();
         OnClick(dialog.btnOKObj.AddComponent<UnityEngine.UI.Button>(), dialog, "OnClickOKButton");
+        OnClick(dialog.btnYesObj.AddComponent<UnityEngine.UI.Button>(), dialog, "OnClickConfirmButton", true);
+        OnClick(dialog.btnNoObj.AddComponent<UnityEngine.UI.Button>(), dialog, "OnClickConfirmButton", false);
+        OnClick(dialog.btnNoExitObj.AddComponent<UnityEngine.UI.Button>(), dialog, "OnClickConfirmButton", false);
+        foreach (GameObject button in new[] { dialog.btnOKObj, dialog.btnYesObj, dialog.btnNoObj, dialog.btnNoExitObj })
+            button.AddComponent<RectTransform>();
         Activate(dialog.gameObject);
         Activate(Create("PopoutDialogMgr", null, typeof(PopoutDialogMgr), typeof(Ixviro.V1_1.UIEventModalStack)));
         Activate(Create("SupersonicManager", null, typeof(SupersonicManager)));
@@ -188,8 +197,14 @@ public static partial class Program
         TriPeaksPreGame preGame = Prefab(prefabs, typeof(TriPeaksPreGame)).GetComponent<TriPeaksPreGame>();
         foreach (PowerUp slot in new[] { preGame.slot1PowerUpPrefab, preGame.slot2PowerUpPrefab, preGame.slot3PowerUpPrefab })
             slot.icons = BlankSprites(Enum.GetValues(typeof(PowerUp.PowerUpType)).Length);
+        // its panel's animator: the Exit clip takes the panel off the screen
+        UnityEngine.Object.DestroyImmediate(preGame.animator.gameObject);
+        preGame.animator = preGame.panel.AddComponent<Animator>();
+        preGame.animator.runtimeAnimatorController = new RuntimeAnimatorController { name = "PreGame" };
+        preGame.animator.runtimeAnimatorController.deactivatingClips.Add("Exit", 0.5f);
         ScreenButton(preGame, "playBtn", "OnPlayButtonClick");
         ScreenButton(preGame, "closeBtn", "OnCloseButtonClick");
+        OnClick(preGame.panel.transform.Find("closeBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
         Holder(preGame.gameObject);
         Holder(Prefab(prefabs, typeof(TriPeaksUpsellBoosterUIController)));
         GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
@@ -197,6 +212,7 @@ public static partial class Program
         OnClick(resultsScreen.nextBtn, resultsScreen, "OnNextButtonClick");
         OnClick(resultsScreen.retryBtn, resultsScreen, "OnRetryButtonClick");
         OnClick(resultsScreen.exitBtn, resultsScreen, "OnCloseButtonClick");
+        OnClick(resultsScreen.exitBtn, triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
         Holder(results);
         Holder(Prefab(prefabs, typeof(LeaderboardHudUINew)));
 
@@ -232,6 +248,7 @@ public static partial class Program
         LoadClubs();
         LoadWorld();
         LoadPlatform();
+        HudStates(triPeaks.hudEventStates);
 
         GameObject login = Create("Login", null, typeof(LoginMain), typeof(PreLoginEventHandler), typeof(Ixviro.V1_1.OnStartEvent));
         LoginMain loginMain = login.GetComponent<LoginMain>();
@@ -239,6 +256,35 @@ public static partial class Program
         loginMain.onLoginDone += triPeaks.StartAfterLogin;
         loginMain.onLoginDone += triPeaks.SetupMap;
         Activate(login);
+    }
+
+    // The HUD's states, as the game switches them (and the buttons that leave a level for the map): in game the
+    // bottom bar shows, on the map the map's HUD (the treasure chest; the map's HUD buttons show and hide
+    // themselves). The scene starts on the map's.
+    static void HudStates(Ixviro.V1_1.EventStates states)
+    {
+        GameObject inGame = s_HudBottom.gameObject;
+        GameObject map = GameObject.Find("TreasureChest");
+        states.states = new[] { HudState("showingMap", map, inGame), HudState("showingInGame", inGame, map) };
+        states.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        states.conditionalActions = new Ixviro.V1_1.EventStates.ConditionalAction[0];
+        states.currentState = "showingMap";
+        inGame.SetActive(false);
+    }
+
+    static Ixviro.V1_1.EventStates.State HudState(string name, GameObject shown, GameObject hidden)
+    {
+        var onEnter = new Ixviro.V1_1.EventCallback();
+        foreach (GameObject go in new[] { shown, hidden })
+        {
+            onEnter.Add(new Ixviro.V1_1.SerializedCall
+            {
+                target = new Ixviro.V1_1.ObjectByPath { obj = go },
+                methodName = "SetActive",
+                args = new[] { new Ixviro.V1_1.SerializablePrimitive { type = Ixviro.V1_1.SerializablePrimitive.Type.Bool, boolValue = go == shown } },
+            });
+        }
+        return new Ixviro.V1_1.EventStates.State { state = name, onEnter = onEnter };
     }
 
     // The level after login that the container names: this very scene.
@@ -291,7 +337,12 @@ public static partial class Program
                     f.SetValue(c, new Texture2D(1, 1) { name = f.Name });
                 else if (ft == typeof(Transform))
                     f.SetValue(c, Part(c, f.Name).transform);
-                else if (typeof(Component).IsAssignableFrom(ft) && ft.Assembly != typeof(TriPeaks).Assembly && !ft.IsAbstract && ft != typeof(RectTransform))
+                else if (ft == typeof(RectTransform))
+                {
+                    GameObject part = Part(c, f.Name);
+                    f.SetValue(c, part.AddComponent<RectTransform>());
+                }
+                else if (typeof(Component).IsAssignableFrom(ft) && ft.Assembly != typeof(TriPeaks).Assembly && !ft.IsAbstract)
                 {
                     Component part = Part(c, f.Name).AddComponent(ft);
                     Renderer renderer = part as Renderer;
@@ -376,12 +427,13 @@ public static partial class Program
         go.GetComponent<Ixviro.V1_1.OnStartEvent>().onStart.Add(call);
     }
 
-    // A button's On Click entry in a prefab: the method of a component there, which each copy of the prefab keeps.
-    static void OnClick(Component button, Component target, string method)
+    // A button's On Click entry in a prefab: the method of a component there (with its argument, if any), which each copy of the prefab keeps.
+    static void OnClick(Component button, Component target, string method, object argument = null)
     {
         OnClickCall call = button.gameObject.AddComponent<OnClickCall>();
         call.target = target;
         call.method = method;
+        call.argument = argument;
     }
 
     // A button on a screen's panel whose On Click calls that method of the screen.
@@ -396,10 +448,11 @@ public static partial class Program
     {
         public Component target;
         public string method;
+        public object argument;
 
         void Awake()
         {
-            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method));
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, argument));
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator (parameters, the state last played and its controller's exit transitions) and AnimationCurve.
+// Stand-in for the Unity engine: Animator (parameters, the state last played, its controller's exit transitions and clips that end with their object inactive) and AnimationCurve.
 using System;
 using System.Collections.Generic;
 
@@ -72,7 +72,28 @@ namespace UnityEngine
         public void Play(string stateName) { Play(StringToHash(stateName)); }
         public void Play(string stateName, int layer) { Play(StringToHash(stateName)); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName)); }
-        public void Play(int stateNameHash) { m_State = stateNameHash; m_PlayedFrame = Time.frameCount; }
+        public void Play(int stateNameHash)
+        {
+            m_State = stateNameHash;
+            m_PlayedFrame = Time.frameCount;
+            m_PlayedTime = Time.time;
+            if (runtimeAnimatorController != null && runtimeAnimatorController.TryGetDeactivation(m_State, out m_ClipLength))
+                PlayerLoop.Animate(this);
+        }
+        [NonSerialized] float m_PlayedTime;
+        [NonSerialized] float m_ClipLength;
+
+        // The animation step of the loop: a clip that ends with its object inactive has done so once it has played; true when there is nothing left to play.
+        internal bool Animate()
+        {
+            float length;
+            if (!this || runtimeAnimatorController == null || !runtimeAnimatorController.TryGetDeactivation(m_State, out length))
+                return true;
+            if (Time.time < m_PlayedTime + m_ClipLength)
+                return false;
+            gameObject.SetActive(false);
+            return true;
+        }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             string next;
@@ -83,10 +104,20 @@ namespace UnityEngine
         public void StopPlayback() { }
     }
 
-    // The controller asset: which state follows a state once its clip has played (its exit-time transition).
+    // The controller asset: which state follows a state once its clip has played (its exit-time transition),
+    // and the states whose clip ends with the animated object inactive, with the clip's length in seconds.
     public class RuntimeAnimatorController : Object
     {
         public readonly Dictionary<string, string> exitTransitions = new Dictionary<string, string>();
+        public readonly Dictionary<string, float> deactivatingClips = new Dictionary<string, float>();
+
+        internal bool TryGetDeactivation(int state, out float length)
+        {
+            foreach (KeyValuePair<string, float> c in deactivatingClips)
+                if (Animator.StringToHash(c.Key) == state) { length = c.Value; return true; }
+            length = 0f;
+            return false;
+        }
 
         internal bool TryGetExit(int state, out string next)
         {

@@ -54,6 +54,7 @@ namespace UnityEngine
                 steps++;
             }
             CallAll("Update");
+            RunAnimators();
             RunInvokes();
             Coroutines.Resume(false);
             RunOperations();
@@ -98,6 +99,20 @@ namespace UnityEngine
                 MethodInfo m = Messages.Find(mb.GetType(), message, 0);
                 if (m != null) Messages.Invoke(mb, m, null);
             }
+        }
+
+        // ---- animation ----
+        static readonly List<Animator> s_Animators = new List<Animator>();
+
+        internal static void Animate(Animator animator)
+        {
+            if (!s_Animators.Contains(animator)) s_Animators.Add(animator);
+        }
+
+        static void RunAnimators()
+        {
+            foreach (Animator a in s_Animators.ToArray())
+                if (a.Animate()) s_Animators.Remove(a);
         }
 
         // ---- Invoke ----
@@ -198,6 +213,7 @@ namespace UnityEngine
             Object.s_Registered.Clear();
             Object.s_DontDestroy.Clear();
             Coroutines.Clear();
+            s_Animators.Clear();
             s_Behaviours.Clear();
             s_StartQueue.Clear();
             s_Invokes.Clear();

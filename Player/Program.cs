@@ -232,7 +232,7 @@ public static partial class Program
         nodeAnimations.exitTransitions.Add("LevelNode_unlock", "LevelNode_idle");
         for (int level = 1; level <= levels; level++)
         {
-            GameObject node = Create("Node", Create("Level_" + level, panel, 0).transform, 1, typeof(Animator), typeof(TikiLevelNode));
+            GameObject node = Create("Node", Create("Level_" + level, panel, typeof(RectTransform)).transform, 1, typeof(Animator), typeof(TikiLevelNode));
             node.GetComponent<Animator>().runtimeAnimatorController = nodeAnimations;
             Activate(node);
         }

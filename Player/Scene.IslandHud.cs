@@ -77,6 +77,26 @@ public static partial class Program
         Activate(chest);
         Activate(freeCoins);
         Activate(Create("SSRewardVideoMgr", null, typeof(SSRewardVideoMgr)));
+
+        // The daily quests: a slot and a totem prefab for each of the six places, each totem showing its quest.
+        GameObject quests = Prefab(s_Prefabs, typeof(DCBaseUIController), typeof(Heartbeat));
+        DCBaseUIController questsScreen = quests.GetComponent<DCBaseUIController>();
+        OnClick(questsScreen.exitButton.AddComponent<UnityEngine.UI.Button>(), questsScreen, "Hide");
+        Activate(questsScreen.questContainer);
+        DCTotemDisplayController totem = Create("Totem", quests.transform, 1, typeof(DCTotemDisplayController)).GetComponent<DCTotemDisplayController>();
+        DCQuestDisplayItem questDisplay = Create("questDisplay", totem.questDisplayPrefabInst.transform, 1, typeof(DCQuestDisplayItem), typeof(TokenFlyOver)).GetComponent<DCQuestDisplayItem>();
+        questDisplay.progressBar.progressBarGo.AddComponent<RectTransform>();
+        Activate(questDisplay.gameObject);
+        Activate(totem.questDisplayPrefabInst);
+        Activate(totem.gameObject);
+        for (int i = 0; i < DCBaseUIController.NUM_TOTEMS; i++)
+            questsScreen.totemPrefabs[i] = totem.gameObject;
+        questsScreen.slotPrefab = Create("Slot", quests.transform);
+        Activate(questsScreen.slotPrefab);
+        Holder(quests);
+
+        // The clouds that cover a change of screen (the daily quests, the clubs, the shrine).
+        Activate(Create("LoadingClouds", null, typeof(Canvas), typeof(LoadingClouds)));
     }
 
     // A button's On Click entry with an argument: the method of a component in the prefab, called with that value.

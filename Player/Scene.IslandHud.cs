@@ -56,6 +56,10 @@ public static partial class Program
         Activate(item);
         manager.inboxListItemPrefab = item;
         Holder(inbox);
+        // the screen that opens a gift box and shows its rewards
+        GameObject giftBoxRewards = Prefab(s_Prefabs, typeof(GiftBoxRewardManager));
+        OnClick(giftBoxRewards.GetComponent<GiftBoxRewardManager>().ExitButtonObj.AddComponent<UnityEngine.UI.Button>(), giftBoxRewards.GetComponent<GiftBoxRewardManager>(), "OnClickCloseButton");
+        Holder(giftBoxRewards);
 
         // The free coins screen in the scene: the treasure chest's collect button, the rewarded ad's button and its views.
         GameObject freeCoins = Create("FreeCoinsUIController", null, 1, typeof(Canvas), typeof(FreeCoinsUIController));

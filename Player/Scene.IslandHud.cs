@@ -88,16 +88,23 @@ public static partial class Program
         OnClick(questsScreen.exitButton.AddComponent<UnityEngine.UI.Button>(), questsScreen, "Hide");
         Activate(questsScreen.questContainer);
         DCTotemDisplayController totem = Create("Totem", quests.transform, 1, typeof(DCTotemDisplayController)).GetComponent<DCTotemDisplayController>();
-        DCQuestDisplayItem questDisplay = Create("questDisplay", totem.questDisplayPrefabInst.transform, 1, typeof(DCQuestDisplayItem), typeof(TokenFlyOver)).GetComponent<DCQuestDisplayItem>();
-        questDisplay.progressBar.progressBarGo.AddComponent<RectTransform>();
-        Activate(questDisplay.gameObject);
-        Activate(totem.questDisplayPrefabInst);
+        QuestDisplay(totem.questDisplayPrefabInst);
         Activate(totem.gameObject);
         for (int i = 0; i < DCBaseUIController.NUM_TOTEMS; i++)
             questsScreen.totemPrefabs[i] = totem.gameObject;
         questsScreen.slotPrefab = Create("Slot", quests.transform);
         Activate(questsScreen.slotPrefab);
         Holder(quests);
+        // the quests' progress shown after a level, where a finished quest's reward is collected
+        GameObject progress = Prefab(s_Prefabs, typeof(DCProgressUIController), typeof(Heartbeat));
+        DCProgressUIController progressScreen = progress.GetComponent<DCProgressUIController>();
+        OnClick(progressScreen.exitButton.AddComponent<UnityEngine.UI.Button>(), progressScreen, "Hide");
+        Activate(progressScreen.questContainer);
+        DCProgressItemController progressItem = Create("Quest", progress.transform, 1, typeof(DCProgressItemController)).GetComponent<DCProgressItemController>();
+        QuestDisplay(progressItem.questDisplayPrefabInst);
+        Activate(progressItem.gameObject);
+        progressScreen.questPrefab = progressItem.gameObject;
+        Holder(progress);
 
         // The clouds that cover a change of screen (the daily quests, the clubs, the shrine).
         Activate(Create("LoadingClouds", null, typeof(Canvas), typeof(LoadingClouds)));
@@ -122,6 +129,15 @@ public static partial class Program
         {
             GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, value));
         }
+    }
+
+    // A quest's display (title, reward, progress) in its place on a totem or a progress item.
+    static void QuestDisplay(GameObject place)
+    {
+        DCQuestDisplayItem questDisplay = Create("questDisplay", place.transform, 1, typeof(DCQuestDisplayItem), typeof(TokenFlyOver)).GetComponent<DCQuestDisplayItem>();
+        questDisplay.progressBar.progressBarGo.AddComponent<RectTransform>();
+        Activate(questDisplay.gameObject);
+        Activate(place);
     }
 
     // A HUD button: the controller's object, whose On Click calls that handler.

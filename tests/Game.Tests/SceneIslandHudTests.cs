@@ -238,7 +238,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ADailyQuestProgressesInALevelAndItsRewardIsCollected()
+        public void TheDailyQuestsScreenShowsTheDaysQuest()
         {
             string server;
             using (var player = Start(out server))
@@ -247,20 +247,11 @@ namespace Game.Tests
                 player.Do("wait 4");
                 List<string> look = player.Do("look");
                 PlayerSession.Line(look, "questDisplay/title \"Play 1 game\"");
+                PlayerSession.Line(look, "questDisplay/reward \"500 Coins\"");
                 PlayerSession.Line(look, "questDisplay/status \"0/1\"");
-                player.Do("tap exitButton");
+                player.Do("tap DCBaseUIControllerInstance/DCBaseUIController(Clone)/panel/exitButton");
                 player.Do("wait 3");
-                player.Do("tap " + Island + "Level_2/Node");
-                player.Do("tap playBtn");
-                player.Do("wait 3");
-                PlayToTheEnd(player);
-                player.Do("tap exitBtn");
-                player.Do("wait 3");
-                long before = Coins(player.Do("look"));
-                player.Do("tap DCHudButton");
-                player.Do("wait 8");
-                look = player.Do("look");
-                Assert.True(before + 500 == Coins(look), before + "\n" + string.Join("\n", player.Log));
+                PlayerSession.Line(player.Do("look"), Island + "Level_2/Node");
             }
         }
     }

@@ -157,7 +157,6 @@ public static partial class Program
         GameObject perkNumerals = Create("PerkNumeralData", null, typeof(PerkNumeralData));
         perkNumerals.GetComponent<PerkNumeralData>().icons = new[] { new PerkNumeralData.PerkNumIcon { id = "1" } };
         Activate(perkNumerals);
-        Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
         Activate(Create("InboxHudButton", null, 1, typeof(InboxHudButtonUIController)));
         Activate(Create("ClubHudButton", null, 1, typeof(ClubHudButtonController)));
         Activate(Create("FreeCoinsHUD", null, 1, typeof(FreeCoinsHUDController)));

@@ -1,9 +1,92 @@
 // The Raltero menu's and the store's part of the first scene: profile, portraits, settings, Facebook, VIP, coin store, starter pack, offers.
+using System;
 using UnityEngine;
 
 public static partial class Program
 {
     static void LoadMenu()
     {
+        GameObject prefabs = s_Prefabs;
+
+        // the HUD bar: the menu button opens the Raltero menu, the buy button the coin store, the VIP button the VIP screen
+        RalteroHud hud = Create("RalteroHud", null, 1, typeof(RalteroHud)).GetComponent<RalteroHud>();
+        OnClick(hud.ralteroButton, hud, "OnRalteroButtonClick");
+        OnClick(hud.buyButton, GameObject.Find("HUD").GetComponent<TriPeaksRalteroButtons>(), "ShowBuyTokensDialog");
+        OnClick(hud.vipHudButton.AddComponent<UnityEngine.UI.Button>(), hud, "OnVIPHudButtonClick");
+        Activate(hud.gameObject);
+
+        // the scene's singletons the menu reads: club icons, the debug menu flag, portraits and the profile's data
+        ClubIconData clubIcons = Create("ClubIconData", null, typeof(ClubIconData)).GetComponent<ClubIconData>();
+        clubIcons.icons = new[] { new ClubIconData.ClubIcon { id = "1", sprite = NamedSprite("club_1") } };
+        Activate(clubIcons.gameObject);
+        GameObject debug = Create("TriPeaksDebug", null, typeof(TriPeaksDebug));
+        debug.GetComponent<TriPeaksDebug>().tripeaks = s_Game;
+        Activate(debug);
+        PortraitCollectionData portraits = Create("PortraitCollectionData", null, 1, typeof(PortraitCollectionData)).GetComponent<PortraitCollectionData>();
+        portraits.defaultSprite = NamedSprite(PortraitCollectionData.DefaultPicId);
+        portraits.defaultSprites = new[] { portraits.defaultSprite, NamedSprite("default_2"), NamedSprite("default_3") };
+        portraits.portraitSprites = new[] { NamedSprite("portrait_level_1"), NamedSprite("portrait_level_3") };
+        Activate(portraits.gameObject);
+        ProfilePageData profile = Create("ProfilePageData", null, 1, typeof(ProfilePageData)).GetComponent<ProfilePageData>();
+        profile.defaultSprite = portraits.defaultSprite;
+        profile.pics = new[] { new ProfilePageData.ProfilePic { id = PortraitCollectionData.DefaultPicId, sprite = portraits.defaultSprite } };
+        Activate(profile.gameObject);
+        Activate(Create("PortraitCollectionTracker", null, typeof(PortraitCollectionTracker)));
+
+        // the Raltero menu: profile (portrait, name), settings (sound, home, feedback, Facebook) and its close button
+        RalteroMenuUIController menu = Prefab(prefabs, typeof(RalteroMenuUIController)).GetComponent<RalteroMenuUIController>();
+        Portrait(menu.protraitBtnRoot.transform);
+        OnClick(menu.portraitBtn, menu, "OnClickPortraitButton");
+        OnClick(menu.soundBtn, menu, "OnClickSoundButton");
+        menu.soundOnGO.AddComponent<UnityEngine.UI.Text>().text = "Sound On";
+        menu.soundOffGO.AddComponent<UnityEngine.UI.Text>().text = "Sound Off";
+        OnClick(menu.exitBtn, menu, "OnClickHomeButton");
+        OnClick(menu.fbBtn, menu, "OnClickFBButton");
+        OnClick(menu.socialBtn, menu, "OnClickSocialButton");
+        OnClick(menu.editNameGO.AddComponent<UnityEngine.UI.Button>(), menu, "OnPlayerNameEditButtonClicked");
+        menu.nameInputField.textComponent = Create("nameText", menu.nameInputField.transform, typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+        menu.nameInputField.textComponent.font = new Font();
+        Activate(menu.nameInputField.textComponent.gameObject);
+        OnEndEdit(menu.nameInputField, menu, "DoEditPlayerName");
+        ScreenButton(menu, "feedbackBtn", "OnFeedbackButtonClicked");
+        ScreenButton(menu, "closeBtn", "Hide");
+        Holder(menu.gameObject);
+    }
+
+    // A portrait slot: its portrait controller, whose icon stands under it.
+    static UserPortraitUIController Portrait(Transform root)
+    {
+        UserPortraitUIController portrait = Create("UserPortrait", root, 1, typeof(UserPortraitUIController)).GetComponent<UserPortraitUIController>();
+        GameObject icon = Create("PortraitIcon", portrait.portraitIconPI.transform, 1, typeof(PortraitIcon));
+        Activate(icon);
+        Activate(portrait.portraitIconPI);
+        Activate(portrait.gameObject);
+        return portrait;
+    }
+
+    static Sprite NamedSprite(string name)
+    {
+        Sprite sprite = BlankSprites(1)[0];
+        sprite.name = name;
+        return sprite;
+    }
+
+    // An input field's On End Edit entry in a prefab: the method of a component there, which each copy keeps.
+    static void OnEndEdit(UnityEngine.UI.InputField field, Component target, string method)
+    {
+        OnEndEditCall call = field.gameObject.AddComponent<OnEndEditCall>();
+        call.target = target;
+        call.method = method;
+    }
+
+    public class OnEndEditCall : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+
+        void Awake()
+        {
+            GetComponent<UnityEngine.UI.InputField>().onEndEdit.AddListener(text => target.SendMessage(method));
+        }
     }
 }

@@ -302,6 +302,7 @@ public static partial class GameServer
             players.Add(player);
         }
         long balance = Convert.ToInt64(player["tokenBalance"]) + (body.ContainsKey("tokenBalance") ? Convert.ToInt64(body["tokenBalance"]) : 0L);
+        CountNameChange(player, body);
         foreach (var field in body)
         {
             if (field.Key != "uuid" && field.Key != "created" && field.Key != "error" && field.Value != null)

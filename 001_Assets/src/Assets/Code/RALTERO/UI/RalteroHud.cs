@@ -104,6 +104,12 @@ public class RalteroHud : MonoBehaviour
 		pcBadge.SetActive(false);
 	}
 
+	// the menu button: opens the Raltero menu (profile and settings)
+	public void OnRalteroButtonClick()
+	{
+		RalteroMenuUIController.LoadAndCall(inst => { inst.profileShowCfg = null; inst.WaitShow(); });
+	}
+
 	// the VIP button: opens the VIP main screen
 	public void OnVIPHudButtonClick()
 	{

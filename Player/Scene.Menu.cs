@@ -51,6 +51,58 @@ public static partial class Program
         ScreenButton(menu, "feedbackBtn", "OnFeedbackButtonClicked");
         ScreenButton(menu, "closeBtn", "Hide");
         Holder(menu.gameObject);
+
+        // VIP: its entry set up once the player is synced (the main controller is the initialization's child), its FTUE
+        // and progression, the VIP screen (level, points, benefits, time left) and its activation and pass purchase screens
+        // (the VIP screen hides the HUD's buttons, the world selector's among them)
+        Activate(Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)));
+        GameObject vip = Create("VIPInitialization", null, typeof(VIPInitialization));
+        Activate(Create("VIPMainController", vip.transform, 1, typeof(VIPMainController)));
+        vip.transform.GetChild(0).gameObject.SetActive(false);
+        Activate(vip);
+        Activate(Create("VIPFtueController", null, typeof(VIPFtueController)));
+        Activate(Create("VIPProgressionController", null, typeof(VIPProgressionController)));
+        VIPMainUIController vipMain = Prefab(prefabs, typeof(VIPMainUIController), typeof(VIPMainSceneController)).GetComponent<VIPMainUIController>();
+        vipMain.animator = vipMain.panel.AddComponent<Animator>();
+        VIPMainBenefitItemCtrl benefit = Create("VIPMainBenefitItem", prefabs.transform, 1, typeof(VIPMainBenefitItemCtrl)).GetComponent<VIPMainBenefitItemCtrl>();
+        Activate(benefit.gameObject);
+        vipMain.benefitsController.benefitsItemPrefab = benefit.gameObject;
+        var rainbowAnimations = new RuntimeAnimatorController { name = "Rainbow" };
+        rainbowAnimations.exitTransitions.Add(string.Empty, "Idle");
+        foreach (GameObject meter in new[] { vipMain.mainRainbowMeterPrefab, vipMain.GetComponent<VIPMainSceneController>().rainbowMeterObj })
+        {
+            GameObject rainbow = Create("Rainbow", meter.transform, 1, typeof(Animator), typeof(VIPRainbowController));
+            rainbow.GetComponent<Animator>().runtimeAnimatorController = rainbowAnimations;
+            VIPRainbowController rainbowController = rainbow.GetComponent<VIPRainbowController>();
+            foreach (GameObject badge in new[] { rainbowController.currLevelVIPBadge, rainbowController.nextLevelVIPBadge })
+                Activate(Create("Badge", badge.transform, 1, typeof(VIPBadgeItemCtrl)));
+            Activate(rainbow);
+            Activate(meter);
+        }
+        Activate(Create("Kahuna", vipMain.GetComponent<VIPMainSceneController>().kahunaObj.transform, typeof(Animator)));
+        Activate(Create("timer", vipMain.panel.transform, 1, typeof(VIPTimerController)));
+        OnClick(vipMain.exitButton, vipMain, "OnExitButtonClick");
+        OnClick(vipMain.timerButton, vipMain, "OnActivationButtonClick");
+        OnClick(vipMain.buyButton, vipMain, "OnActivationButtonClick");
+        OnClick(vipMain.moreInfoButton, vipMain, "OnOverviewButtonClick");
+        Holder(vipMain.gameObject);
+        Activate(Create("VIPActivationPurchaseCtrl", null, typeof(VIPActivationPurchaseCtrl)));
+        VIPActivationUIController activation = Prefab(prefabs, typeof(VIPActivationUIController)).GetComponent<VIPActivationUIController>();
+        VIPActivationItemCtrl pass = Create("VIPActivationItem", prefabs.transform, 1, typeof(VIPActivationItemCtrl)).GetComponent<VIPActivationItemCtrl>();
+        OnClick(pass.useButton, pass, "OnActivateButtonClick");
+        pass.costTextObj.AddComponent<RectTransform>();
+        Activate(pass.gameObject);
+        activation.activationController.activationItemPrefab = pass.gameObject;
+        Activate(activation.activationController.scrollContentObj);
+        activation.activationController.remainingTimerText.material = new Material((Shader)null) { name = "UI" };
+        ScreenButton(activation, "exitBtn", "OnClickExit");
+        Holder(activation.gameObject);
+        VIPPurchaseUIController purchase = Prefab(prefabs, typeof(VIPPurchaseUIController)).GetComponent<VIPPurchaseUIController>();
+        ScreenButton(purchase, "closeBtn", "OnClickClose");
+        Holder(purchase.gameObject);
+
+        // the coin store
+        Activate(Create("CoinsPurchaseUI", null, 2, typeof(CoinsPurchaseUI)));
     }
 
     // A portrait slot: its portrait controller, whose icon stands under it.

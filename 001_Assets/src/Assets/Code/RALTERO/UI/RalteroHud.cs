@@ -113,6 +113,6 @@ public class RalteroHud : MonoBehaviour
 	// the VIP button: opens the VIP main screen
 	public void OnVIPHudButtonClick()
 	{
-		VIPMainUIController.LoadAndCall(inst => { }, true);
+		VIPMainUIController.LoadAndCall(inst => inst.Show());
 	}
 }

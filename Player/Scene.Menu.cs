@@ -103,6 +103,18 @@ public static partial class Program
 
         // the coin store
         Activate(Create("CoinsPurchaseUI", null, 2, typeof(CoinsPurchaseUI)));
+
+        // the starter pack: its HUD button, shown on the map while the offer holds (its heartbeat hides it), and its dialog
+        StarterPackButtonController starterButton = Create("StarterPackButton", null, 1, typeof(StarterPackButtonController)).GetComponent<StarterPackButtonController>();
+        OnClick(starterButton.starterPackButton.AddComponent<UnityEngine.UI.Button>(), starterButton, "OnClick");
+        Activate(starterButton.starterPackButton);
+        starterButton.heartbeat.onHeartbeatCallback = new Ixviro.V1_1.EventCallback { calls = new[] { Call(starterButton, "OnHeartbeat") } };
+        starterButton.panel.SetActive(true);
+        Activate(starterButton.gameObject);
+        StarterPackController starterPack = Create("StarterPack", null, 1, typeof(Canvas), typeof(StarterPackController)).GetComponent<StarterPackController>();
+        ScreenButton(starterPack, "purchaseBtn", "OnPurchaseButtonClick");
+        ScreenButton(starterPack, "closeBtn", "OnCloseButtonClick");
+        Activate(starterPack.gameObject);
     }
 
     // A portrait slot: its portrait controller, whose icon stands under it.
@@ -114,6 +126,17 @@ public static partial class Program
         Activate(portrait.portraitIconPI);
         Activate(portrait.gameObject);
         return portrait;
+    }
+
+    // A serialized call of the scene: that method of the component, without arguments.
+    static Ixviro.V1_1.SerializedCall Call(Component target, string method)
+    {
+        return new Ixviro.V1_1.SerializedCall
+        {
+            target = new Ixviro.V1_1.ObjectByPath { obj = target, componentName = target.GetType().Name },
+            methodName = method,
+            args = new Ixviro.V1_1.SerializablePrimitive[0],
+        };
     }
 
     static Sprite NamedSprite(string name)

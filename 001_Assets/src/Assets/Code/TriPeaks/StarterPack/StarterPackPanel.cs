@@ -9,6 +9,7 @@ public class StarterPackPanel : MonoBehaviour
     public UnityEngine.UI.Text wildsTextUI;
     public UnityEngine.UI.Text bannerTextUI;
     public UnityEngine.UI.Text timerTextUI;
+    public Texture2D purchaseTexture;
 
     private bool isShowing;
 

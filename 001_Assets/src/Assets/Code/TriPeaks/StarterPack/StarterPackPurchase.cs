@@ -21,7 +21,14 @@ public class StarterPackPurchase
     public void BuyStarterPack()
     {
         StarterPackCfg cfg = TripeaksGlobals.Inst.starterPackCfg;
-        RalteroApplication.Instance.PurchaseBoost(cfg.productID, "Starter Pack", null, (AsyncCallResult<bool> res) =>
+        if (!RalteroApplication.Instance.BoostPurchasingAvailable || !IsIAPAvailable.Inst.isIAPAvailable)
+        {
+            UpdateMgr.Inst.StartSequence(TriPeaks.ShowNoIAP());
+            StarterPackController.Inst.purchaseTapped = false;
+            return;
+        }
+
+        RalteroApplication.Instance.PurchaseBoost(cfg.productID, "Starter Pack", StarterPackController.Inst.starterPackPanel.purchaseTexture, (AsyncCallResult<bool> res) =>
         {
             if ((bool)res)
             {

@@ -115,6 +115,35 @@ public static partial class Program
         ScreenButton(starterPack, "purchaseBtn", "OnPurchaseButtonClick");
         ScreenButton(starterPack, "closeBtn", "OnCloseButtonClick");
         Activate(starterPack.gameObject);
+
+        // special offers: the three offers popup an offer campaign shows (one panel without VIP, one with), its HUD
+        // button with the campaign's time left (its heartbeat), and the offers' purchase handler
+        Activate(Create("ThreeOffersPopupPurchase", null, typeof(ThreeOffersPopupPurchase)));
+        ThreeOffersPopupUIController offers = Prefab(prefabs, typeof(ThreeOffersPopupUIController)).GetComponent<ThreeOffersPopupUIController>();
+        foreach (GameObject offersPanel in new[] { offers.panelV1, offers.panelV2 })
+        {
+            offersPanel.AddComponent<Animator>();
+            ThreeOffersPopupPanel panel = offersPanel.AddComponent<ThreeOffersPopupPanel>();
+            Wire(panel, 1);
+            panel.threeOffersItems = new ThreeOffersItem[3];
+            for (int i = 0; i < panel.threeOffersItems.Length; i++)
+            {
+                ThreeOffersItem item = panel.threeOffersItems[i] = Create("offer" + (i + 1), offersPanel.transform, 1, typeof(UnityEngine.UI.Button), typeof(ThreeOffersItem)).GetComponent<ThreeOffersItem>();
+                item.tokenGroupRect = Create("tokenGroup", item.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+                Activate(item.tokenGroupRect.gameObject);
+                OnClick(item.GetComponent<UnityEngine.UI.Button>(), item, "Purchase");
+                Activate(item.gameObject);
+            }
+            GameObject close = Create("closeBtn", offersPanel.transform, typeof(UnityEngine.UI.Button));
+            OnClick(close.GetComponent<UnityEngine.UI.Button>(), offers, "OnCloseButtonClick");
+            Activate(close);
+        }
+        offers.panel.SetActive(true);
+        Holder(offers.gameObject);
+        ThreeOffersPopupButtonController offersButton = Create("ThreeOffersPopupButton", null, 1, typeof(ThreeOffersPopupButtonController), typeof(UnityEngine.UI.Button), typeof(Ixviro.V1_1.Heartbeat)).GetComponent<ThreeOffersPopupButtonController>();
+        OnClick(offersButton.GetComponent<UnityEngine.UI.Button>(), offersButton, "OnClick");
+        offersButton.GetComponent<Ixviro.V1_1.Heartbeat>().onHeartbeatCallback = new Ixviro.V1_1.EventCallback { calls = new[] { Call(offersButton, "UpdateTimerText") } };
+        Activate(offersButton.gameObject);
     }
 
     // A portrait slot: its portrait controller, whose icon stands under it.

@@ -25,7 +25,7 @@ public static partial class Program
         PortraitCollectionData portraits = Create("PortraitCollectionData", null, 1, typeof(PortraitCollectionData)).GetComponent<PortraitCollectionData>();
         portraits.defaultSprite = NamedSprite(PortraitCollectionData.DefaultPicId);
         portraits.defaultSprites = new[] { portraits.defaultSprite, NamedSprite("default_2"), NamedSprite("default_3") };
-        portraits.portraitSprites = new[] { NamedSprite("portrait_level_1"), NamedSprite("portrait_level_3") };
+        portraits.portraitSprites = new[] { NamedSprite("portrait_first_game"), NamedSprite("portrait_level_1"), NamedSprite("portrait_level_3") };
         Activate(portraits.gameObject);
         ProfilePageData profile = Create("ProfilePageData", null, 1, typeof(ProfilePageData)).GetComponent<ProfilePageData>();
         profile.defaultSprite = portraits.defaultSprite;
@@ -51,6 +51,30 @@ public static partial class Program
         ScreenButton(menu, "feedbackBtn", "OnFeedbackButtonClicked");
         ScreenButton(menu, "closeBtn", "Hide");
         Holder(menu.gameObject);
+
+        // the portrait collection: its pages of portraits (one a goal, shown when complete), the chosen one set as the player's
+        PortraitCollectionUIController collection = Prefab(prefabs, typeof(PortraitCollectionUIController)).GetComponent<PortraitCollectionUIController>();
+        PortraitItem portraitItem = Create("PortraitItem", prefabs.transform, 1, typeof(PortraitItem)).GetComponent<PortraitItem>();
+        portraitItem.miniProgressBarXfm = Create("miniProgressBarXfm", portraitItem.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+        Activate(portraitItem.miniProgressBarXfm.gameObject);
+        OnClick(portraitItem.button, portraitItem, "OnClick");
+        Activate(Create("PortraitIcon", portraitItem.portraitIconPI.transform, 1, typeof(PortraitIcon)));
+        Activate(portraitItem.gameObject);
+        collection.portraitItemPrefab = portraitItem.gameObject;
+        CollectionGiftItem gift = Create("CollectionGiftItem", prefabs.transform, 1, typeof(CollectionGiftItem)).GetComponent<CollectionGiftItem>();
+        Activate(gift.gameObject);
+        collection.collectionGiftPrefab = gift.gameObject;
+        Portrait(collection.userPortraitPI.transform);
+        collection.progressBarXfm = Create("progressBarXfm", collection.panel.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+        Activate(collection.progressBarXfm.gameObject);
+        foreach (GameObject page in new[] { collection.leftPageContainer, collection.rightPageContainer, collection.leftDataContainer, collection.rightDataContainer })
+            Activate(page);
+        OnClick(collection.setPortraitBtn.AddComponent<UnityEngine.UI.Button>(), collection, "OnSetPortraitClicked");
+        OnClick(collection.fbResetBtn, collection, "OnFbResetButtonClicked");
+        OnClick(collection.pageLeftBtn, collection, "PreviousPage");
+        OnClick(collection.pageRightBtn, collection, "NextPage");
+        ScreenButton(collection, "closeBtn", "OnClickCloseButton");
+        Holder(collection.gameObject);
 
         // VIP: its entry set up once the player is synced (the main controller is the initialization's child), its FTUE
         // and progression, the VIP screen (level, points, benefits, time left) and its activation and pass purchase screens

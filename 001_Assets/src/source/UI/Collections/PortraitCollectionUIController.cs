@@ -275,7 +275,7 @@ public class PortraitCollectionUIController : UIBaseController
         this.SelectPortraitItem(this.leftPagePortraitItems[0]);
 
         PlayerData playerData = PlayerData.GetPlayerData();
-        this.userPortrait = this.userPortraitPI.GetComponentInChildren<UserPortraitUIController>();
+        this.userPortrait = this.userPortraitPI.GetComponentInChildren<UserPortraitUIController>(true);
 
         string picId = isOtherPlayer ? this.otherPlayerPicId : playerData.picId;
         string fbId = isOtherPlayer ? this.otherPlayerFBId : playerData.facebookId;

@@ -33,6 +33,10 @@ public static partial class Program
         Activate(profile.gameObject);
         Activate(Create("PortraitCollectionTracker", null, typeof(PortraitCollectionTracker)));
 
+        // (the leaderboard's row of the player, which the menu updates after a change, is set when the ranks are shown)
+        UnityEngine.Object.DestroyImmediate(s_Game.leaderboardRankView.currentPlayerRank);
+        s_Game.leaderboardRankView.currentPlayerRank = null;
+
         // the Raltero menu: profile (portrait, name), settings (sound, home, feedback, Facebook) and its close button
         RalteroMenuUIController menu = Prefab(prefabs, typeof(RalteroMenuUIController)).GetComponent<RalteroMenuUIController>();
         Portrait(menu.protraitBtnRoot.transform);
@@ -128,12 +132,14 @@ public static partial class Program
         // the coin store
         Activate(Create("CoinsPurchaseUI", null, 2, typeof(CoinsPurchaseUI)));
 
-        // the starter pack: its HUD button, shown on the map while the offer holds (its heartbeat hides it), and its dialog
+        // the starter pack: its HUD button, shown on the map (the results' Exit leads there) while the offer holds (its
+        // heartbeat hides it in a level and once bought), and its dialog
         StarterPackButtonController starterButton = Create("StarterPackButton", null, 1, typeof(StarterPackButtonController)).GetComponent<StarterPackButtonController>();
         OnClick(starterButton.starterPackButton.AddComponent<UnityEngine.UI.Button>(), starterButton, "OnClick");
         Activate(starterButton.starterPackButton);
         starterButton.heartbeat.onHeartbeatCallback = new Ixviro.V1_1.EventCallback { calls = new[] { Call(starterButton, "OnHeartbeat") } };
         starterButton.panel.SetActive(true);
+        OnClick(prefabs.transform.Find("TriPeaksResults").GetComponent<TriPeaksResults>().exitBtn, starterButton, "Show");
         Activate(starterButton.gameObject);
         StarterPackController starterPack = Create("StarterPack", null, 1, typeof(Canvas), typeof(StarterPackController)).GetComponent<StarterPackController>();
         ScreenButton(starterPack, "purchaseBtn", "OnPurchaseButtonClick");
@@ -141,7 +147,7 @@ public static partial class Program
         Activate(starterPack.gameObject);
 
         // special offers: the three offers popup an offer campaign shows (one panel without VIP, one with), its HUD
-        // button with the campaign's time left (its heartbeat), and the offers' purchase handler
+        // button with the campaign's time left, and the offers' purchase handler
         Activate(Create("ThreeOffersPopupPurchase", null, typeof(ThreeOffersPopupPurchase)));
         ThreeOffersPopupUIController offers = Prefab(prefabs, typeof(ThreeOffersPopupUIController)).GetComponent<ThreeOffersPopupUIController>();
         foreach (GameObject offersPanel in new[] { offers.panelV1, offers.panelV2 })
@@ -164,9 +170,8 @@ public static partial class Program
         }
         offers.panel.SetActive(true);
         Holder(offers.gameObject);
-        ThreeOffersPopupButtonController offersButton = Create("ThreeOffersPopupButton", null, 1, typeof(ThreeOffersPopupButtonController), typeof(UnityEngine.UI.Button), typeof(Ixviro.V1_1.Heartbeat)).GetComponent<ThreeOffersPopupButtonController>();
+        ThreeOffersPopupButtonController offersButton = Create("ThreeOffersPopupButton", null, 1, typeof(ThreeOffersPopupButtonController), typeof(UnityEngine.UI.Button)).GetComponent<ThreeOffersPopupButtonController>();
         OnClick(offersButton.GetComponent<UnityEngine.UI.Button>(), offersButton, "OnClick");
-        offersButton.GetComponent<Ixviro.V1_1.Heartbeat>().onHeartbeatCallback = new Ixviro.V1_1.EventCallback { calls = new[] { Call(offersButton, "UpdateTimerText") } };
         Activate(offersButton.gameObject);
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace Game.Tests
@@ -70,6 +71,86 @@ namespace Game.Tests
                 player.Do("tap VIPActivationUIControllerInstance/VIPActivationUIController(Clone)/panel/activationController/scrollContentObj/VIPActivationItem(Clone)/useButton");
                 PlayerSession.Line(player.Do("look"), "titleTextUI \"Purchase Unavailable\"");
             }
+        }
+
+        [Fact]
+        public void ANameIsRefusedEmptyOrRudeAndSavedOnTheServerWhenGood()
+        {
+            using (var player = new PlayerSession())
+            {
+                player.Do("wait 4");
+                player.Do("tap RalteroHud/ralteroButton");
+                foreach (string refused in new[] { "", "bastard" })
+                {
+                    player.Do("type nameInputField " + refused);
+                    PlayerSession.Line(player.Do("look"), "messageTextUI \"That name can't be used. Please choose another one.\"");
+                    player.Do("tap btnOKObj");
+                }
+                player.Do("type nameInputField Alice");
+                PlayerSession.Line(player.Do("look"), "messageTextUI \"Your first name change is free. Change your name?\"");
+                player.Do("tap btnNoObj");
+                player.Do("wait 1");
+                PlayerSession.Line(player.Do("look"), Menu + "nameInputField \"Alice\"");
+                Assert.Contains("\"playerName\":\"Alice\"", File.ReadAllText(Path.Combine(player.Folder, "PlayerData", "GameServer.json")));
+                // the server counted the change: the next one costs
+                player.Do("type nameInputField Bob");
+                PlayerSession.Line(player.Do("look"), "messageTextUI \"Changing your name again costs coins. Change your name? [[tok]] 500\"");
+            }
+        }
+
+        [Fact]
+        public void APortraitOfTheCollectionIsChosenOnceItsGoalIsMet()
+        {
+            using (var player = new PlayerSession())
+            {
+                LeaveLevelOne(player);
+                player.Do("tap closeBtn");
+                // the first game played from the map meets the first portrait's goal
+                player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.Do("tap playBtn");
+                player.Do("wait 2");
+                player.Do("tap RalteroHud/ralteroButton");
+                player.Do("tap portraitBtn");
+                player.Do("wait 2");
+                List<string> look = player.Do("look");
+                PlayerSession.Line(look, "collectedNumber \"1/3 Collected\"");
+                PlayerSession.Line(look, "portraitTitle \"First Game\"");
+                player.Do("tap setPortraitBtn");
+                player.Do("wait 1");
+                Assert.Contains("\"picId\":\"portrait_first_game\"", File.ReadAllText(Path.Combine(player.Folder, "PlayerData", "GameServer.json")));
+            }
+        }
+
+        [Fact]
+        public void ALostLevelOffersThreeOffersAndTheStarterPackAndNeitherCanBeBought()
+        {
+            using (var player = new PlayerSession())
+            {
+                List<string> look = LeaveLevelOne(player);
+                PlayerSession.Line(look, "panelV2/title \"Special Offers\"");
+                PlayerSession.Line(look, "panelV2/offer2/priceUIText \"$4.99\"");
+                PlayerSession.Line(player.Do("tap offer1"), "getProduct");
+                player.Do("tap closeBtn");
+                player.Do("tap starterPackButton");
+                PlayerSession.Line(player.Do("look"), "starterPackPanel/coinsTextUI \"50,000\"");
+                player.Do("tap purchaseBtn");
+                PlayerSession.Line(player.Do("look"), "titleTextUI \"Purchasing Not Available\"");
+            }
+        }
+
+        // Home in level 1 and Yes to the forfeit question, then Exit on the results: the map, its daily bonus taken.
+        static List<string> LeaveLevelOne(PlayerSession player)
+        {
+            player.Do("wait 4");
+            player.Do("tap RalteroHud/ralteroButton");
+            player.Do("tap exitBtn");
+            PlayerSession.Line(player.Do("look"), "messageTextUI \"Leave this level? It will count as a loss.\"");
+            player.Do("tap btnYesObj");
+            player.Do("wait 7");
+            player.Do("tap TriPeaksResultsInstance/TriPeaksResults(Clone)/panel/exitBtn");
+            player.Do("wait 3");
+            player.Do("tap btnOKObj");
+            return player.Do("look");
         }
     }
 }

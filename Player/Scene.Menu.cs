@@ -81,7 +81,8 @@ public static partial class Program
         Holder(collection.gameObject);
 
         // VIP: its entry set up once the player is synced (the main controller is the initialization's child), its FTUE
-        // and progression, the VIP screen (level, points, benefits, time left) and its activation and pass purchase screens
+        // and progression, the VIP screen (level, points, benefits, time left), its overview of the levels (and FAQ), its
+        // activation and pass purchase screens
         // (the VIP screen hides the HUD's buttons, the world selector's among them)
         Activate(Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)));
         GameObject vip = Create("VIPInitialization", null, typeof(VIPInitialization));
@@ -114,6 +115,22 @@ public static partial class Program
         OnClick(vipMain.buyButton, vipMain, "OnActivationButtonClick");
         OnClick(vipMain.moreInfoButton, vipMain, "OnOverviewButtonClick");
         Holder(vipMain.gameObject);
+        VIPOverviewUIController overview = Prefab(prefabs, typeof(VIPOverviewUIController)).GetComponent<VIPOverviewUIController>();
+        VIPOverviewListItemCtrl levelItem = Create("VIPOverviewListItem", prefabs.transform, typeof(VIPOverviewListItemCtrl)).GetComponent<VIPOverviewListItemCtrl>();
+        levelItem.benefitItemPrefab = benefit.gameObject;
+        Activate(Create("Badge", levelItem.vipBadge.transform, 1, typeof(VIPBadgeItemCtrl)));
+        Activate(levelItem.vipBadge);
+        Activate(Create("Badge", levelItem.badgePI, typeof(Animator)));
+        Activate(levelItem.basicBenefits);
+        Activate(levelItem.premiumBenefits);
+        Activate(levelItem.gameObject);
+        overview.overviewController.listItemPrefab = levelItem.gameObject;
+        GameObject faq = Create("VIPFaqListItem", prefabs.transform, 1, typeof(VIPFaqListItemController));
+        Activate(faq);
+        overview.overviewController.faqPrefab = faq;
+        Activate(overview.overviewController.scrollContentObj);
+        ScreenButton(overview, "exitBtn", "OnExitClick");
+        Holder(overview.gameObject);
         Activate(Create("VIPActivationPurchaseCtrl", null, typeof(VIPActivationPurchaseCtrl)));
         VIPActivationUIController activation = Prefab(prefabs, typeof(VIPActivationUIController)).GetComponent<VIPActivationUIController>();
         VIPActivationItemCtrl pass = Create("VIPActivationItem", prefabs.transform, 1, typeof(VIPActivationItemCtrl)).GetComponent<VIPActivationItemCtrl>();

@@ -1,5 +1,4 @@
 // The Raltero menu's and the store's part of the first scene: profile, portraits, settings, Facebook, VIP, coin store, starter pack, offers.
-using System;
 using UnityEngine;
 
 public static partial class Program
@@ -59,8 +58,6 @@ public static partial class Program
         // the portrait collection: its pages of portraits (one a goal, shown when complete), the chosen one set as the player's
         PortraitCollectionUIController collection = Prefab(prefabs, typeof(PortraitCollectionUIController)).GetComponent<PortraitCollectionUIController>();
         PortraitItem portraitItem = Create("PortraitItem", prefabs.transform, 1, typeof(PortraitItem)).GetComponent<PortraitItem>();
-        portraitItem.miniProgressBarXfm = Create("miniProgressBarXfm", portraitItem.transform, typeof(RectTransform)).GetComponent<RectTransform>();
-        Activate(portraitItem.miniProgressBarXfm.gameObject);
         OnClick(portraitItem.button, portraitItem, "OnClick");
         Activate(Create("PortraitIcon", portraitItem.portraitIconPI.transform, 1, typeof(PortraitIcon)));
         Activate(portraitItem.gameObject);
@@ -69,8 +66,6 @@ public static partial class Program
         Activate(gift.gameObject);
         collection.collectionGiftPrefab = gift.gameObject;
         Portrait(collection.userPortraitPI.transform);
-        collection.progressBarXfm = Create("progressBarXfm", collection.panel.transform, typeof(RectTransform)).GetComponent<RectTransform>();
-        Activate(collection.progressBarXfm.gameObject);
         foreach (GameObject page in new[] { collection.leftPageContainer, collection.rightPageContainer, collection.leftDataContainer, collection.rightDataContainer })
             Activate(page);
         OnClick(collection.setPortraitBtn.AddComponent<UnityEngine.UI.Button>(), collection, "OnSetPortraitClicked");
@@ -176,8 +171,6 @@ public static partial class Program
             for (int i = 0; i < panel.threeOffersItems.Length; i++)
             {
                 ThreeOffersItem item = panel.threeOffersItems[i] = Create("offer" + (i + 1), offersPanel.transform, 1, typeof(UnityEngine.UI.Button), typeof(ThreeOffersItem)).GetComponent<ThreeOffersItem>();
-                item.tokenGroupRect = Create("tokenGroup", item.transform, typeof(RectTransform)).GetComponent<RectTransform>();
-                Activate(item.tokenGroupRect.gameObject);
                 OnClick(item.GetComponent<UnityEngine.UI.Button>(), item, "Purchase");
                 Activate(item.gameObject);
             }
@@ -193,14 +186,13 @@ public static partial class Program
     }
 
     // A portrait slot: its portrait controller, whose icon stands under it.
-    static UserPortraitUIController Portrait(Transform root)
+    static void Portrait(Transform root)
     {
         UserPortraitUIController portrait = Create("UserPortrait", root, 1, typeof(UserPortraitUIController)).GetComponent<UserPortraitUIController>();
         GameObject icon = Create("PortraitIcon", portrait.portraitIconPI.transform, 1, typeof(PortraitIcon));
         Activate(icon);
         Activate(portrait.portraitIconPI);
         Activate(portrait.gameObject);
-        return portrait;
     }
 
     // A serialized call of the scene: that method of the component, without arguments.

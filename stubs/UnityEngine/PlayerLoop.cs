@@ -178,6 +178,7 @@ namespace UnityEngine
             if (paused) Broadcast("OnApplicationFocus", false);
             Broadcast("OnApplicationPause", paused);
             if (!paused) Broadcast("OnApplicationFocus", true);
+            RunDestroys();      // what the messages destroyed is gone before the next frame starts a script
         }
 
         static void Broadcast(string message, bool value)

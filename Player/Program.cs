@@ -150,7 +150,6 @@ public static partial class Program
         Activate(hudTop.newStreakAnimPlayer.gameObject);
         Activate(hudObject);
         Activate(Create("Dialogs", null, 1, typeof(TriPeaksUpsellWildDialog), typeof(TriPeaksUpsellPowerDialog), typeof(TriPeaksHugeWin)));
-        Activate(Create("WorldMapSwitch", null, typeof(WorldMapSwitch)));
         LoadRound();
         Activate(Create("PoiAnim", null, 1, typeof(TriPeaksPoiAnimController)));
         Activate(Create("TriPeaksAnalyticsHelper", null, typeof(TriPeaksAnalyticsHelper)));
@@ -172,7 +171,6 @@ public static partial class Program
         Activate(Create("SupersonicManager", null, typeof(SupersonicManager)));
         Activate(Create("CurrentTime", null, typeof(CurrentTime)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
-        Activate(Create("IslandBackButton", null, typeof(IslandBackButtonController)));
         Activate(Create("ClubPerkTributeIsland", null, typeof(ClubPerkTributeIslandUIController)));
         GameObject compatibility = Create("NewUICompatibilityHelper", null, typeof(NewUICompatibilityHelper));
         compatibility.GetComponent<NewUICompatibilityHelper>().hudES = triPeaks.hudEventStates;
@@ -199,31 +197,7 @@ public static partial class Program
         Holder(results);
         Holder(Prefab(prefabs, typeof(LeaderboardHudUINew)));
 
-        // The island map of the main track: one island with a node for each level of the playfield DB.
-        int levels = TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB.Length;
-        GameObject islandManager = Create("IslandManager", null, typeof(IslandManager));
-        islandManager.GetComponent<IslandManager>().islandInfos = new[] { new IslandManager.IslandInfo { islandName = "island_1", trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 1, startLevelNum = 1, endLevelNum = levels } };
-        Activate(islandManager);
-        GameObject island = Prefab(prefabs, typeof(IslandController));
-        var islandController = island.GetComponent<IslandController>();
-        islandController.trackID = PlayfieldDataDB.MAIN_TRACK_ID;
-        islandController.islandID = 1;
-        islandController.islandSectorCtrl = null;
-        islandController.islandPanel.gameObject.AddComponent<Canvas>();
-        Transform panel = islandController.islandPanel.transform;
-        var nodeAnimations = new RuntimeAnimatorController { name = "LevelNode" };
-        nodeAnimations.exitTransitions.Add("LevelNode_unlock", "LevelNode_idle");
-        for (int level = 1; level <= levels; level++)
-        {
-            GameObject node = Create("Node", Create("Level_" + level, panel, 0).transform, 1, typeof(Animator), typeof(TikiLevelNode));
-            node.GetComponent<Animator>().runtimeAnimatorController = nodeAnimations;
-            Activate(node);
-        }
-        foreach (Transform t in panel)
-            Activate(t.gameObject);
-        GameObject islands = Create("Islands", null, typeof(IslandInitializerHelper));
-        islands.GetComponent<IslandInitializerHelper>().islandInstantiators = new[] { Holder(island) };
-        Activate(islands);
+        LoadIslands();
 
         // Each feature's part of the scene.
         LoadIslandHud();

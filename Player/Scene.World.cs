@@ -5,6 +5,8 @@ public static partial class Program
 {
     static void LoadWorld()
     {
+        LoadWorldMap();
+
         // the local notifications the game schedules: the daily bonus (also on leaving the app) and the free coins
         GameObject notificationMgr = Create("LocalNotificationManager", null, typeof(LocalNotificationManager));
         LocalNotificationManager notifications = notificationMgr.GetComponent<LocalNotificationManager>();
@@ -31,6 +33,32 @@ public static partial class Program
         Activate(promo.gameObject);
         Activate(crossPromoMgr);
 
+        // the announcements the popup campaigns show, in their default template; a button's On Click also plays the hide the panel's animator would
+        AnnouncementController announcements = Create("AnnouncementController", null, typeof(AnnouncementController)).GetComponent<AnnouncementController>();
+        GameObject announcementPanel = Create("announcementPanel", announcements.transform, typeof(Canvas));
+        var urlImages = new UrlToUIImage[4];
+        for (int i = 0; i < urlImages.Length; i++)
+        {
+            urlImages[i] = Create("urlImage" + i, announcementPanel.transform, typeof(UnityEngine.UI.Image), typeof(UrlToUIImage)).GetComponent<UrlToUIImage>();
+            Activate(urlImages[i].gameObject);
+        }
+        AnnouncementPanel template = announcementPanel.AddComponent<AnnouncementPanel>();
+        template.btnUrlToImg = urlImages[0];
+        template.titleUrlToImg = urlImages[1];
+        template.timerUrlToImg = urlImages[2];
+        template.bgUrlToImg = urlImages[3];
+        Wire(template, 1);
+        foreach (GameObject button in new[] { template.exitBtnObj, template.buttonObj })
+        {
+            UnityEngine.UI.Button click = button.AddComponent<UnityEngine.UI.Button>();
+            OnClick(click, announcements, button == template.buttonObj ? "CallForActionButtonClicked" : "OnClickExit");
+            OnClick(click, announcements, "HideDialog");
+            OnClick(click, template, "OnEnterHide");
+            OnClick(click, template, "OnFinishHide");
+        }
+        announcements.announcementTemplates = new[] { new AnnouncementController.AnnouncementTemplate { templateId = "DEFAULT", announcementTemplate = template } };
+        Activate(announcements.gameObject);
+
         // the rate-app prompt after a won level, its settings as the scene holds them
         RateTripeaks rate = s_Game.rateTripeaks;
         if (rate == null)
@@ -49,6 +77,98 @@ public static partial class Program
         rate.rateAppConfirmMsg = "rate_app_msg";
         rate.feedbackConfirmTitle = "rate_feedback_title";
         rate.feedbackConfirmMsg = "rate_feedback_msg";
+    }
+
+    // The island maps of the main track: island 1 holds levels 1-2, island 2 the rest the playfield DB ships; each a
+    // prefab with a node for each of its levels.
+    static void LoadIslands()
+    {
+        int levels = TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB.Length;
+        GameObject islandManager = Create("IslandManager", null, typeof(IslandManager));
+        islandManager.GetComponent<IslandManager>().islandInfos = new[]
+        {
+            new IslandManager.IslandInfo { islandName = "Tiki Beach", trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 1, startLevelNum = 1, endLevelNum = 2 },
+            new IslandManager.IslandInfo { islandName = "Coconut Cove", trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 2, startLevelNum = 3, endLevelNum = levels },
+        };
+        Activate(islandManager);
+        var nodeAnimations = new RuntimeAnimatorController { name = "LevelNode" };
+        nodeAnimations.exitTransitions.Add("LevelNode_unlock", "LevelNode_idle");
+        GameObject islands = Create("Islands", null, typeof(IslandInitializerHelper));
+        islands.GetComponent<IslandInitializerHelper>().islandInstantiators = new[] { Island(1, 1, 2, nodeAnimations), Island(2, 3, levels, nodeAnimations) };
+        Activate(islands);
+    }
+
+    static Ixviro.V1_1.PrefabInstance Island(int islandID, int firstLevel, int lastLevel, RuntimeAnimatorController nodeAnimations)
+    {
+        GameObject island = Prefab(s_Prefabs, typeof(IslandController));
+        if (islandID > 1)
+            island.name += "_" + islandID;
+        var islandController = island.GetComponent<IslandController>();
+        islandController.trackID = PlayfieldDataDB.MAIN_TRACK_ID;
+        islandController.islandID = islandID;
+        islandController.islandSectorCtrl = null;
+        islandController.islandPanel.gameObject.AddComponent<Canvas>();
+        islandController.islandPanel.gameObject.AddComponent<ZoomableScrollRect>();
+        Transform panel = islandController.islandPanel.transform;
+        for (int level = firstLevel; level <= lastLevel; level++)
+        {
+            GameObject node = Create("Node", Create("Level_" + level, panel, 0).transform, 1, typeof(Animator), typeof(TikiLevelNode));
+            node.GetComponent<Animator>().runtimeAnimatorController = nodeAnimations;
+            Activate(node);
+        }
+        foreach (Transform t in panel)
+            Activate(t.gameObject);
+        return Holder(island);
+    }
+
+    // The world map of the main track (the classic world): a scroll view with a panel per island, the tiki board
+    // that jumps between them; the island's back button leads to it.
+    static void LoadWorldMap()
+    {
+        GameObject map = Create("WorldMapController", s_Prefabs.transform, typeof(Canvas));
+        GameObject mapView = Create("mapView", map.transform, typeof(RectTransform), typeof(Canvas));
+        var scroll = Create("scrollView", mapView.transform, typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)).GetComponent<UnityEngine.UI.ScrollRect>();
+        scroll.content = Create("content", scroll.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+        var panels = new WorldMapIslandPanel[2];
+        for (int i = 0; i < panels.Length; i++)
+        {
+            GameObject islandPanel = Create("Island_" + (i + 1), scroll.content, typeof(RectTransform));
+            panels[i] = islandPanel.AddComponent<WorldMapIslandPanel>();
+            panels[i].trackID = PlayfieldDataDB.MAIN_TRACK_ID;
+            panels[i].islandID = i + 1;
+            panels[i].islandButton = Create("islandButton", islandPanel.transform, typeof(Ixviro.V1_1.BetterButton)).GetComponent<Ixviro.V1_1.BetterButton>();
+            OnClick(panels[i].islandButton, panels[i], "OnClick");
+            panels[i].tikiBoardLocator = Create("tikiBoardLocator", islandPanel.transform, typeof(RectTransform));
+            Wire(panels[i], 0);
+            foreach (Transform t in islandPanel.transform)
+                Activate(t.gameObject);
+            Activate(islandPanel);
+        }
+        WorldMapController controller = map.AddComponent<WorldMapController>();
+        controller.worldType = WorldMapController.WorldType.CLASSIC;
+        controller.mapViewObj = mapView;
+        controller.scrollRect = scroll;
+        controller.contentRectTrans = scroll.content;
+        controller.islandPanels = panels;
+        controller.boatsRectTran = Create("boats", scroll.content, typeof(RectTransform)).GetComponent<RectTransform>();
+        controller.boatPositions = new[] { Vector3.zero };
+        Wire(controller, 0);
+        Activate(controller.boatsRectTran.gameObject);
+        Activate(scroll.content.gameObject);
+        Activate(scroll.gameObject);
+        Activate(mapView);
+        GameObject worldMapSwitch = Create("WorldMapSwitch", null, typeof(WorldMapSwitch));
+        worldMapSwitch.GetComponent<WorldMapSwitch>().PrefabInstances = new[] { Holder(map) };
+        Activate(worldMapSwitch);
+
+        GameObject tikiBoard = Create("TikiBoard", null, typeof(RectTransform), typeof(TikiBoardController));
+        Activate(tikiBoard.GetComponent<TikiBoardController>().tikiBoardPanel);
+        Activate(tikiBoard);
+        Activate(Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)));
+        Activate(Create("ClubPerkTributeMap", null, typeof(ClubPerkTributeMapUIController)));
+        IslandBackButtonController back = Create("IslandBackButton", null, typeof(IslandBackButtonController)).GetComponent<IslandBackButtonController>();
+        ScreenButton(back, "backBtn", "ExitToWorldMap");
+        Activate(back.gameObject);
     }
 
     static LNotification Notification(GameObject manager, LocalNotificationType type, int id, string message, EnumTimeType unit, int delay, bool onClose)

@@ -100,6 +100,16 @@ public class IslandBackButtonController : UIBaseController
 	static IEnumerator LoadAndShowWorldMap(WorldMapController.ShowConfig showCfg)
 	{
         IslandController.CurrentController.ExitToWorldMap(true);
-        yield break; 
+        WorldMapController.WorldType worldType = WorldMapController.TrackIDToWorldType(showCfg.trackID);
+        bool failed = false;
+        WorldMapSwitch.Inst.InstantiateWorldMapIfNeeded(worldType, () => { failed = true; });
+        while (!failed && WorldMapSwitch.Inst.GetWorldMapController(worldType) == null)
+        {
+            yield return null;
+        }
+        if (!failed)
+        {
+            yield return WorldMapSwitch.Inst.GetWorldMapController(worldType).Show(showCfg);
+        }
 	}
 }

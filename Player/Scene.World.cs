@@ -6,6 +6,7 @@ public static partial class Program
     static void LoadWorld()
     {
         LoadWorldMap();
+        LoadPoisTreasure();
 
         // the local notifications the game schedules: the daily bonus (also on leaving the app) and the free coins
         GameObject notificationMgr = Create("LocalNotificationManager", null, typeof(LocalNotificationManager));
@@ -169,6 +170,67 @@ public static partial class Program
         IslandBackButtonController back = Create("IslandBackButton", null, typeof(IslandBackButtonController)).GetComponent<IslandBackButtonController>();
         ScreenButton(back, "backBtn", "ExitToWorldMap");
         Activate(back.gameObject);
+    }
+
+    // Poi's Treasure: ten face-down treasure cards laid out in two rows, the sequence of prizes they hide
+    static void LoadPoisTreasure()
+    {
+        GameObject poi = Create("PoisTreasure", null, typeof(PoisTreasure));
+        GameObject poiGame = Create("PoisTreasureGame", poi.transform);
+        var layout = ScriptableObject.CreateInstance<PlayfieldData>();
+        layout.cardData = new PlayfieldData.CardData[PoisTreasureGame.NUM_TREASURE_CARDS];
+        var cards = new PoisTreasureCard[PoisTreasureGame.NUM_TREASURE_CARDS];
+        for (int i = 0; i < cards.Length; i++)
+        {
+            layout.cardData[i] = new PlayfieldData.CardData { cardPos = new Vector3(-2f + (i % 5), i < 5 ? 0.75f : -0.25f, 0f) };
+            GameObject card = Create("TreasureCard" + (i + 1), poiGame.transform);
+            var coins = new GameObject[3];
+            for (int c = 0; c < coins.Length; c++)
+                coins[c] = Create("coins" + c, card.transform);
+            var boosters = new GameObject[9];
+            for (int b = 0; b < boosters.Length; b++)
+                boosters[b] = Create("booster" + b, card.transform);
+            cards[i] = card.AddComponent<PoisTreasureCard>();
+            cards[i].coinsGOs = coins;
+            cards[i].boosterGOs = boosters;
+            cards[i].poisTreasureCardReward = new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins);
+            Wire(cards[i], 1);
+        }
+        var rewards = ScriptableObject.CreateInstance<PoisTreasureRewardDB>();
+        rewards.poisTreasureRewardSequences = new[]
+        {
+            new PoisTreasureRewardDB.PoisTreasreRewardSequence
+            {
+                rewardId = "poi_treasure_1", chance = 100f,
+                rewardSequence = new[]
+                {
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, 500),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Wild),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, 1000),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.End),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, 2000),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, 500),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Wild),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, 1000),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, 500),
+                    new PoisTreasureCard.PoisTreasureCardReward(PoisTreasureCard.PoisTreasureCardReward.RewardType.Coins, 5000),
+                },
+            },
+        };
+        rewards.poisTreasureCoinMultipliers = new[]
+        {
+            new PoisTreasureRewardDB.PoisTreasreCoinMultiplier { trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 1, multiplier = 1f },
+            new PoisTreasureRewardDB.PoisTreasreCoinMultiplier { trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 2, multiplier = 1.5f },
+        };
+        PoisTreasureGame game = poiGame.AddComponent<PoisTreasureGame>();
+        game.treasureCards = cards;
+        game.poisTreasureRewardDB = rewards;
+        game.poisTreasurePFData = layout;
+        game.irisPrefab = s_Game.irisPrefab;
+        Wire(game, 1);
+        poi.GetComponent<PoisTreasure>().poisTreasureGame = game;
+        Activate(poiGame);
+        Activate(poi);
     }
 
     static LNotification Notification(GameObject manager, LocalNotificationType type, int id, string message, EnumTimeType unit, int delay, bool onClose)

@@ -165,7 +165,32 @@ public static partial class Program
         GameObject tikiBoard = Create("TikiBoard", null, typeof(RectTransform), typeof(TikiBoardController));
         Activate(tikiBoard.GetComponent<TikiBoardController>().tikiBoardPanel);
         Activate(tikiBoard);
-        Activate(Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)));
+        WorldSelectorButtonController worldSelectorButton = Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)).GetComponent<WorldSelectorButtonController>();
+        ScreenButton(worldSelectorButton, "button", "ExitToWorldSelector");
+        Activate(worldSelectorButton.gameObject);
+
+        // the world selector: a panel per world (the classic one and Tiki Skies), a locked one opens the world purchase
+        WorldSelectorController selector = Prefab(s_Prefabs, typeof(WorldSelectorController)).GetComponent<WorldSelectorController>();
+        ScreenButton(selector, "exitBtn", "OnExitButtonClicked");
+        int[] worldTracks = { PlayfieldDataDB.MAIN_TRACK_ID, PlayfieldDataDB.TIKISKIES_TRACK_ID };
+        selector.worldSelectorPanels = new WorldSelectorPanel[worldTracks.Length];
+        for (int i = 0; i < worldTracks.Length; i++)
+        {
+            WorldSelectorPanel world = Create("World_" + (i + 1), selector.panel.transform, 0, typeof(WorldSelectorPanel)).GetComponent<WorldSelectorPanel>();
+            world.trackId = worldTracks[i];
+            OnClick(world.gameObject.AddComponent<UnityEngine.UI.Button>(), world, "OnButtonClick");
+            Activate(world.gameObject);
+            selector.worldSelectorPanels[i] = world;
+        }
+        Holder(selector.gameObject);
+        TriPeaksWorldPurchaseDialog purchase = Prefab(s_Prefabs, typeof(TriPeaksWorldPurchaseDialog)).GetComponent<TriPeaksWorldPurchaseDialog>();
+        foreach (string button in new[] { "buyBtn", "closeBtn" })
+        {
+            GameObject purchaseButton = Create(button, purchase.transform, typeof(UnityEngine.UI.Button));
+            OnClick(purchaseButton.GetComponent<UnityEngine.UI.Button>(), purchase, button == "buyBtn" ? "BuyWorldClicked" : "HideDialog");
+            Activate(purchaseButton);
+        }
+        Holder(purchase.gameObject);
         Activate(Create("ClubPerkTributeMap", null, typeof(ClubPerkTributeMapUIController)));
         IslandBackButtonController back = Create("IslandBackButton", null, typeof(IslandBackButtonController)).GetComponent<IslandBackButtonController>();
         ScreenButton(back, "backBtn", "ExitToWorldMap");

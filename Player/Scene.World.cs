@@ -62,11 +62,6 @@ public static partial class Program
 
         // the rate-app prompt after a won level, its settings as the scene holds them
         RateTripeaks rate = s_Game.rateTripeaks;
-        if (rate == null)
-        {
-            rate = s_Game.rateTripeaks = Create("rateTripeaks", s_Game.transform, typeof(RateTripeaks)).GetComponent<RateTripeaks>();
-            Activate(rate.gameObject);
-        }
         rate.enableRateApp = true;
         rate.levelThreshold = 1;
         rate.numPrompts = 3;
@@ -113,7 +108,7 @@ public static partial class Program
         Transform panel = islandController.islandPanel.transform;
         for (int level = firstLevel; level <= lastLevel; level++)
         {
-            GameObject node = Create("Node", Create("Level_" + level, panel, 0).transform, 1, typeof(Animator), typeof(TikiLevelNode));
+            GameObject node = Create("Node", Create("Level_" + level, panel, typeof(RectTransform)).transform, 1, typeof(Animator), typeof(TikiLevelNode));
             node.GetComponent<Animator>().runtimeAnimatorController = nodeAnimations;
             Activate(node);
         }

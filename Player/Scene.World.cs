@@ -247,7 +247,10 @@ public static partial class Program
         game.poisTreasureRewardDB = rewards;
         game.poisTreasurePFData = layout;
         game.irisPrefab = s_Game.irisPrefab;
-        Wire(game, 1);
+        game.poiAnimPlayer = Create("poiAnimPlayer", poiGame.transform, typeof(AnimationPlayer)).GetComponent<AnimationPlayer>();
+        game.confettiFX = Create("confettiFX", poiGame.transform, typeof(ConfettiFX)).GetComponent<ConfettiFX>();
+        Activate(game.poiAnimPlayer.gameObject);
+        Wire(game, 0);
         poi.GetComponent<PoisTreasure>().poisTreasureGame = game;
         Activate(poiGame);
         Activate(poi);

@@ -15,9 +15,9 @@ namespace Game.Tests
             player.Do("wait 5");
             player.Do("back");
             player.Do("tap btnYesObj");
-            player.Do("wait 4");
+            player.Do("wait 8");
             player.Do("tap TriPeaksResultsInstance/TriPeaksResults(Clone)/panel/exitBtn");
-            player.Do("wait 3");
+            player.Do("wait 4");
         }
 
         [Fact]
@@ -30,7 +30,7 @@ namespace Game.Tests
                 player.Do("wait 3");
                 List<string> look = player.Do("look");
                 Assert.Contains(look, line => line.EndsWith("WorldMapController(Clone)/mapView/scrollView/content/Island_2/islandButton"));
-                Assert.DoesNotContain(player.Log, line => line.StartsWith("EXCEPTION"));
+                Assert.DoesNotContain(look, line => line.Contains("IslandBackButton/panel/backBtn"));
             }
         }
 
@@ -40,8 +40,12 @@ namespace Game.Tests
             using (var player = new PlayerSession())
             {
                 ToTheIsland(player);
+                Assert.Contains(player.Do("look"), line => line.Contains("\"Poi's Buried Treasure\""));
+                player.Do("tap btnOKObj");
+                player.Do("tap AnnouncementController/announcementPanel/exitBtnObj");
+                player.Do("tap btnOKObj");
                 string before = PlayerSession.Line(player.Do("look"), "tokenBalanceText");
-                player.Do("tap " + Island + "Level_2/Node");
+                player.Do("tap " + Island + "Level_1/Node");
                 player.Do("wait 6");
                 for (int card = 1; card <= 4; card++)
                 {

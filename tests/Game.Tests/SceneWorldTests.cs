@@ -42,8 +42,8 @@ namespace Game.Tests
                 ToTheIsland(player);
                 Assert.Contains(player.Do("look"), line => line.Contains("\"Poi's Buried Treasure\""));
                 player.Do("tap btnOKObj");
-                player.Do("tap AnnouncementController/announcementPanel/exitBtnObj");
                 player.Do("tap btnOKObj");
+                player.Do("tap btnNoObj");
                 string before = PlayerSession.Line(player.Do("look"), "tokenBalanceText");
                 player.Do("tap " + Island + "Level_1/Node");
                 player.Do("wait 6");
@@ -59,26 +59,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AfterALevelTheIslandShowsAnAnnouncementThenACoinGiftWhoseYesPays()
+        public void AfterALevelTheIslandOffersACoinGiftWhoseYesPaysAndSkipsTheHighRollersPopup()
         {
-            string folder;
             using (var player = new PlayerSession())
             {
                 ToTheIsland(player);
+                player.Do("tap btnOKObj");
+                player.Do("tap btnOKObj");
                 List<string> look = player.Do("look");
-                Assert.Contains(look, line => line.Contains("bannerTitleText \"A New Island!\""));
-                Assert.DoesNotContain(look, line => line.Contains("High Roller"));
-                player.Do("tap AnnouncementController/announcementPanel/exitBtnObj");
-                folder = player.Folder;
-            }
-            using (var player = new PlayerSession(folder))
-            {
-                player.Do("wait 8");
-                List<string> look = player.Do("look");
-                string before = PlayerSession.Line(look, "tokenBalanceText");
                 Assert.Contains(look, line => line.Contains("\"A Gift for You!\""));
+                Assert.DoesNotContain(look, line => line.Contains("High Roller"));
                 player.Do("tap btnYesObj");
-                Assert.NotEqual(before, PlayerSession.Line(player.Do("look"), "tokenBalanceText"));
+                player.Do("wait 3");
+                Assert.Contains("\"12,750\"", PlayerSession.Line(player.Do("look"), "tokenBalanceText"));
             }
         }
 

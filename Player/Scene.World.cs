@@ -1,4 +1,4 @@
-// The world's part of the first scene: the world map, Treasure Shrine, Poi's Treasure, popups, notifications, cross-promo, rate app.
+// The world's part of the first scene: the islands and the world map, the world selector and purchase, Poi's Treasure, popups, notifications, cross-promo, rate app.
 using UnityEngine;
 
 public static partial class Program

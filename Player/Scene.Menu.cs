@@ -78,8 +78,7 @@ public static partial class Program
         // VIP: its entry set up once the player is synced (the main controller is the initialization's child), its FTUE
         // and progression, the VIP screen (level, points, benefits, time left), its overview of the levels (and FAQ), its
         // activation and pass purchase screens
-        // (the VIP screen hides the HUD's buttons, the world selector's among them)
-        Activate(Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)));
+        // (the VIP screen hides the HUD's buttons, the world selector's among them: it stands in the world's part of the scene)
         GameObject vip = Create("VIPInitialization", null, typeof(VIPInitialization));
         Activate(Create("VIPMainController", vip.transform, 1, typeof(VIPMainController)));
         vip.transform.GetChild(0).gameObject.SetActive(false);

@@ -211,6 +211,7 @@ public static partial class Program
 
         // Each feature's part of the scene.
         LoadIslandHud();
+        LoadShrine();
         LoadMenu();
         LoadClubs();
         LoadWorld();

@@ -401,7 +401,10 @@ public static partial class Program
         OnClickCall call = button.gameObject.AddComponent<OnClickCall>();
         call.target = target;
         call.method = method;
-        call.argument = argument;
+        // kept as Unity keeps an On Click's argument, so that each copy of the prefab keeps it too
+        call.stringArgument = argument as string;
+        call.hasIntArgument = argument is int;
+        call.intArgument = call.hasIntArgument ? (int)argument : 0;
     }
 
     // A button on a screen's panel whose On Click calls that method of the screen.
@@ -416,11 +419,13 @@ public static partial class Program
     {
         public Component target;
         public string method;
-        public object argument;
+        public string stringArgument;
+        public int intArgument;
+        public bool hasIntArgument;
 
         void Awake()
         {
-            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, argument));
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, hasIntArgument ? intArgument : (object)stringArgument));
         }
     }
 

@@ -85,22 +85,27 @@ public static partial class Program
         {
             new IslandManager.IslandInfo { islandName = "Tiki Beach", trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 1, startLevelNum = 1, endLevelNum = 2 },
             new IslandManager.IslandInfo { islandName = "Coconut Cove", trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 2, startLevelNum = 3, endLevelNum = levels },
+            new IslandManager.IslandInfo { islandName = "Sky Harbor", trackID = PlayfieldDataDB.TIKISKIES_TRACK_ID, islandID = 1, startLevelNum = 1, endLevelNum = PlayfieldDataDB.TIKISKIES_TRACK_LEVEL_COUNT },
         };
         Activate(islandManager);
         var nodeAnimations = new RuntimeAnimatorController { name = "LevelNode" };
         nodeAnimations.exitTransitions.Add("LevelNode_unlock", "LevelNode_idle");
         GameObject islands = Create("Islands", null, typeof(IslandInitializerHelper));
         islands.GetComponent<IslandInitializerHelper>().islandInstantiators = new[] { Island(1, 1, 2, nodeAnimations), Island(2, 3, levels, nodeAnimations) };
+        // Tiki Skies (world 2): one island with the levels its track ships
+        islands.GetComponent<IslandInitializerHelper>().tikiSkiesIslandInstantiators = new[] { Island(1, 1, PlayfieldDataDB.TIKISKIES_TRACK_LEVEL_COUNT, nodeAnimations, PlayfieldDataDB.TIKISKIES_TRACK_ID) };
         Activate(islands);
     }
 
-    static Ixviro.V1_1.PrefabInstance Island(int islandID, int firstLevel, int lastLevel, RuntimeAnimatorController nodeAnimations)
+    static Ixviro.V1_1.PrefabInstance Island(int islandID, int firstLevel, int lastLevel, RuntimeAnimatorController nodeAnimations, int trackID = PlayfieldDataDB.MAIN_TRACK_ID)
     {
         GameObject island = Prefab(s_Prefabs, typeof(IslandController));
+        if (trackID != PlayfieldDataDB.MAIN_TRACK_ID)
+            island.name += "_Track" + trackID;
         if (islandID > 1)
             island.name += "_" + islandID;
         var islandController = island.GetComponent<IslandController>();
-        islandController.trackID = PlayfieldDataDB.MAIN_TRACK_ID;
+        islandController.trackID = trackID;
         islandController.islandID = islandID;
         islandController.islandSectorCtrl = null;
         islandController.islandPanel.gameObject.AddComponent<Canvas>();
@@ -117,20 +122,21 @@ public static partial class Program
         return Holder(island);
     }
 
-    // The world map of the main track (the classic world): a scroll view with a panel per island, the tiki board
-    // that jumps between them; the island's back button leads to it.
-    static void LoadWorldMap()
+    // A world's map: a scroll view with a panel per island of its track.
+    static Ixviro.V1_1.PrefabInstance WorldMap(WorldMapController.WorldType worldType, int trackID, int islands)
     {
         GameObject map = Create("WorldMapController", s_Prefabs.transform, typeof(Canvas));
+        if (worldType != WorldMapController.WorldType.CLASSIC)
+            map.name += "_" + worldType;
         GameObject mapView = Create("mapView", map.transform, typeof(RectTransform), typeof(Canvas));
         var scroll = Create("scrollView", mapView.transform, typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)).GetComponent<UnityEngine.UI.ScrollRect>();
         scroll.content = Create("content", scroll.transform, typeof(RectTransform)).GetComponent<RectTransform>();
-        var panels = new WorldMapIslandPanel[2];
+        var panels = new WorldMapIslandPanel[islands];
         for (int i = 0; i < panels.Length; i++)
         {
             GameObject islandPanel = Create("Island_" + (i + 1), scroll.content, typeof(RectTransform));
             panels[i] = islandPanel.AddComponent<WorldMapIslandPanel>();
-            panels[i].trackID = PlayfieldDataDB.MAIN_TRACK_ID;
+            panels[i].trackID = trackID;
             panels[i].islandID = i + 1;
             panels[i].islandButton = Create("islandButton", islandPanel.transform, typeof(Ixviro.V1_1.BetterButton)).GetComponent<Ixviro.V1_1.BetterButton>();
             OnClick(panels[i].islandButton, panels[i], "OnClick");
@@ -141,7 +147,7 @@ public static partial class Program
             Activate(islandPanel);
         }
         WorldMapController controller = map.AddComponent<WorldMapController>();
-        controller.worldType = WorldMapController.WorldType.CLASSIC;
+        controller.worldType = worldType;
         controller.mapViewObj = mapView;
         controller.scrollRect = scroll;
         controller.contentRectTrans = scroll.content;
@@ -153,8 +159,20 @@ public static partial class Program
         Activate(scroll.content.gameObject);
         Activate(scroll.gameObject);
         Activate(mapView);
+        return Holder(map);
+    }
+
+    // The world maps (the classic world's, Tiki Skies'), the tiki board that jumps between the islands; the island's back
+    // button leads to the map.
+    static void LoadWorldMap()
+    {
         GameObject worldMapSwitch = Create("WorldMapSwitch", null, typeof(WorldMapSwitch));
-        worldMapSwitch.GetComponent<WorldMapSwitch>().PrefabInstances = new[] { Holder(map) };
+        // a map for each world, in the order of WorldMapController.WorldType: the classic world's two islands, Tiki Skies' one
+        worldMapSwitch.GetComponent<WorldMapSwitch>().PrefabInstances = new[]
+        {
+            WorldMap(WorldMapController.WorldType.CLASSIC, PlayfieldDataDB.MAIN_TRACK_ID, 2),
+            WorldMap(WorldMapController.WorldType.TIKI_SKIES, PlayfieldDataDB.TIKISKIES_TRACK_ID, 1),
+        };
         Activate(worldMapSwitch);
 
         GameObject tikiBoard = Create("TikiBoard", null, typeof(RectTransform), typeof(TikiBoardController));
@@ -186,6 +204,17 @@ public static partial class Program
             Activate(purchaseButton);
         }
         Holder(purchase.gameObject);
+        // the world unlocked for free at its level: its panel (hidden by its hide clip) with the button that enters the new world
+        TriPeaksWorldUnlockEnterDialog unlockEnter = Prefab(s_Prefabs, typeof(TriPeaksWorldUnlockEnterDialog)).GetComponent<TriPeaksWorldUnlockEnterDialog>();
+        GameObject unlockPanel = unlockEnter.unlockNowFreePanelAnim.gameObject;
+        unlockEnter.unlockNowFreePanelAnim.runtimeAnimatorController = new RuntimeAnimatorController { name = "UnlockNowFree" };
+        unlockEnter.unlockNowFreePanelAnim.runtimeAnimatorController.deactivatingClips.Add("unlockNow_hide", 0.5f);
+        GameObject enterButton = Create("enterBtn", unlockPanel.transform, typeof(UnityEngine.UI.Button));
+        OnClick(enterButton.GetComponent<UnityEngine.UI.Button>(), unlockEnter, "EnterNewWorldClicked");
+        Activate(enterButton);
+        foreach (UnityEngine.UI.Text text in new[] { unlockEnter.unlockCongratulations, unlockEnter.unlockMsg, unlockEnter.btnText })
+            text.transform.SetParent(text == unlockEnter.btnText ? enterButton.transform : unlockPanel.transform, false);
+        Holder(unlockEnter.gameObject);
         Activate(Create("ClubPerkTributeMap", null, typeof(ClubPerkTributeMapUIController)));
         IslandBackButtonController back = Create("IslandBackButton", null, typeof(IslandBackButtonController)).GetComponent<IslandBackButtonController>();
         ScreenButton(back, "backBtn", "ExitToWorldMap");

@@ -24,9 +24,9 @@ public static partial class Program
         InboxManager manager = inbox.GetComponent<InboxManager>();
         ScreenButton(inboxScreen, "closeBtn", "OnCloseButtonClick");
         // each tab's button reloads its tab (forceRefresh)
-        OnClick(inboxScreen.rewardBtn, manager, "OnClickRewardTab", true);
-        OnClick(inboxScreen.msgBtn, manager, "OnClickMsgTab", true);
-        OnClick(inboxScreen.newsBtn, manager, "OnClickNewsTab", true);
+        OnClickWith(inboxScreen.rewardBtn, manager, "OnClickRewardTab", true);
+        OnClickWith(inboxScreen.msgBtn, manager, "OnClickMsgTab", true);
+        OnClickWith(inboxScreen.newsBtn, manager, "OnClickNewsTab", true);
         foreach (InboxTabManager tab in new[] { manager.rewardsTab, manager.msgTab, manager.newsTab })
         {
             tab.transform.SetParent(inboxScreen.panel.transform, false);
@@ -108,6 +108,27 @@ public static partial class Program
 
         // The clouds that cover a change of screen (the daily quests, the clubs, the shrine).
         Activate(Create("LoadingClouds", null, typeof(Canvas), typeof(LoadingClouds)));
+    }
+
+    // A button's On Click entry in a prefab with a bool argument, which each copy of the prefab keeps.
+    static void OnClickWith(Component button, Component target, string method, bool value)
+    {
+        OnClickCallWith call = button.gameObject.AddComponent<OnClickCallWith>();
+        call.target = target;
+        call.method = method;
+        call.value = value;
+    }
+
+    public class OnClickCallWith : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+        public bool value;
+
+        void Awake()
+        {
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, value));
+        }
     }
 
     // A quest's display (title, reward, progress) in its place on a totem or a progress item.

@@ -159,7 +159,6 @@ public static partial class Program
         Activate(perkNumerals);
         Activate(Create("RalteroHud", null, 1, typeof(RalteroHud)));
         Activate(Create("InboxHudButton", null, 1, typeof(InboxHudButtonUIController)));
-        Activate(Create("ClubHudButton", null, 1, typeof(ClubHudButtonController)));
         Activate(Create("FreeCoinsHUD", null, 1, typeof(FreeCoinsHUDController)));
         Activate(Create("TreasureChest", null, 1, typeof(TreasureChestManager)));
         Activate(Create("DCHudButton", null, 1, typeof(DCHudButtonUIController)));
@@ -198,7 +197,6 @@ public static partial class Program
         OnClick(resultsScreen.retryBtn, resultsScreen, "OnRetryButtonClick");
         OnClick(resultsScreen.exitBtn, resultsScreen, "OnCloseButtonClick");
         Holder(results);
-        Holder(Prefab(prefabs, typeof(LeaderboardHudUINew)));
 
         // The island map of the main track: one island with a node for each level of the playfield DB.
         int levels = TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB.Length;

@@ -1,9 +1,126 @@
 // The clubs' part of the first scene: club screens, the club gift shop and the leaderboard event.
+using System;
+using System.Linq;
 using UnityEngine;
 
 public static partial class Program
 {
     static void LoadClubs()
     {
+        GameObject prefabs = s_Prefabs;
+        ClubHudButtonController clubHud = Create("ClubHudButton", null, 1, typeof(ClubHudButtonController)).GetComponent<ClubHudButtonController>();
+        ScreenButton(clubHud, "clubBtn", "OnClicked");
+        Activate(clubHud.gameObject);
+        Activate(Create("ClubPerkVolcanoTimer", null, typeof(ClubPerkVolcanoTimer)));
+        // shared with the island HUD's and the menu's parts of the scene: made here when those have not made them
+        if (LoadingClouds.Inst == null)
+            Activate(Create("LoadingClouds", null, typeof(LoadingClouds), typeof(Canvas)));
+        if (ClubIconData.Inst == null)
+        {
+            ClubIconData icons = Create("ClubIconData", null, typeof(ClubIconData)).GetComponent<ClubIconData>();
+            Sprite[] sprites = BlankSprites(4);
+            icons.icons = new ClubIconData.ClubIcon[sprites.Length];
+            for (int i = 0; i < sprites.Length; i++)
+                icons.icons[i] = new ClubIconData.ClubIcon { id = "club_icon_" + (i + 1), sprite = sprites[i] };
+            Activate(icons.gameObject);
+        }
+        Activate(Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)));
+
+        // the player without a club: recommended club, search, create
+        ClubEntryController entry = Prefab(prefabs, typeof(ClubEntryController)).GetComponent<ClubEntryController>();
+        OnClick(entry.joinBtn, entry, "JoinButtonClicked");
+        OnClick(entry.createBtn, entry, "CreateButtonClicked");
+        ScreenButton(entry, "findBtn", "SearchButtonClicked");
+        ScreenButton(entry, "exitBtn", "ExitButtonClicked");
+        entry.creationLockAnimator.runtimeAnimatorController = new RuntimeAnimatorController { name = "ClubCreationLock" };
+        entry.creationLockAnimator.runtimeAnimatorController.triggerTransitions.Add("unlock", "lock_unlock");
+        entry.creationLockAnimator.runtimeAnimatorController.exitTransitions.Add("lock_unlock", "lock_unlockedidle");
+        Holder(entry.gameObject);
+
+        ClubCreateController create = Prefab(prefabs, typeof(ClubCreateController)).GetComponent<ClubCreateController>();
+        create.nameInputField.textComponent = create.nameTextUI;
+        create.mottoInputField.textComponent = create.mottoTextUI;
+        OnClick(create.createBtn, create, "CreateButtonClicked");
+        OnClick(create.leftArrowBtn, create, "LeftArrowClicked");
+        OnClick(create.rightArrowBtn, create, "RightArrowClicked");
+        OnClick(create.clubTypeLeftArrowBtn, create, "ClubTypeLeftArrowClicked");
+        OnClick(create.clubTypeRightArrowBtn, create, "ClubTypeRightArrowClicked");
+        ScreenButton(create, "iconBtn", "OnIconButtonClicked");
+        ScreenButton(create, "exitBtn", "ExitButtonClicked");
+        Holder(create.gameObject);
+
+        ClubBrowseUIController browse = Prefab(prefabs, typeof(ClubBrowseUIController)).GetComponent<ClubBrowseUIController>();
+        Holder(browse.gameObject);
+
+        // the club's island: clubhouse, perk island, gift shop
+        ClubMainScreenController main = Prefab(prefabs, typeof(ClubMainScreenController)).GetComponent<ClubMainScreenController>();
+        // its parts stand under the panel it shows and hides
+        foreach (Transform part in main.transform.Cast<Transform>().ToArray())
+            if (part.gameObject != main.panel)
+                part.SetParent(main.panel.transform, false);
+        OnClick(main.clubhouseButton, main, "ClubHouseButtonClicked");
+        OnClick(main.perkIslandButton, main, "PerkIslandButtonClicked");
+        GameObject exit = Create("exitBtn", main.panel.transform, typeof(UnityEngine.UI.Button));
+        OnClick(exit.GetComponent<UnityEngine.UI.Button>(), main, "ExitButtonClicked");
+        Activate(exit);
+        main.islandPerkIcons = new[] { new PerkNumeralData.PerkNumIcon { id = "1", sprite = BlankSprites(1)[0] } };
+        main.specialIcons = new PerkNumeralData.PerkNumIcon[0];
+        main.perkStones = new ClubMainScreenController.PerkStone[0];
+        Holder(main.gameObject);
+
+        ClubhouseUIV2Controller clubhouse = Prefab(prefabs, typeof(ClubhouseUIV2Controller)).GetComponent<ClubhouseUIV2Controller>();
+        OnClick(clubhouse.myClubBtn, clubhouse, "SwitchToMyClub");
+        OnClick(clubhouse.topClubBtn, clubhouse, "SwitchToTopTab");
+        OnClick(clubhouse.browseClubBtn, clubhouse, "SwitchToBrowseTab");
+        OnClick(clubhouse.manageButtonGO.AddComponent<UnityEngine.UI.Button>(), clubhouse, "OnManageButtonClicked");
+        ScreenButton(clubhouse, "leaveBtn", "OnLeaveButtonClicked");
+        ScreenButton(clubhouse, "inviteBtn", "OnInviteButtonClicked");
+        ScreenButton(clubhouse, "exitBtn", "OnExitButtonClicked");
+        clubhouse.searchInputUI.onEndEdit.AddListener(text => ClubhouseUIV2Controller.Inst.OnSearchEndEdit());
+        clubhouse.inTheClubSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();
+        clubhouse.outTheClubSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();
+        clubhouse.ClubMemberEntryUIPrefab = Create("ClubMemberEntry", prefabs.transform, 1, typeof(ClubMemberEntryV2UI));
+        Activate(clubhouse.ClubMemberEntryUIPrefab);
+        clubhouse.ClubEntryUIPrefab = Row(prefabs, typeof(ClubEntryV2UI), "OnClicked");
+        Holder(clubhouse.gameObject);
+
+        ClubInfoUIController info = Prefab(prefabs, typeof(ClubInfoUIController)).GetComponent<ClubInfoUIController>();
+        OnClick(info.joinBtn.AddComponent<UnityEngine.UI.Button>(), info, "OnJoinButtonClicked");
+        ScreenButton(info, "exitBtn", "Hide");
+        info.ClubMemberEntryUIPrefab = clubhouse.ClubMemberEntryUIPrefab;
+        Holder(info.gameObject);
+
+        ClubManageUIController manage = Prefab(prefabs, typeof(ClubManageUIController)).GetComponent<ClubManageUIController>();
+        manage.mottoInputFieldUI.textComponent = manage.mottoTextUI;
+        OnClick(manage.applyBtn, manage, "ApplyButtonClicked");
+        OnClick(manage.leftArrowBtn, manage, "leftArrowClicked");
+        OnClick(manage.rightArrowBtn, manage, "rightArrowClicked");
+        OnClick(manage.clubTypeLeftArrowBtn, manage, "ClubTypeLeftArrowClicked");
+        OnClick(manage.clubTypeRightArrowBtn, manage, "ClubTypeRightArrowClicked");
+        ScreenButton(manage, "iconBtn", "ClubIconClicked");
+        ScreenButton(manage, "exitBtn", "ExitButtonClicked");
+        Holder(manage.gameObject);
+
+        ClubInviteUIController invite = Prefab(prefabs, typeof(ClubInviteUIController)).GetComponent<ClubInviteUIController>();
+        ScreenButton(invite, "facebookLoginBtn", "OnFacebookLoginButtonClicked");
+        ScreenButton(invite, "closeBtn", "OnCloseButtonClick");
+        Holder(invite.gameObject);
+
+        // the club's chat beside its island
+        ChatUIController chat = Create("ChatUI", null, 1, typeof(ChatUIController)).GetComponent<ChatUIController>();
+        ScreenButton(chat, "sendBtn", "SendButtonClicked");
+        chat.chatEntryPrefab.transform.SetParent(prefabs.transform, false);
+        Activate(chat.gameObject);
+
+        Holder(Prefab(prefabs, typeof(LeaderboardHudUINew)));
+    }
+
+    // A list row's prefab: its component, and a button whose On Click calls that method of the row.
+    static GameObject Row(GameObject prefabs, Type row, string method)
+    {
+        GameObject go = Create(row.Name, prefabs.transform, 1, row, typeof(UnityEngine.UI.Button));
+        OnClick(go.GetComponent<UnityEngine.UI.Button>(), go.GetComponent(row), method);
+        Activate(go);
+        return go;
     }
 }

@@ -50,10 +50,12 @@ public static partial class GameServer
             leaderboards = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>();
             treasureShrineWinner = null;
             GameServer.dataFile = dataFile;
-            if (dataFile != null && File.Exists(dataFile))
+            var state = dataFile != null && File.Exists(dataFile) ? (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(dataFile)) : null;
+            if (state != null)
             {
-                Load((Dictionary<string, object>)Json.Deserialize(File.ReadAllText(dataFile)));
+                Load(state);
             }
+            StartClubs(state);
         }
         string url;
         listener = LoopbackListener.Start("GameServer", Respond, out url);
@@ -182,20 +184,17 @@ public static partial class GameServer
                 int first = Math.Max(0, Convert.ToInt32(Value(query, "rank") ?? "1") - 13);
                 return Ok(all.GetRange(Math.Min(first, all.Count), Math.Min(25, all.Count - Math.Min(first, all.Count))));
             case "clubs":
-                if (Value(query, "clubName") == null)
-                {
-                    return Error(404, NotFound, "No such club");
-                }
-                return Ok(Meta(new Dictionary<string, object> { { "array", new List<object>() } }));
             case "clubs/members":
+            case "clubs/member":
             case "clubs/gifts/thanks":
+            case "clubs/perks":
             case "clubs/perks/rank/top":
             case "clubs/perks/rank/aroundme":
-                return Ok(Meta(new Dictionary<string, object> { { "array", new List<object>() } }));
             case "clubs/recommended":
-                return Ok(Meta(new Dictionary<string, object> { { "clubs", new List<object>() }, { "perks", new List<object>() } }));
             case "clubs/search":
-                return Ok(Meta(new Dictionary<string, object> { { "clubs", new List<object>() }, { "perks", new List<object>() }, { "cursor", null }, { "exactSearch", Value(query, "exactSearch") == "yes" } }));
+            case "clubs/booster":
+            case "clubs/gifts/free_gift":
+                return ClubsGet(path, query);
             case "treasureshrine/winner":
                 if (treasureShrineWinner == null)
                 {
@@ -243,8 +242,17 @@ public static partial class GameServer
             case "treasureshrine/winner":
                 treasureShrineWinner = body;
                 return Ok(Meta(new Dictionary<string, object>()));
+            case "clubs":
+            case "clubs/manage":
+            case "clubs/members":
+            case "clubs/reqjoin":
+            case "clubs/perks":
+            case "clubs/perks/get_or_create":
+            case "clubs/booster":
+            case "clubs/gifts/free_gift":
+            case "clubs/gifts/free_gift_claim":
             case "clubs/fbfriends":
-                return Ok(Meta(new Dictionary<string, object> { { "array", new List<object>() } }));
+                return ClubsPost(path, user, body);
             case "leaderboard/score":
                 return Ok(Meta(Score(body)));
             case "player/dailybonus/claim":
@@ -569,6 +577,7 @@ public static partial class GameServer
         {
             { "players", players }, { "dailyBonus", dailyBonus }, { "messages", messages }, { "lastReads", lastReads },
             { "syncData", syncData }, { "leaderboards", leaderboards }, { "posted", posted }, { "treasureShrineWinner", treasureShrineWinner },
+            { "clubs", SavedClubs() },
         };
         File.WriteAllText(dataFile, Json.Serialize(state));
     }

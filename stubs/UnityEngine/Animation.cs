@@ -60,7 +60,13 @@ namespace UnityEngine
 
         public static int StringToHash(string name) { unchecked { int h = 0; foreach (char c in name ?? "") h = h * 31 + c; return h; } }
         public void SetBool(string name, bool value) { m_Params[StringToHash(name)] = value; }
-        public void SetTrigger(string name) { m_Params[StringToHash(name)] = true; }
+        public void SetTrigger(string name)
+        {
+            m_Params[StringToHash(name)] = true;
+            string next;
+            if (runtimeAnimatorController != null && runtimeAnimatorController.triggerTransitions.TryGetValue(name, out next))
+                Play(next);
+        }
         public void SetTrigger(int id) { m_Params[id] = true; }
         public void ResetTrigger(string name) { m_Params.Remove(StringToHash(name)); }
         public void ResetTrigger(int id) { m_Params.Remove(id); }
@@ -83,10 +89,12 @@ namespace UnityEngine
         public void StopPlayback() { }
     }
 
-    // The controller asset: which state follows a state once its clip has played (its exit-time transition).
+    // The controller asset: which state follows a state once its clip has played (its exit-time transition),
+    // and which state a trigger moves to.
     public class RuntimeAnimatorController : Object
     {
         public readonly Dictionary<string, string> exitTransitions = new Dictionary<string, string>();
+        public readonly Dictionary<string, string> triggerTransitions = new Dictionary<string, string>();
 
         internal bool TryGetExit(int state, out string next)
         {

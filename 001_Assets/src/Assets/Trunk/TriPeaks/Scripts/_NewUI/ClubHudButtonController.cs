@@ -72,6 +72,22 @@ public class ClubHudButtonController : UIBaseController
 		{
 			return ShowClubLevelLimitDialog();
 		}
-		return ClubMainScreenController.Inst.WaitShow(new ClubMainScreenController.ShowCfg());
+		// a player without a club gets the club entry (recommended club, search, create); a member, the club's island
+		ClubsOperationManager.Inst.GetClubByUserId(PlayerData.GetPlayerData().userId, (club, error) =>
+		{
+			if (error != null && error.code == GAENetworkError.NOT_FOUND)
+			{
+				ClubEntryController.LoadAndCall((ClubEntryController inst) => { inst.Show(); });
+			}
+			else if (error != null)
+			{
+				GenericDialog.Inst.Alert(error.alertTitle, error.alertMessage);
+			}
+			else
+			{
+				UpdateMgr.Inst.StartSequence(ClubMainScreenController.DoLoadAndCall(inst => inst.WaitShow(new ClubMainScreenController.ShowCfg())));
+			}
+		});
+		return null;
 	}
 }

@@ -24,6 +24,20 @@ public static partial class Program
                 icons.icons[i] = new ClubIconData.ClubIcon { id = "club_icon_" + (i + 1), sprite = sprites[i] };
             Activate(icons.gameObject);
         }
+        if (ProfilePageData.Inst == null)
+        {
+            ProfilePageData profiles = Create("ProfilePageData", null, typeof(ProfilePageData)).GetComponent<ProfilePageData>();
+            profiles.pics = new[] { new ProfilePageData.ProfilePic { id = ProfilePageData.DefaultPicId, sprite = BlankSprites(1)[0] } };
+            Activate(profiles.gameObject);
+        }
+        if (PortraitCollectionData.Inst == null)
+        {
+            PortraitCollectionData portraits = Create("PortraitCollectionData", null, typeof(PortraitCollectionData)).GetComponent<PortraitCollectionData>();
+            portraits.defaultSprite = BlankSprites(1)[0];
+            portraits.portraitSprites = new Sprite[0];
+            portraits.defaultSprites = new[] { portraits.defaultSprite };
+            Activate(portraits.gameObject);
+        }
         Activate(Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)));
 
         // the player without a club: recommended club, search, create
@@ -66,7 +80,21 @@ public static partial class Program
         main.islandPerkIcons = new[] { new PerkNumeralData.PerkNumIcon { id = "1", sprite = BlankSprites(1)[0] } };
         main.specialIcons = new PerkNumeralData.PerkNumIcon[0];
         main.perkStones = new ClubMainScreenController.PerkStone[0];
+        GiftshopIslandButtonController giftshopIsland = main.giftshopIslandGO.AddComponent<GiftshopIslandButtonController>();
+        Wire(giftshopIsland, 1);
+        OnClick(giftshopIsland.giftshopIslandButton, giftshopIsland, "GiftShopButtonClicked");
         Holder(main.gameObject);
+
+        // the club's gift shop: a card for each bundle, bought through the store
+        GiftShopUIController giftShop = Prefab(prefabs, typeof(GiftShopUIController)).GetComponent<GiftShopUIController>();
+        OnClick(giftShop.closeButton, giftShop, "OnClickCloseButton");
+        GameObject giftCard = Create("GiftShopListItem", prefabs.transform, 1, typeof(GiftShopListItemController));
+        GameObject buy = Create("buyBtn", giftCard.transform, typeof(UnityEngine.UI.Button));
+        OnClick(buy.GetComponent<UnityEngine.UI.Button>(), giftCard.GetComponent<GiftShopListItemController>(), "Purchase");
+        Activate(buy);
+        Activate(giftCard);
+        giftShop.giftShopListItemPrefab = giftCard;
+        Holder(giftShop.gameObject);
 
         ClubhouseUIV2Controller clubhouse = Prefab(prefabs, typeof(ClubhouseUIV2Controller)).GetComponent<ClubhouseUIV2Controller>();
         OnClick(clubhouse.myClubBtn, clubhouse, "SwitchToMyClub");

@@ -140,7 +140,62 @@ public static partial class Program
         chat.chatEntryPrefab.transform.SetParent(prefabs.transform, false);
         Activate(chat.gameObject);
 
-        Holder(Prefab(prefabs, typeof(LeaderboardHudUINew)));
+        LoadLeaderboard(prefabs);
+    }
+
+    // The leaderboard event: the HUD button (rank and score), the board of ranks, the event's start and its reward.
+    static void LoadLeaderboard(GameObject prefabs)
+    {
+        LeaderboardHudUINew hud = Prefab(prefabs, typeof(LeaderboardHudUINew)).GetComponent<LeaderboardHudUINew>();
+        OnClick(hud.leaderboardHudButton, hud, "ButtonClicked");
+        Holder(hud.gameObject);
+
+        // the board: the player's rank and score, and a row for each player around that rank
+        LeaderboardContainerUI board = Create("Leaderboard", null, 1, typeof(LeaderboardContainerUI), typeof(Ixviro.V1_1.EventStates), typeof(ProfilePageHelper)).GetComponent<LeaderboardContainerUI>();
+        LeaderboardRankView ranks = Create("rankView", board.panel.transform, 1, typeof(LeaderboardRankView)).GetComponent<LeaderboardRankView>();
+        ranks.maxNumRows = 25;
+        GameObject row = Create("LeaderboardRankRow", prefabs.transform, 1, typeof(LeaderboardRankRow), typeof(Ixviro.V1_0.euView), typeof(ProfilePageHelper));
+        LeaderboardRankRow rowParts = row.GetComponent<LeaderboardRankRow>();
+        rowParts.urlToImage.gameObject.AddComponent<QuadRenderer>();
+        Activate(Create("quad", rowParts.urlToImage.transform, typeof(QuadNode)));
+        Activate(row);
+        ranks.rowTemplate = row;
+        Activate(ranks.gameObject);
+        ScreenButton(board, "closeBtn", "Hide");
+        var boardStates = board.GetComponent<Ixviro.V1_1.EventStates>();
+        boardStates.states = new[] { State("hide", () => board.Hide()), State("show", () => { board.Show(); ranks.ShowRanks(null); }) };
+        boardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        board.uiEventStates = boardStates;
+        Activate(board.gameObject);
+        s_Game.leaderboardEventStates = boardStates;
+        NewUICompatibilityHelper.Inst.leaderboardES = boardStates;
+
+        // the event's start, told once per event; at its end the board opens
+        LeaderboardEventStart start = Create("LeaderboardEventStart", null, 1, typeof(LeaderboardEventStart), typeof(Ixviro.V1_1.EventStates)).GetComponent<LeaderboardEventStart>();
+        start.cscene.screens = new Cutscene.DialogScreen[0];
+        var startStates = start.eventStartStates = start.GetComponent<Ixviro.V1_1.EventStates>();
+        startStates.states = new[] { State("hide", () => start.gameObject.SetActive(false)), State("show", () => start.gameObject.SetActive(true)),
+            State("abort", () => { start.gameObject.SetActive(false); boardStates.ChangeStateTo("show"); }) };
+        startStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        startStates.currentState = "hide";
+        NewUICompatibilityHelper.Inst.leaderboardEventStartES = startStates;
+
+        // the reward of an ended event
+        LeaderboardRewardUI reward = Create("LeaderboardReward", null, 1, typeof(LeaderboardRewardUI), typeof(Ixviro.V1_1.EventStates)).GetComponent<LeaderboardRewardUI>();
+        var rewardStates = reward.GetComponent<Ixviro.V1_1.EventStates>();
+        rewardStates.states = new[] { State("hide", () => reward.panel.SetActive(false)), State("display", () => reward.panel.SetActive(true)) };
+        rewardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        GameObject collect = Create("collectBtn", reward.panel.transform, typeof(UnityEngine.UI.Button));
+        collect.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewardStates.ChangeStateTo("hide"));
+        Activate(collect);
+        Activate(reward.gameObject);
+        NewUICompatibilityHelper.Inst.leaderboardRewardES = rewardStates;
+    }
+
+    // A state of a scene's EventStates, with what its entry does.
+    static Ixviro.V1_1.EventStates.State State(string name, Action onEnter)
+    {
+        return new Ixviro.V1_1.EventStates.State { state = name, onEnter = new Ixviro.V1_1.EventCallback { calls = new Ixviro.V1_1.SerializedCall[] { onEnter } } };
     }
 
     // A list row's prefab: its component, and a button whose On Click calls that method of the row.

@@ -104,12 +104,13 @@ public static partial class Program
         ScreenButton(clubhouse, "leaveBtn", "OnLeaveButtonClicked");
         ScreenButton(clubhouse, "inviteBtn", "OnInviteButtonClicked");
         ScreenButton(clubhouse, "exitBtn", "OnExitButtonClicked");
-        clubhouse.searchInputUI.onEndEdit.AddListener(text => ClubhouseUIV2Controller.Inst.OnSearchEndEdit());
+        OnEndEdit(clubhouse.searchInputUI, clubhouse, "OnSearchEndEdit");
         clubhouse.inTheClubSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();
         clubhouse.outTheClubSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();
         clubhouse.ClubMemberEntryUIPrefab = Create("ClubMemberEntry", prefabs.transform, 1, typeof(ClubMemberEntryV2UI));
         Activate(clubhouse.ClubMemberEntryUIPrefab);
         clubhouse.ClubEntryUIPrefab = Row(prefabs, typeof(ClubEntryV2UI), "OnClicked");
+        Activate(clubhouse.browseTabListRootNode);
         Holder(clubhouse.gameObject);
 
         ClubInfoUIController info = Prefab(prefabs, typeof(ClubInfoUIController)).GetComponent<ClubInfoUIController>();
@@ -196,6 +197,25 @@ public static partial class Program
     static Ixviro.V1_1.EventStates.State State(string name, Action onEnter)
     {
         return new Ixviro.V1_1.EventStates.State { state = name, onEnter = new Ixviro.V1_1.EventCallback { calls = new Ixviro.V1_1.SerializedCall[] { onEnter } } };
+    }
+
+    // An input field's On End Edit entry in a prefab: the method of a component there, which each copy keeps.
+    static void OnEndEdit(UnityEngine.UI.InputField field, Component target, string method)
+    {
+        OnEndEditCall call = field.gameObject.AddComponent<OnEndEditCall>();
+        call.target = target;
+        call.method = method;
+    }
+
+    public class OnEndEditCall : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+
+        void Awake()
+        {
+            GetComponent<UnityEngine.UI.InputField>().onEndEdit.AddListener(text => target.SendMessage(method));
+        }
     }
 
     // A list row's prefab: its component, and a button whose On Click calls that method of the row.

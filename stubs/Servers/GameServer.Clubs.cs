@@ -181,6 +181,7 @@ public static partial class GameServer
                 return Error(400, "INVALID_TARGET", "Invite only");
             }
             AddMember(joined, user, body);
+            joined["ownerId"] = Value(joined, "ownerId") ?? user;
             return Ok(Meta(new Dictionary<string, object>(joined)));
         }
         if (club == null)
@@ -210,10 +211,6 @@ public static partial class GameServer
                             break;
                         }
                     }
-                }
-                if (Convert.ToInt32(club["memberCount"]) == 0)
-                {
-                    clubs.Remove(Value(club, "clubId"));
                 }
                 if (action == "kick")
                 {

@@ -192,19 +192,35 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AWonLevelPostsALeaderboardScoreAndItsHudOpensTheEvent()
+        public void AWonLevelPostsALeaderboardScoreTheHudShowsTheRankAndTheEndedEventGivesItsReward()
         {
-            using (var player = new PlayerSession())
+            // the device's win of level 1 counted in last week's event, which is over
+            string folder = device.Copy();
+            string prefs = Path.Combine(folder, "PlayerData", "PlayerPrefs.json"), server = Path.Combine(folder, "PlayerData", "GameServer.json");
+            File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("lb_island_wins\\\"", "lb_island_wins_2019\\\""));
+            File.WriteAllText(server, File.ReadAllText(server).Replace("\"lb_island_wins\"", "\"lb_island_wins_2019\""));
+            using (var player = new PlayerSession(folder))
             {
+                const string Hud = "LeaderboardHudUINewInstance/LeaderboardHudUINew(Clone)/panel/";
                 player.Do("wait 6");
+                player.Do("tap btnNoObj");
+                player.Do("tap btnOKObj");
+                player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.Do("tap playBtn");
                 WinLevel(player);
                 Assert.Contains(player.Log, line => line.Contains("POST leaderboard/score -> 200"));
                 player.Do("tap TriPeaksResultsInstance/TriPeaksResults(Clone)/panel/exitBtn");
                 player.Do("wait 2");
                 List<string> map = player.Do("look");
-                PlayerSession.Line(map, "LeaderboardHudUINew(Clone)/panel/timeRemainingSuffix \"remaining\"");
-                player.Do("tap btnNoObj");
-                player.Do("tap LeaderboardHudUINewInstance/LeaderboardHudUINew(Clone)/panel/leaderboardHudButton");
+                PlayerSession.Line(map, Hud + "myRank \"# 1\"");
+                PlayerSession.Line(map, Hud + "timeRemainingText \"Claim\"");
+                player.Do("tap " + Hud + "leaderboardHudButton");
+                player.Do("wait 1");
+                List<string> reward = player.Do("look");
+                PlayerSession.Line(reward, "LeaderboardReward/rankText \"#1\"");
+                PlayerSession.Line(reward, "LeaderboardReward/rewardText \"5,000\"");
+                player.Do("tap LeaderboardReward/panel/collectBtn");
+                player.Do("tap " + Hud + "leaderboardHudButton");
                 PlayerSession.Line(player.Do("look"), "LeaderboardEventStart");
             }
         }

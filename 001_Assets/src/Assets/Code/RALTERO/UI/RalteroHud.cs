@@ -104,9 +104,15 @@ public class RalteroHud : MonoBehaviour
 		pcBadge.SetActive(false);
 	}
 
+	// the menu button: opens the Raltero menu (profile and settings)
+	public void OnRalteroButtonClick()
+	{
+		RalteroMenuUIController.LoadAndCall(inst => { inst.profileShowCfg = null; inst.WaitShow(); });
+	}
+
 	// the VIP button: opens the VIP main screen
 	public void OnVIPHudButtonClick()
 	{
-		VIPMainUIController.LoadAndCall(inst => { }, true);
+		VIPMainUIController.LoadAndCall(inst => inst.Show());
 	}
 }

@@ -12,33 +12,9 @@ public static partial class Program
         ScreenButton(clubHud, "clubBtn", "OnClicked");
         Activate(clubHud.gameObject);
         Activate(Create("ClubPerkVolcanoTimer", null, typeof(ClubPerkVolcanoTimer)));
-        // shared with the island HUD's and the menu's parts of the scene: made here when those have not made them
+        // shared with the island HUD's part of the scene: made here when that has not made it
         if (LoadingClouds.Inst == null)
             Activate(Create("LoadingClouds", null, typeof(LoadingClouds), typeof(Canvas)));
-        if (ClubIconData.Inst == null)
-        {
-            ClubIconData icons = Create("ClubIconData", null, typeof(ClubIconData)).GetComponent<ClubIconData>();
-            Sprite[] sprites = BlankSprites(4);
-            icons.icons = new ClubIconData.ClubIcon[sprites.Length];
-            for (int i = 0; i < sprites.Length; i++)
-                icons.icons[i] = new ClubIconData.ClubIcon { id = "club_icon_" + (i + 1), sprite = sprites[i] };
-            Activate(icons.gameObject);
-        }
-        if (ProfilePageData.Inst == null)
-        {
-            ProfilePageData profiles = Create("ProfilePageData", null, typeof(ProfilePageData)).GetComponent<ProfilePageData>();
-            profiles.pics = new[] { new ProfilePageData.ProfilePic { id = ProfilePageData.DefaultPicId, sprite = BlankSprites(1)[0] } };
-            Activate(profiles.gameObject);
-        }
-        if (PortraitCollectionData.Inst == null)
-        {
-            PortraitCollectionData portraits = Create("PortraitCollectionData", null, typeof(PortraitCollectionData)).GetComponent<PortraitCollectionData>();
-            portraits.defaultSprite = BlankSprites(1)[0];
-            portraits.portraitSprites = new Sprite[0];
-            portraits.defaultSprites = new[] { portraits.defaultSprite };
-            Activate(portraits.gameObject);
-        }
-        Activate(Create("WorldSelectorButton", null, 1, typeof(WorldSelectorButtonController)));
 
         // the player without a club: recommended club, search, create
         ClubEntryController entry = Prefab(prefabs, typeof(ClubEntryController)).GetComponent<ClubEntryController>();
@@ -197,25 +173,6 @@ public static partial class Program
     static Ixviro.V1_1.EventStates.State State(string name, Action onEnter)
     {
         return new Ixviro.V1_1.EventStates.State { state = name, onEnter = new Ixviro.V1_1.EventCallback { calls = new Ixviro.V1_1.SerializedCall[] { onEnter } } };
-    }
-
-    // An input field's On End Edit entry in a prefab: the method of a component there, which each copy keeps.
-    static void OnEndEdit(UnityEngine.UI.InputField field, Component target, string method)
-    {
-        OnEndEditCall call = field.gameObject.AddComponent<OnEndEditCall>();
-        call.target = target;
-        call.method = method;
-    }
-
-    public class OnEndEditCall : MonoBehaviour
-    {
-        public Component target;
-        public string method;
-
-        void Awake()
-        {
-            GetComponent<UnityEngine.UI.InputField>().onEndEdit.AddListener(text => target.SendMessage(method));
-        }
     }
 
     // A list row's prefab: its component, and a button whose On Click calls that method of the row.

@@ -120,7 +120,8 @@ namespace Game.Tests
                 player.Do("tap btnYesObj");                 // "Clubs Unlocked!": GO
                 player.Do("wait 1");
                 Assert.Contains(player.Do("look"), line => line.Contains(Entry + "createBtn"));
-                player.Do("tap btnOKObj");                  // the daily bonus, and no club to recommend yet
+                player.Do("tap btnOKObj");                  // no club to recommend yet, a new world (maybe later), the daily bonus
+                player.Do("tap btnNoObj");
                 player.Do("tap btnOKObj");
                 player.Do("tap " + Entry + "createBtn");
                 player.Do("tap " + Create + "createBtn");
@@ -171,6 +172,7 @@ namespace Game.Tests
                 player.Do("tap btnYesObj");
                 player.Do("wait 1");
                 player.Do("tap btnOKObj");
+                player.Do("tap btnNoObj");
                 player.Do("tap btnOKObj");
                 player.Do("tap " + Entry + "createBtn");
                 player.Do("type " + Create + "nameInputField Gift Club");
@@ -203,6 +205,7 @@ namespace Game.Tests
             {
                 const string Hud = "LeaderboardHudUINewInstance/LeaderboardHudUINew(Clone)/panel/";
                 player.Do("wait 6");
+                player.Do("tap btnNoObj");                  // clubs unlocked and a new world: maybe later; the daily bonus
                 player.Do("tap btnNoObj");
                 player.Do("tap btnOKObj");
                 player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");

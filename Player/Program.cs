@@ -160,7 +160,6 @@ public static partial class Program
         GameObject perkNumerals = Create("PerkNumeralData", null, typeof(PerkNumeralData));
         perkNumerals.GetComponent<PerkNumeralData>().icons = new[] { new PerkNumeralData.PerkNumIcon { id = "1" } };
         Activate(perkNumerals);
-        Activate(Create("ClubHudButton", null, 1, typeof(ClubHudButtonController)));
         Activate(Create("ShareAppHudButton", null, 1, typeof(ShareAppHudButtonUICtrl)));
         GenericDialog dialog = Create("GenericDialog", null, 1, typeof(GenericDialog)).GetComponent<GenericDialog>();
         OnClick(dialog.btnOKObj.AddComponent<UnityEngine.UI.Button>(), dialog, "OnClickOKButton");
@@ -205,7 +204,6 @@ public static partial class Program
         OnClick(resultsScreen.exitBtn, resultsScreen, "OnCloseButtonClick");
         OnClick(resultsScreen.exitBtn, triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
         Holder(results);
-        Holder(Prefab(prefabs, typeof(LeaderboardHudUINew)));
 
         LoadIslands();
 

@@ -171,7 +171,6 @@ public static partial class Program
         Activate(Create("PopoutDialogMgr", null, typeof(PopoutDialogMgr), typeof(Ixviro.V1_1.UIEventModalStack)));
         Activate(Create("SupersonicManager", null, typeof(SupersonicManager)));
         Activate(Create("LocalNotificationManager", null, typeof(LocalNotificationManager)));
-        Activate(Create("CurrentTime", null, typeof(CurrentTime)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
         Activate(Create("IslandBackButton", null, typeof(IslandBackButtonController)));
         Activate(Create("ClubPerkTributeIsland", null, typeof(ClubPerkTributeIslandUIController)));

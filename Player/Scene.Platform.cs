@@ -1,14 +1,34 @@
 // The platform's part of the first scene: what the container hands the game (services, dialogs, sideloading) and its scene objects.
+using System;
+using Raltero.Api;
 using UnityEngine;
 
 public static partial class Program
 {
-    // The container's services, after the editor boot's and before the scene.
+    // The container's services, after the editor boot's and before the scene: the platform's configuration as its
+    // server has it, and the platform dialogs shown on screen.
     static void LoadPlatformServices()
     {
+        RalteroApplication raltero = RalteroApplication.Instance;
+        bool answered = false;
+        raltero.GetRequiredService<IProxyClient>().GetConfiguration(result =>
+        {
+            answered = true;
+            if (result.HasResult)
+                raltero.AddService(result.GetResult<IRalteroConfiguration>());
+        });
+        for (int i = 0; i < 300 && !answered; i++)
+            Wait(FrameTime);
+        raltero.AddService(typeof(IMessageService), new Raltero.Core.Services.DialogMessageService());
     }
 
     static void LoadPlatform()
     {
+        // the game's time from the game server, signed with the server's key
+        CurrentTime currentTime = Create("CurrentTime", null, typeof(CurrentTime)).GetComponent<CurrentTime>();
+        currentTime.prodUrl = Environment.GetEnvironmentVariable(GAENetwork.ServerUrlSetting) + "rest/currenttime";
+        typeof(Signature).GetField("PUBLIC_KEY", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, GameServer.TimeKey);
+        Activate(currentTime.gameObject);
+        Activate(Create("shared", null));
     }
 }

@@ -212,6 +212,8 @@ public static partial class GameServer
                     }
                 }
                 return Ok(new Dictionary<string, object> { { "seed", "not_found" } });
+            case "rest/currenttime":
+                return Ok(ServerTime());
             case "syncdata/v1":
                 return Ok(SyncAnswer(Value(query, "uuid") ?? string.Empty, (Value(query, "namespaces") ?? string.Empty).Split(',')));
             case "inbox":

@@ -130,6 +130,11 @@ public static partial class PlatformServer
 
     static void Answer(HttpListenerContext context)
     {
+        if (context.Request.HttpMethod == "GET")
+        {
+            Serve(context);
+            return;
+        }
         string body;
         using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
         {
@@ -315,9 +320,9 @@ public static partial class PlatformServer
             case "getNewsfeed":
                 return new Dictionary<string, object> { { "newsfeed", new List<object>() } };
             case "getConfiguration":
-                return new Dictionary<string, object> { { "configuration", new Dictionary<string, object>() } };
+                return Configuration();
             case "getCohorts":
-                return new Dictionary<string, object> { { "cohorts", new Dictionary<string, object>() } };
+                return Cohorts();
             case "getAnnouncements":
                 Required(user);
                 return new Dictionary<string, object> { { "announcements", new List<object>() } };
@@ -342,6 +347,7 @@ public static partial class PlatformServer
             case "RestPassThrough":
                 return RestPassThrough(Required(user), parameters);
             case "reportAnalyticEvent":
+                return ReportAnalytic(user != null ? user.Username : null, parameters);
             case "notifyError":
             case "notifyEvent":
             case "notifyDownload":
@@ -443,7 +449,7 @@ public static partial class PlatformServer
         {
             { "user", userData },
             { "session", new Dictionary<string, object> { { "id", sessionId }, { "user_id", user.Id } } },
-            { "cohorts", new Dictionary<string, object>() },
+            { "cohorts", Data("cohorts") },
             { "userContext", user.Context }
         };
     }

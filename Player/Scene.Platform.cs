@@ -10,6 +10,14 @@ public static partial class Program
     static void LoadPlatformServices()
     {
         RalteroApplication raltero = RalteroApplication.Instance;
+        if (raltero.GetService<IMessageService>() is Raltero.Core.Services.DialogMessageService)
+            return;
+        // the game's restart (TriPeaks.RestartApp) loads the first scene again: the player builds its objects anew
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene == UnityEngine.SceneManagement.SceneManager.GetSceneByBuildIndex(0))
+                LoadFirstScene();
+        };
         bool answered = false;
         raltero.GetRequiredService<IProxyClient>().GetConfiguration(result =>
         {
@@ -30,5 +38,6 @@ public static partial class Program
         typeof(Signature).GetField("PUBLIC_KEY", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, GameServer.TimeKey);
         Activate(currentTime.gameObject);
         Activate(Create("shared", null));
+        Activate(Create("LiveOps", null, typeof(Ixviro.V1_1.LiveOps)));
     }
 }

@@ -291,14 +291,14 @@ namespace Raltero.Core.Services
                 {
                     // NOTE: We're directly checking for the session timeout here, as opposed to letting the API throw an exception later
                     // when next accessing the API.
+                    this.auditHelper.Audit("Logout", "Auto Logout", string.Format("Auto-logout active user '{0}' due to Session Timeout", this.activeUser.Username));
+
                     if (this.sessionTimeoutListeners != null)
                     {
                         this.sessionTimeoutListeners.FireEvent(this, EventArgs.Empty);
                     }
 
                     var lastLogin = RalteroApplication.Instance.RalteroSettings.LastLogin;
-
-                    this.auditHelper.Audit("Logout", "Auto Logout", string.Format("Auto-logout active user '{0}' due to Session Timeout", this.activeUser.Username));
 
                     this.Logout();
 

@@ -47,7 +47,18 @@ public class GAENetworkUtil
         PlayerNetwork.Inst.Get(OnPlayerSynced);
     }
 
+    // The player's saved data (inventory, flags, quests, VIP …) follows the player.
     private void OnPlayerSynced(bool success)
+    {
+        if (success)
+        {
+            TripeaksSyncNamespaces.SyncAll(OnSyncDataSynced);
+            return;
+        }
+        OnSyncDataSynced(false, null);
+    }
+
+    private void OnSyncDataSynced(bool success, string error)
     {
         SyncInProgress = false;
         IsSynced = success;

@@ -39,5 +39,9 @@ public static partial class Program
         Activate(currentTime.gameObject);
         Activate(Create("shared", null));
         Activate(Create("LiveOps", null, typeof(Ixviro.V1_1.LiveOps)));
+        // the player's cohorts from the platform, and the marketing SDK's driver that evaluates the player's segments
+        Activate(Create("CohortMgr", null, typeof(CohortMgr)));
+        Activate(Create("SwrveComponent", null, typeof(SwrveComponent)));
+        Activate(Create("SwrveDriver", null, typeof(SwrveDriver)));
     }
 }

@@ -90,7 +90,6 @@ public static partial class Program
         UnityEditorUtils.SetupRalteroAPIServices();
         Raltero.Api.RalteroApplication raltero = Raltero.Api.RalteroApplication.Instance;
         LoadPlatformServices();
-        raltero.RalteroConfiguration.CdnUrl = Raltero.Api.RalteroApplication.StreamingAssetsPath;
         raltero.AddService(typeof(Raltero.Api.IGameService), new SameLevelGameService());
         raltero.AddService(typeof(IHubLevelDescriptorService), new HubLevel(SceneManager.GetActiveScene().name));
         var services = new List<string>();

@@ -28,6 +28,15 @@ public static partial class Program
         for (int i = 0; i < 300 && !answered; i++)
             Wait(FrameTime);
         raltero.AddService(typeof(IMessageService), new Raltero.Core.Services.DialogMessageService());
+        // the game's own sideloading from the platform's CDN, in place of the editor's dummy: the container has its manifest
+        // before the game starts
+        ISideloadingService sideloading = new Raltero.Core.Services.TriPeaksSideloadingService(null);
+        raltero.AddService(typeof(ISideloadingService), sideloading);
+        bool manifest = false;
+        sideloading.ManifestUpdated += (sender, e) => manifest = true;
+        for (int i = 0; i < 300 && !manifest; i++)
+            Wait(FrameTime);
+        UnityEngine.SceneManagement.SceneManager.BuildScenes.Add(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
     static void LoadPlatform()

@@ -23,6 +23,8 @@ namespace UnityEngine
     {
         // Stand-in specific: the folders that play the part of the project's Resources folders.
         public static readonly List<string> Folders = new List<string>();
+        // Stand-in specific: the objects the build holds under a Resources path (its prefabs), found before the folders' files.
+        public static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
 
         static readonly string[] s_TextExtensions = { ".json", ".txt", ".xml", ".bytes", ".csv", ".html", ".htm", ".yaml" };
         static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg" };
@@ -58,6 +60,8 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) return null;
+            Object asset;
+            if (Assets.TryGetValue(path, out asset) && asset && systemTypeInstance.IsInstanceOfType(asset)) return asset;
             foreach (string folder in Folders)
             {
                 string full = Path.Combine(folder, path.Replace('\\', '/'));

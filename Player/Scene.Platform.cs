@@ -48,6 +48,25 @@ public static partial class Program
         Activate(currentTime.gameObject);
         Activate(Create("shared", null));
         Activate(Create("LiveOps", null, typeof(Ixviro.V1_1.LiveOps)));
+        // the platform's dialogs (RalteroDialogue) among the scene's resources: its panel, and a dialog of each kind the
+        // message service shows, whose buttons' On Click go to the dialog's DialogueController
+        GameObject panel = Create("GameDialoguePanel", s_Prefabs.transform);
+        panel.AddComponent<RalteroDialogue>();
+        Activate(Create("_dialogPosition", panel.transform));
+        Activate(Create("Camera - InGameDialogue", panel.transform, typeof(Camera)));
+        Activate(panel);
+        Resources.Assets["Dialogs/GameDialoguePanel"] = panel;
+        foreach (string kind in new[] { "WarningDialog", "NotificationDialog", "ConfirmationDialog" })
+        {
+            var dialog = Create(kind, s_Prefabs.transform, typeof(ContainerScripts.DialogueController)).GetComponent<ContainerScripts.DialogueController>();
+            OnClick(dialog.confirmButtonLabel.gameObject.AddComponent<UnityEngine.UI.Button>(), dialog, "confirm");
+            if (kind == "ConfirmationDialog")
+                OnClick(dialog.cancelButtonLabel.gameObject.AddComponent<UnityEngine.UI.Button>(), dialog, "cancel");
+            else
+                dialog.cancelButtonLabel.gameObject.SetActive(false);
+            Activate(dialog.gameObject);
+            Resources.Assets["Dialogs/" + kind] = dialog.gameObject;
+        }
         // the player's cohorts from the platform, and the marketing SDK's driver that evaluates the player's segments
         Activate(Create("CohortMgr", null, typeof(CohortMgr)));
         Activate(Create("SwrveComponent", null, typeof(SwrveComponent)));

@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MiniJSON;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The platform under the game, through the start's scene: configuration and analytics, server time, cohorts and
+    // segments, sideloading, saved data read back, and a resume past the session timeout.
+    public class ScenePlatformTests
+    {
+        [Fact]
+        public void AFreshStartHasThePlatformsConfigurationTimeCohortsSegmentsAndAssetsAndTheNextStartItsCache()
+        {
+            string folder;
+            using (var player = new PlayerSession())
+            {
+                folder = player.Folder;
+                player.Do("wait 8");
+                List<string> log = player.Log;
+                Assert.True(log.IndexOf(PlayerSession.Line(log, "PlatformServer: getConfiguration - -> ok")) < log.IndexOf(PlayerSession.Line(log, "PlatformServer: accountLogin")));
+                PlayerSession.Line(log, "Game/ftue_funnel/logged_in");
+                PlayerSession.Line(log, "GameServer: GET rest/currenttime -> 200");
+                PlayerSession.Line(log, "PlatformServer: getCohorts guest_");
+                Assert.Contains("\"ui_event_data2\":\"engagement\",\"ui_event_data3\":\"active\"", PlayerSession.Line(log, "Game/ui_events/lifecycle_segment"));
+                PlayerSession.Line(log, "PlatformServer: GET cdn/Standalone/assets/levels.json -> 200");
+                Assert.False(PlayerSession.Has(log, "DESCRIPTOR IS NULL"));
+            }
+            using (var player = new PlayerSession(folder))
+            {
+                player.Do("wait 6");
+                PlayerSession.Line(player.Log, "PlatformServer: GET cdn/Standalone/Standalone_Manifest_android_1.0.0.xml -> 200");
+                Assert.False(PlayerSession.Has(player.Log, "assets/levels.json"));
+            }
+        }
+
+        [Fact]
+        public void AReinstalledDeviceGetsItsSavedDataBack()
+        {
+            string folder;
+            using (var player = new PlayerSession())
+            {
+                folder = player.Folder;
+                player.Do("wait 5");
+            }
+            // the server keeps the player's flags; the reinstall keeps only the device's ids
+            string data = Path.Combine(folder, "PlayerData");
+            var server = (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(Path.Combine(data, "GameServer.json")));
+            string uuid = (string)((Dictionary<string, object>)((List<object>)server["players"])[0])["uuid"];
+            ((Dictionary<string, object>)server["syncData"])[uuid] = Json.Deserialize("{\"FlagInventory\": {\"uuid\": \"" + uuid + "\", \"versionKey\": \"device\", \"versionValue\": 2, " +
+                "\"jsonData\": {\"inboxTutorialDone\": {\"_t_\": \"SyncBoolData\", \"_v_\": {\"data\": true}}}}}");
+            File.WriteAllText(Path.Combine(data, "GameServer.json"), Json.Serialize(server));
+            var prefs = (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), Json.Serialize(prefs.Where(p => p.Key.StartsWith("PermanentStorage.") || p.Key.StartsWith("NativePlugin.")).ToDictionary(p => p.Key, p => p.Value)));
+            foreach (string dir in Directory.GetDirectories(data))
+            {
+                Directory.Delete(dir, true);
+            }
+
+            using (var player = new PlayerSession(folder))
+            {
+                player.Do("wait 8");
+                PlayerSession.Line(player.Log, "GameServer: GET syncdata/v1 -> 200");
+            }
+            var flags = (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(File.ReadAllText(Path.Combine(data, "GamePrefs", "FlagInventory.json"))))["data"];
+            Assert.Equal(true, ((Dictionary<string, object>)flags["inboxTutorialDone"])["enabled"]);
+        }
+
+        [Fact]
+        public void AResumePastTheSessionTimeoutLogsOutAndRestartsTheGameAsAGuest()
+        {
+            using (var player = new PlayerSession())
+            {
+                player.Do("wait 6");
+                player.Do("pause");
+                player.Do("wait 16");
+                List<string> resumed = player.Do("resume");
+                resumed.AddRange(player.Do("wait 8"));
+                Assert.True(resumed.IndexOf(PlayerSession.Line(resumed, "PlatformServer: accountLogout guest_")) < resumed.IndexOf(PlayerSession.Line(resumed, "PlatformServer: accountLogin guest_")));
+                Assert.False(PlayerSession.Has(resumed, "EXCEPTION"));
+                Assert.Contains(player.Do("look"), line => line.Contains("Card(Clone) [") && !line.Contains("face down"));
+            }
+        }
+    }
+}

@@ -48,6 +48,10 @@ public static partial class Program
         Activate(currentTime.gameObject);
         Activate(Create("shared", null));
         Activate(Create("LiveOps", null, typeof(Ixviro.V1_1.LiveOps)));
+        // the player's data saved on pause and synced again on resume
+        PlayerDataCohortMgr playerDataMgr = Create("PlayerDataCohortMgr", null, typeof(PlayerDataCohortMgr)).GetComponent<PlayerDataCohortMgr>();
+        playerDataMgr.status = PlayerDataCohortMgr.FULL_USE;
+        Activate(playerDataMgr.gameObject);
         // the platform's dialogs (RalteroDialogue) among the scene's resources: its panel, and a dialog of each kind the
         // message service shows, whose buttons' On Click go to the dialog's DialogueController
         GameObject panel = Create("GameDialoguePanel", s_Prefabs.transform);

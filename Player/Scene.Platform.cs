@@ -5,8 +5,8 @@ using UnityEngine;
 
 public static partial class Program
 {
-    // The container's services, after the editor boot's and before the scene: the platform's configuration as its
-    // server has it, and the platform dialogs shown on screen.
+    // The container's services, after the editor boot's and before the scene (once: a restart keeps them): the platform's
+    // configuration as its server has it, the platform dialogs shown on screen, and the game's sideloading.
     static void LoadPlatformServices()
     {
         RalteroApplication raltero = RalteroApplication.Instance;

@@ -90,7 +90,6 @@ public static partial class Program
         UnityEditorUtils.SetupRalteroAPIServices();
         Raltero.Api.RalteroApplication raltero = Raltero.Api.RalteroApplication.Instance;
         LoadPlatformServices();
-        raltero.RalteroConfiguration.CdnUrl = Raltero.Api.RalteroApplication.StreamingAssetsPath;
         raltero.AddService(typeof(Raltero.Api.IGameService), new SameLevelGameService());
         raltero.AddService(typeof(IHubLevelDescriptorService), new HubLevel(SceneManager.GetActiveScene().name));
         var services = new List<string>();
@@ -171,7 +170,6 @@ public static partial class Program
         Activate(dialog.gameObject);
         Activate(Create("PopoutDialogMgr", null, typeof(PopoutDialogMgr), typeof(Ixviro.V1_1.UIEventModalStack)));
         Activate(Create("SupersonicManager", null, typeof(SupersonicManager)));
-        Activate(Create("CurrentTime", null, typeof(CurrentTime)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
         Activate(Create("ClubPerkTributeIsland", null, typeof(ClubPerkTributeIslandUIController)));
         GameObject compatibility = Create("NewUICompatibilityHelper", null, typeof(NewUICompatibilityHelper));

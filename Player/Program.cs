@@ -90,7 +90,6 @@ public static partial class Program
         UnityEditorUtils.SetupRalteroAPIServices();
         Raltero.Api.RalteroApplication raltero = Raltero.Api.RalteroApplication.Instance;
         LoadPlatformServices();
-        raltero.RalteroConfiguration.CdnUrl = Raltero.Api.RalteroApplication.StreamingAssetsPath;
         raltero.AddService(typeof(Raltero.Api.IGameService), new SameLevelGameService());
         raltero.AddService(typeof(IHubLevelDescriptorService), new HubLevel(SceneManager.GetActiveScene().name));
         var services = new List<string>();
@@ -160,7 +159,6 @@ public static partial class Program
         GameObject perkNumerals = Create("PerkNumeralData", null, typeof(PerkNumeralData));
         perkNumerals.GetComponent<PerkNumeralData>().icons = new[] { new PerkNumeralData.PerkNumIcon { id = "1" } };
         Activate(perkNumerals);
-        Activate(Create("ClubHudButton", null, 1, typeof(ClubHudButtonController)));
         Activate(Create("ShareAppHudButton", null, 1, typeof(ShareAppHudButtonUICtrl)));
         GenericDialog dialog = Create("GenericDialog", null, 1, typeof(GenericDialog)).GetComponent<GenericDialog>();
         OnClick(dialog.btnOKObj.AddComponent<UnityEngine.UI.Button>(), dialog, "OnClickOKButton");
@@ -172,7 +170,6 @@ public static partial class Program
         Activate(dialog.gameObject);
         Activate(Create("PopoutDialogMgr", null, typeof(PopoutDialogMgr), typeof(Ixviro.V1_1.UIEventModalStack)));
         Activate(Create("SupersonicManager", null, typeof(SupersonicManager)));
-        Activate(Create("CurrentTime", null, typeof(CurrentTime)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
         Activate(Create("ClubPerkTributeIsland", null, typeof(ClubPerkTributeIslandUIController)));
         GameObject compatibility = Create("NewUICompatibilityHelper", null, typeof(NewUICompatibilityHelper));
@@ -205,7 +202,6 @@ public static partial class Program
         OnClick(resultsScreen.exitBtn, resultsScreen, "OnCloseButtonClick");
         OnClick(resultsScreen.exitBtn, triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
         Holder(results);
-        Holder(Prefab(prefabs, typeof(LeaderboardHudUINew)));
 
         LoadIslands();
 

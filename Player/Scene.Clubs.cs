@@ -1,9 +1,186 @@
 // The clubs' part of the first scene: club screens, the club gift shop and the leaderboard event.
+using System;
+using System.Linq;
 using UnityEngine;
 
 public static partial class Program
 {
     static void LoadClubs()
     {
+        GameObject prefabs = s_Prefabs;
+        ClubHudButtonController clubHud = Create("ClubHudButton", null, 1, typeof(ClubHudButtonController)).GetComponent<ClubHudButtonController>();
+        ScreenButton(clubHud, "clubBtn", "OnClicked");
+        Activate(clubHud.gameObject);
+        Activate(Create("ClubPerkVolcanoTimer", null, typeof(ClubPerkVolcanoTimer)));
+        // shared with the island HUD's part of the scene: made here when that has not made it
+        if (LoadingClouds.Inst == null)
+            Activate(Create("LoadingClouds", null, typeof(LoadingClouds), typeof(Canvas)));
+
+        // the player without a club: recommended club, search, create
+        ClubEntryController entry = Prefab(prefabs, typeof(ClubEntryController)).GetComponent<ClubEntryController>();
+        OnClick(entry.joinBtn, entry, "JoinButtonClicked");
+        OnClick(entry.createBtn, entry, "CreateButtonClicked");
+        ScreenButton(entry, "findBtn", "SearchButtonClicked");
+        ScreenButton(entry, "exitBtn", "ExitButtonClicked");
+        entry.creationLockAnimator.runtimeAnimatorController = new RuntimeAnimatorController { name = "ClubCreationLock" };
+        entry.creationLockAnimator.runtimeAnimatorController.triggerTransitions.Add("unlock", "lock_unlock");
+        entry.creationLockAnimator.runtimeAnimatorController.exitTransitions.Add("lock_unlock", "lock_unlockedidle");
+        Holder(entry.gameObject);
+
+        ClubCreateController create = Prefab(prefabs, typeof(ClubCreateController)).GetComponent<ClubCreateController>();
+        create.nameInputField.textComponent = create.nameTextUI;
+        create.mottoInputField.textComponent = create.mottoTextUI;
+        OnClick(create.createBtn, create, "CreateButtonClicked");
+        OnClick(create.leftArrowBtn, create, "LeftArrowClicked");
+        OnClick(create.rightArrowBtn, create, "RightArrowClicked");
+        OnClick(create.clubTypeLeftArrowBtn, create, "ClubTypeLeftArrowClicked");
+        OnClick(create.clubTypeRightArrowBtn, create, "ClubTypeRightArrowClicked");
+        ScreenButton(create, "iconBtn", "OnIconButtonClicked");
+        ScreenButton(create, "exitBtn", "ExitButtonClicked");
+        Holder(create.gameObject);
+
+        ClubBrowseUIController browse = Prefab(prefabs, typeof(ClubBrowseUIController)).GetComponent<ClubBrowseUIController>();
+        Holder(browse.gameObject);
+
+        // the club's island: clubhouse, perk island, gift shop
+        ClubMainScreenController main = Prefab(prefabs, typeof(ClubMainScreenController)).GetComponent<ClubMainScreenController>();
+        // its parts stand under the panel it shows and hides
+        foreach (Transform part in main.transform.Cast<Transform>().ToArray())
+            if (part.gameObject != main.panel)
+                part.SetParent(main.panel.transform, false);
+        OnClick(main.clubhouseButton, main, "ClubHouseButtonClicked");
+        OnClick(main.perkIslandButton, main, "PerkIslandButtonClicked");
+        GameObject exit = Create("exitBtn", main.panel.transform, typeof(UnityEngine.UI.Button));
+        OnClick(exit.GetComponent<UnityEngine.UI.Button>(), main, "ExitButtonClicked");
+        Activate(exit);
+        main.islandPerkIcons = new[] { new PerkNumeralData.PerkNumIcon { id = "1", sprite = BlankSprites(1)[0] } };
+        main.specialIcons = new PerkNumeralData.PerkNumIcon[0];
+        main.perkStones = new ClubMainScreenController.PerkStone[0];
+        GiftshopIslandButtonController giftshopIsland = main.giftshopIslandGO.AddComponent<GiftshopIslandButtonController>();
+        Wire(giftshopIsland, 1);
+        OnClick(giftshopIsland.giftshopIslandButton, giftshopIsland, "GiftShopButtonClicked");
+        Holder(main.gameObject);
+
+        // the club's gift shop: a card for each bundle, bought through the store
+        GiftShopUIController giftShop = Prefab(prefabs, typeof(GiftShopUIController)).GetComponent<GiftShopUIController>();
+        OnClick(giftShop.closeButton, giftShop, "OnClickCloseButton");
+        GameObject giftCard = Create("GiftShopListItem", prefabs.transform, 1, typeof(GiftShopListItemController));
+        GameObject buy = Create("buyBtn", giftCard.transform, typeof(UnityEngine.UI.Button));
+        OnClick(buy.GetComponent<UnityEngine.UI.Button>(), giftCard.GetComponent<GiftShopListItemController>(), "Purchase");
+        Activate(buy);
+        Activate(giftCard);
+        giftShop.giftShopListItemPrefab = giftCard;
+        Holder(giftShop.gameObject);
+
+        ClubhouseUIV2Controller clubhouse = Prefab(prefabs, typeof(ClubhouseUIV2Controller)).GetComponent<ClubhouseUIV2Controller>();
+        OnClick(clubhouse.myClubBtn, clubhouse, "SwitchToMyClub");
+        OnClick(clubhouse.topClubBtn, clubhouse, "SwitchToTopTab");
+        OnClick(clubhouse.browseClubBtn, clubhouse, "SwitchToBrowseTab");
+        OnClick(clubhouse.manageButtonGO.AddComponent<UnityEngine.UI.Button>(), clubhouse, "OnManageButtonClicked");
+        ScreenButton(clubhouse, "leaveBtn", "OnLeaveButtonClicked");
+        ScreenButton(clubhouse, "inviteBtn", "OnInviteButtonClicked");
+        ScreenButton(clubhouse, "exitBtn", "OnExitButtonClicked");
+        OnEndEdit(clubhouse.searchInputUI, clubhouse, "OnSearchEndEdit");
+        clubhouse.inTheClubSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();
+        clubhouse.outTheClubSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();
+        clubhouse.ClubMemberEntryUIPrefab = Create("ClubMemberEntry", prefabs.transform, 1, typeof(ClubMemberEntryV2UI));
+        Activate(clubhouse.ClubMemberEntryUIPrefab);
+        clubhouse.ClubEntryUIPrefab = Row(prefabs, typeof(ClubEntryV2UI), "OnClicked");
+        Activate(clubhouse.browseTabListRootNode);
+        Holder(clubhouse.gameObject);
+
+        ClubInfoUIController info = Prefab(prefabs, typeof(ClubInfoUIController)).GetComponent<ClubInfoUIController>();
+        OnClick(info.joinBtn.AddComponent<UnityEngine.UI.Button>(), info, "OnJoinButtonClicked");
+        ScreenButton(info, "exitBtn", "Hide");
+        info.ClubMemberEntryUIPrefab = clubhouse.ClubMemberEntryUIPrefab;
+        Holder(info.gameObject);
+
+        ClubManageUIController manage = Prefab(prefabs, typeof(ClubManageUIController)).GetComponent<ClubManageUIController>();
+        manage.mottoInputFieldUI.textComponent = manage.mottoTextUI;
+        OnClick(manage.applyBtn, manage, "ApplyButtonClicked");
+        OnClick(manage.leftArrowBtn, manage, "leftArrowClicked");
+        OnClick(manage.rightArrowBtn, manage, "rightArrowClicked");
+        OnClick(manage.clubTypeLeftArrowBtn, manage, "ClubTypeLeftArrowClicked");
+        OnClick(manage.clubTypeRightArrowBtn, manage, "ClubTypeRightArrowClicked");
+        ScreenButton(manage, "iconBtn", "ClubIconClicked");
+        ScreenButton(manage, "exitBtn", "ExitButtonClicked");
+        Holder(manage.gameObject);
+
+        ClubInviteUIController invite = Prefab(prefabs, typeof(ClubInviteUIController)).GetComponent<ClubInviteUIController>();
+        ScreenButton(invite, "facebookLoginBtn", "OnFacebookLoginButtonClicked");
+        ScreenButton(invite, "closeBtn", "OnCloseButtonClick");
+        Holder(invite.gameObject);
+
+        // the club's chat beside its island
+        ChatUIController chat = Create("ChatUI", null, 1, typeof(ChatUIController)).GetComponent<ChatUIController>();
+        ScreenButton(chat, "sendBtn", "SendButtonClicked");
+        chat.chatEntryPrefab.transform.SetParent(prefabs.transform, false);
+        Activate(chat.gameObject);
+
+        LoadLeaderboard(prefabs);
+    }
+
+    // The leaderboard event: the HUD button (rank and score), the board of ranks, the event's start and its reward.
+    static void LoadLeaderboard(GameObject prefabs)
+    {
+        LeaderboardHudUINew hud = Prefab(prefabs, typeof(LeaderboardHudUINew)).GetComponent<LeaderboardHudUINew>();
+        OnClick(hud.leaderboardHudButton, hud, "ButtonClicked");
+        Holder(hud.gameObject);
+
+        // the board: the player's rank and score, and a row for each player around that rank
+        LeaderboardContainerUI board = Create("Leaderboard", null, 1, typeof(LeaderboardContainerUI), typeof(Ixviro.V1_1.EventStates), typeof(ProfilePageHelper)).GetComponent<LeaderboardContainerUI>();
+        LeaderboardRankView ranks = Create("rankView", board.panel.transform, 1, typeof(LeaderboardRankView)).GetComponent<LeaderboardRankView>();
+        ranks.maxNumRows = 25;
+        GameObject row = Create("LeaderboardRankRow", prefabs.transform, 1, typeof(LeaderboardRankRow), typeof(Ixviro.V1_0.euView), typeof(ProfilePageHelper));
+        LeaderboardRankRow rowParts = row.GetComponent<LeaderboardRankRow>();
+        rowParts.urlToImage.gameObject.AddComponent<QuadRenderer>();
+        Activate(Create("quad", rowParts.urlToImage.transform, typeof(QuadNode)));
+        Activate(row);
+        ranks.rowTemplate = row;
+        Activate(ranks.gameObject);
+        ScreenButton(board, "closeBtn", "Hide");
+        var boardStates = board.GetComponent<Ixviro.V1_1.EventStates>();
+        boardStates.states = new[] { State("hide", () => board.Hide()), State("show", () => { board.Show(); ranks.ShowRanks(null); }) };
+        boardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        board.uiEventStates = boardStates;
+        Activate(board.gameObject);
+        s_Game.leaderboardEventStates = boardStates;
+        NewUICompatibilityHelper.Inst.leaderboardES = boardStates;
+
+        // the event's start, told once per event; at its end the board opens
+        LeaderboardEventStart start = Create("LeaderboardEventStart", null, 1, typeof(LeaderboardEventStart), typeof(Ixviro.V1_1.EventStates)).GetComponent<LeaderboardEventStart>();
+        start.cscene.screens = new Cutscene.DialogScreen[0];
+        var startStates = start.eventStartStates = start.GetComponent<Ixviro.V1_1.EventStates>();
+        startStates.states = new[] { State("hide", () => start.gameObject.SetActive(false)), State("show", () => start.gameObject.SetActive(true)),
+            State("abort", () => { start.gameObject.SetActive(false); boardStates.ChangeStateTo("show"); }) };
+        startStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        startStates.currentState = "hide";
+        NewUICompatibilityHelper.Inst.leaderboardEventStartES = startStates;
+
+        // the reward of an ended event
+        LeaderboardRewardUI reward = Create("LeaderboardReward", null, 1, typeof(LeaderboardRewardUI), typeof(Ixviro.V1_1.EventStates)).GetComponent<LeaderboardRewardUI>();
+        var rewardStates = reward.GetComponent<Ixviro.V1_1.EventStates>();
+        rewardStates.states = new[] { State("hide", () => reward.panel.SetActive(false)), State("display", () => reward.panel.SetActive(true)) };
+        rewardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        GameObject collect = Create("collectBtn", reward.panel.transform, typeof(UnityEngine.UI.Button));
+        collect.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewardStates.ChangeStateTo("hide"));
+        Activate(collect);
+        Activate(reward.gameObject);
+        NewUICompatibilityHelper.Inst.leaderboardRewardES = rewardStates;
+    }
+
+    // A state of a scene's EventStates, with what its entry does.
+    static Ixviro.V1_1.EventStates.State State(string name, Action onEnter)
+    {
+        return new Ixviro.V1_1.EventStates.State { state = name, onEnter = new Ixviro.V1_1.EventCallback { calls = new Ixviro.V1_1.SerializedCall[] { onEnter } } };
+    }
+
+    // A list row's prefab: its component, and a button whose On Click calls that method of the row.
+    static GameObject Row(GameObject prefabs, Type row, string method)
+    {
+        GameObject go = Create(row.Name, prefabs.transform, 1, row, typeof(UnityEngine.UI.Button));
+        OnClick(go.GetComponent<UnityEngine.UI.Button>(), go.GetComponent(row), method);
+        Activate(go);
+        return go;
     }
 }

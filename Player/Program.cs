@@ -187,11 +187,13 @@ public static partial class Program
         // The screens the game instantiates on demand, each from its prefab.
         TriPeaksPreGame preGame = Prefab(prefabs, typeof(TriPeaksPreGame)).GetComponent<TriPeaksPreGame>();
         foreach (PowerUp slot in new[] { preGame.slot1PowerUpPrefab, preGame.slot2PowerUpPrefab, preGame.slot3PowerUpPrefab })
+        {
             slot.icons = BlankSprites(Enum.GetValues(typeof(PowerUp.PowerUpType)).Length);
+            OnClick(slot.gameObject.AddComponent<UnityEngine.UI.Button>(), slot, "OnClickPowerUpButton");
+        }
         ScreenButton(preGame, "playBtn", "OnPlayButtonClick");
         ScreenButton(preGame, "closeBtn", "OnCloseButtonClick");
         Holder(preGame.gameObject);
-        Holder(Prefab(prefabs, typeof(TriPeaksUpsellBoosterUIController)));
         GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
         TriPeaksResults resultsScreen = results.GetComponent<TriPeaksResults>();
         OnClick(resultsScreen.nextBtn, resultsScreen, "OnNextButtonClick");

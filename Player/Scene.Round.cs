@@ -1,16 +1,105 @@
 // The round's part of the first scene: the bottom bar and its buttons, boosters, upsells and the tutorial.
+using System;
 using UnityEngine;
 
 public static partial class Program
 {
     static void LoadRound()
     {
+        TriPeaks triPeaks = s_Game;
+        // the coin store, its panels hidden until shown
+        CoinsPurchaseUI coins = Create("CoinsPurchaseUI", null, 1, typeof(CoinsPurchaseUI)).GetComponent<CoinsPurchaseUI>();
+        coins.storeV1.gameObject.SetActive(false);
+        coins.storeV2.gameObject.SetActive(false);
+        Activate(coins.gameObject);
+        // the cards scene's two volcano cards, copies of the card prefab
+        CachedCards cards = CachedCards.Inst;
+        cards.volcanoCards = new Card[2];
+        for (int i = 0; i < 2; i++)
+        {
+            cards.volcanoCards[i] = UnityEngine.Object.Instantiate(triPeaks.cardPrefab, cards.transform);
+            cards.volcanoCards[i].autoInitialize = true;
+            cards.volcanoCards[i].name = "volcanoCard";
+        }
+
+        // the bottom bar: each button with the handler the game has for it
         GameObject hudBottom = Create("HudBottom", null, 2, typeof(HudBottomController));
         HudBottomController hud = s_HudBottom = hudBottom.GetComponent<HudBottomController>();
-        TriPeaks triPeaks = s_Game;
         hud.moreCardsGrp.btn.onClick.AddListener(() => triPeaks.BuyMoreStockCards(null));
-        hud.wildGrp = Create("wildGrp", hudBottom.transform, 1, typeof(InGameWildButtonController)).GetComponent<InGameWildButtonController>();
-        Activate(hud.wildGrp.gameObject);
+        OnClick(hud.undoGrp.btn, triPeaks, "Undo");
+        OnClick(hud.endGameGrp.btn, triPeaks, "EndGame");
+        OnClick(hud.volcanoGrp.btn, triPeaks, "StartBuyVolcano");
+        OnClick(hud.holdCardGrp.btn, hud.holdCardGrp, "OnButtonClicked");
+        ScreenButton(hud.wildGrp, "btn", "OnWildButtonClicked");
         Activate(hudBottom);
+
+        // the upsells: power-ups (priced in coins), volcano cards and the red star booster (billing)
+        var powers = TriPeaksUpsellPowerDialog.Inst;
+        powers.powerTitles = new[] { "Show 'n' Tell", "Peek-a-Boo", "More Time", "Magic Eye", "Sneak Peek", "Add Time", "Sunshine", "Tourist Map", "Hook", "Dynamite Diffuser", "Wave Breaker", "Defroster" };
+        powers.powerDescription = new[] { "Shows the cards under the top row.", "Deals cards that play on the open card.", "More time for the time star.", "Shows every face-down card.", "Peeks at the next stock card.", "Adds time to the star timer.", "Doubles your streak.", "Shows the traps.", "Hooks a card off the peaks.", "Defuses the dynamite.", "Breaks the waves.", "Thaws the frozen cards." };
+        powers.powerPrices = new[] { 99, 99, 99, 199, 99, 99, 199, 99, 199, 99, 99, 99 };
+        powers.powerTokenPrices = new[] { 100, 110, 120, 130, 140, 150, 160, 170, 180, 190, 200, 210 };
+        powers.useTokenPrice = true;
+        GameObject upsells = Create("UpsellDialogs", null, typeof(TriPeaksUpsellVolcanoDialog), typeof(TriPeaksUpsellRedStarBoosterDialog));
+        TriPeaksUpsellVolcanoDialog volcano = upsells.GetComponent<TriPeaksUpsellVolcanoDialog>();
+        volcano.volcanoTitle = volcano.title = "Volcano Card";
+        volcano.volcanoPrice = 99;
+        TriPeaksUpsellRedStarBoosterDialog redStars = upsells.GetComponent<TriPeaksUpsellRedStarBoosterDialog>();
+        redStars.rsbTitle = "rsb_dialog_title";
+        redStars.rsbTutorialTitle = "rsb_dialog_tutorial_title";
+        redStars.rsbDescription = redStars.rsbTutorialDescription = redStars.rsbAddonDescription = "rsb_dialog_msg";
+        redStars.rsbPrice = "rsb_buy";
+        redStars.rsbPriceErrorTitle = redStars.rsbPurchaseRecoveryTitle = "rsb_dialog_title";
+        redStars.rsbPriceErrorDesc = redStars.rsbPurchaseRecoveryMsg = "rsb_price_error";
+        Activate(upsells);
+        GameObject upsell = Prefab(s_Prefabs, typeof(TriPeaksUpsellBoosterUIController));
+        TriPeaksUpsellBoosterUIController upsellScreen = upsell.GetComponent<TriPeaksUpsellBoosterUIController>();
+        OnClick(upsellScreen.buyBtn, upsellScreen, "BuyPowerUp");
+        ScreenButton(upsellScreen, "closeBtn", "Hide");
+        Holder(upsell);
+
+        // the in-game boosters and the red star booster, loaded with the scene
+        GameObject boosters = Prefab(s_Prefabs, typeof(BoosterHUD));
+        BoosterHUD boosterHud = boosters.GetComponent<BoosterHUD>();
+        boosterHud.boosterButtons = new PowerUp[3];
+        for (int i = 0; i < 3; i++)
+        {
+            PowerUp button = boosterHud.boosterButtons[i] = Create("booster" + (i + 1), boosterHud.BoosterHUDGO.transform, typeof(UnityEngine.UI.Button), typeof(PowerUp)).GetComponent<PowerUp>();
+            button.icons = BlankSprites(Enum.GetValues(typeof(PowerUp.PowerUpType)).Length);
+            OnClick(button, button, "OnClickPowerUpButton");
+            Activate(button.gameObject);
+        }
+        Holder(boosters).instantiateOnStart = true;
+        GameObject redStar = Prefab(s_Prefabs, typeof(RedStarBooster));
+        RedStarBooster redStarBooster = redStar.GetComponent<RedStarBooster>();
+        OnClick(redStarBooster.rsbButtonGO.AddComponent<UnityEngine.UI.Button>(), redStarBooster, "OnButtonClicked");
+        Holder(redStar).instantiateOnStart = true;
+
+        // the tutorial's banner with its text, shown and hidden by its states, and the card indicators
+        TriPeaksTutorial tutorial = TriPeaksTutorial.Inst;
+        Wire(tutorial, 1);
+        GameObject banner = tutorial.tutorialBannerPrefab.gameObject;
+        tutorial.tutorialTextField.transform.SetParent(banner.transform, false);
+        banner.SetActive(false);
+        ActiveInState(tutorial.tutorialEventStates, banner, "show", "hide");
+        tutorial.greenIndicatorPrefab.transform.SetParent(s_Prefabs.transform, false);
+        tutorial.redIndicatorPrefab.transform.SetParent(s_Prefabs.transform, false);
+    }
+
+    // The states' objects: active in the first state, inactive in the second, as the states' On Enter calls set them.
+    static void ActiveInState(Ixviro.V1_1.EventStates states, GameObject go, string shown, string hidden)
+    {
+        var list = new System.Collections.Generic.List<Ixviro.V1_1.EventStates.State>();
+        foreach (string name in new[] { shown, hidden })
+        {
+            var call = new Ixviro.V1_1.SerializedCall
+            {
+                target = new Ixviro.V1_1.ObjectByPath { obj = go },
+                methodName = "SetActive",
+                args = new[] { new Ixviro.V1_1.SerializablePrimitive { type = Ixviro.V1_1.SerializablePrimitive.Type.Bool, boolValue = name == shown } },
+            };
+            list.Add(new Ixviro.V1_1.EventStates.State { state = name, onEnter = new Ixviro.V1_1.EventCallback { calls = new[] { call } } });
+        }
+        states.states = list.ToArray();
     }
 }

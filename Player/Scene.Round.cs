@@ -28,6 +28,9 @@ public static partial class Program
         hud.moreCardsGrp.btn.onClick.AddListener(() => triPeaks.BuyMoreStockCards(null));
         OnClick(hud.undoGrp.btn, triPeaks, "Undo");
         OnClick(hud.endGameGrp.btn, triPeaks, "EndGame");
+        // shown by the game: undo after a move, end game when the stock is out, volcano when its cards are dealt
+        foreach (HudBottomController.ButtonGroup group in new HudBottomController.ButtonGroup[] { hud.undoGrp, hud.endGameGrp, hud.volcanoGrp })
+            group.gameObject.SetActive(false);
         OnClick(hud.volcanoGrp.btn, triPeaks, "StartBuyVolcano");
         OnClick(hud.holdCardGrp.btn, hud.holdCardGrp, "OnButtonClicked");
         ScreenButton(hud.wildGrp, "btn", "OnWildButtonClicked");

@@ -79,7 +79,7 @@ public partial class TriPeaks : Dispatcher
 		
 		if (!logicOnly)
 		{
-			if (AnyMovesLeft())
+			if (checkMissedMoves && AnyMovesLeft())
 			{
 				if (checkMissedMoves)
 				{

@@ -84,25 +84,8 @@ public static partial class Program
         GameObject banner = tutorial.tutorialBannerPrefab.gameObject;
         tutorial.tutorialTextField.transform.SetParent(banner.transform, false);
         banner.SetActive(false);
-        ActiveInState(tutorial.tutorialEventStates, banner, "show", "hide");
+        tutorial.tutorialEventStates.states = new[] { HudState("show", banner, null), HudState("hide", null, banner) };
         tutorial.greenIndicatorPrefab.transform.SetParent(s_Prefabs.transform, false);
         tutorial.redIndicatorPrefab.transform.SetParent(s_Prefabs.transform, false);
-    }
-
-    // The states' objects: active in the first state, inactive in the second, as the states' On Enter calls set them.
-    static void ActiveInState(Ixviro.V1_1.EventStates states, GameObject go, string shown, string hidden)
-    {
-        var list = new System.Collections.Generic.List<Ixviro.V1_1.EventStates.State>();
-        foreach (string name in new[] { shown, hidden })
-        {
-            var call = new Ixviro.V1_1.SerializedCall
-            {
-                target = new Ixviro.V1_1.ObjectByPath { obj = go },
-                methodName = "SetActive",
-                args = new[] { new Ixviro.V1_1.SerializablePrimitive { type = Ixviro.V1_1.SerializablePrimitive.Type.Bool, boolValue = name == shown } },
-            };
-            list.Add(new Ixviro.V1_1.EventStates.State { state = name, onEnter = new Ixviro.V1_1.EventCallback { calls = new[] { call } } });
-        }
-        states.states = list.ToArray();
     }
 }

@@ -10,7 +10,7 @@ namespace Game.Tests
     // The round's jobs, played through the start's scene as a player types them.
     public class SceneRoundTests
     {
-        const string Stock = "HudBottom/moreCardsGrp/btn";
+        const string MoreCards = "HudBottom/moreCardsGrp/btn";
         static readonly string[] Ranks = { "Ace", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine", "Ten", "Jack", "Queen", "King" };
         static readonly Regex CardLine = new Regex(@"^\s*(\d+) \S+CardsRoot/Card\(Clone\) \[(\w+) of \w+\] at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
         static readonly Regex StockLine = new Regex(@"^\s*(\d+) \S+CardsRoot/Card\(Clone\) \[face down\] at \(([-\d.]+), -1\.19, ");
@@ -20,16 +20,17 @@ namespace Game.Tests
             return float.Parse(s, CultureInfo.InvariantCulture);
         }
 
-        // The line of the card to tap for one move: a face-up card one rank above or below the open card (at 0.39, -1.19),
-        // else the stock's top card (each when asked for); null when there is none.
+        // The look's line of the card to tap for one move: a face-up card one rank above or below the open card
+        // (at 0.39, -1.19; at -0.51 beside a hold card slot), else the stock's top card (each when asked for); null when none.
         static string Move(List<string> look, bool cards = true, bool stock = true)
         {
+            string wasteX = PlayerSession.Has(look, "CardsRoot/holdCardGrp") ? "-0.51" : "0.39";
             var faceUp = new List<Match>();
             Match open = null, top = null;
             foreach (string line in look)
             {
                 Match m = CardLine.Match(line), s = StockLine.Match(line);
-                if (m.Success && m.Groups[4].Value == "-1.19" && m.Groups[3].Value == "0.39" && (open == null || F(m.Groups[5].Value) < F(open.Groups[5].Value)))
+                if (m.Success && m.Groups[4].Value == "-1.19" && m.Groups[3].Value == wasteX && (open == null || F(m.Groups[5].Value) < F(open.Groups[5].Value)))
                     open = m;
                 else if (m.Success && m.Groups[4].Value != "-1.19")
                     faceUp.Add(m);
@@ -40,16 +41,16 @@ namespace Game.Tests
             foreach (Match m in faceUp)
             {
                 int r = Array.IndexOf(Ranks, m.Groups[2].Value);
-                if (cards && rank >= 0 && r >= 0 && ((r - rank + 13) % 13 == 1 || (rank - r + 13) % 13 == 1))
+                if (cards && rank >= 0 && r >= 0 && (r - rank + 13) % 13 is 1 or 12)
                     return m.Value;
             }
             return top == null || !stock ? null : top.Value;
         }
 
-        // Plays moves until none is left (buying 5 more cards when the stock is out, if asked) or the results show; returns the last look.
         static void Tap(PlayerSession player, string line)
         {
             player.Do("tap " + line.Trim().Split(' ')[0]);
+            player.Do("wait 0.5");
         }
 
         static string Face(string line)
@@ -57,22 +58,24 @@ namespace Game.Tests
             return line.Substring(line.IndexOf(" ["), line.IndexOf("] at") - line.IndexOf(" [") + 1);
         }
 
+        // Plays moves until none is left (buying 5 more cards when the stock is out, if asked) or the results show; returns the last look.
         static List<string> PlayOut(PlayerSession player, bool cards = true, bool stock = true, bool buyMore = false)
         {
+            List<string> look = null;
             for (int i = 0; i < 200; i++)
             {
-                List<string> look = player.Do("look");
+                look = player.Do("look");
                 string move = Move(look, cards, stock);
                 if (PlayerSession.Has(look, "TriPeaksResults(Clone)/panel/exitBtn") || (move == null && !buyMore))
-                    return look;
-                player.Do("tap " + (move == null ? Stock : move.Trim().Split(' ')[0]));
+                    break;
+                player.Do(move != null ? "tap " + move.Trim().Split(' ')[0] : PlayerSession.Has(look, "CardsRoot/Card(Clone) [") ? "tap " + MoreCards : "wait 1");
                 player.Do("wait 0.2");
             }
-            return player.Do("look");
+            return look;
         }
 
         [Fact]
-        public void TheTutorialRefusesAWrongTapAndAWonLevelIsRetriedWithTappableCards()
+        public void TheTutorialGuidesLevelOneAndAWonLevelIsReplayedWithItsBottomBarAndForfeited()
         {
             using (var player = new PlayerSession())
             {
@@ -84,46 +87,102 @@ namespace Game.Tests
                 look = player.Do("look");
                 Assert.Equal(open, PlayerSession.Line(look, "at (0.39, -1.19, "));
                 Tap(player, Move(look));
-                player.Do("wait 1");
                 Assert.Contains("Great! Keep going", PlayerSession.Line(player.Do("look"), "tutorialTextField"));
 
                 look = PlayOut(player, buyMore: true);
                 PlayerSession.Line(look, "panel/nextBtn");
                 player.Do("tap retryBtn");
                 player.Do("wait 4");
-                string move = Move(player.Do("look"));
-                Tap(player, move);
+                player.Do("tap playBtn");
+                player.Do("wait 5");
+                // the replay: no tutorial, the wild and volcano cards on sale (billing: no), a hold card slot
+                foreach (string button in new[] { "HudBottom/wildGrp/panel/btn", "HudBottom/volcanoGrp/btn" })
+                {
+                    player.Do("tap " + button);
+                    player.Do("wait 1");
+                    PlayerSession.Line(player.Do("look"), "\"Purchasing Not Available\"");
+                    player.Do("tap btnOKObj");
+                }
+                look = player.Do("look");
+                string held = Face(PlayerSession.Line(look, "at (-0.51, -1.19, -0.10)"));
+                player.Do("tap TriPeaks/uiRoot/CardsRoot/holdCardGrp/btn");
                 player.Do("wait 1");
-                Assert.Contains("at (0.39, -1.19, ", PlayerSession.Line(player.Do("look"), Face(move)));
-            }
-        }
+                Assert.Contains("at (0.39, -1.19, ", PlayerSession.Line(player.Do("look"), held));
 
-        [Fact]
-        public void AMoveIsUndoneForCoinsAndALevelIsLostWithTheEndGameButton()
-        {
-            using (var player = new PlayerSession())
-            {
-                player.Do("wait 9");
+                // a move undone: the card back in its place, its price paid
                 string move = Move(player.Do("look"));
                 Tap(player, move);
-                player.Do("wait 1");
-                List<string> look = player.Do("look");
+                look = player.Do("look");
                 string coins = PlayerSession.Line(look, "tokenBalanceText");
-                Assert.Contains("(0.39, -1.19", PlayerSession.Line(look, Face(move)));
                 player.Do("tap HudBottom/undoGrp/btn");
                 player.Do("wait 1");
                 look = player.Do("look");
                 Assert.Contains(move.Substring(move.IndexOf(" at (")), PlayerSession.Line(look, Face(move)));
                 Assert.NotEqual(coins, PlayerSession.Line(look, "tokenBalanceText"));
 
+                // back: the forfeit question; No plays on, Yes ends the level with its results
+                player.Do("back");
+                Assert.Contains("Do you want to end this level?", PlayerSession.Line(player.Do("look"), "messageTextUI"));
+                player.Do("tap btnNoObj");
+                PlayerSession.Line(player.Do("look"), "CardsRoot/Card(Clone) [");
+                player.Do("back");
+                player.Do("tap btnYesObj");
+                player.Do("wait 8");
+                PlayerSession.Line(player.Do("look"), "panel/retryBtn");
+            }
+        }
+
+        [Fact]
+        public void ALevelIsLostWithTheEndGameButtonAndAPowerUpIsBoughtInThePreGame()
+        {
+            using (var player = new PlayerSession())
+            {
+                player.Do("wait 9");
                 PlayOut(player, stock: false);
                 PlayOut(player, cards: false);
                 player.Do("wait 1");
                 player.Do("tap HudBottom/endGameGrp/btn");
                 player.Do("wait 10");
-                look = player.Do("look");
+                List<string> look = player.Do("look");
                 PlayerSession.Line(look, "panel/retryBtn");
                 Assert.False(PlayerSession.Has(look, "panel/nextBtn"));
+
+                player.Do("tap exitBtn");
+                player.Do("wait 2");
+                player.Do("tap btnOKObj");
+                player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.Do("tap slot1PowerUpPrefab");
+                look = player.Do("look");
+                Assert.Contains("Show 'n' Tell", PlayerSession.Line(look, "powerUpTitle"));
+                string coins = PlayerSession.Line(look, "tokenBalanceText");
+                player.Do("tap buyBtn");
+                Assert.NotEqual(coins, PlayerSession.Line(player.Do("look"), "tokenBalanceText"));
+                player.Do("tap playBtn");
+                player.Do("wait 4");
+                Assert.Contains("Show 'n' Tell!", PlayerSession.Line(player.Do("look"), "hugeWinText"));
+            }
+        }
+
+        [Fact]
+        public void APlayerShortOfCoinsGetsTheGamesOwnAnswer()
+        {
+            string folder;
+            using (var first = new PlayerSession())
+            {
+                first.Do("wait 3");
+                folder = first.Folder;
+            }
+            // the game server's record of this player now holds 30 coins
+            string records = Path.Combine(folder, "PlayerData", "GameServer.json");
+            File.WriteAllText(records, Regex.Replace(File.ReadAllText(records), "\"tokenBalance\": *\\d+", "\"tokenBalance\": 30"));
+            using (var player = new PlayerSession(folder))
+            {
+                player.Do("wait 6");
+                player.Do("tap " + MoreCards);
+                player.Do("wait 1");
+                List<string> look = player.Do("look");
+                PlayerSession.Line(look, "\"Purchasing Not Available\"");
+                Assert.Contains("\"30\"", PlayerSession.Line(look, "tokenBalanceText"));
             }
         }
     }

@@ -208,6 +208,7 @@ public static partial class Program
         ScreenButton(preGame, "playBtn", "OnPlayButtonClick");
         ScreenButton(preGame, "closeBtn", "OnCloseButtonClick");
         OnClick(preGame.panel.transform.Find("closeBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
+        OnClick(preGame.panel.transform.Find("playBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingInGame");
         Holder(preGame.gameObject);
         GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
         TriPeaksResults resultsScreen = results.GetComponent<TriPeaksResults>();
@@ -437,7 +438,8 @@ public static partial class Program
         OnClickCall call = button.gameObject.AddComponent<OnClickCall>();
         call.target = target;
         call.method = method;
-        call.argument = argument;
+        call.argument = argument as string;
+        call.flag = argument as bool?;
     }
 
     // A button on a screen's panel whose On Click calls that method of the screen.
@@ -452,11 +454,12 @@ public static partial class Program
     {
         public Component target;
         public string method;
-        public object argument;
+        public string argument;     // a string or a bool argument, as the On Click entry keeps it (each copy of a prefab too)
+        public bool? flag;
 
         void Awake()
         {
-            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, argument));
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, flag.HasValue ? (object)flag.Value : argument));
         }
     }
 

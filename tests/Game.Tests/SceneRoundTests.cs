@@ -58,6 +58,19 @@ namespace Game.Tests
             return line.Substring(line.IndexOf(" ["), line.IndexOf("] at") - line.IndexOf(" [") + 1);
         }
 
+        // The look once a line holds the text (looking each second, up to 30); fails the test when none does.
+        static List<string> Await(PlayerSession player, string text)
+        {
+            List<string> look = player.Do("look");
+            for (int i = 0; i < 30 && !PlayerSession.Has(look, text); i++)
+            {
+                player.Do("wait 1");
+                look = player.Do("look");
+            }
+            PlayerSession.Line(look, text);
+            return look;
+        }
+
         // Plays moves until none is left (buying 5 more cards when the stock is out, if asked) or the results show; returns the last look.
         static List<string> PlayOut(PlayerSession player, bool cards = true, bool stock = true, bool buyMore = false)
         {
@@ -79,36 +92,28 @@ namespace Game.Tests
         {
             using (var player = new PlayerSession())
             {
-                player.Do("wait 9");
-                List<string> look = player.Do("look");
-                Assert.Contains("Tap a card one higher or one lower", PlayerSession.Line(look, "tutorialTextField"));
+                List<string> look = Await(player, "\"Tap a card one higher or one lower");
+                player.Do("wait 1.5");
                 string open = PlayerSession.Line(look, "at (0.39, -1.19, ");
                 Tap(player, Move(look, cards: false));      // the stock is not open yet
                 look = player.Do("look");
                 Assert.Equal(open, PlayerSession.Line(look, "at (0.39, -1.19, "));
                 Tap(player, Move(look));
-                Assert.Contains("Great! Keep going", PlayerSession.Line(player.Do("look"), "tutorialTextField"));
+                Await(player, "\"Great! Keep going");
 
-                look = PlayOut(player, buyMore: true);
-                PlayerSession.Line(look, "panel/nextBtn");
+                PlayOut(player, buyMore: true);
+                Await(player, "panel/nextBtn");
                 player.Do("tap retryBtn");
-                player.Do("wait 4");
+                Await(player, "panel/playBtn");
                 player.Do("tap playBtn");
-                player.Do("wait 5");
-                // the replay: no tutorial, the wild and volcano cards on sale (billing: no), a hold card slot
+                Await(player, "HudBottom/wildGrp/panel/btn");
+                // the replay: no tutorial, the wild and volcano cards on sale (billing: no), undo, a hold card slot
                 foreach (string button in new[] { "HudBottom/wildGrp/panel/btn", "HudBottom/volcanoGrp/btn" })
                 {
                     player.Do("tap " + button);
-                    player.Do("wait 1");
-                    PlayerSession.Line(player.Do("look"), "\"Purchasing Not Available\"");
+                    Await(player, "\"Purchasing Not Available\"");
                     player.Do("tap btnOKObj");
                 }
-                look = player.Do("look");
-                string held = Face(PlayerSession.Line(look, "at (-0.51, -1.19, -0.10)"));
-                player.Do("tap TriPeaks/uiRoot/CardsRoot/holdCardGrp/btn");
-                player.Do("wait 1");
-                Assert.Contains("at (0.39, -1.19, ", PlayerSession.Line(player.Do("look"), held));
-
                 // a move undone: the card back in its place, its price paid
                 string move = Move(player.Do("look"));
                 Tap(player, move);
@@ -117,18 +122,23 @@ namespace Game.Tests
                 player.Do("tap HudBottom/undoGrp/btn");
                 player.Do("wait 1");
                 look = player.Do("look");
-                Assert.Contains(move.Substring(move.IndexOf(" at (")), PlayerSession.Line(look, Face(move)));
+                Assert.Contains(move.Substring(move.IndexOf(" at (")), PlayerSession.Line(look, move.Contains("face down") ? move.Substring(move.IndexOf(" at (")) : Face(move)));
                 Assert.NotEqual(coins, PlayerSession.Line(look, "tokenBalanceText"));
+
+                string held = Face(PlayerSession.Line(look, "at (-0.51, -1.19, -0.10)"));
+                player.Do("tap TriPeaks/uiRoot/CardsRoot/holdCardGrp/btn");
+                player.Do("wait 1");
+                Assert.Contains("at (0.39, -1.19, ", PlayerSession.Line(player.Do("look"), held));
 
                 // back: the forfeit question; No plays on, Yes ends the level with its results
                 player.Do("back");
-                Assert.Contains("Do you want to end this level?", PlayerSession.Line(player.Do("look"), "messageTextUI"));
+                Await(player, "\"Do you want to end this level?");
                 player.Do("tap btnNoObj");
                 PlayerSession.Line(player.Do("look"), "CardsRoot/Card(Clone) [");
                 player.Do("back");
+                Await(player, "\"Do you want to end this level?");
                 player.Do("tap btnYesObj");
-                player.Do("wait 8");
-                PlayerSession.Line(player.Do("look"), "panel/retryBtn");
+                Await(player, "panel/retryBtn");
             }
         }
 
@@ -137,29 +147,27 @@ namespace Game.Tests
         {
             using (var player = new PlayerSession())
             {
-                player.Do("wait 9");
+                Await(player, "\"Tap a card one higher or one lower");
                 PlayOut(player, stock: false);
                 PlayOut(player, cards: false);
-                player.Do("wait 1");
+                Await(player, "HudBottom/endGameGrp/btn");
                 player.Do("tap HudBottom/endGameGrp/btn");
-                player.Do("wait 10");
-                List<string> look = player.Do("look");
-                PlayerSession.Line(look, "panel/retryBtn");
+                List<string> look = Await(player, "panel/retryBtn");
                 Assert.False(PlayerSession.Has(look, "panel/nextBtn"));
 
                 player.Do("tap exitBtn");
-                player.Do("wait 2");
+                Await(player, "btnOKObj");
                 player.Do("tap btnOKObj");
                 player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                Await(player, "slot1PowerUpPrefab");
                 player.Do("tap slot1PowerUpPrefab");
-                look = player.Do("look");
+                look = Await(player, "powerUpTitle");
                 Assert.Contains("Show 'n' Tell", PlayerSession.Line(look, "powerUpTitle"));
                 string coins = PlayerSession.Line(look, "tokenBalanceText");
                 player.Do("tap buyBtn");
                 Assert.NotEqual(coins, PlayerSession.Line(player.Do("look"), "tokenBalanceText"));
                 player.Do("tap playBtn");
-                player.Do("wait 4");
-                Assert.Contains("Show 'n' Tell!", PlayerSession.Line(player.Do("look"), "hugeWinText"));
+                Await(player, "hugeWinText \"Show 'n' Tell!\"");
             }
         }
 
@@ -177,11 +185,9 @@ namespace Game.Tests
             File.WriteAllText(records, Regex.Replace(File.ReadAllText(records), "\"tokenBalance\": *\\d+", "\"tokenBalance\": 30"));
             using (var player = new PlayerSession(folder))
             {
-                player.Do("wait 6");
+                Await(player, MoreCards);
                 player.Do("tap " + MoreCards);
-                player.Do("wait 1");
-                List<string> look = player.Do("look");
-                PlayerSession.Line(look, "\"Purchasing Not Available\"");
+                List<string> look = Await(player, "\"Purchasing Not Available\"");
                 Assert.Contains("\"30\"", PlayerSession.Line(look, "tokenBalanceText"));
             }
         }

@@ -98,8 +98,10 @@ namespace Game.Tests
                 Tap(player, Move(look, cards: false));      // the stock is not open yet
                 look = player.Do("look");
                 Assert.Equal(open, PlayerSession.Line(look, "at (0.39, -1.19, "));
-                Tap(player, Move(look));
-                Await(player, "\"Great! Keep going");
+                string card = Move(look, stock: false);     // the right one, if the deal has one, moves the tutorial on
+                if (card != null)
+                    Tap(player, card);
+                Await(player, card != null ? "\"Great! Keep going" : "\"No more moves?");
 
                 PlayOut(player, buyMore: true);
                 Await(player, "panel/nextBtn");
@@ -177,7 +179,7 @@ namespace Game.Tests
             string folder;
             using (var first = new PlayerSession())
             {
-                first.Do("wait 3");
+                Await(first, "tokenBalanceText \"12,500\"");
                 folder = first.Folder;
             }
             // the game server's record of this player now holds 30 coins

@@ -7,11 +7,6 @@ public static partial class Program
     static void LoadRound()
     {
         TriPeaks triPeaks = s_Game;
-        // the coin store, its panels hidden until shown
-        CoinsPurchaseUI coins = Create("CoinsPurchaseUI", null, 1, typeof(CoinsPurchaseUI)).GetComponent<CoinsPurchaseUI>();
-        coins.storeV1.gameObject.SetActive(false);
-        coins.storeV2.gameObject.SetActive(false);
-        Activate(coins.gameObject);
         // the cards scene's two volcano cards, copies of the card prefab
         CachedCards cards = CachedCards.Inst;
         cards.volcanoCards = new Card[2];

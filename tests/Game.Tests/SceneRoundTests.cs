@@ -134,11 +134,11 @@ namespace Game.Tests
 
                 // back: the forfeit question; No plays on, Yes ends the level with its results
                 player.Do("back");
-                Await(player, "\"Do you want to end this level?");
+                Await(player, "\"Leave this level?");
                 player.Do("tap btnNoObj");
                 PlayerSession.Line(player.Do("look"), "CardsRoot/Card(Clone) [");
                 player.Do("back");
-                Await(player, "\"Do you want to end this level?");
+                Await(player, "\"Leave this level?");
                 player.Do("tap btnYesObj");
                 Await(player, "panel/retryBtn");
             }

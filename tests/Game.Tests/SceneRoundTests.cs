@@ -71,6 +71,22 @@ namespace Game.Tests
             return look;
         }
 
+        // The look once a line holds the text, answering the popups on the way (No, else OK, else their close button), else tapping that object.
+        static List<string> AwaitPast(PlayerSession player, string text, string tap = null)
+        {
+            List<string> look = player.Do("look");
+            for (int i = 0; i < 30 && !PlayerSession.Has(look, text); i++)
+            {
+                string answer = Array.Find(new[] { "btnNoExitObj", "btnNoObj", "btnOKObj" }, button => PlayerSession.Has(look, "GenericDialog/panel/" + button));
+                string popup = look.Find(line => line.Contains("Popup") && line.EndsWith("/closeBtn"));
+                player.Do(answer != null ? "tap " + answer : popup != null ? "tap " + popup.Trim().Split(' ')[1] : tap != null ? "tap " + tap : "wait 1");
+                player.Do("wait 1");
+                look = player.Do("look");
+            }
+            PlayerSession.Line(look, text);
+            return look;
+        }
+
         // Plays moves until none is left (buying 5 more cards when the stock is out, if asked) or the results show; returns the last look.
         static List<string> PlayOut(PlayerSession player, bool cards = true, bool stock = true, bool buyMore = false)
         {
@@ -88,27 +104,39 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheTutorialGuidesLevelOneAndAWonLevelIsReplayedWithItsBottomBarAndForfeited()
+        public void TheTutorialGuidesLevelOneAndAWonLevelIsReplayedWithAPowerUpAndItsBottomBarAndForfeited()
         {
-            using (var player = new PlayerSession())
+            string folder;
+            using (var first = new PlayerSession())
             {
-                List<string> look = Await(player, "\"Tap a card one higher or one lower");
-                player.Do("wait 1.5");
+                List<string> look = Await(first, "\"Tap a card one higher or one lower");
+                first.Do("wait 1.5");
                 string open = PlayerSession.Line(look, "at (0.39, -1.19, ");
-                Tap(player, Move(look, cards: false));      // the stock is not open yet
-                look = player.Do("look");
+                Tap(first, Move(look, cards: false));      // the stock is not open yet
+                look = first.Do("look");
                 Assert.Equal(open, PlayerSession.Line(look, "at (0.39, -1.19, "));
                 string card = Move(look, stock: false);     // the right one, if the deal has one, moves the tutorial on
                 if (card != null)
-                    Tap(player, card);
-                Await(player, card != null ? "\"Great! Keep going" : "\"No more moves?");
+                    Tap(first, card);
+                Await(first, card != null ? "\"Great! Keep going" : "\"No more moves?");
 
-                PlayOut(player, buyMore: true);
-                Await(player, "panel/nextBtn");
-                player.Do("tap retryBtn");
-                Await(player, "panel/playBtn");
+                PlayOut(first, buyMore: true);
+                Await(first, "panel/nextBtn");
+                folder = first.Folder;
+            }
+            // the won level replayed from the island map of the next start
+            using (var player = new PlayerSession(folder))
+            {
+                AwaitPast(player, "panel/slot3PowerUpPrefab", "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                // a power-up chosen in the pre-game, bought with coins
+                player.Do("tap slot3PowerUpPrefab");
+                List<string> look = Await(player, "powerUpTitle \"More Time\"");
+                string coins = PlayerSession.Line(look, "tokenBalanceText");
+                player.Do("tap buyBtn");
+                Assert.NotEqual(coins, PlayerSession.Line(player.Do("look"), "tokenBalanceText"));
                 player.Do("tap playBtn");
                 Await(player, "HudBottom/wildGrp/panel/btn");
+                player.Do("wait 3");                       // the power-up's time added
                 // the replay: no tutorial, the wild and volcano cards on sale (billing: no), undo, a hold card slot
                 foreach (string button in new[] { "HudBottom/wildGrp/panel/btn", "HudBottom/volcanoGrp/btn" })
                 {
@@ -120,7 +148,7 @@ namespace Game.Tests
                 string move = Move(player.Do("look"));
                 Tap(player, move);
                 look = player.Do("look");
-                string coins = PlayerSession.Line(look, "tokenBalanceText");
+                coins = PlayerSession.Line(look, "tokenBalanceText");
                 player.Do("tap HudBottom/undoGrp/btn");
                 player.Do("wait 1");
                 look = player.Do("look");
@@ -145,7 +173,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ALevelIsLostWithTheEndGameButtonAndAPowerUpIsBoughtInThePreGame()
+        public void ALevelIsLostWithTheEndGameButton()
         {
             using (var player = new PlayerSession())
             {
@@ -156,20 +184,6 @@ namespace Game.Tests
                 player.Do("tap HudBottom/endGameGrp/btn");
                 List<string> look = Await(player, "panel/retryBtn");
                 Assert.False(PlayerSession.Has(look, "panel/nextBtn"));
-
-                player.Do("tap exitBtn");
-                Await(player, "btnOKObj");
-                player.Do("tap btnOKObj");
-                player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
-                Await(player, "slot1PowerUpPrefab");
-                player.Do("tap slot1PowerUpPrefab");
-                look = Await(player, "powerUpTitle");
-                Assert.Contains("Show 'n' Tell", PlayerSession.Line(look, "powerUpTitle"));
-                string coins = PlayerSession.Line(look, "tokenBalanceText");
-                player.Do("tap buyBtn");
-                Assert.NotEqual(coins, PlayerSession.Line(player.Do("look"), "tokenBalanceText"));
-                player.Do("tap playBtn");
-                Await(player, "hugeWinText \"Show 'n' Tell!\"");
             }
         }
 

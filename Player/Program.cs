@@ -184,7 +184,10 @@ public static partial class Program
         // The screens the game instantiates on demand, each from its prefab.
         TriPeaksPreGame preGame = Prefab(prefabs, typeof(TriPeaksPreGame)).GetComponent<TriPeaksPreGame>();
         foreach (PowerUp slot in new[] { preGame.slot1PowerUpPrefab, preGame.slot2PowerUpPrefab, preGame.slot3PowerUpPrefab })
+        {
             slot.icons = BlankSprites(Enum.GetValues(typeof(PowerUp.PowerUpType)).Length);
+            OnClick(slot.gameObject.AddComponent<UnityEngine.UI.Button>(), slot, "OnClickPowerUpButton");
+        }
         // its panel's animator: the Exit clip takes the panel off the screen
         UnityEngine.Object.DestroyImmediate(preGame.animator.gameObject);
         preGame.animator = preGame.panel.AddComponent<Animator>();
@@ -193,8 +196,8 @@ public static partial class Program
         ScreenButton(preGame, "playBtn", "OnPlayButtonClick");
         ScreenButton(preGame, "closeBtn", "OnCloseButtonClick");
         OnClick(preGame.panel.transform.Find("closeBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
+        OnClick(preGame.panel.transform.Find("playBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingInGame");
         Holder(preGame.gameObject);
-        Holder(Prefab(prefabs, typeof(TriPeaksUpsellBoosterUIController)));
         GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
         TriPeaksResults resultsScreen = results.GetComponent<TriPeaksResults>();
         OnClick(resultsScreen.nextBtn, resultsScreen, "OnNextButtonClick");
@@ -240,6 +243,8 @@ public static partial class Program
         var onEnter = new Ixviro.V1_1.EventCallback();
         foreach (GameObject go in new[] { shown, hidden })
         {
+            if (go == null)
+                continue;
             onEnter.Add(new Ixviro.V1_1.SerializedCall
             {
                 target = new Ixviro.V1_1.ObjectByPath { obj = go },
@@ -396,7 +401,8 @@ public static partial class Program
         OnClickCall call = button.gameObject.AddComponent<OnClickCall>();
         call.target = target;
         call.method = method;
-        call.argument = argument;
+        call.argument = argument as string;
+        call.flag = argument as bool?;
     }
 
     // A button on a screen's panel whose On Click calls that method of the screen.
@@ -411,11 +417,12 @@ public static partial class Program
     {
         public Component target;
         public string method;
-        public object argument;
+        public string argument;     // a string or a bool argument, as the On Click entry keeps it (each copy of a prefab too)
+        public bool? flag;
 
         void Awake()
         {
-            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, argument));
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, flag.HasValue ? (object)flag.Value : argument));
         }
     }
 

@@ -140,8 +140,11 @@ public static partial class Program
         ScreenButton(purchase, "closeBtn", "OnClickClose");
         Holder(purchase.gameObject);
 
-        // the coin store
-        Activate(Create("CoinsPurchaseUI", null, 2, typeof(CoinsPurchaseUI)));
+        // the coin store, its panels hidden until shown
+        CoinsPurchaseUI coins = Create("CoinsPurchaseUI", null, 2, typeof(CoinsPurchaseUI)).GetComponent<CoinsPurchaseUI>();
+        coins.storeV1.gameObject.SetActive(false);
+        coins.storeV2.gameObject.SetActive(false);
+        Activate(coins.gameObject);
 
         // the starter pack: its HUD button, shown on the map (the results' Exit leads there) while the offer holds (its
         // heartbeat hides it in a level and once bought), and its dialog

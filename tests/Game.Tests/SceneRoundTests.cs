@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -6,14 +10,201 @@ namespace Game.Tests
     // The round's jobs, played through the start's scene as a player types them.
     public class SceneRoundTests
     {
+        const string MoreCards = "HudBottom/moreCardsGrp/btn";
+        static readonly string[] Ranks = { "Ace", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine", "Ten", "Jack", "Queen", "King" };
+        static readonly Regex CardLine = new Regex(@"^\s*(\d+) \S+CardsRoot/Card\(Clone\) \[(\w+) of \w+\] at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
+        static readonly Regex StockLine = new Regex(@"^\s*(\d+) \S+CardsRoot/Card\(Clone\) \[face down\] at \(([-\d.]+), -1\.19, ");
+
+        static float F(string s)
+        {
+            return float.Parse(s, CultureInfo.InvariantCulture);
+        }
+
+        // The look's line of the card to tap for one move: a face-up card one rank above or below the open card
+        // (at 0.39, -1.19; at -0.51 beside a hold card slot), else the stock's top card (each when asked for); null when none.
+        static string Move(List<string> look, bool cards = true, bool stock = true)
+        {
+            string wasteX = PlayerSession.Has(look, "CardsRoot/holdCardGrp") ? "-0.51" : "0.39";
+            var faceUp = new List<Match>();
+            Match open = null, top = null;
+            foreach (string line in look)
+            {
+                Match m = CardLine.Match(line), s = StockLine.Match(line);
+                if (m.Success && m.Groups[4].Value == "-1.19" && m.Groups[3].Value == wasteX && (open == null || F(m.Groups[5].Value) < F(open.Groups[5].Value)))
+                    open = m;
+                else if (m.Success && m.Groups[4].Value != "-1.19")
+                    faceUp.Add(m);
+                if (s.Success && (top == null || F(s.Groups[2].Value) > F(top.Groups[2].Value)))
+                    top = s;
+            }
+            int rank = open == null ? -1 : Array.IndexOf(Ranks, open.Groups[2].Value);
+            foreach (Match m in faceUp)
+            {
+                int r = Array.IndexOf(Ranks, m.Groups[2].Value);
+                if (cards && rank >= 0 && r >= 0 && (r - rank + 13) % 13 is 1 or 12)
+                    return m.Value;
+            }
+            return top == null || !stock ? null : top.Value;
+        }
+
+        static void Tap(PlayerSession player, string line)
+        {
+            player.Do("tap " + line.Trim().Split(' ')[0]);
+            player.Do("wait 0.5");
+        }
+
+        static string Face(string line)
+        {
+            return line.Substring(line.IndexOf(" ["), line.IndexOf("] at") - line.IndexOf(" [") + 1);
+        }
+
+        // The look once a line holds the text (looking each second, up to 30); fails the test when none does.
+        static List<string> Await(PlayerSession player, string text)
+        {
+            List<string> look = player.Do("look");
+            for (int i = 0; i < 30 && !PlayerSession.Has(look, text); i++)
+            {
+                player.Do("wait 1");
+                look = player.Do("look");
+            }
+            PlayerSession.Line(look, text);
+            return look;
+        }
+
+        // The look once a line holds the text, answering the popups on the way (No, else OK, else their close button), else tapping that object.
+        static List<string> AwaitPast(PlayerSession player, string text, string tap = null)
+        {
+            List<string> look = player.Do("look");
+            for (int i = 0; i < 30 && !PlayerSession.Has(look, text); i++)
+            {
+                string answer = Array.Find(new[] { "btnNoExitObj", "btnNoObj", "btnOKObj" }, button => PlayerSession.Has(look, "GenericDialog/panel/" + button));
+                string popup = look.Find(line => line.Contains("Popup") && line.EndsWith("/closeBtn"));
+                player.Do(answer != null ? "tap " + answer : popup != null ? "tap " + popup.Trim().Split(' ')[1] : tap != null ? "tap " + tap : "wait 1");
+                player.Do("wait 1");
+                look = player.Do("look");
+            }
+            PlayerSession.Line(look, text);
+            return look;
+        }
+
+        // Plays moves until none is left (buying 5 more cards when the stock is out, if asked) or the results show; returns the last look.
+        static List<string> PlayOut(PlayerSession player, bool cards = true, bool stock = true, bool buyMore = false)
+        {
+            List<string> look = null;
+            for (int i = 0; i < 200; i++)
+            {
+                look = player.Do("look");
+                string move = Move(look, cards, stock);
+                if (PlayerSession.Has(look, "TriPeaksResults(Clone)/panel/exitBtn") || (move == null && !buyMore))
+                    break;
+                player.Do(move != null ? "tap " + move.Trim().Split(' ')[0] : PlayerSession.Has(look, "CardsRoot/Card(Clone) [") ? "tap " + MoreCards : "wait 1");
+                player.Do("wait 0.2");
+            }
+            return look;
+        }
+
         [Fact]
-        public void ANewPlayerIsDealtLevelOne()
+        public void TheTutorialGuidesLevelOneAndAWonLevelIsReplayedWithAPowerUpAndItsBottomBarAndForfeited()
+        {
+            string folder;
+            using (var first = new PlayerSession())
+            {
+                List<string> look = Await(first, "\"Tap a card one higher or one lower");
+                first.Do("wait 1.5");
+                string open = PlayerSession.Line(look, "at (0.39, -1.19, ");
+                Tap(first, Move(look, cards: false));      // the stock is not open yet
+                look = first.Do("look");
+                Assert.Equal(open, PlayerSession.Line(look, "at (0.39, -1.19, "));
+                string card = Move(look, stock: false);     // the right one, if the deal has one, moves the tutorial on
+                if (card != null)
+                    Tap(first, card);
+                Await(first, card != null ? "\"Great! Keep going" : "\"No more moves?");
+
+                PlayOut(first, buyMore: true);
+                Await(first, "panel/nextBtn");
+                folder = first.Folder;
+            }
+            // the won level replayed from the island map of the next start
+            using (var player = new PlayerSession(folder))
+            {
+                AwaitPast(player, "panel/slot3PowerUpPrefab", "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                // a power-up chosen in the pre-game, bought with coins
+                player.Do("tap slot3PowerUpPrefab");
+                List<string> look = Await(player, "powerUpTitle \"More Time\"");
+                string coins = PlayerSession.Line(look, "tokenBalanceText");
+                player.Do("tap buyBtn");
+                Assert.NotEqual(coins, PlayerSession.Line(player.Do("look"), "tokenBalanceText"));
+                player.Do("tap playBtn");
+                Await(player, "HudBottom/wildGrp/panel/btn");
+                player.Do("wait 3");                       // the power-up's time added
+                // the replay: no tutorial, the wild and volcano cards on sale (billing: no), undo, a hold card slot
+                foreach (string button in new[] { "HudBottom/wildGrp/panel/btn", "HudBottom/volcanoGrp/btn" })
+                {
+                    player.Do("tap " + button);
+                    Await(player, "\"Purchasing Not Available\"");
+                    player.Do("tap btnOKObj");
+                }
+                // a move undone: the card back in its place, its price paid
+                string move = Move(player.Do("look"));
+                Tap(player, move);
+                look = player.Do("look");
+                coins = PlayerSession.Line(look, "tokenBalanceText");
+                player.Do("tap HudBottom/undoGrp/btn");
+                player.Do("wait 1");
+                look = player.Do("look");
+                Assert.Contains(move.Substring(move.IndexOf(" at (")), PlayerSession.Line(look, move.Contains("face down") ? move.Substring(move.IndexOf(" at (")) : Face(move)));
+                Assert.NotEqual(coins, PlayerSession.Line(look, "tokenBalanceText"));
+
+                string held = Face(PlayerSession.Line(look, "at (-0.51, -1.19, -0.10)"));
+                player.Do("tap TriPeaks/uiRoot/CardsRoot/holdCardGrp/btn");
+                player.Do("wait 1");
+                Assert.Contains("at (0.39, -1.19, ", PlayerSession.Line(player.Do("look"), held));
+
+                // back: the forfeit question; No plays on, Yes ends the level with its results
+                player.Do("back");
+                Await(player, "\"Leave this level?");
+                player.Do("tap btnNoObj");
+                PlayerSession.Line(player.Do("look"), "CardsRoot/Card(Clone) [");
+                player.Do("back");
+                Await(player, "\"Leave this level?");
+                player.Do("tap btnYesObj");
+                Await(player, "panel/retryBtn");
+            }
+        }
+
+        [Fact]
+        public void ALevelIsLostWithTheEndGameButton()
         {
             using (var player = new PlayerSession())
             {
-                player.Do("wait 4");
-                List<string> look = player.Do("look");
-                Assert.Contains(look, line => line.Contains("CardsRoot/Card(Clone) [") && !line.Contains("face down"));
+                Await(player, "\"Tap a card one higher or one lower");
+                PlayOut(player, stock: false);
+                PlayOut(player, cards: false);
+                Await(player, "HudBottom/endGameGrp/btn");
+                player.Do("tap HudBottom/endGameGrp/btn");
+                List<string> look = Await(player, "panel/retryBtn");
+                Assert.False(PlayerSession.Has(look, "panel/nextBtn"));
+            }
+        }
+
+        [Fact]
+        public void APlayerShortOfCoinsGetsTheGamesOwnAnswer()
+        {
+            string folder;
+            using (var first = new PlayerSession())
+            {
+                Await(first, "tokenBalanceText \"12,500\"");
+                folder = first.Folder;
+            }
+            // the game server's record of this player now holds 30 coins
+            string records = Path.Combine(folder, "PlayerData", "GameServer.json");
+            File.WriteAllText(records, Regex.Replace(File.ReadAllText(records), "\"tokenBalance\": *\\d+", "\"tokenBalance\": 30"));
+            using (var player = new PlayerSession(folder))
+            {
+                Await(player, MoreCards);
+                player.Do("tap " + MoreCards);
+                List<string> look = Await(player, "\"Purchasing Not Available\"");
+                Assert.Contains("\"30\"", PlayerSession.Line(look, "tokenBalanceText"));
             }
         }
     }

@@ -184,7 +184,10 @@ public static partial class Program
         // The screens the game instantiates on demand, each from its prefab.
         TriPeaksPreGame preGame = Prefab(prefabs, typeof(TriPeaksPreGame)).GetComponent<TriPeaksPreGame>();
         foreach (PowerUp slot in new[] { preGame.slot1PowerUpPrefab, preGame.slot2PowerUpPrefab, preGame.slot3PowerUpPrefab })
+        {
             slot.icons = BlankSprites(Enum.GetValues(typeof(PowerUp.PowerUpType)).Length);
+            OnClick(slot.gameObject.AddComponent<UnityEngine.UI.Button>(), slot, "OnClickPowerUpButton");
+        }
         // its panel's animator: the Exit clip takes the panel off the screen
         UnityEngine.Object.DestroyImmediate(preGame.animator.gameObject);
         preGame.animator = preGame.panel.AddComponent<Animator>();
@@ -193,8 +196,8 @@ public static partial class Program
         ScreenButton(preGame, "playBtn", "OnPlayButtonClick");
         ScreenButton(preGame, "closeBtn", "OnCloseButtonClick");
         OnClick(preGame.panel.transform.Find("closeBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
+        OnClick(preGame.panel.transform.Find("playBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingInGame");
         Holder(preGame.gameObject);
-        Holder(Prefab(prefabs, typeof(TriPeaksUpsellBoosterUIController)));
         GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
         TriPeaksResults resultsScreen = results.GetComponent<TriPeaksResults>();
         OnClick(resultsScreen.nextBtn, resultsScreen, "OnNextButtonClick");
@@ -241,6 +244,8 @@ public static partial class Program
         var onEnter = new Ixviro.V1_1.EventCallback();
         foreach (GameObject go in new[] { shown, hidden })
         {
+            if (go == null)
+                continue;
             onEnter.Add(new Ixviro.V1_1.SerializedCall
             {
                 target = new Ixviro.V1_1.ObjectByPath { obj = go },
@@ -397,10 +402,9 @@ public static partial class Program
         OnClickCall call = button.gameObject.AddComponent<OnClickCall>();
         call.target = target;
         call.method = method;
-        // kept as Unity keeps an On Click's argument, so that each copy of the prefab keeps it too
-        call.stringArgument = argument as string;
-        call.hasIntArgument = argument is int;
-        call.intArgument = call.hasIntArgument ? (int)argument : 0;
+        call.argument = argument as string;
+        call.flag = argument as bool?;
+        call.number = argument as int?;
     }
 
     // A button on a screen's panel whose On Click calls that method of the screen.
@@ -415,13 +419,13 @@ public static partial class Program
     {
         public Component target;
         public string method;
-        public string stringArgument;
-        public int intArgument;
-        public bool hasIntArgument;
+        public string argument;     // a string or a bool argument, as the On Click entry keeps it (each copy of a prefab too)
+        public bool? flag;
+        public int? number;
 
         void Awake()
         {
-            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, hasIntArgument ? intArgument : (object)stringArgument));
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, flag.HasValue ? (object)flag.Value : number.HasValue ? (object)number.Value : argument));
         }
     }
 

@@ -55,7 +55,10 @@ public static partial class Program
         Activate(exit);
         main.islandPerkIcons = new[] { new PerkNumeralData.PerkNumIcon { id = "1", sprite = BlankSprites(1)[0] } };
         main.specialIcons = new PerkNumeralData.PerkNumIcon[0];
-        main.perkStones = new ClubMainScreenController.PerkStone[0];
+        // the perk island's stone for the event's one perk
+        GameObject stone = Create("perkStone", main.panel.transform, typeof(Animator), typeof(UnityEngine.UI.Image));
+        Activate(stone);
+        main.perkStones = new[] { new ClubMainScreenController.PerkStone { stoneAnimator = stone.GetComponent<Animator>(), perkStoneImg = stone.GetComponent<UnityEngine.UI.Image>(), glowGo = Create("glow", stone.transform) } };
         GiftshopIslandButtonController giftshopIsland = main.giftshopIslandGO.AddComponent<GiftshopIslandButtonController>();
         Wire(giftshopIsland, 1);
         OnClick(giftshopIsland.giftshopIslandButton, giftshopIsland, "GiftShopButtonClicked");

@@ -73,6 +73,15 @@ public static partial class Program
         Activate(buy);
         Activate(giftCard);
         giftShop.giftShopListItemPrefab = giftCard;
+        // its gem tab: a row for each gem exchange
+        GameObject gemRow = Create("GiftShopGemListItem", prefabs.transform, 1, typeof(GiftShopExchangeListItem));
+        GiftShopExchangeListItem gemItem = gemRow.GetComponent<GiftShopExchangeListItem>();
+        OnClick(gemItem.button, gemItem, "OnClickBuy");
+        Activate(gemItem.button.gameObject);
+        Activate(gemRow);
+        giftShop.gemTab.gemListItemPrefab = gemRow;
+        Activate(giftShop.gemTab.gameObject);
+        Activate(Create("GiftShopIconData", null, typeof(GiftShopIconData)));
         Holder(giftShop.gameObject);
 
         ClubhouseUIV2Controller clubhouse = Prefab(prefabs, typeof(ClubhouseUIV2Controller)).GetComponent<ClubhouseUIV2Controller>();

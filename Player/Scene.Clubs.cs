@@ -141,7 +141,7 @@ public static partial class Program
 
         // the board: the player's rank and score, and a row for each player around that rank
         LeaderboardContainerUI board = Create("Leaderboard", null, 1, typeof(LeaderboardContainerUI), typeof(Ixviro.V1_1.EventStates), typeof(ProfilePageHelper)).GetComponent<LeaderboardContainerUI>();
-        LeaderboardRankView ranks = Create("rankView", board.panel.transform, 1, typeof(LeaderboardRankView)).GetComponent<LeaderboardRankView>();
+        LeaderboardRankView ranks = Create("rankView", board.panel.transform, 1, typeof(LeaderboardRankView), typeof(Ixviro.V1_0.euCanvas)).GetComponent<LeaderboardRankView>();
         ranks.maxNumRows = 25;
         GameObject row = Create("LeaderboardRankRow", prefabs.transform, 1, typeof(LeaderboardRankRow), typeof(Ixviro.V1_0.euView), typeof(ProfilePageHelper));
         LeaderboardRankRow rowParts = row.GetComponent<LeaderboardRankRow>();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -115,6 +116,9 @@ namespace Game.Tests
             }
             finally
             {
+                // the rewards' coins were posted to the player server: its answers are taken while this player and game are here,
+                // not in the next test (where they would find another user id and clear that test's player)
+                CoreRig.RunUntil(() => !(bool)typeof(PlayerNetwork).GetField("inProgress", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PlayerNetwork.Inst));
                 TriPeaks.savedData = before;
                 UnityEngine.Object.DestroyImmediate(root);
             }

@@ -72,6 +72,9 @@ namespace Game.Tests
             // the level's start is cut off where its scenery loads: the scenery finishes, the back button is given back
             if (loading != null)
                 UpdateMgr.Inst.StopSequence(loading, true);
+            // an alert left open (a check failed before its OK) is closed: it holds the application modal
+            if (GenericDialog.Inst != null && GenericDialog.Inst.IsShowing)
+                GenericDialog.Inst.Hide();
             PlayerLoop.RunFrames(3, 0.1f);
             HardwareEventsUtils.ResumeBackBtn();
             Application.logMessageReceived -= Logged;

@@ -68,6 +68,17 @@ namespace Game.Tests
             wildButton.wildCountTextUI = wildButton.counterObj.AddComponent<UnityEngine.UI.Text>();
             bottom.SetActive(true);
             made.Add(TriPeaksAnalyticsHelper.Inst.gameObject);
+            // VIP is on: the thank-you screen a purchase shows, as the scene holds it (a panel, shown without animation)
+            Assert.NotNull(UpdateMgr.InstGuaranteed);
+            GameObject thanksGo = Make("VIPPurchaseUI");
+            thanksGo.SetActive(false);
+            VIPPurchaseUIController thanks = thanksGo.AddComponent<VIPPurchaseUIController>();
+            thanks.panel = new GameObject("panel", typeof(RectTransform), typeof(Animator));
+            thanks.panel.transform.SetParent(thanksGo.transform, false);
+            thanks.panel.SetActive(false);
+            thanks.showCfg = new Ixviro.V1_1.UIBaseController.UIShowConfig { withAnimation = false, destroyAfterHide = false };
+            VIPPurchaseUIController.Inst = null;
+            thanksGo.SetActive(true);
             TriPeaksUpsellWildDialog dialog = Make("Dialogs", typeof(TriPeaksUpsellWildDialog)).GetComponent<TriPeaksUpsellWildDialog>();
             dialog.wildPrice = 99;
             int paid = 0;
@@ -82,6 +93,8 @@ namespace Game.Tests
             Assert.Equal(99, paid);
             Assert.False(TripeaksIAPSyncNamespace.Inst.IsValidNewTransactionId(transaction));
             Assert.Empty(TripeaksIAPManager.GetPendingPurchases("wild"));
+            PlayerLoop.RunFrames(3, 0.1f);
+            Assert.True(thanks.IsShowing());
 
             // the store hands the same transaction over again: consumed, not paid out twice
             deviceStore.CompletePurchase(new PaidPurchase { ProductId = "tripeaks_wild_1", TransactionId = transaction });

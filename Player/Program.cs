@@ -210,6 +210,7 @@ public static partial class Program
 
         // Each feature's part of the scene.
         LoadIslandHud();
+        LoadShrine();
         LoadMenu();
         LoadClubs();
         LoadWorld();
@@ -403,6 +404,7 @@ public static partial class Program
         call.method = method;
         call.argument = argument as string;
         call.flag = argument as bool?;
+        call.number = argument as int?;
     }
 
     // A button on a screen's panel whose On Click calls that method of the screen.
@@ -419,10 +421,11 @@ public static partial class Program
         public string method;
         public string argument;     // a string or a bool argument, as the On Click entry keeps it (each copy of a prefab too)
         public bool? flag;
+        public int? number;
 
         void Awake()
         {
-            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, flag.HasValue ? (object)flag.Value : argument));
+            GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => target.SendMessage(method, flag.HasValue ? (object)flag.Value : number.HasValue ? (object)number.Value : argument));
         }
     }
 

@@ -82,6 +82,22 @@ namespace Game.Tests
             return false;
         }
 
+        // Answers whatever GenericDialog is up (a question No, the rate prompt's Feedback its close, a message OK), in turn,
+        // until two looks a second apart show none; returns the last look.
+        public List<string> AnswerDialogs()
+        {
+            List<string> look = Do("look");
+            for (int i = 0, idle = 0; i < 12 && idle < 2; i++)
+            {
+                string button = Array.Find(new[] { "btnNoExitObj", "btnNoObj", "btnOKObj" }, b => Has(look, "GenericDialog/panel/" + b));
+                idle = button == null ? idle + 1 : 0;
+                Do(button == null ? "wait 1" : "tap GenericDialog/panel/" + button);
+                Do("wait 0.5");
+                look = Do("look");
+            }
+            return look;
+        }
+
         public void Dispose()
         {
             if (!process.HasExited)

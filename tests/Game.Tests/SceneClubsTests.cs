@@ -99,22 +99,6 @@ namespace Game.Tests
             Assert.Fail("the level was not won");
         }
 
-        // Answers the dialogs the map shows in turn: no to a question, OK to a message.
-        static void Dismiss(PlayerSession player)
-        {
-            for (int i = 0; i < 8; i++)
-            {
-                List<string> look = player.Do("look");
-                if (PlayerSession.Has(look, "GenericDialog/panel/btnNoObj"))
-                    player.Do("tap btnNoObj");
-                else if (PlayerSession.Has(look, "GenericDialog/panel/btnOKObj"))
-                    player.Do("tap btnOKObj");
-                else
-                    return;
-                player.Do("wait 0.5");
-            }
-        }
-
         static float Coord(Match m, int group)
         {
             return float.Parse(m.Groups[group].Value, System.Globalization.CultureInfo.InvariantCulture);
@@ -136,7 +120,7 @@ namespace Game.Tests
                 player.Do("tap btnYesObj");                 // "Clubs Unlocked!": GO
                 player.Do("wait 1");
                 Assert.Contains(player.Do("look"), line => line.Contains(Entry + "createBtn"));
-                Dismiss(player);                            // no club to recommend yet, and the map's other dialogs
+                player.AnswerDialogs();                     // no club to recommend yet, and the map's other dialogs
                 player.Do("tap " + Entry + "createBtn");
                 player.Do("tap " + Create + "createBtn");
                 PlayerSession.Line(player.Do("look"), "\"Please enter a club name and a motto.\"");
@@ -185,7 +169,7 @@ namespace Game.Tests
                 player.Do("wait 6");
                 player.Do("tap btnYesObj");
                 player.Do("wait 1");
-                Dismiss(player);
+                player.AnswerDialogs();
                 player.Do("tap " + Entry + "createBtn");
                 player.Do("type " + Create + "nameInputField Gift Club");
                 player.Do("type " + Create + "mottoInputField Gifts for all");
@@ -205,7 +189,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact(Skip = "after main's world merge the replayed level 1 is not won within the test's steps; passed before it (issue 15 report)")]
+        [Fact]
         public void AWonLevelPostsALeaderboardScoreTheHudShowsTheRankAndTheEndedEventGivesItsReward()
         {
             // the device's win of level 1 counted in last week's event, which is over
@@ -217,7 +201,7 @@ namespace Game.Tests
             {
                 const string Hud = "LeaderboardHudUINewInstance/LeaderboardHudUINew(Clone)/panel/";
                 player.Do("wait 6");
-                Dismiss(player);                            // clubs unlocked and the map's other dialogs: not now
+                player.AnswerDialogs();                     // clubs unlocked and the map's other dialogs: not now
                 player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
                 player.Do("tap playBtn");
                 WinLevel(player);

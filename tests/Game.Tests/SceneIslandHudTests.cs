@@ -57,13 +57,7 @@ namespace Game.Tests
             string started = PlayerSession.Line(player.Do("wait 6"), "game server stand-in at ");
             server = started.Substring(started.IndexOf(" at ") + 4).Trim();
             // the map's dialogs at the start (the daily bonus waiting in the inbox, the daily quests unlocked, …), each answered
-            for (int i = 0, idle = 0; i < 10 && idle < 2; i++)
-            {
-                List<string> look = player.Do("look");
-                string button = PlayerSession.Has(look, "GenericDialog/panel/btnNoObj") ? "btnNoObj" : PlayerSession.Has(look, "GenericDialog/panel/btnOKObj") ? "btnOKObj" : null;
-                idle = button == null ? idle + 1 : 0;
-                player.Do(button == null ? "wait 1" : "tap GenericDialog/panel/" + button);
-            }
+            player.AnswerDialogs();
             return player;
         }
 

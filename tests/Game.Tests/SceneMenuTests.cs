@@ -138,7 +138,7 @@ namespace Game.Tests
             }
         }
 
-        // Home in level 1 and Yes to the forfeit question, then Exit on the results: the map, its daily bonus taken.
+        // Home in level 1 and Yes to the forfeit question, then Exit on the results: the map, its dialogs (the daily bonus, Poi's, …) answered.
         static List<string> LeaveLevelOne(PlayerSession player)
         {
             player.Do("wait 4");
@@ -149,8 +149,7 @@ namespace Game.Tests
             player.Do("wait 7");
             player.Do("tap TriPeaksResultsInstance/TriPeaksResults(Clone)/panel/exitBtn");
             player.Do("wait 3");
-            player.Do("tap btnOKObj");
-            return player.Do("look");
+            return player.AnswerDialogs();
         }
     }
 }

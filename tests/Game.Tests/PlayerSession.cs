@@ -98,6 +98,28 @@ namespace Game.Tests
             return look;
         }
 
+        // Taps an island's level node and returns the look once its pre-game shows; when Poi's treasure sits on the node,
+        // his game opens first: it is dug to the skull (the scene's fourth card), which leads on to the pre-game.
+        public List<string> OpenLevel(string node)
+        {
+            Do("tap " + node);
+            List<string> look = Do("look");
+            for (int i = 0, dug = 0; i < 30 && !Has(look, "TriPeaksPreGame(Clone)/panel/playBtn"); i++)
+            {
+                if (dug == 0 && Has(look, "\"Poi found buried treasure!"))
+                {
+                    Do("wait 6");
+                    for (dug = 1; dug <= 4; dug++)
+                    {
+                        Do("tap TreasureCard" + dug);
+                    }
+                }
+                Do("wait 1");
+                look = Do("look");
+            }
+            return look;
+        }
+
         public void Dispose()
         {
             if (!process.HasExited)

@@ -202,7 +202,7 @@ namespace Game.Tests
                 const string Hud = "LeaderboardHudUINewInstance/LeaderboardHudUINew(Clone)/panel/";
                 player.Do("wait 6");
                 player.AnswerDialogs();                     // clubs unlocked and the map's other dialogs: not now
-                player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.OpenLevel("IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
                 player.Do("tap playBtn");
                 WinLevel(player);
                 Assert.Contains(player.Log, line => line.Contains("POST leaderboard/score -> 200"));

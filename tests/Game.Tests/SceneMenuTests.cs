@@ -106,7 +106,7 @@ namespace Game.Tests
                 LeaveLevelOne(player);
                 player.Do("tap closeBtn");
                 // the first game played from the map meets the first portrait's goal
-                player.Do("tap IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.OpenLevel("IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
                 player.Do("tap playBtn");
                 player.Do("wait 2");
                 player.Do("tap RalteroHud/ralteroButton");

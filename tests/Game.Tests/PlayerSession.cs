@@ -82,6 +82,44 @@ namespace Game.Tests
             return false;
         }
 
+        // Answers whatever GenericDialog is up (a question No, the rate prompt's Feedback its close, a message OK), in turn,
+        // until two looks a second apart show none; returns the last look.
+        public List<string> AnswerDialogs()
+        {
+            List<string> look = Do("look");
+            for (int i = 0, idle = 0; i < 12 && idle < 2; i++)
+            {
+                string button = Array.Find(new[] { "btnNoExitObj", "btnNoObj", "btnOKObj" }, b => Has(look, "GenericDialog/panel/" + b));
+                idle = button == null ? idle + 1 : 0;
+                Do(button == null ? "wait 1" : "tap GenericDialog/panel/" + button);
+                Do("wait 0.5");
+                look = Do("look");
+            }
+            return look;
+        }
+
+        // Taps an island's level node and returns the look once its pre-game shows; when Poi's treasure sits on the node,
+        // his game opens first: it is dug to the skull (the scene's fourth card), which leads on to the pre-game.
+        public List<string> OpenLevel(string node)
+        {
+            Do("tap " + node);
+            List<string> look = Do("look");
+            for (int i = 0, dug = 0; i < 30 && !Has(look, "TriPeaksPreGame(Clone)/panel/playBtn"); i++)
+            {
+                if (dug == 0 && Has(look, "\"Poi found buried treasure!"))
+                {
+                    Do("wait 6");
+                    for (dug = 1; dug <= 4; dug++)
+                    {
+                        Do("tap TreasureCard" + dug);
+                    }
+                }
+                Do("wait 1");
+                look = Do("look");
+            }
+            return look;
+        }
+
         public void Dispose()
         {
             if (!process.HasExited)

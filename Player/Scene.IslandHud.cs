@@ -50,6 +50,9 @@ public static partial class Program
                 OnClick(message.okBtn, message, "OnClickAccept");
             if (message.cancelBtn != null)
                 OnClick(message.cancelBtn, message, "OnClickReject");
+            // the daily VIP rewards' collect button
+            if (message is InboxDailyVIPUIController)
+                OnClick(((InboxDailyVIPUIController)message).collectBtn, message, "OnClickAccept");
             f.SetValue(listItem, message);
         }
         Activate(itemPanel);
@@ -57,8 +60,19 @@ public static partial class Program
         manager.inboxListItemPrefab = item;
         Holder(inbox);
         // the screen that opens a gift box and shows its rewards
-        GameObject giftBoxRewards = Prefab(s_Prefabs, typeof(GiftBoxRewardManager));
-        OnClick(giftBoxRewards.GetComponent<GiftBoxRewardManager>().ExitButtonObj.AddComponent<UnityEngine.UI.Button>(), giftBoxRewards.GetComponent<GiftBoxRewardManager>(), "OnClickCloseButton");
+        GameObject giftBoxRewards = Prefab(s_Prefabs, typeof(GiftBoxRewardManager), typeof(BezierPathController));
+        GiftBoxRewardManager rewardsScreen = giftBoxRewards.GetComponent<GiftBoxRewardManager>();
+        OnClick(rewardsScreen.ExitButtonObj.AddComponent<UnityEngine.UI.Button>(), rewardsScreen, "OnClickCloseButton");
+        // each chest shows and then rests idle, as its controller asset would
+        foreach (Animator box in new[] { rewardsScreen.kahuna, rewardsScreen.pele, rewardsScreen.woodChest, rewardsScreen.goldChest, rewardsScreen.ancientChest,
+            rewardsScreen.specialChest, rewardsScreen.giftbox1, rewardsScreen.giftbox2, rewardsScreen.giftbox3, rewardsScreen.giftboxFree })
+            box.runtimeAnimatorController = ShrineAnimations("Show", "Idle");
+        // the card that shows a reward, and the places on the panel where the cards are dealt
+        Wire(rewardsScreen.cardReward.AddComponent<GiftCardController>(), 1);
+        rewardsScreen.cardReward.AddComponent<Animator>();
+        rewardsScreen.TreasureListItems = new Transform[3];
+        for (int i = 0; i < rewardsScreen.TreasureListItems.Length; i++)
+            rewardsScreen.TreasureListItems[i] = Create("TreasureListItem" + i, rewardsScreen.panel.transform).transform;
         Holder(giftBoxRewards);
 
         // The free coins screen in the scene: the treasure chest's collect button, the rewarded ad's button and its views.

@@ -432,7 +432,7 @@ public static partial class GameServer
         return new Dictionary<string, object> { { "_embedded", embedded }, { "_token", Guid.NewGuid().ToString("N") } };
     }
 
-    // Merges each posted namespace into the kept copy: a SyncIntData entry adds its delta, any other entry replaces the field.
+    // Merges each posted namespace into the kept copy.
     static Dictionary<string, object> SyncPost(Dictionary<string, object> body)
     {
         var names = new List<string>();
@@ -452,27 +452,38 @@ public static partial class GameServer
             {
                 kept[name] = copy = new Dictionary<string, object> { { "uuid", uuid }, { "jsonData", new Dictionary<string, object>() } };
             }
-            var jsonData = (Dictionary<string, object>)copy["jsonData"];
-            foreach (var field in (posted.ContainsKey("jsonData") ? posted["jsonData"] as Dictionary<string, object> : null) ?? new Dictionary<string, object>())
-            {
-                var entry = field.Value as Dictionary<string, object>;
-                object old;
-                if (entry != null && Value(entry, "_t_") == "SyncIntData" && jsonData.TryGetValue(field.Key, out old) && old is Dictionary<string, object>)
-                {
-                    long delta = Convert.ToInt64(((Dictionary<string, object>)entry["_v_"])["data"]);
-                    long stored = Convert.ToInt64(((Dictionary<string, object>)((Dictionary<string, object>)old)["_v_"])["data"]);
-                    jsonData[field.Key] = new Dictionary<string, object> { { "_t_", "SyncIntData" }, { "_v_", new Dictionary<string, object> { { "data", stored + delta } } } };
-                }
-                else
-                {
-                    jsonData[field.Key] = field.Value;
-                }
-            }
+            Merge((Dictionary<string, object>)copy["jsonData"], (posted.ContainsKey("jsonData") ? posted["jsonData"] as Dictionary<string, object> : null) ?? new Dictionary<string, object>());
             copy["versionKey"] = Value(posted, "versionKey");
             copy["versionValue"] = posted.ContainsKey("versionValue") ? posted["versionValue"] : null;
             names.Add(name);
         }
         return SyncAnswer(uuid, names);
+    }
+
+    // A SyncIntData entry adds its delta, a dictionary's entries (a SyncDictData posts its changed ones) merge in turn, any other entry replaces the field.
+    static void Merge(Dictionary<string, object> jsonData, Dictionary<string, object> posted)
+    {
+        foreach (var field in posted)
+        {
+            var entry = field.Value as Dictionary<string, object>;
+            object old;
+            jsonData.TryGetValue(field.Key, out old);
+            var kept = old as Dictionary<string, object>;
+            if (entry != null && kept != null && Value(entry, "_t_") == "SyncIntData")
+            {
+                long delta = Convert.ToInt64(((Dictionary<string, object>)entry["_v_"])["data"]);
+                long stored = Convert.ToInt64(((Dictionary<string, object>)kept["_v_"])["data"]);
+                jsonData[field.Key] = new Dictionary<string, object> { { "_t_", "SyncIntData" }, { "_v_", new Dictionary<string, object> { { "data", stored + delta } } } };
+            }
+            else if (entry != null && kept != null && !entry.ContainsKey("_t_") && !kept.ContainsKey("_t_"))
+            {
+                Merge(kept, entry);
+            }
+            else
+            {
+                jsonData[field.Key] = field.Value;
+            }
+        }
     }
 
     static bool Identifies(Dictionary<string, object> account, Dictionary<string, string> query)

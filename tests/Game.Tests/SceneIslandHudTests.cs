@@ -208,6 +208,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheDailyVIPRewardsGiveAGiftBoxThatOpensInTheInboxIntoCoins()
+        {
+            string server;
+            using (var player = Start(out server))
+            {
+                player.Do("tap InboxHudButton");
+                player.Do("wait 3");
+                player.Do("tap " + Inbox + "rewardsTab/content/InboxListItem(Clone)/panel/dailyVIPUIController/collectBtn");
+                player.Do("wait 5");
+                PlayerSession.Line(player.Do("look"), "cardReward(Clone)/totalTxt \"chest\"");
+                player.Do("tap ExitButtonObj");
+                player.Do("wait 3");
+                List<string> look = player.Do("look");
+                PlayerSession.Line(look, "giftboxUIController/text \"Wooden Chest\"");
+                long before = Coins(look);
+                player.Do("tap " + Inbox + "rewardsTab/content/InboxListItem(Clone)/panel/giftboxUIController/okBtn");
+                player.Do("wait 5");
+                look = player.Do("look");
+                long won = Coins(look) - before;
+                Assert.InRange(won, 1000, 2000);
+                PlayerSession.Line(look, "cardReward(Clone)/totalTxt \"" + won.ToString("N0", System.Globalization.CultureInfo.InvariantCulture) + "\"");
+                Assert.Contains("\"wood_box\":{\"_t_\":\"SyncIntData\",\"_v_\":{\"data\":0}}", Send(server, "GET", "syncdata/v1?uuid=" + Me(player) + "&namespaces=StoreInventory"));
+                Assert.False(PlayerSession.Has(player.Log, "EXCEPTION"));
+            }
+        }
+
+        [Fact]
         public void TheFreeCoinsScreenCollectsTheChestAndAnswersThatNoAdIsAvailable()
         {
             string server;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class UILabel : UIWidget
 {
-    public string text = "";
+    public string text { get; set; } = "";
     public UIFont font;
     public int lineWidth;
     public int maxLineCount;

@@ -53,16 +53,42 @@ public static partial class Program
         GameObject exit = Create("exitBtn", main.panel.transform, typeof(UnityEngine.UI.Button));
         OnClick(exit.GetComponent<UnityEngine.UI.Button>(), main, "ExitButtonClicked");
         Activate(exit);
-        main.islandPerkIcons = new[] { new PerkNumeralData.PerkNumIcon { id = "1", sprite = BlankSprites(1)[0] } };
+        main.islandPerkIcons = new[] { new PerkNumeralData.PerkNumIcon { id = "1", sprite = BlankSprites(1)[0] }, new PerkNumeralData.PerkNumIcon { id = "2", sprite = BlankSprites(1)[0] } };
         main.specialIcons = new PerkNumeralData.PerkNumIcon[0];
-        // the perk island's stone for the event's one perk
-        GameObject stone = Create("perkStone", main.panel.transform, typeof(Animator), typeof(UnityEngine.UI.Image));
-        Activate(stone);
-        main.perkStones = new[] { new ClubMainScreenController.PerkStone { stoneAnimator = stone.GetComponent<Animator>(), perkStoneImg = stone.GetComponent<UnityEngine.UI.Image>(), glowGo = Create("glow", stone.transform) } };
+        // the perk island's stones, one for each of the event's perks
+        main.perkStones = new ClubMainScreenController.PerkStone[2];
+        for (int i = 0; i < main.perkStones.Length; i++)
+        {
+            GameObject stone = Create("perkStone" + (i + 1), main.panel.transform, typeof(Animator), typeof(UnityEngine.UI.Image));
+            Activate(stone);
+            main.perkStones[i] = new ClubMainScreenController.PerkStone { stoneAnimator = stone.GetComponent<Animator>(), perkStoneImg = stone.GetComponent<UnityEngine.UI.Image>(), glowGo = Create("glow", stone.transform) };
+        }
         GiftshopIslandButtonController giftshopIsland = main.giftshopIslandGO.AddComponent<GiftshopIslandButtonController>();
         Wire(giftshopIsland, 1);
         OnClick(giftshopIsland.giftshopIslandButton, giftshopIsland, "GiftShopButtonClicked");
         Holder(main.gameObject);
+
+        // the perk island: a row for each of the event's perks (its help button), the volcano, the tribute button, the perks' treasure
+        ClubPerkIslandUIController perkIsland = Prefab(prefabs, typeof(ClubPerkIslandUIController)).GetComponent<ClubPerkIslandUIController>();
+        ScreenButton(perkIsland, "exitBtn", "OnExitButtonClicked");
+        perkIsland.volcanoInSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();
+        perkIsland.volcanoOutSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();
+        perkIsland.volcanoUI.transform.SetParent(perkIsland.volcanoGo.transform, false);
+        Activate(perkIsland.volcanoGo);
+        Activate(perkIsland.scrollViewRootNode);
+        GameObject tribute = Create("tributeButton", perkIsland.tributeButtonLocGo.transform, 1, typeof(ClubPerkTributeButtonController), typeof(UnityEngine.UI.Button));
+        OnClick(tribute.GetComponent<UnityEngine.UI.Button>(), tribute.GetComponent<ClubPerkTributeButtonController>(), "OnClicked");
+        Activate(tribute);
+        ClubPerkListItem perkRow = Create("ClubPerkListItem", prefabs.transform, 1, typeof(ClubPerkListItem)).GetComponent<ClubPerkListItem>();
+        perkRow.difficultyMats = new[] { perkRow.whiteTextMat };
+        GameObject perkDesc = Create("description", perkRow.transform, typeof(UnityEngine.UI.Text));
+        perkRow.descriptionGOs = new[] { perkDesc };
+        perkRow.descriptionTextUIs = new[] { perkDesc.GetComponent<UnityEngine.UI.Text>() };
+        perkRow.helpButton.transform.SetParent(perkRow.helpButtonGO.transform, false);
+        OnClick(perkRow.helpButton, perkRow, "HelpButtonClicked");
+        Activate(perkRow.gameObject);
+        perkIsland.listItemPrefab = perkRow.gameObject;
+        Holder(perkIsland.gameObject);
 
         // the club's gift shop: a card for each bundle, bought through the store
         GiftShopUIController giftShop = Prefab(prefabs, typeof(GiftShopUIController)).GetComponent<GiftShopUIController>();
@@ -80,6 +106,7 @@ public static partial class Program
         Activate(gemItem.button.gameObject);
         Activate(gemRow);
         giftShop.gemTab.gemListItemPrefab = gemRow;
+        Activate(Create("TotalGem", giftShop.gemTotalAmount.transform, typeof(TotalGemController)));
         Activate(giftShop.gemTab.gameObject);
         Activate(Create("GiftShopIconData", null, typeof(GiftShopIconData)));
         Holder(giftShop.gameObject);

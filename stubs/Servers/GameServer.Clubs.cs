@@ -152,6 +152,15 @@ public static partial class GameServer
                 return Ok(Meta(new Dictionary<string, object>(gift)));
             case "clubs/fbfriends":
                 return Ok(Meta(new Dictionary<string, object> { { "array", new List<object>() } }));
+            case "clubs/perks/daily_claim":
+                return ClaimDailyPerks(club, user);
+            case "clubs/perks/help_perk_id":
+                if (club == null)
+                {
+                    return Error(404, NotFound, "Not in a club");
+                }
+                clubMembers[user]["helpPerkId"] = Value(body, "helpPerkId");
+                return Ok(Meta(new Dictionary<string, object>(clubMembers[user])));
             default:
                 return Ok(Meta(new Dictionary<string, object>()));
         }
@@ -318,6 +327,24 @@ public static partial class GameServer
             member["eventId"] = Value(body, "eventId");
         }
         return perks;
+    }
+
+    // The club's daily perks, once a day for a member: a second claim the same day is refused.
+    static Answer ClaimDailyPerks(Dictionary<string, object> club, string user)
+    {
+        if (club == null)
+        {
+            return Error(404, NotFound, "Not in a club");
+        }
+        var state = DailyBonusState(user);
+        if (Value(state, "lastDailyPerk") == Today())
+        {
+            return Error(400, NotQualified, "The daily perks were claimed today");
+        }
+        state["lastDailyPerk"] = Today();
+        Dictionary<string, object> perks;
+        clubPerks.TryGetValue(Value(club, "clubId"), out perks);
+        return Ok(Meta(new Dictionary<string, object>(perks ?? new Dictionary<string, object> { { "clubId", Value(club, "clubId") } })));
     }
 
     static Dictionary<string, object> FreeGift(string clubId)

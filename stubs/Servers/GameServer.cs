@@ -255,6 +255,8 @@ public static partial class GameServer
             case "clubs/gifts/free_gift":
             case "clubs/gifts/free_gift_claim":
             case "clubs/fbfriends":
+            case "clubs/perks/daily_claim":
+            case "clubs/perks/help_perk_id":
                 return ClubsPost(path, user, body);
             case "leaderboard/score":
                 return Ok(Meta(Score(body)));
@@ -393,7 +395,7 @@ public static partial class GameServer
         var answer = new Dictionary<string, object>(state);
         answer["uuid"] = user;
         answer["dailyCoinClaimed"] = claimedToday;
-        answer["dailyPerkClaimed"] = claimedToday;
+        answer["dailyPerkClaimed"] = Value(state, "lastDailyPerk") == Today();
         answer["dailyAdBonusClaimed"] = false;
         answer["reward"] = false;
         return answer;

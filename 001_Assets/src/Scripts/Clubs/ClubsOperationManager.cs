@@ -1389,10 +1389,12 @@ public class ClubsOperationManager
 				fetchingPerk = true;
 				Inst.GetClubByUserId (PlayerData.GetPlayerData().userId, delegate(ClubModel club, ClubsOperationError clubError) 
 				{
-					fetchingPerk = false;
 					if (clubError != null)
+					{
+						fetchingPerk = false;
 						return;
-					GetCurrentPerk (club.clubId, null);
+					}
+					GetCurrentPerk (club.clubId, delegate { fetchingPerk = false; });
 				});
 			}
 		}

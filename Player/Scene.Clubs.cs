@@ -68,7 +68,7 @@ public static partial class Program
         OnClick(giftshopIsland.giftshopIslandButton, giftshopIsland, "GiftShopButtonClicked");
         Holder(main.gameObject);
 
-        // the perk island: a row for each of the event's perks (its help button), the volcano, the tribute button, the perks' treasure
+        // the perk island: a row for each of the event's perks (its help button), the volcano, the tribute button, the count of perks won
         ClubPerkIslandUIController perkIsland = Prefab(prefabs, typeof(ClubPerkIslandUIController)).GetComponent<ClubPerkIslandUIController>();
         ScreenButton(perkIsland, "exitBtn", "OnExitButtonClicked");
         perkIsland.volcanoInSnapshot = new UnityEngine.Audio.AudioMixerSnapshot();

@@ -227,15 +227,16 @@ public static partial class Program
 
     // The HUD's states, as the game switches them (and the buttons that leave a level for the map): in game the
     // bottom bar shows, on the map the map's HUD (the treasure chest; the map's HUD buttons show and hide
-    // themselves). The scene starts on the map's.
+    // themselves). The scene starts before either, showing the map's; the start enters one of them.
     static void HudStates(Ixviro.V1_1.EventStates states)
     {
         GameObject inGame = s_HudBottom.gameObject;
         GameObject map = GameObject.Find("TreasureChest");
         states.states = new[] { HudState("showingMap", map, inGame), HudState("showingInGame", inGame, map) };
+        LeaderboardHudOnMap(states.states[0]);
         states.transitions = new Ixviro.V1_1.EventStates.Transition[0];
         states.conditionalActions = new Ixviro.V1_1.EventStates.ConditionalAction[0];
-        states.currentState = "showingMap";
+        states.currentState = "starting";
         inGame.SetActive(false);
     }
 

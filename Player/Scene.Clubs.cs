@@ -137,7 +137,8 @@ public static partial class Program
     {
         LeaderboardHudUINew hud = Prefab(prefabs, typeof(LeaderboardHudUINew)).GetComponent<LeaderboardHudUINew>();
         OnClick(hud.leaderboardHudButton, hud, "ButtonClicked");
-        Holder(hud.gameObject);
+        // a HUD button: made with the scene, so that the map's HUD state finds it
+        Holder(hud.gameObject).instantiateOnStart = true;
 
         // the board: the player's rank and score, and a row for each player around that rank
         LeaderboardContainerUI board = Create("Leaderboard", null, 1, typeof(LeaderboardContainerUI), typeof(Ixviro.V1_1.EventStates), typeof(ProfilePageHelper)).GetComponent<LeaderboardContainerUI>();
@@ -179,6 +180,17 @@ public static partial class Program
         Activate(collect);
         Activate(reward.gameObject);
         NewUICompatibilityHelper.Inst.leaderboardRewardES = rewardStates;
+    }
+
+    // The HUD's map state shows the leaderboard event's HUD button (through the compatibility helper).
+    static void LeaderboardHudOnMap(Ixviro.V1_1.EventStates.State map)
+    {
+        map.onEnter.Add(new Ixviro.V1_1.SerializedCall
+        {
+            target = new Ixviro.V1_1.ObjectByPath { obj = NewUICompatibilityHelper.Inst, componentName = "NewUICompatibilityHelper" },
+            methodName = "ShowLeaderboardHudButton",
+            args = new[] { new Ixviro.V1_1.SerializablePrimitive { type = Ixviro.V1_1.SerializablePrimitive.Type.Object } },     // no sender
+        });
     }
 
     // A state of a scene's EventStates, with what its entry does.

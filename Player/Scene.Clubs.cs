@@ -142,9 +142,16 @@ public static partial class Program
 
         // the board: the player's rank and score, and a row for each player around that rank
         LeaderboardContainerUI board = Create("Leaderboard", null, 1, typeof(LeaderboardContainerUI), typeof(Ixviro.V1_1.EventStates), typeof(ProfilePageHelper)).GetComponent<LeaderboardContainerUI>();
+        // its eu canvas stands before the camera, and passes touches on to the scroll view, whose rows take them
+        board.transform.position = new Vector3(0f, 0f, 10f);
         LeaderboardRankView ranks = Create("rankView", board.panel.transform, 1, typeof(LeaderboardRankView), typeof(Ixviro.V1_0.euCanvas)).GetComponent<LeaderboardRankView>();
         ranks.maxNumRows = 25;
+        ranks.GetComponent<Ixviro.V1_0.euCanvas>().clickBehavior = Ixviro.V1_0.euClickBehavior.PassThrough;
+        EuViewSize(ranks.scrollView, 100f, 100f);
         GameObject row = Create("LeaderboardRankRow", prefabs.transform, 1, typeof(LeaderboardRankRow), typeof(Ixviro.V1_0.euView), typeof(ProfilePageHelper));
+        // a row opens that player's profile
+        EuViewSize(row.GetComponent<Ixviro.V1_0.euView>(), 100f, ranks.heightPercent);
+        EuOnClicked(row.GetComponent<Ixviro.V1_0.euView>(), row.GetComponent<ProfilePageHelper>(), "ShowFriendProfileForLeaderboard");
         LeaderboardRankRow rowParts = row.GetComponent<LeaderboardRankRow>();
         rowParts.urlToImage.gameObject.AddComponent<QuadRenderer>();
         Activate(Create("quad", rowParts.urlToImage.transform, typeof(QuadNode)));
@@ -191,6 +198,33 @@ public static partial class Program
             methodName = "ShowLeaderboardHudButton",
             args = new[] { new Ixviro.V1_1.SerializablePrimitive { type = Ixviro.V1_1.SerializablePrimitive.Type.Object } },     // no sender
         });
+    }
+
+    // An eu view that takes touches, its size in percent of its parent's width and height.
+    static void EuViewSize(Ixviro.V1_0.euView view, float width, float height)
+    {
+        view.clickBehavior = Ixviro.V1_0.euClickBehavior.Clickable;
+        view.size.width = new euWidth((int)Ixviro.V1_0.euSizeType.PercentParentWidth, width);
+        view.size.height = new euHeight((int)Ixviro.V1_0.euSizeType.PercentParentHeight, height);
+    }
+
+    // An eu view's onClicked handler in a prefab: the method of a component there, which each copy keeps.
+    static void EuOnClicked(Ixviro.V1_0.euView view, Component target, string method)
+    {
+        EuClickCall call = view.gameObject.AddComponent<EuClickCall>();
+        call.target = target;
+        call.method = method;
+    }
+
+    public class EuClickCall : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+
+        void Awake()
+        {
+            GetComponent<Ixviro.V1_0.euView>().onClicked += sender => target.SendMessage(method, sender);
+        }
     }
 
     // A state of a scene's EventStates, with what its entry does.

@@ -492,7 +492,7 @@ public static partial class Program
     }
 
     // A touch on the named object (its number in the last look, its name or its path): its click handlers,
-    // else its OnClick method, else a touch on the screen where the camera shows it.
+    // else its OnClick method, else a touch on the screen where the camera shows it (which euInput hands to the eu views there).
     static void Tap(string name)
     {
         GameObject target = Find(name);
@@ -554,7 +554,8 @@ public static partial class Program
 
     static bool Tappable(GameObject go)
     {
-        return go.GetComponent<IPointerClickHandler>() != null || HasMethod(go, "OnClick");
+        var eu = go.GetComponent<Ixviro.V1_0.euView>();
+        return go.GetComponent<IPointerClickHandler>() != null || HasMethod(go, "OnClick") || (eu != null && eu.clickBehavior == Ixviro.V1_0.euClickBehavior.Clickable);
     }
 
     static bool HasMethod(GameObject go, string method)

@@ -148,6 +148,7 @@ public static partial class Program
         ranks.maxNumRows = 25;
         ranks.GetComponent<Ixviro.V1_0.euCanvas>().clickBehavior = Ixviro.V1_0.euClickBehavior.PassThrough;
         EuViewSize(ranks.scrollView, 100f, 100f);
+        ranks.mask.gameObject.AddComponent<MeshRenderer>();     // the canvas's skin mesh
         GameObject row = Create("LeaderboardRankRow", prefabs.transform, 1, typeof(LeaderboardRankRow), typeof(Ixviro.V1_0.euView), typeof(ProfilePageHelper));
         // a row opens that player's profile
         EuViewSize(row.GetComponent<Ixviro.V1_0.euView>(), 100f, ranks.heightPercent);
@@ -160,7 +161,7 @@ public static partial class Program
         Activate(ranks.gameObject);
         ScreenButton(board, "closeBtn", "Hide");
         var boardStates = board.GetComponent<Ixviro.V1_1.EventStates>();
-        boardStates.states = new[] { State("hide", () => board.Hide()), State("show", () => { board.Show(); ranks.ShowRanks(null); }) };
+        boardStates.states = new[] { State("hide", () => board.Hide()), State("show", () => { board.Show(); board.UpdateLeaderboard(); ranks.ShowRanks(null); }) };
         boardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
         board.uiEventStates = boardStates;
         Activate(board.gameObject);
@@ -168,10 +169,19 @@ public static partial class Program
         NewUICompatibilityHelper.Inst.leaderboardES = boardStates;
 
         // the event's start, told once per event; at its end the board opens
-        LeaderboardEventStart start = Create("LeaderboardEventStart", null, 1, typeof(LeaderboardEventStart), typeof(Ixviro.V1_1.EventStates)).GetComponent<LeaderboardEventStart>();
-        start.cscene.screens = new Cutscene.DialogScreen[0];
+        // (its cutscene's screens, each ended by the eu next button; its fourth tap, on "Exit", aborts to the board)
+        LeaderboardEventStart start = Create("LeaderboardEventStart", null, 1, typeof(LeaderboardEventStart), typeof(Ixviro.V1_1.EventStates), typeof(Ixviro.V1_0.euCanvas)).GetComponent<LeaderboardEventStart>();
+        start.transform.position = new Vector3(0f, 0f, 10f);
+        start.GetComponent<Ixviro.V1_0.euCanvas>().clickBehavior = Ixviro.V1_0.euClickBehavior.PassThrough;
+        start.cscene.screens = Enumerable.Range(0, 4).Select(i => new Cutscene.DialogScreen { name = "Idle" + i, characterActions = new Cutscene.CharacterAction[0], transition = new Cutscene.TransitionSettings() }).ToArray();
+        Ixviro.V1_0.euView next = start.nextButton.AddComponent<Ixviro.V1_0.euView>();
+        start.nextButton.AddComponent<MeshRenderer>();
+        EuViewSize(next, 20f, 10f);
+        EuOnClicked(next, start, "NextButtonClicked");
+        Activate(start.nextButton);
+        Activate(start.buttonText.gameObject);
         var startStates = start.eventStartStates = start.GetComponent<Ixviro.V1_1.EventStates>();
-        startStates.states = new[] { State("hide", () => start.gameObject.SetActive(false)), State("show", () => start.gameObject.SetActive(true)),
+        startStates.states = new[] { State("hide", () => start.gameObject.SetActive(false)), State("show", () => { start.gameObject.SetActive(true); start.cscene.Show(); }),
             State("abort", () => { start.gameObject.SetActive(false); boardStates.ChangeStateTo("show"); }) };
         startStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
         startStates.currentState = "hide";

@@ -187,13 +187,15 @@ public static partial class Program
         startStates.currentState = "hide";
         NewUICompatibilityHelper.Inst.leaderboardEventStartES = startStates;
 
-        // the reward of an ended event
+        // the reward of an ended event (ShowReward shows its panel), whose collect button hides it and pays the coins it holds
         LeaderboardRewardUI reward = Create("LeaderboardReward", null, 1, typeof(LeaderboardRewardUI), typeof(Ixviro.V1_1.EventStates)).GetComponent<LeaderboardRewardUI>();
         var rewardStates = reward.GetComponent<Ixviro.V1_1.EventStates>();
         rewardStates.states = new[] { State("hide", () => reward.panel.SetActive(false)), State("display", () => reward.panel.SetActive(true)) };
         rewardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        reward.rankText.transform.SetParent(reward.panel.transform, false);
+        reward.rewardText.transform.SetParent(reward.panel.transform, false);
         GameObject collect = Create("collectBtn", reward.panel.transform, typeof(UnityEngine.UI.Button));
-        collect.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewardStates.ChangeStateTo("hide"));
+        collect.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { reward.panel.SetActive(false); LeaderboardEventPlayerDB.Inst.ApplyPendingReward(); });
         Activate(collect);
         Activate(reward.gameObject);
         NewUICompatibilityHelper.Inst.leaderboardRewardES = rewardStates;

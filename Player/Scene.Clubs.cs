@@ -164,13 +164,22 @@ public static partial class Program
     {
         LeaderboardHudUINew hud = Prefab(prefabs, typeof(LeaderboardHudUINew)).GetComponent<LeaderboardHudUINew>();
         OnClick(hud.leaderboardHudButton, hud, "ButtonClicked");
-        Holder(hud.gameObject);
+        // a HUD button: made with the scene, so that the map's HUD state finds it
+        Holder(hud.gameObject).instantiateOnStart = true;
 
         // the board: the player's rank and score, and a row for each player around that rank
         LeaderboardContainerUI board = Create("Leaderboard", null, 1, typeof(LeaderboardContainerUI), typeof(Ixviro.V1_1.EventStates), typeof(ProfilePageHelper)).GetComponent<LeaderboardContainerUI>();
+        // its eu canvas stands before the camera, and passes touches on to the scroll view, whose rows take them
+        board.transform.position = new Vector3(0f, 0f, 10f);
         LeaderboardRankView ranks = Create("rankView", board.panel.transform, 1, typeof(LeaderboardRankView), typeof(Ixviro.V1_0.euCanvas)).GetComponent<LeaderboardRankView>();
         ranks.maxNumRows = 25;
+        ranks.GetComponent<Ixviro.V1_0.euCanvas>().clickBehavior = Ixviro.V1_0.euClickBehavior.PassThrough;
+        EuViewSize(ranks.scrollView, 100f, 100f);
+        ranks.mask.gameObject.AddComponent<MeshRenderer>();     // the canvas's skin mesh
         GameObject row = Create("LeaderboardRankRow", prefabs.transform, 1, typeof(LeaderboardRankRow), typeof(Ixviro.V1_0.euView), typeof(ProfilePageHelper));
+        // a row opens that player's profile
+        EuViewSize(row.GetComponent<Ixviro.V1_0.euView>(), 100f, ranks.heightPercent);
+        EuOnClicked(row.GetComponent<Ixviro.V1_0.euView>(), row.GetComponent<ProfilePageHelper>(), "ShowFriendProfileForLeaderboard");
         LeaderboardRankRow rowParts = row.GetComponent<LeaderboardRankRow>();
         rowParts.urlToImage.gameObject.AddComponent<QuadRenderer>();
         Activate(Create("quad", rowParts.urlToImage.transform, typeof(QuadNode)));
@@ -179,7 +188,7 @@ public static partial class Program
         Activate(ranks.gameObject);
         ScreenButton(board, "closeBtn", "Hide");
         var boardStates = board.GetComponent<Ixviro.V1_1.EventStates>();
-        boardStates.states = new[] { State("hide", () => board.Hide()), State("show", () => { board.Show(); ranks.ShowRanks(null); }) };
+        boardStates.states = new[] { State("hide", () => board.Hide()), State("show", () => { board.Show(); board.UpdateLeaderboard(); ranks.ShowRanks(null); }) };
         boardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
         board.uiEventStates = boardStates;
         Activate(board.gameObject);
@@ -187,25 +196,74 @@ public static partial class Program
         NewUICompatibilityHelper.Inst.leaderboardES = boardStates;
 
         // the event's start, told once per event; at its end the board opens
-        LeaderboardEventStart start = Create("LeaderboardEventStart", null, 1, typeof(LeaderboardEventStart), typeof(Ixviro.V1_1.EventStates)).GetComponent<LeaderboardEventStart>();
-        start.cscene.screens = new Cutscene.DialogScreen[0];
+        // (its cutscene's screens, each ended by the eu next button; its fourth tap, on "Exit", aborts to the board)
+        LeaderboardEventStart start = Create("LeaderboardEventStart", null, 1, typeof(LeaderboardEventStart), typeof(Ixviro.V1_1.EventStates), typeof(Ixviro.V1_0.euCanvas)).GetComponent<LeaderboardEventStart>();
+        start.transform.position = new Vector3(0f, 0f, 10f);
+        start.GetComponent<Ixviro.V1_0.euCanvas>().clickBehavior = Ixviro.V1_0.euClickBehavior.PassThrough;
+        start.cscene.screens = Enumerable.Range(0, 4).Select(i => new Cutscene.DialogScreen { name = "Idle" + i, characterActions = new Cutscene.CharacterAction[0], transition = new Cutscene.TransitionSettings() }).ToArray();
+        Ixviro.V1_0.euView next = start.nextButton.AddComponent<Ixviro.V1_0.euView>();
+        start.nextButton.AddComponent<MeshRenderer>();
+        EuViewSize(next, 20f, 10f);
+        EuOnClicked(next, start, "NextButtonClicked");
+        Activate(start.nextButton);
+        Activate(start.buttonText.gameObject);
         var startStates = start.eventStartStates = start.GetComponent<Ixviro.V1_1.EventStates>();
-        startStates.states = new[] { State("hide", () => start.gameObject.SetActive(false)), State("show", () => start.gameObject.SetActive(true)),
+        startStates.states = new[] { State("hide", () => start.gameObject.SetActive(false)), State("show", () => { start.gameObject.SetActive(true); start.cscene.Show(); }),
             State("abort", () => { start.gameObject.SetActive(false); boardStates.ChangeStateTo("show"); }) };
         startStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
         startStates.currentState = "hide";
         NewUICompatibilityHelper.Inst.leaderboardEventStartES = startStates;
 
-        // the reward of an ended event
+        // the reward of an ended event (ShowReward shows its panel), whose collect button hides it and pays the coins it holds
         LeaderboardRewardUI reward = Create("LeaderboardReward", null, 1, typeof(LeaderboardRewardUI), typeof(Ixviro.V1_1.EventStates)).GetComponent<LeaderboardRewardUI>();
         var rewardStates = reward.GetComponent<Ixviro.V1_1.EventStates>();
         rewardStates.states = new[] { State("hide", () => reward.panel.SetActive(false)), State("display", () => reward.panel.SetActive(true)) };
         rewardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
+        reward.rankText.transform.SetParent(reward.panel.transform, false);
+        reward.rewardText.transform.SetParent(reward.panel.transform, false);
         GameObject collect = Create("collectBtn", reward.panel.transform, typeof(UnityEngine.UI.Button));
-        collect.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => rewardStates.ChangeStateTo("hide"));
+        collect.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { reward.panel.SetActive(false); LeaderboardEventPlayerDB.Inst.ApplyPendingReward(); });
         Activate(collect);
         Activate(reward.gameObject);
         NewUICompatibilityHelper.Inst.leaderboardRewardES = rewardStates;
+    }
+
+    // The HUD's map state shows the leaderboard event's HUD button (through the compatibility helper).
+    static void LeaderboardHudOnMap(Ixviro.V1_1.EventStates.State map)
+    {
+        map.onEnter.Add(new Ixviro.V1_1.SerializedCall
+        {
+            target = new Ixviro.V1_1.ObjectByPath { obj = NewUICompatibilityHelper.Inst, componentName = "NewUICompatibilityHelper" },
+            methodName = "ShowLeaderboardHudButton",
+            args = new[] { new Ixviro.V1_1.SerializablePrimitive { type = Ixviro.V1_1.SerializablePrimitive.Type.Object } },     // no sender
+        });
+    }
+
+    // An eu view that takes touches, its size in percent of its parent's width and height.
+    static void EuViewSize(Ixviro.V1_0.euView view, float width, float height)
+    {
+        view.clickBehavior = Ixviro.V1_0.euClickBehavior.Clickable;
+        view.size.width = new euWidth((int)Ixviro.V1_0.euSizeType.PercentParentWidth, width);
+        view.size.height = new euHeight((int)Ixviro.V1_0.euSizeType.PercentParentHeight, height);
+    }
+
+    // An eu view's onClicked handler in a prefab: the method of a component there, which each copy keeps.
+    static void EuOnClicked(Ixviro.V1_0.euView view, Component target, string method)
+    {
+        EuClickCall call = view.gameObject.AddComponent<EuClickCall>();
+        call.target = target;
+        call.method = method;
+    }
+
+    public class EuClickCall : MonoBehaviour
+    {
+        public Component target;
+        public string method;
+
+        void Awake()
+        {
+            GetComponent<Ixviro.V1_0.euView>().onClicked += sender => target.SendMessage(method, sender);
+        }
     }
 
     // A state of a scene's EventStates, with what its entry does.

@@ -9,31 +9,10 @@ namespace Game.Tests
     // A device whose player has won level 1 and is back on the island map: the clubs' unlock level.
     public sealed class ClubsDevice
     {
-        public readonly string Folder;
-
-        public ClubsDevice()
-        {
-            using (var player = new PlayerSession())
-            {
-                Folder = player.Folder;
-                player.Do("wait 6");
-                SceneClubsTests.WinLevel(player);
-                player.Do("tap TriPeaksResultsInstance/TriPeaksResults(Clone)/panel/exitBtn");
-                player.Do("wait 2");
-            }
-        }
-
         // A copy of the device, for a test of its own.
         public string Copy()
         {
-            string copy = Directory.CreateTempSubdirectory("player-").FullName;
-            foreach (string file in Directory.GetFiles(Folder, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, Path.GetRelativePath(Folder, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            return copy;
+            return PlayerSession.WonDevice();
         }
     }
 
@@ -44,71 +23,12 @@ namespace Game.Tests
         const string Create = "ClubCreateControllerInstance/ClubCreateController(Clone)/panel/";
         const string Main = "ClubMainScreenControllerInstance/ClubMainScreenController(Clone)/panel/";
         const string House = "ClubhouseUIV2ControllerInstance/ClubhouseUIV2Controller(Clone)/panel/";
-        static readonly string[] Ranks = { "Ace", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine", "Ten", "Jack", "Queen", "King" };
 
         readonly ClubsDevice device;
 
         public SceneClubsTests(ClubsDevice device)
         {
             this.device = device;
-        }
-
-        // Plays the dealt level as a player does: a face-up card one rank from the open card, else the stock, else more cards; until the results show.
-        internal static void WinLevel(PlayerSession player)
-        {
-            var card = new Regex(@"^\s*(\d+) TriPeaks/uiRoot/CardsRoot/Card\(Clone\) \[(.+?)\] at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
-            for (int step = 0; step < 300; step++)
-            {
-                List<string> look = player.Do("look");
-                if (PlayerSession.Has(look, "TriPeaksResults(Clone)/panel/exitBtn"))
-                {
-                    return;
-                }
-                var cards = new List<Match>();
-                foreach (string line in look)
-                {
-                    Match m = card.Match(line);
-                    if (m.Success)
-                    {
-                        cards.Add(m);
-                    }
-                }
-                Match open = null, stock = null, play = null;
-                foreach (Match m in cards)
-                {
-                    float x = Coord(m, 3), y = Coord(m, 4);
-                    if (Math.Abs(x - 0.39f) < 0.01f && Math.Abs(y + 1.19f) < 0.01f && (open == null || Coord(m, 5) < Coord(open, 5)))
-                        open = m;
-                    else if (Math.Abs(y + 1.19f) < 0.01f && x < 0.3f && (stock == null || x > Coord(stock, 3)))
-                        stock = m;
-                }
-                foreach (Match m in cards)
-                {
-                    if (open != null && m.Groups[2].Value != "face down" && Coord(m, 4) > -0.2f && Next(open.Groups[2].Value, m.Groups[2].Value))
-                        play = m;
-                }
-                if (open == null || (play == null && stock == null && !PlayerSession.Has(look, "HudBottom/moreCardsGrp/btn")))
-                {
-                    player.Do("wait 1");
-                    continue;
-                }
-                Match pick = play ?? stock;
-                player.Do("tap " + (pick != null ? pick.Groups[1].Value : "HudBottom/moreCardsGrp/btn"));
-                player.Do("wait 0.3");
-            }
-            Assert.Fail("the level was not won");
-        }
-
-        static float Coord(Match m, int group)
-        {
-            return float.Parse(m.Groups[group].Value, System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        // one rank above or below (a King and an Ace meet), or a card that is no rank (a wild)
-        static bool Next(string open, string face)
-        {
-            int a = Array.IndexOf(Ranks, open.Split(' ')[0]), b = Array.IndexOf(Ranks, face.Split(' ')[0]);
-            return a < 0 || b < 0 || Math.Abs(a - b) == 1 || Math.Abs(a - b) == 12;
         }
 
         [Fact]
@@ -189,7 +109,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact(Skip = "the map's dialogs and Poi's treasure on Level_1 are now passed (AnswerDialogs, OpenLevel), but the replayed level 1 is still not won within WinLevel's 300 steps: not yet found why")]
+        [Fact]
         public void AWonLevelPostsALeaderboardScoreTheHudShowsTheRankAndTheEndedEventGivesItsReward()
         {
             // the device's win of level 1 counted in last week's event, which is over
@@ -204,7 +124,7 @@ namespace Game.Tests
                 player.AnswerDialogs();                     // clubs unlocked and the map's other dialogs: not now
                 player.OpenLevel("IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
                 player.Do("tap playBtn");
-                WinLevel(player);
+                player.WinLevel();
                 Assert.Contains(player.Log, line => line.Contains("POST leaderboard/score -> 200"));
                 player.Do("tap TriPeaksResultsInstance/TriPeaksResults(Clone)/panel/exitBtn");
                 player.Do("wait 2");

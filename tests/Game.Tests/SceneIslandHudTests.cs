@@ -10,136 +10,20 @@ namespace Game.Tests
 {
     // The island HUD's jobs (inbox, daily bonus, free coins, daily quests), played through the start's scene by a
     // returning player: one who won level 1 and comes back to the island map.
-    public class SceneIslandHudTests : IClassFixture<SceneIslandHudTests.ReturningPlayer>
+    public class SceneIslandHudTests
     {
         const string Island = "IslandControllerInstance/IslandController(Clone)/islandPanel/";
         const string Inbox = "InboxUIControllerInstance/InboxUIController(Clone)/panel/";
-        static readonly string[] Ranks = { "Ace", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine", "Ten", "Jack", "Queen", "King" };
-
-        readonly ReturningPlayer returning;
-
-        public SceneIslandHudTests(ReturningPlayer returning)
-        {
-            this.returning = returning;
-        }
-
-        // A device whose player has won level 1 (made once, copied for each test).
-        public sealed class ReturningPlayer : IDisposable
-        {
-            public readonly string Folder;
-
-            public ReturningPlayer()
-            {
-                using (var player = new PlayerSession())
-                {
-                    player.Do("wait 6");
-                    PlayToTheEnd(player);
-                    player.Do("tap exitBtn");
-                    Folder = player.Folder;
-                }
-            }
-
-            public void Dispose()
-            {
-            }
-        }
 
         // The returning player's next start, on a copy of its device; the game server's address.
         PlayerSession Start(out string server)
         {
-            string folder = Directory.CreateTempSubdirectory("player-").FullName;
-            foreach (string file in Directory.GetFiles(Path.Combine(returning.Folder, "PlayerData")))
-            {
-                Directory.CreateDirectory(Path.Combine(folder, "PlayerData"));
-                File.Copy(file, Path.Combine(folder, "PlayerData", Path.GetFileName(file)));
-            }
-            var player = new PlayerSession(folder);
+            var player = new PlayerSession(PlayerSession.WonDevice());
             string started = PlayerSession.Line(player.Do("wait 6"), "game server stand-in at ");
             server = started.Substring(started.IndexOf(" at ") + 4).Trim();
             // the map's dialogs at the start (the daily bonus waiting in the inbox, the daily quests unlocked, …), each answered
             player.AnswerDialogs();
             return player;
-        }
-
-        // Plays the dealt level until its results show: a face-up card one rank from the open card, else the stock.
-        static void PlayToTheEnd(PlayerSession player)
-        {
-            var seen = new HashSet<string>();
-            string open = null;
-            for (int i = 0; i < 300; i++)
-            {
-                List<string> look = player.Do("look");
-                if (PlayerSession.Has(look, "TriPeaksResults(Clone)/panel/exitBtn"))
-                {
-                    return;
-                }
-                var atWaste = new HashSet<string>();
-                var cards = new List<KeyValuePair<string, int>>();
-                string stock = null;
-                float stockX = float.MinValue;
-                foreach (string line in look)
-                {
-                    Match m = Regex.Match(line, @"^\s+(\d+) TriPeaks/uiRoot/CardsRoot/Card\(Clone\) \[(.*?)\] at \((\S+), (\S+),");
-                    if (!m.Success)
-                    {
-                        continue;
-                    }
-                    float x = float.Parse(m.Groups[3].Value, System.Globalization.CultureInfo.InvariantCulture);
-                    float y = float.Parse(m.Groups[4].Value, System.Globalization.CultureInfo.InvariantCulture);
-                    string face = m.Groups[2].Value;
-                    if (Math.Abs(x - 0.39f) < 0.01f && Math.Abs(y + 1.19f) < 0.01f)
-                    {
-                        atWaste.Add(face);
-                        if (!seen.Contains(face))
-                        {
-                            open = face;
-                        }
-                    }
-                    else if (face == "face down")
-                    {
-                        if (Math.Abs(y + 1.19f) < 0.01f && x > stockX)
-                        {
-                            stockX = x;
-                            stock = m.Groups[1].Value;
-                        }
-                    }
-                    else
-                    {
-                        cards.Add(new KeyValuePair<string, int>(m.Groups[1].Value, Array.IndexOf(Ranks, face.Split(' ')[0])));
-                    }
-                }
-                seen = atWaste;
-                if (open == null)
-                {
-                    player.Do("wait 1");
-                    continue;
-                }
-                string pick = Longest(cards, Array.IndexOf(Ranks, open.Split(' ')[0]), new HashSet<string>()).Value ?? stock ?? "HudBottom/moreCardsGrp/btn";
-                Assert.False(PlayerSession.Has(player.Do("tap " + pick), "no active object"), "no card to play and no more cards to buy");
-                player.Do("wait 0.5");
-            }
-            Assert.Fail("the level did not end");
-        }
-
-        // The playable card that starts the longest run of cards one rank apart, with that run's length.
-        static KeyValuePair<int, string> Longest(List<KeyValuePair<string, int>> cards, int rank, HashSet<string> used)
-        {
-            var best = new KeyValuePair<int, string>(0, null);
-            foreach (var card in cards)
-            {
-                int step = (card.Value - rank + 13) % 13;
-                if (!used.Contains(card.Key) && (step == 1 || step == 12))
-                {
-                    used.Add(card.Key);
-                    int length = Longest(cards, card.Value, used).Key + 1;
-                    used.Remove(card.Key);
-                    if (length > best.Key)
-                    {
-                        best = new KeyValuePair<int, string>(length, card.Key);
-                    }
-                }
-            }
-            return best;
         }
 
         static long Coins(List<string> look)

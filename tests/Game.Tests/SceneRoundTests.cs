@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -11,42 +10,6 @@ namespace Game.Tests
     public class SceneRoundTests
     {
         const string MoreCards = "HudBottom/moreCardsGrp/btn";
-        static readonly string[] Ranks = { "Ace", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine", "Ten", "Jack", "Queen", "King" };
-        static readonly Regex CardLine = new Regex(@"^\s*(\d+) \S+CardsRoot/Card\(Clone\) \[(\w+) of \w+\] at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
-        static readonly Regex StockLine = new Regex(@"^\s*(\d+) \S+CardsRoot/Card\(Clone\) \[face down\] at \(([-\d.]+), -1\.19, ");
-
-        static float F(string s)
-        {
-            return float.Parse(s, CultureInfo.InvariantCulture);
-        }
-
-        // The look's line of the card to tap for one move: a face-up card one rank above or below the open card
-        // (at 0.39, -1.19; at -0.51 beside a hold card slot), else the stock's top card (each when asked for); null when none.
-        static string Move(List<string> look, bool cards = true, bool stock = true)
-        {
-            string wasteX = PlayerSession.Has(look, "CardsRoot/holdCardGrp") ? "-0.51" : "0.39";
-            var faceUp = new List<Match>();
-            Match open = null, top = null;
-            foreach (string line in look)
-            {
-                Match m = CardLine.Match(line), s = StockLine.Match(line);
-                if (m.Success && m.Groups[4].Value == "-1.19" && m.Groups[3].Value == wasteX && (open == null || F(m.Groups[5].Value) < F(open.Groups[5].Value)))
-                    open = m;
-                else if (m.Success && m.Groups[4].Value != "-1.19")
-                    faceUp.Add(m);
-                if (s.Success && (top == null || F(s.Groups[2].Value) > F(top.Groups[2].Value)))
-                    top = s;
-            }
-            int rank = open == null ? -1 : Array.IndexOf(Ranks, open.Groups[2].Value);
-            foreach (Match m in faceUp)
-            {
-                int r = Array.IndexOf(Ranks, m.Groups[2].Value);
-                if (cards && rank >= 0 && r >= 0 && (r - rank + 13) % 13 is 1 or 12)
-                    return m.Value;
-            }
-            return top == null || !stock ? null : top.Value;
-        }
-
         static void Tap(PlayerSession player, string line)
         {
             player.Do("tap " + line.Trim().Split(' ')[0]);
@@ -87,20 +50,17 @@ namespace Game.Tests
             return look;
         }
 
-        // Plays moves until none is left (buying 5 more cards when the stock is out, if asked) or the results show; returns the last look.
-        static List<string> PlayOut(PlayerSession player, bool cards = true, bool stock = true, bool buyMore = false)
+        // Plays moves until none is left or the results show.
+        static void PlayOut(PlayerSession player, bool cards = true, bool stock = true)
         {
-            List<string> look = null;
             for (int i = 0; i < 200; i++)
             {
-                look = player.Do("look");
-                string move = Move(look, cards, stock);
-                if (PlayerSession.Has(look, "TriPeaksResults(Clone)/panel/exitBtn") || (move == null && !buyMore))
+                string move = PlayerSession.Move(player.Do("look"), cards, stock);
+                if (move == null)
                     break;
-                player.Do(move != null ? "tap " + move.Trim().Split(' ')[0] : PlayerSession.Has(look, "CardsRoot/Card(Clone) [") ? "tap " + MoreCards : "wait 1");
+                player.Do("tap " + move.Trim().Split(' ')[0]);
                 player.Do("wait 0.2");
             }
-            return look;
         }
 
         [Fact]
@@ -112,16 +72,15 @@ namespace Game.Tests
                 List<string> look = Await(first, "\"Tap a card one higher or one lower");
                 first.Do("wait 1.5");
                 string open = PlayerSession.Line(look, "at (0.39, -1.19, ");
-                Tap(first, Move(look, cards: false));      // the stock is not open yet
+                Tap(first, PlayerSession.Move(look, cards: false));       // the stock is not open yet
                 look = first.Do("look");
                 Assert.Equal(open, PlayerSession.Line(look, "at (0.39, -1.19, "));
-                string card = Move(look, stock: false);     // the right one, if the deal has one, moves the tutorial on
+                string card = PlayerSession.Move(look, stock: false);     // the right one, if the deal has one, moves the tutorial on
                 if (card != null)
                     Tap(first, card);
                 Await(first, card != null ? "\"Great! Keep going" : "\"No more moves?");
 
-                PlayOut(first, buyMore: true);
-                Await(first, "panel/nextBtn");
+                first.WinLevel();
                 folder = first.Folder;
             }
             // the won level replayed from the island map of the next start
@@ -145,7 +104,7 @@ namespace Game.Tests
                     player.Do("tap btnOKObj");
                 }
                 // a move undone: the card back in its place, its price paid
-                string move = Move(player.Do("look"));
+                string move = PlayerSession.Move(player.Do("look"));
                 Tap(player, move);
                 look = player.Do("look");
                 coins = PlayerSession.Line(look, "tokenBalanceText");

@@ -194,7 +194,6 @@ namespace Game.Tests
             {
                 string move = Move(look, more: true);
                 Do(move != null ? "tap " + move.Trim().Split(' ')[0] : "wait 1");
-                Do("wait 0.2");
                 look = Do("look");
             }
             Assert.True(Has(look, "TriPeaksResults(Clone)/panel/nextBtn"), "the level was not won");

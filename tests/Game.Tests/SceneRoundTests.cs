@@ -66,7 +66,6 @@ namespace Game.Tests
         [Fact]
         public void TheTutorialGuidesLevelOneAndAWonLevelIsReplayedWithAPowerUpAndItsBottomBarAndForfeited()
         {
-            string folder;
             using (var first = new PlayerSession())
             {
                 List<string> look = Await(first, "\"Tap a card one higher or one lower");
@@ -79,12 +78,9 @@ namespace Game.Tests
                 if (card != null)
                     Tap(first, card);
                 Await(first, card != null ? "\"Great! Keep going" : "\"No more moves?");
-
-                first.WinLevel();
-                folder = first.Folder;
             }
-            // the won level replayed from the island map of the next start
-            using (var player = new PlayerSession(folder))
+            // level 1 won (PlayerSession.WonDevice: played on through the tutorial to its win) and replayed from the island map of the next start
+            using (var player = new PlayerSession(PlayerSession.WonDevice()))
             {
                 AwaitPast(player, "panel/slot3PowerUpPrefab", "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
                 // a power-up chosen in the pre-game, bought with coins

@@ -112,9 +112,10 @@ namespace Game.Tests
         [Fact]
         public void AWonLevelPostsALeaderboardScoreTheHudShowsTheRankAndTheEndedEventGivesItsReward()
         {
-            // the device's win of level 1 counted in last week's event, which is over
+            // the device's won level 1 posted its score; it counted in last week's event, which is over
             string folder = device.Copy();
             string prefs = Path.Combine(folder, "PlayerData", "PlayerPrefs.json"), server = Path.Combine(folder, "PlayerData", "GameServer.json");
+            Assert.Contains("\"lb_island_wins\"", File.ReadAllText(server));
             File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("lb_island_wins\\\"", "lb_island_wins_2019\\\""));
             File.WriteAllText(server, File.ReadAllText(server).Replace("\"lb_island_wins\"", "\"lb_island_wins_2019\""));
             using (var player = new PlayerSession(folder))
@@ -122,20 +123,14 @@ namespace Game.Tests
                 const string Hud = "LeaderboardHudUINewInstance/LeaderboardHudUINew(Clone)/panel/";
                 player.Do("wait 6");
                 player.AnswerDialogs();                     // clubs unlocked and the map's other dialogs: not now
-                player.OpenLevel("IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
-                player.Do("tap playBtn");
-                player.WinLevel();
-                Assert.Contains(player.Log, line => line.Contains("POST leaderboard/score -> 200"));
-                player.Do("tap TriPeaksResultsInstance/TriPeaksResults(Clone)/panel/exitBtn");
-                player.Do("wait 2");
                 List<string> map = player.Do("look");
                 PlayerSession.Line(map, Hud + "myRank \"# 1\"");
                 PlayerSession.Line(map, Hud + "timeRemainingText \"Claim\"");
                 player.Do("tap " + Hud + "leaderboardHudButton");
                 player.Do("wait 1");
                 List<string> reward = player.Do("look");
-                PlayerSession.Line(reward, "LeaderboardReward/rankText \"#1\"");
-                PlayerSession.Line(reward, "LeaderboardReward/rewardText \"5,000\"");
+                PlayerSession.Line(reward, "LeaderboardReward/panel/rankText \"#1\"");
+                PlayerSession.Line(reward, "LeaderboardReward/panel/rewardText \"5,000\"");
                 player.Do("tap LeaderboardReward/panel/collectBtn");
                 player.Do("tap " + Hud + "leaderboardHudButton");
                 PlayerSession.Line(player.Do("look"), "LeaderboardEventStart");

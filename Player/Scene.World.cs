@@ -131,6 +131,10 @@ public static partial class Program
         GameObject mapView = Create("mapView", map.transform, typeof(RectTransform), typeof(Canvas));
         var scroll = Create("scrollView", mapView.transform, typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)).GetComponent<UnityEngine.UI.ScrollRect>();
         scroll.content = Create("content", scroll.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+        var islandAnimations = new RuntimeAnimatorController { name = "WorldMapIsland" };
+        islandAnimations.exitTransitions.Add("arrows_showUp", "Idle_showup");
+        islandAnimations.exitTransitions.Add("lock_unlocked", "lock_unlockedidle");
+        islandAnimations.exitTransitions.Add("unlocked", "idle");
         var panels = new WorldMapIslandPanel[islands];
         for (int i = 0; i < panels.Length; i++)
         {
@@ -142,6 +146,10 @@ public static partial class Program
             OnClick(panels[i].islandButton, panels[i], "OnClick");
             panels[i].tikiBoardLocator = Create("tikiBoardLocator", islandPanel.transform, typeof(RectTransform));
             Wire(panels[i], 0);
+            // the island's first unlock plays the path's, the lock banner's and the island's clips, each on to its idle
+            panels[i].pathAnimator.runtimeAnimatorController = islandAnimations;
+            panels[i].lockBannerAnimator.runtimeAnimatorController = islandAnimations;
+            panels[i].islandAnimator.runtimeAnimatorController = islandAnimations;
             foreach (Transform t in islandPanel.transform)
                 Activate(t.gameObject);
             Activate(islandPanel);

@@ -88,7 +88,20 @@ public static partial class Program
         OnClick(perkRow.helpButton, perkRow, "HelpButtonClicked");
         Activate(perkRow.gameObject);
         perkIsland.listItemPrefab = perkRow.gameObject;
+        // the perk treasure: its button opens the list of the event's chests, a chest for each perk; a chest's row tells what it holds
+        OnClick(perkIsland.perkTreasureBtn.gameObject.AddComponent<UnityEngine.UI.Button>(), perkIsland.perkTreasureBtn, "OnClicked");
         Holder(perkIsland.gameObject);
+        TreasureRewardsOpenUIController treasure = Prefab(prefabs, typeof(TreasureRewardsOpenUIController)).GetComponent<TreasureRewardsOpenUIController>();
+        ScreenButton(treasure, "closeBtn", "Hide");
+        GameObject chestRow = Row(prefabs, typeof(TreasureRewardListItemController), "OnClickListItem");
+        chestRow.GetComponent<TreasureRewardListItemController>().stoneSprites = BlankSprites(2);
+        TreasureRewardsOpenManager chest = Prefab(prefabs, typeof(TreasureRewardsOpenManager)).GetComponent<TreasureRewardsOpenManager>();
+        ScreenButton(chest, "closeBtn", "Hide");
+        chest.defaultDialogType = Ixviro.V1_1.DialogType.SUB_DIALOG;     // shown over the list it is opened from
+        Activate(chest.gameObject);
+        chestRow.GetComponent<TreasureRewardListItemController>().treasureRewardOpenPrefab = chest.gameObject;
+        treasure.treasureRewardListItem = chestRow;
+        Holder(treasure.gameObject);
 
         // the club's gift shop: a card for each bundle, bought through the store
         GiftShopUIController giftShop = Prefab(prefabs, typeof(GiftShopUIController)).GetComponent<GiftShopUIController>();

@@ -318,6 +318,22 @@ public static partial class GameServer
         perks["totalPoints"] = Convert.ToInt64(perks["totalPoints"]) + coins + tributes;
         perks["volcanoCoolDownCounter"] = Convert.ToInt64(perks["volcanoCoolDownCounter"]) + tributes;
         perks["lastUpdate"] = DateTime.UtcNow.ToString("o");
+        // the contribution goes to the perk the member helps, else to the first one unfinished, up to its max
+        var setting = perks["volcanoSetting"] as Dictionary<string, object>;
+        double points = setting == null ? 0.0 : coins * Convert.ToDouble(setting["coinToContribution"]) + tributes * Convert.ToDouble(setting["tributeToContribution"]);
+        Dictionary<string, object> helped = null;
+        foreach (Dictionary<string, object> perk in (List<object>)perks["perksInfo"])
+        {
+            bool open = Convert.ToDouble(perk["progress"]) < Convert.ToDouble(perk["max"]);
+            if (open && (helped == null || Value(perk, "perkId") == Value(body, "helpPerkId")))
+            {
+                helped = perk;
+            }
+        }
+        if (helped != null)
+        {
+            helped["progress"] = Math.Min(Convert.ToDouble(helped["max"]), Convert.ToDouble(helped["progress"]) + points);
+        }
         Dictionary<string, object> member;
         if (Value(body, "userId") != null && clubMembers.TryGetValue(Value(body, "userId"), out member))
         {

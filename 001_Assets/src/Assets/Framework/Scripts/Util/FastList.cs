@@ -11,6 +11,15 @@ public class FastList<T> : List<T>
 	{
 	}
 
+	// adds the items of a list, none for no list (a track without tribute levels hands none)
+	public new void AddRange(IEnumerable<T> items)
+	{
+		if (items != null)
+		{
+			base.AddRange(items);
+		}
+	}
+
 	// removes the item by moving the last one into its place: the order is not kept
 	public void RemoveAtFast(int index)
 	{

@@ -46,6 +46,14 @@ namespace Game.Tests
                 PlayerSession.Line(island, "ClubPerkListItem(Clone)/description \"50% more free power-ups every day\"");
                 PlayerSession.Line(island, "ClubPerkListItem(Clone)/description \"1 free wild card every day\"");
                 Assert.Contains(player.Do("tap " + Island + "scrollViewRootNode/ClubPerkListItem(Clone)/helpButtonGO/helpButton"), line => line.Contains("POST clubs/perks/help_perk_id -> 200"));
+                // the perk treasure: a chest for each perk; the first perk's chest tells what it holds
+                player.Do("tap " + Island + "perkTreasureBtn");
+                player.Do("wait 1");
+                player.Do("tap TreasureRewardsOpenUIControllerInstance/TreasureRewardsOpenUIController(Clone)/panel/content/TreasureRewardListItemController(Clone)");
+                player.Do("wait 1");
+                List<string> chest = player.Do("look");
+                PlayerSession.Line(chest, "TreasureRewardsOpenManager(Clone)/panel/titleTxt \"Wooden Chest\"");
+                PlayerSession.Line(chest, "TreasureRewardsOpenManager(Clone)/panel/valueTxt \"1,000 - 2,000\"");
                 Assert.DoesNotContain(player.Log, line => line.Contains("EXCEPTION"));
             }
         }

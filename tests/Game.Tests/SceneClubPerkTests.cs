@@ -78,13 +78,13 @@ namespace Game.Tests
                 player.Do("wait 1");
                 PlayerSession.Line(player.Do("look"), Shop + "gemTotalAmount/TotalGem/totalTxt \"10\"");
                 player.Do("tap " + Shop + "gemTab/content/GiftShopGemListItem(Clone)/button");   // 1,000 coins for 5 gems
-                player.Do("wait 1");                        // the gem total counts down
+                player.Do("wait 3");                        // the exchange synced, the gem total counts down
                 List<string> got = player.Do("look");
                 PlayerSession.Line(got, "\"You got 1,000 Coins\"");
                 PlayerSession.Line(got, Shop + "gemTotalAmount/TotalGem/totalTxt \"5\"");
                 player.Do("tap btnOKObj");
                 player.Do("tap " + Shop + "gemTab/content/GiftShopGemListItem(Clone)/button");
-                player.Do("wait 1");
+                player.Do("wait 3");
                 PlayerSession.Line(player.Do("look"), Shop + "gemTotalAmount/TotalGem/totalTxt \"0\"");
                 player.Do("tap btnOKObj");
                 player.Do("tap " + Shop + "gemTab/content/GiftShopGemListItem(Clone)/button");

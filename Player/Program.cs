@@ -171,7 +171,6 @@ public static partial class Program
         Activate(Create("PopoutDialogMgr", null, typeof(PopoutDialogMgr), typeof(Ixviro.V1_1.UIEventModalStack)));
         Activate(Create("SupersonicManager", null, typeof(SupersonicManager)));
         Activate(Create("BlueJuiceFX", null, typeof(BlueJuiceFXController)));
-        Activate(Create("ClubPerkTributeIsland", null, typeof(ClubPerkTributeIslandUIController)));
         GameObject compatibility = Create("NewUICompatibilityHelper", null, typeof(NewUICompatibilityHelper));
         compatibility.GetComponent<NewUICompatibilityHelper>().hudES = triPeaks.hudEventStates;
         Activate(compatibility);

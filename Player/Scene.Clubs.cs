@@ -77,6 +77,7 @@ public static partial class Program
         Activate(perkIsland.volcanoGo);
         Activate(perkIsland.scrollViewRootNode);
         GameObject tribute = Create("tributeButton", perkIsland.tributeButtonLocGo.transform, 1, typeof(ClubPerkTributeButtonController), typeof(UnityEngine.UI.Button));
+        tribute.GetComponent<ClubPerkTributeButtonController>().context = ClubPerkTributeButtonController.CONTEXT_PERK_MAIN;     // the perk island's, as its prefab sets
         OnClick(tribute.GetComponent<UnityEngine.UI.Button>(), tribute.GetComponent<ClubPerkTributeButtonController>(), "OnClicked");
         Activate(tribute);
         ClubPerkListItem perkRow = Create("ClubPerkListItem", prefabs.transform, 1, typeof(ClubPerkListItem)).GetComponent<ClubPerkListItem>();
@@ -102,6 +103,16 @@ public static partial class Program
         chestRow.GetComponent<TreasureRewardListItemController>().treasureRewardOpenPrefab = chest.gameObject;
         treasure.treasureRewardListItem = chestRow;
         Holder(treasure.gameObject);
+
+        // the tribute button's map: a tribute's indicator on its island of the world map and on its level of the island
+        GameObject tributeIndicator = Create("tributeIndicator", prefabs.transform, typeof(RectTransform));
+        Activate(tributeIndicator);
+        ClubPerkTributeIslandUIController islandTributes = Create("ClubPerkTributeIsland", null, typeof(ClubPerkTributeIslandUIController)).GetComponent<ClubPerkTributeIslandUIController>();
+        islandTributes.tributeIndicatorPrefab = tributeIndicator;
+        Activate(islandTributes.gameObject);
+        ClubPerkTributeMapUIController mapTributes = Create("ClubPerkTributeMap", null, typeof(ClubPerkTributeMapUIController)).GetComponent<ClubPerkTributeMapUIController>();
+        mapTributes.tributeIndicatorPrefab = tributeIndicator;
+        Activate(mapTributes.gameObject);
 
         // the club's gift shop: a card for each bundle, bought through the store
         GiftShopUIController giftShop = Prefab(prefabs, typeof(GiftShopUIController)).GetComponent<GiftShopUIController>();

@@ -113,7 +113,7 @@ public static partial class Program
         Transform panel = islandController.islandPanel.transform;
         for (int level = firstLevel; level <= lastLevel; level++)
         {
-            GameObject node = Create("Node", Create("Level_" + level, panel, typeof(RectTransform)).transform, 1, typeof(Animator), typeof(TikiLevelNode));
+            GameObject node = Create("Node", Create("Level_" + level, panel, typeof(RectTransform)).transform, 1, typeof(RectTransform), typeof(Animator), typeof(TikiLevelNode));
             node.GetComponent<Animator>().runtimeAnimatorController = nodeAnimations;
             Activate(node);
         }
@@ -145,6 +145,7 @@ public static partial class Program
             panels[i].islandButton = Create("islandButton", islandPanel.transform, typeof(Ixviro.V1_1.BetterButton)).GetComponent<Ixviro.V1_1.BetterButton>();
             OnClick(panels[i].islandButton, panels[i], "OnClick");
             panels[i].tikiBoardLocator = Create("tikiBoardLocator", islandPanel.transform, typeof(RectTransform));
+            panels[i].tributeIconLocator = Create("tributeIconLocator", islandPanel.transform, typeof(RectTransform));
             Wire(panels[i], 0);
             // the island's first unlock plays the path's, the lock banner's and the island's clips, each on to its idle
             panels[i].pathAnimator.runtimeAnimatorController = islandAnimations;
@@ -223,7 +224,6 @@ public static partial class Program
         foreach (UnityEngine.UI.Text text in new[] { unlockEnter.unlockCongratulations, unlockEnter.unlockMsg, unlockEnter.btnText })
             text.transform.SetParent(text == unlockEnter.btnText ? enterButton.transform : unlockPanel.transform, false);
         Holder(unlockEnter.gameObject);
-        Activate(Create("ClubPerkTributeMap", null, typeof(ClubPerkTributeMapUIController)));
         IslandBackButtonController back = Create("IslandBackButton", null, typeof(IslandBackButtonController)).GetComponent<IslandBackButtonController>();
         ScreenButton(back, "backBtn", "ExitToWorldMap");
         Activate(back.gameObject);

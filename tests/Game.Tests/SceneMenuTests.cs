@@ -76,6 +76,7 @@ namespace Game.Tests
         [Fact]
         public void ANameIsRefusedEmptyOrRudeAndSavedOnTheServerWhenGood()
         {
+            string folder;
             using (var player = new PlayerSession())
             {
                 player.Do("wait 4");
@@ -95,6 +96,17 @@ namespace Game.Tests
                 // the server counted the change: the next one costs
                 player.Do("type nameInputField Bob");
                 PlayerSession.Line(player.Do("look"), "messageTextUI \"Changing your name again costs coins. Change your name? [[tok]] 500\"");
+                player.Do("tap btnNoObj");
+                player.Do("wait 1");
+                PlayerSession.Line(player.Do("look"), "RalteroHud/tokenBalanceText \"12,000\"");
+                folder = player.Folder;
+            }
+            // the paid change reached the server: the next start shows it
+            using (var player = new PlayerSession(folder))
+            {
+                player.Do("wait 4");
+                player.Do("tap RalteroHud/ralteroButton");
+                PlayerSession.Line(player.Do("look"), Menu + "nameInputField \"Bob\"");
             }
         }
 

@@ -254,10 +254,6 @@ public class UpdateMgr : MonoBehaviour
 		CoroutineHandle other = value as CoroutineHandle;
 		if (other != null)
 		{
-			if (other.IsDone)
-			{
-				return false;
-			}
 			handle.waitingOn = other;
 			return true;
 		}

@@ -28,6 +28,13 @@ public static partial class Program
         for (int i = 0; i < 300 && !answered; i++)
             Wait(FrameTime);
         raltero.AddService(typeof(IMessageService), new Raltero.Core.Services.DialogMessageService());
+        UnityEngine.SceneManagement.SceneManager.BuildScenes.Add(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        // without the platform's configuration the container keeps the editor's sideloading, the game's assets shipped with the player (no CDN)
+        if (raltero.RalteroConfiguration.CdnUrl == null)
+        {
+            raltero.RalteroConfiguration.CdnUrl = RalteroApplication.StreamingAssetsPath;
+            return;
+        }
         // the game's own sideloading from the platform's CDN, in place of the editor's dummy: the container has its manifest
         // before the game starts
         ISideloadingService sideloading = new Raltero.Core.Services.TriPeaksSideloadingService(null);
@@ -36,7 +43,6 @@ public static partial class Program
         sideloading.ManifestUpdated += (sender, e) => manifest = true;
         for (int i = 0; i < 300 && !manifest; i++)
             Wait(FrameTime);
-        UnityEngine.SceneManagement.SceneManager.BuildScenes.Add(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
     static void LoadPlatform()

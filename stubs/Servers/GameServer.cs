@@ -11,6 +11,9 @@ public static partial class GameServer
     public const string NotFound = "NOT_FOUND";
     public const string MissingParameter = "MISS_PARA";
 
+    // The look-ups of a player (player/v2) after its start that the server answers with an error, from the environment.
+    public const string PlayerErrorsSetting = "GAME_SERVER_PLAYER_ERRORS";
+
     class Answer
     {
         public int Status = 200;
@@ -28,6 +31,7 @@ public static partial class GameServer
     static Dictionary<string, Dictionary<string, Dictionary<string, object>>> leaderboards;
     static Dictionary<string, object> treasureShrineWinner;
     static string dataFile;
+    static int playerErrors;
 
     // Starts the server on a free loopback port and returns its base URL.
     public static string Start()
@@ -51,6 +55,7 @@ public static partial class GameServer
             treasureShrineWinner = null;
             LoadInbox(null);
             GameServer.dataFile = dataFile;
+            int.TryParse(Environment.GetEnvironmentVariable(PlayerErrorsSetting), out playerErrors);
             var state = dataFile != null && File.Exists(dataFile) ? (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(dataFile)) : null;
             if (state != null)
             {
@@ -144,6 +149,12 @@ public static partial class GameServer
             case "player/v2":
                 var found = new List<object>();
                 var player = FindPlayer(Value(query, "uuid"), Value(query, "facebookId"), Value(query, "deviceId"));
+                if (player != null && playerErrors > 0)
+                {
+                    playerErrors--;
+                    player = new Dictionary<string, object>(player);
+                    player["error"] = "server_error";
+                }
                 if (player != null)
                 {
                     found.Add(player);

@@ -13,6 +13,9 @@ public static partial class PlatformServer
     // The secret key the requests are signed with, shared with the client through the environment.
     public const string SecretKeySetting = "RALTERO_PROXY_SECRET_KEY";
 
+    // The seconds after its start that the server is down (it drops every request), from the environment.
+    public const string DownSetting = "PLATFORM_SERVER_DOWN";
+
     public const int InvalidRequest = 400;
     public const int InvalidSession = 401;
     public const int InvalidSignature = 403;
@@ -55,6 +58,7 @@ public static partial class PlatformServer
     static long nextUserId;
     static RSA key;
     static byte[] certificate;
+    static DateTime downUntil;
 
     // The platform certificate (DER) whose public key the client encrypts passwords with; the server holds its private key.
     public static byte[] Certificate
@@ -88,6 +92,7 @@ public static partial class PlatformServer
             posted = new Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>>();
             tokenOffers = new List<Dictionary<string, object>>();
             nextUserId = 1000;
+            downUntil = DateTime.UtcNow.AddSeconds(Convert.ToDouble(Environment.GetEnvironmentVariable(DownSetting) ?? "0", System.Globalization.CultureInfo.InvariantCulture));
         }
         string url;
         listener = LoopbackListener.Start("PlatformServer", Answer, out url);
@@ -130,6 +135,11 @@ public static partial class PlatformServer
 
     static void Answer(HttpListenerContext context)
     {
+        if (DateTime.UtcNow < downUntil)
+        {
+            context.Response.Abort();
+            return;
+        }
         if (context.Request.HttpMethod == "GET")
         {
             Serve(context);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -80,6 +81,29 @@ namespace Game.Tests
                 Assert.True(resumed.IndexOf(PlayerSession.Line(resumed, "PlatformServer: accountLogout guest_")) < resumed.IndexOf(PlayerSession.Line(resumed, "PlatformServer: accountLogin guest_")));
                 Assert.False(PlayerSession.Has(resumed, "EXCEPTION"));
                 Assert.Contains(player.Do("look"), line => line.Contains("Card(Clone) [") && !line.Contains("face down"));
+            }
+        }
+
+        [Fact]
+        public void AStartWithThePlatformServerDownAndAPlayerErrorRetriesBothAndGoesOn()
+        {
+            string device = PlayerSession.WonDevice();
+            Environment.SetEnvironmentVariable(PlatformServer.DownSetting, "8");
+            Environment.SetEnvironmentVariable(GameServer.PlayerErrorsSetting, "1");
+            var player = new PlayerSession(device);
+            Environment.SetEnvironmentVariable(PlatformServer.DownSetting, null);
+            Environment.SetEnvironmentVariable(GameServer.PlayerErrorsSetting, null);
+            using (player)
+            {
+                player.Do("wait 20");
+                Assert.True(player.Log.IndexOf(PlayerSession.Line(player.Log, "Retrying CDK guest login...")) < player.Log.IndexOf(PlayerSession.Line(player.Log, "PlatformServer: accountLogin guest_")));
+                PlayerSession.Line(player.Do("look"), "\"Could not reach the server.");
+                List<string> retried = player.Do("tap GenericDialog/panel/btnNoObj");
+                retried.AddRange(player.Do("wait 5"));
+                PlayerSession.Line(retried, "GameServer: GET player/v2 -> 200");
+                List<string> look = player.Do("look");
+                Assert.False(PlayerSession.Has(look, "\"Could not reach the server."));
+                PlayerSession.Line(look, "IslandController(Clone)/islandPanel/Level_1/Node");
             }
         }
     }

@@ -1,4 +1,6 @@
 // The game's sync state with the game server: the player sync (PlayerNetwork) and whether it is done.
+using UnityEngine;
+
 public class GAENetworkUtil
 {
     private static GAENetworkUtil inst;
@@ -23,9 +25,19 @@ public class GAENetworkUtil
     // Seconds the login waits longer than its timeout (e.g. while the player answers a Facebook dialog).
     public static float loginTimeoutExtension = 0f;
 
+    // Seconds the player sync has to answer: PlayerNetwork.Get ends on a player's error without calling back.
+    private static readonly float syncTimeout = 15f;
+    private float syncStartTime;
+    private bool syncFailed;
+
     public bool IsSynced { get; private set; }
-    public bool SyncFailed { get; private set; }
     public bool SyncInProgress { get; private set; }
+
+    public bool SyncFailed
+    {
+        get { return syncFailed || (SyncInProgress && Time.time - syncStartTime > syncTimeout + loginTimeoutExtension); }
+    }
+
     public bool SyncedPlayerOnce { get; private set; }
 
     // The player's leaderboard event comes with the player sync.
@@ -36,14 +48,15 @@ public class GAENetworkUtil
 
     public void Sync()
     {
-        if (SyncInProgress)
+        if (SyncInProgress && !SyncFailed)
         {
             return;
         }
 
         SyncInProgress = true;
-        SyncFailed = false;
+        syncFailed = false;
         IsSynced = false;
+        syncStartTime = Time.time;
         PlayerNetwork.Inst.Get(OnPlayerSynced);
     }
 
@@ -62,7 +75,7 @@ public class GAENetworkUtil
     {
         SyncInProgress = false;
         IsSynced = success;
-        SyncFailed = !success;
+        syncFailed = !success;
         if (success)
         {
             SyncedPlayerOnce = true;

@@ -462,7 +462,7 @@ public static partial class GameServer
         return SyncAnswer(uuid, names);
     }
 
-    // A SyncIntData entry adds its delta, a dictionary's entries (a SyncDictData posts its changed ones) merge in turn, any other entry replaces the field.
+    // A SyncIntData entry adds its delta, a dictionary's entries (a SyncDictData posts its changed ones) merge in turn, as do those of an entry kept with the same type, any other entry replaces the field.
     static void Merge(Dictionary<string, object> jsonData, Dictionary<string, object> posted)
     {
         foreach (var field in posted)
@@ -477,7 +477,7 @@ public static partial class GameServer
                 long stored = Convert.ToInt64(((Dictionary<string, object>)kept["_v_"])["data"]);
                 jsonData[field.Key] = new Dictionary<string, object> { { "_t_", "SyncIntData" }, { "_v_", new Dictionary<string, object> { { "data", stored + delta } } } };
             }
-            else if (entry != null && kept != null && !entry.ContainsKey("_t_") && !kept.ContainsKey("_t_"))
+            else if (entry != null && kept != null && Value(entry, "_t_") == Value(kept, "_t_"))
             {
                 Merge(kept, entry);
             }

@@ -23,6 +23,13 @@ namespace Ixviro.V1_1
 			Type type;
 			if (typeCache.TryGetValue(typeName, out type))
 				return type;
+			// a generic type as Type.ToString writes it (SyncPrimitiveData`1[System.Boolean]): it and its arguments by name in turn
+			if (typeName.IndexOf('[') > 0)
+			{
+				type = Type.GetType(typeName, null, (assembly, name, ignoreCase) => GetType(name));
+				typeCache[typeName] = type;
+				return type;
+			}
 			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 			{
 				type = assembly.GetType(typeName);

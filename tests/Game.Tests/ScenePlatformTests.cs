@@ -44,7 +44,7 @@ namespace Game.Tests
                 folder = player.Folder;
                 player.Do("wait 5");
             }
-            // the server keeps the player's flags (the start's day count, first day and VIP time, and two more); the reinstall keeps only the device's ids
+            // the server keeps the player's flags (the start's day count and first day, its VIP time, a new portrait's and a tutorial's flag); the reinstall keeps only the device's ids
             string data = Path.Combine(folder, "PlayerData");
             var server = (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(Path.Combine(data, "GameServer.json")));
             string uuid = (string)((Dictionary<string, object>)((List<object>)server["players"])[0])["uuid"];

@@ -188,6 +188,7 @@ public static partial class Program
     {
         LeaderboardHudUINew hud = Prefab(prefabs, typeof(LeaderboardHudUINew)).GetComponent<LeaderboardHudUINew>();
         OnClick(hud.leaderboardHudButton, hud, "ButtonClicked");
+        OnClick(hud.rsbHudButton, s_Game, "OnClickRedStarBooster");
         // a HUD button: made with the scene, so that the map's HUD state finds it
         Holder(hud.gameObject).instantiateOnStart = true;
 

@@ -25,6 +25,14 @@ namespace Game.Tests
                 player.Do("wait 6");
                 player.AnswerDialogs();
                 PlayerSession.Line(player.Do("look"), Hud + "myRank \"# 1\"");
+                // the red star booster: the first is free, and taking it ends at the billing stand-in's no
+                player.Do("tap " + Hud + "rsbHudButton");
+                player.Do("wait 1");
+                PlayerSession.Line(player.Do("look"), "GenericDialog/panel/titleTextUI \"Free Red Star Booster\"");
+                player.Do("tap GenericDialog/panel/btnYesObj");
+                player.Do("wait 1");
+                PlayerSession.Line(player.Do("look"), "GenericDialog/panel/titleTextUI \"Purchasing Not Available\"");
+                player.Do("tap GenericDialog/panel/btnOKObj");
                 player.Do("tap " + Hud + "leaderboardHudButton");
                 // the event start's next button: a tap within its click cool down does nothing, the fourth tap taken aborts to the board
                 player.Do("tap " + Next);

@@ -63,13 +63,21 @@ namespace Game.Tests
                 PlayerSession.Line(look, "currLevelBasicBenefitsObj/VIPMainBenefitItem(Clone)/benefitText \"500 free coins every day\"");
                 PlayerSession.Line(look, "ptsNextLevelText \"100\"");
                 player.Do("tap timerButton");
-                player.Do("wait 2");
+                player.Do("wait 6");
                 look = player.Do("look");
                 PlayerSession.Line(look, "durationTitleText \"1-Day VIP Pass\"");
                 PlayerSession.Line(look, "durationTitleText \"3-Day VIP Pass\"");
                 // the level's first pass is bought in the store, where the billing stand-in says no
                 player.Do("tap VIPActivationUIControllerInstance/VIPActivationUIController(Clone)/panel/activationController/scrollContentObj/VIPActivationItem(Clone)/useButton");
                 PlayerSession.Line(player.Do("look"), "titleTextUI \"Purchase Unavailable\"");
+                // opened again once the start's price request is over, it asks the store for the price and lists the passes at its answer
+                player.Do("tap GenericDialog/panel/btnOKObj");
+                player.Do("tap VIPActivationUIControllerInstance/VIPActivationUIController(Clone)/panel/exitBtn");
+                player.Do("wait 4");
+                List<string> asked = player.Do("tap timerButton");
+                asked.AddRange(player.Do("wait 6"));
+                PlayerSession.Line(asked, "getProduct");
+                PlayerSession.Line(player.Do("look"), "durationTitleText \"3-Day VIP Pass\"");
             }
         }
 

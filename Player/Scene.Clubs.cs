@@ -198,11 +198,14 @@ public static partial class Program
         LeaderboardRankView ranks = Create("rankView", board.panel.transform, 1, typeof(LeaderboardRankView), typeof(Ixviro.V1_0.euCanvas)).GetComponent<LeaderboardRankView>();
         ranks.maxNumRows = 25;
         ranks.GetComponent<Ixviro.V1_0.euCanvas>().clickBehavior = Ixviro.V1_0.euClickBehavior.PassThrough;
+        ranks.GetComponent<Ixviro.V1_0.euCanvas>()._cam = ranks.GetComponent<Ixviro.V1_0.euCanvas>().camForLayout = Camera.main;     // it fills the scene camera's screen
         EuViewSize(ranks.scrollView, 100f, 100f);
+        ranks.scrollView.renderNeighbor = (int)(100f / ranks.heightPercent);     // a page of rows, from the one at its top, is rendered
         ranks.mask.gameObject.AddComponent<MeshRenderer>();     // the canvas's skin mesh
         GameObject row = Create("LeaderboardRankRow", prefabs.transform, 1, typeof(LeaderboardRankRow), typeof(Ixviro.V1_0.euView), typeof(ProfilePageHelper));
         // a row opens that player's profile
         EuViewSize(row.GetComponent<Ixviro.V1_0.euView>(), 100f, ranks.heightPercent);
+        row.GetComponent<Ixviro.V1_0.euView>().anchor.type = Ixviro.V1_0.euAnchorType.Top;     // the rows stand from the view's top down
         EuOnClicked(row.GetComponent<Ixviro.V1_0.euView>(), row.GetComponent<ProfilePageHelper>(), "ShowFriendProfileForLeaderboard");
         LeaderboardRankRow rowParts = row.GetComponent<LeaderboardRankRow>();
         rowParts.urlToImage.gameObject.AddComponent<QuadRenderer>();
@@ -210,9 +213,12 @@ public static partial class Program
         Activate(row);
         ranks.rowTemplate = row;
         Activate(ranks.gameObject);
-        ScreenButton(board, "closeBtn", "Hide");
         var boardStates = board.GetComponent<Ixviro.V1_1.EventStates>();
         boardStates.states = new[] { State("hide", () => board.Hide()), State("show", () => { board.Show(); board.UpdateLeaderboard(); ranks.ShowRanks(null); }) };
+        // its close button hides it through its states, as the HUD's button shows it
+        GameObject close = Create("closeBtn", board.panel.transform, typeof(UnityEngine.UI.Button));
+        OnClick(close.GetComponent<UnityEngine.UI.Button>(), boardStates, "ChangeStateTo", "hide");
+        Activate(close);
         boardStates.transitions = new Ixviro.V1_1.EventStates.Transition[0];
         board.uiEventStates = boardStates;
         Activate(board.gameObject);

@@ -356,7 +356,7 @@ public static partial class GameServer
         return new Dictionary<string, object>(entry);
     }
 
-    // The event's players by points, highest first, each given its rank.
+    // The event's players by points, highest first, each given its rank and the name the server keeps for that player.
     static List<Dictionary<string, object>> Ranked(string eventId)
     {
         Dictionary<string, Dictionary<string, object>> board;
@@ -369,6 +369,8 @@ public static partial class GameServer
         for (int i = 0; i < list.Count; i++)
         {
             list[i]["rank"] = i + 1;
+            var player = FindPlayer(Value(list[i], "playerId"), null, null);
+            list[i]["displayName"] = player != null ? Value(player, "playerName") : null;
         }
         return list;
     }

@@ -169,7 +169,8 @@ public static partial class Program
         ScreenButton(manage, "exitBtn", "ExitButtonClicked");
         Holder(manage.gameObject);
 
-        ClubInviteUIController invite = Prefab(prefabs, typeof(ClubInviteUIController)).GetComponent<ClubInviteUIController>();
+        // its friends' lists are the invite manager's, beside it on the screen
+        ClubInviteUIController invite = Prefab(prefabs, typeof(ClubInviteUIController), typeof(ClubInviteManager)).GetComponent<ClubInviteUIController>();
         ScreenButton(invite, "facebookLoginBtn", "OnFacebookLoginButtonClicked");
         ScreenButton(invite, "closeBtn", "OnCloseButtonClick");
         Holder(invite.gameObject);

@@ -68,6 +68,8 @@ public static partial class GameServer
                     return Error(404, NotFound, "No perks");
                 }
                 return Ok(Meta(new Dictionary<string, object>(perks)));
+            case "clubs/perks/rank":
+                return PerkRank(Value(query, "clubId"), Value(query, "eventGroupId"));
             case "clubs/gifts/free_gift":
                 return Ok(Meta(new Dictionary<string, object>(FreeGift(Value(query, "clubId")))));
             case "clubs/booster":
@@ -343,6 +345,25 @@ public static partial class GameServer
             member["eventId"] = Value(body, "eventId");
         }
         return perks;
+    }
+
+    // The club's rank in the event group: one more than the clubs whose perks of that group hold more points.
+    static Answer PerkRank(string clubId, string eventGroupId)
+    {
+        Dictionary<string, object> perks;
+        if (Club(clubId) == null || !clubPerks.TryGetValue(clubId, out perks) || Value(perks, "eventGroupId") != eventGroupId)
+        {
+            return Error(404, NotFound, "No rank");
+        }
+        int rank = 1;
+        foreach (var other in clubPerks.Values)
+        {
+            if (Value(other, "eventGroupId") == eventGroupId && Convert.ToInt64(other["totalPoints"]) > Convert.ToInt64(perks["totalPoints"]))
+            {
+                rank++;
+            }
+        }
+        return Ok(Meta(new Dictionary<string, object> { { "club", new Dictionary<string, object>(Club(clubId)) }, { "perk", new Dictionary<string, object>(perks) }, { "rank", rank } }));
     }
 
     // The club's daily perks, once a day for a member: a second claim the same day is refused.

@@ -50,13 +50,19 @@ public static partial class GameServer
         return Ok(Meta(new Dictionary<string, object>()));
     }
 
-    // A club invite: each invitee gets an invite message from the inviting member.
+    // A club invite: each invitee gets an invite message from the inviting member, with the names the server keeps.
     static Answer Invite(string user, Dictionary<string, object> body)
     {
         var sent = new List<object>();
+        var sender = FindPlayer(user, null, null);
+        var club = Club(Value(body, "clubId"));
         foreach (string invitee in (Value(body, "inviteeIds") ?? string.Empty).Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries))
         {
-            sent.Add(PostToInbox(invitee, "invite", new Dictionary<string, object> { { "userId", user }, { "clubId", Value(body, "clubId") } }));
+            sent.Add(PostToInbox(invitee, "invite", new Dictionary<string, object>
+            {
+                { "userId", user }, { "clubId", Value(body, "clubId") }, { "senderId", user }, { "senderName", sender != null ? Value(sender, "playerName") : null },
+                { "facebookId", sender != null ? Value(sender, "facebookId") : null }, { "clubName", club != null ? Value(club, "name") : null },
+            }));
         }
         return Ok(Meta(new Dictionary<string, object> { { "array", sent } }));
     }

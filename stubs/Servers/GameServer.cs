@@ -189,6 +189,7 @@ public static partial class GameServer
             case "clubs/member":
             case "clubs/gifts/thanks":
             case "clubs/perks":
+            case "clubs/perks/rank":
             case "clubs/perks/rank/top":
             case "clubs/perks/rank/aroundme":
             case "clubs/recommended":

@@ -23,6 +23,7 @@ namespace Game.Tests
         const string Create = "ClubCreateControllerInstance/ClubCreateController(Clone)/panel/";
         const string Main = "ClubMainScreenControllerInstance/ClubMainScreenController(Clone)/panel/";
         const string House = "ClubhouseUIV2ControllerInstance/ClubhouseUIV2Controller(Clone)/panel/";
+        const string Invite = "ClubInviteUIControllerInstance/ClubInviteUIController(Clone)/panel/";
 
         readonly ClubsDevice device;
 
@@ -57,6 +58,12 @@ namespace Game.Tests
 
                 player.Do("tap " + Main + "clubhouseButton");
                 player.Do("wait 1");
+                PlayerSession.Line(player.Do("look"), House + "rankTextUI \"1\"");
+                // the invite screen: its close button closes it
+                player.Do("tap " + House + "inviteBtn");
+                PlayerSession.Line(player.Do("look"), Invite + "fbLoginText \"Log in with Facebook to invite your friends to your club.\"");
+                player.Do("tap " + Invite + "closeBtn");
+                Assert.DoesNotContain(player.Do("look"), line => line.Contains(Invite));
                 player.Do("tap " + House + "manageButtonGO");
                 player.Do("type ClubManageUIControllerInstance/ClubManageUIController(Clone)/panel/mottoInputFieldUI Best club");
                 player.Do("tap ClubManageUIControllerInstance/ClubManageUIController(Clone)/panel/applyBtn");

@@ -173,6 +173,11 @@ public static partial class Program
         ClubInviteUIController invite = Prefab(prefabs, typeof(ClubInviteUIController), typeof(ClubInviteManager)).GetComponent<ClubInviteUIController>();
         ScreenButton(invite, "facebookLoginBtn", "OnFacebookLoginButtonClicked");
         ScreenButton(invite, "closeBtn", "OnCloseButtonClick");
+        ClubInviteManager friends = invite.GetComponent<ClubInviteManager>();
+        UnityEngine.Object.DestroyImmediate(friends.activeTab.gameObject);     // no tab is active until one is chosen
+        friends.activeTab = null;
+        foreach (ClubInviteTabController tab in new[] { friends.invitableTab, friends.inGameTab })
+            tab.inviteButton = Create("inviteButton", tab.transform, typeof(Ixviro.V1_1.BetterButton)).GetComponent<Ixviro.V1_1.BetterButton>();
         Holder(invite.gameObject);
 
         // the club's chat beside its island

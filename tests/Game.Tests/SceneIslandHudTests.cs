@@ -65,14 +65,19 @@ namespace Game.Tests
                 player.Do("wait 3");
                 Assert.Equal(before + 3000, Coins(player.Do("look")));
 
-                string me = Me(player);
-                Send(server, "POST", "clubs/invite", "{\"userId\":\"member1\",\"clubId\":\"club1\",\"inviteeIds\":\"" + me + "\"}");
+                // Ann, a player the server keeps, invites the player to her club: the invite names her and her club, its accept joins it
+                string me = Me(player), invite = Inbox + "msgTab/content/InboxListItem(Clone)/panel/invitationMsgUIController/";
+                string ann = Regex.Match(Send(server, "POST", "player/v1", "{\"playerName\":\"Ann\",\"deviceId\":\"ann\"}"), "\"uuid\":\"([^\"]+)\"").Groups[1].Value;
+                string club = Regex.Match(Send(server, "POST", "clubs", "{\"userId\":\"" + ann + "\",\"clubName\":\"Aloha Club\",\"motto\":\"Hi\"}"), "\"clubId\":\"([^\"]+)\"").Groups[1].Value;
+                Send(server, "POST", "clubs/invite", "{\"userId\":\"" + ann + "\",\"clubId\":\"" + club + "\",\"inviteeIds\":\"" + me + "\"}");
                 player.Do("tap msgBtn");
                 player.Do("wait 3");
-                PlayerSession.Line(player.Do("look"), "msgTab/content/InboxListItem(Clone)/panel/invitationMsgUIController/cancelBtn");
-                player.Do("tap " + Inbox + "msgTab/content/InboxListItem(Clone)/panel/invitationMsgUIController/cancelBtn");
+                List<string> invites = player.Do("look");
+                PlayerSession.Line(invites, invite + "title \"Ann\"");
+                PlayerSession.Line(invites, invite + "text \"invites you to join the club Aloha Club.\"");
+                Assert.Contains("POST clubs/members -> 200", string.Join("\n", player.Do("tap " + invite + "okBtn")));
                 player.Do("wait 2");
-                Assert.Contains("\"msgs\":[]", Send(server, "GET", "inbox?userId=" + me));
+                PlayerSession.Line(player.Do("look"), "ClubMainScreenController(Clone)/panel/clubNameTextUI \"Aloha Club\"");
             }
         }
 

@@ -195,14 +195,14 @@ public static partial class Program
         ScreenButton(preGame, "playBtn", "OnPlayButtonClick");
         ScreenButton(preGame, "closeBtn", "OnCloseButtonClick");
         OnClick(preGame.panel.transform.Find("closeBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
-        OnClick(preGame.panel.transform.Find("playBtn"), triPeaks.hudEventStates, "ChangeStateTo", "showingInGame");
         Holder(preGame.gameObject);
         GameObject results = Prefab(prefabs, typeof(TriPeaksResults));
         TriPeaksResults resultsScreen = results.GetComponent<TriPeaksResults>();
         OnClick(resultsScreen.nextBtn, resultsScreen, "OnNextButtonClick");
         OnClick(resultsScreen.retryBtn, resultsScreen, "OnRetryButtonClick");
         OnClick(resultsScreen.exitBtn, resultsScreen, "OnCloseButtonClick");
-        OnClick(resultsScreen.exitBtn, triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
+        foreach (Ixviro.V1_1.BetterButton leave in new[] { resultsScreen.exitBtn, resultsScreen.retryBtn, resultsScreen.nextBtn })
+            OnClick(leave, triPeaks.hudEventStates, "ChangeStateTo", "showingMap");
         Holder(results);
 
         LoadIslands();

@@ -28,6 +28,12 @@ public static partial class Program
             group.gameObject.SetActive(false);
         OnClick(hud.volcanoGrp.btn, triPeaks, "StartBuyVolcano");
         OnClick(hud.holdCardGrp.btn, hud.holdCardGrp, "OnButtonClicked");
+        // the hold card's animator: its show and hide clips show and hide its button
+        UnityEngine.Object.DestroyImmediate(hud.holdCardGrp.animator.gameObject);
+        hud.holdCardGrp.animator = hud.holdCardGrp.gameObject.AddComponent<Animator>();
+        hud.holdCardGrp.animator.runtimeAnimatorController = new RuntimeAnimatorController { name = "HoldCard" };
+        hud.holdCardGrp.animator.runtimeAnimatorController.childActivations.Add("holdCard_show", new System.Collections.Generic.KeyValuePair<string, bool>("btn", true));
+        hud.holdCardGrp.animator.runtimeAnimatorController.childActivations.Add("holdCard_hide", new System.Collections.Generic.KeyValuePair<string, bool>("btn", false));
         ScreenButton(hud.wildGrp, "btn", "OnWildButtonClicked");
         Activate(hudBottom);
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator (parameters, the state last played, its controller's exit transitions and clips that end with their object inactive) and AnimationCurve.
+// Stand-in for the Unity engine: Animator (parameters, the state last played, its controller's exit transitions, clips that end with their object inactive and clips that show or hide a child) and AnimationCurve.
 using System;
 using System.Collections.Generic;
 
@@ -85,6 +85,9 @@ namespace UnityEngine
             m_PlayedTime = Time.time;
             if (runtimeAnimatorController != null && runtimeAnimatorController.TryGetDeactivation(m_State, out m_ClipLength))
                 PlayerLoop.Animate(this);
+            KeyValuePair<string, bool> child;
+            if (runtimeAnimatorController != null && runtimeAnimatorController.TryGetChildActivation(m_State, out child))
+                transform.Find(child.Key).gameObject.SetActive(child.Value);
         }
         [NonSerialized] float m_PlayedTime;
         [NonSerialized] float m_ClipLength;
@@ -112,18 +115,27 @@ namespace UnityEngine
 
     // The controller asset: which state follows a state once its clip has played (its exit-time transition),
     // the states whose clip ends with the animated object inactive, with the clip's length in seconds,
-    // and which state a trigger moves to.
+    // which state a trigger moves to, and the states whose clip shows or hides a child of the animated object.
     public class RuntimeAnimatorController : Object
     {
         public readonly Dictionary<string, string> exitTransitions = new Dictionary<string, string>();
         public readonly Dictionary<string, float> deactivatingClips = new Dictionary<string, float>();
         public readonly Dictionary<string, string> triggerTransitions = new Dictionary<string, string>();
+        public readonly Dictionary<string, KeyValuePair<string, bool>> childActivations = new Dictionary<string, KeyValuePair<string, bool>>();
 
         internal bool TryGetDeactivation(int state, out float length)
         {
             foreach (KeyValuePair<string, float> c in deactivatingClips)
                 if (Animator.StringToHash(c.Key) == state) { length = c.Value; return true; }
             length = 0f;
+            return false;
+        }
+
+        internal bool TryGetChildActivation(int state, out KeyValuePair<string, bool> child)
+        {
+            foreach (KeyValuePair<string, KeyValuePair<string, bool>> c in childActivations)
+                if (Animator.StringToHash(c.Key) == state) { child = c.Value; return true; }
+            child = default(KeyValuePair<string, bool>);
             return false;
         }
 

@@ -932,6 +932,31 @@ public partial class TriPeaks : Dispatcher
             UpdateMgr.Inst.StartSequence(null, DoMagicEye(true), SequenceType.RealTime);
             checkInput = true;
         }
+        if (btn.type == PowerUp.PowerUpType.PeekABoo)
+        {
+            // used on the stock dealt: not again at the next level's deal
+            PurchaseRecovery.ClearPowerUp(PowerUp.PowerUpType.PeekABoo);
+            savedData.powerUpPurchased &= ~PowerUp.PowerUpType.PeekABoo;
+            TriPeaksHugeWin.Inst.showHugeWin(Text.Inst["peekaboo_event"], "SFX_powerUpGeneral");
+            // the stock's cards now in sight get their faces from the waste pile, as FlipNextStockCard gives the next ones
+            for (int i = Mathf.Max(myStockCards.Count - 10, 0); i < myStockCards.Count && myWastePileCards.Count > 1; ++i)
+            {
+                Card card = myStockCards[i];
+                int wasteIndex = Random.Range(1, myWastePileCards.Count); // never select the top card which we need
+                while (wasteIndex < myWastePileCards.Count - 1 && myWastePileCards[wasteIndex].cardType != Card.CardType.Normal)
+                    wasteIndex++;
+                if (card.suit == Card.Suit.none && (card.cardType == Card.CardType.Normal || card.cardType == Card.CardType.NormalBonus))
+                {
+                    card.suit = myWastePileCards[wasteIndex].suit;
+                    card.faceValue = myWastePileCards[wasteIndex].faceValue;
+                    card.Init();
+                }
+            }
+            for (int i = 0; i < myStockCards.Count; ++i)
+            {
+                myStockCards[i].PlayFaceUpIntro();
+            }
+        }
         if (btn.type == PowerUp.PowerUpType.ShowNTell)
         {
             PurchaseRecovery.ClearPowerUp(PowerUp.PowerUpType.ShowNTell);

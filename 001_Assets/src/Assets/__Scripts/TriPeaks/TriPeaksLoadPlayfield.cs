@@ -83,6 +83,7 @@ public class TriPeaksLoadPlayfield : MonoBehaviour
 				yield break;
 			}
 			
+			TriPeaksInst.hudEventStates.ChangeStateTo("showingInGame");
 			HardwareEventsUtils.PauseBackBtn();
 
 			// Hide the worldMap if it's showing.

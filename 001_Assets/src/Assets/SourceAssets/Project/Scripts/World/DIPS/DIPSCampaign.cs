@@ -382,7 +382,7 @@ public class DIPSCampaign : IComparable<DIPSCampaign>
 				return null;
 			}
 
-			dipsHandle.coroutine = co;
+			dipsHandle.userClickedCancel = true;
 		}
 		else if(finalPopupType == DIPSPopupType.SWRVE_MAP_LOAD)
         {

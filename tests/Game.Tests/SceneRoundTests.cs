@@ -41,7 +41,7 @@ namespace Game.Tests
             for (int i = 0; i < 30 && !PlayerSession.Has(look, text); i++)
             {
                 string answer = Array.Find(new[] { "btnNoExitObj", "btnNoObj", "btnOKObj" }, button => PlayerSession.Has(look, "GenericDialog/panel/" + button));
-                string popup = look.Find(line => line.Contains("Popup") && line.EndsWith("/closeBtn"));
+                string popup = look.Find(line => line.Contains("Popup") && line.EndsWith("/closeBtn") || line.EndsWith("/exitBtnObj") || line.EndsWith("/exitButton"));
                 player.Do(answer != null ? "tap " + answer : popup != null ? "tap " + popup.Trim().Split(' ')[1] : tap != null ? "tap " + tap : "wait 1");
                 player.Do("wait 1");
                 look = player.Do("look");
@@ -69,6 +69,7 @@ namespace Game.Tests
             using (var first = new PlayerSession())
             {
                 List<string> look = Await(first, "\"Tap a card one higher or one lower");
+                Assert.False(PlayerSession.Has(look, "holdCardGrp/btn"));     // level 1 offers no hold
                 first.Do("wait 1.5");
                 string open = PlayerSession.Line(look, "at (0.39, -1.19, ");
                 Tap(first, PlayerSession.Move(look, cards: false));       // the stock is not open yet
@@ -115,6 +116,24 @@ namespace Game.Tests
                 player.Do("wait 1");
                 Assert.Contains("at (0.39, -1.19, ", PlayerSession.Line(player.Do("look"), held));
 
+                // Peek-a-Boo bought in the level: the stock shows its faces, a drawn card lies face up and a fitting one is taken
+                player.Do("tap booster2");
+                Await(player, "powerUpTitle \"Peek-a-Boo\"");
+                player.Do("tap buyBtn");
+                player.Do("wait 1");
+                look = player.Do("look");
+                Assert.DoesNotContain(look, line => line.Contains("[face down] at (-") && line.Contains(", -1.19, "));
+                string top = look.FindAll(line => Regex.IsMatch(line, @"\] at \(-[1-9]\.\d+, -1\.19, ")).Find(line => line.Contains("at (-1.41, "));
+                Tap(player, top);
+                look = player.Do("look");
+                Assert.Contains("at (-0.51, -1.19, -0.10)", PlayerSession.Line(look, Face(top)));
+                string fits = PlayerSession.Move(look, stock: false);
+                if (fits != null)
+                {
+                    Tap(player, fits);
+                    Assert.Contains("at (-0.51, -1.19, -0.10)", PlayerSession.Line(player.Do("look"), Face(fits)));
+                }
+
                 // back: the forfeit question; No plays on, Yes ends the level with its results
                 player.Do("back");
                 Await(player, "\"Leave this level?");
@@ -124,6 +143,12 @@ namespace Game.Tests
                 Await(player, "\"Leave this level?");
                 player.Do("tap btnYesObj");
                 Await(player, "panel/retryBtn");
+                // its retry: the pre-game, no bottom bar; the level dealt without Peek-a-Boo, which was not bought again
+                player.Do("tap retryBtn");
+                look = AwaitPast(player, "TriPeaksPreGame(Clone)/panel/playBtn");
+                Assert.False(PlayerSession.Has(look, "HudBottom/"));
+                player.Do("tap playBtn");
+                Await(player, "[face down] at (-1.41, -1.19, ");
             }
         }
 
@@ -139,6 +164,10 @@ namespace Game.Tests
                 player.Do("tap HudBottom/endGameGrp/btn");
                 List<string> look = Await(player, "panel/retryBtn");
                 Assert.False(PlayerSession.Has(look, "panel/nextBtn"));
+                // the retry, past the popups after a level (the coin gift: No), opens the level's pre-game with no bottom bar
+                player.Do("tap retryBtn");
+                look = AwaitPast(player, "TriPeaksPreGame(Clone)/panel/playBtn");
+                Assert.False(PlayerSession.Has(look, "HudBottom/"));
             }
         }
 
@@ -160,6 +189,22 @@ namespace Game.Tests
                 player.Do("tap " + MoreCards);
                 List<string> look = Await(player, "\"Purchasing Not Available\"");
                 Assert.Contains("\"30\"", PlayerSession.Line(look, "tokenBalanceText"));
+            }
+        }
+
+        [Fact]
+        public void APlayRefusedForItsEntryCostLeavesThePreGameWithoutTheBottomBar()
+        {
+            string folder = PlayerSession.WonDevice();
+            string records = Path.Combine(folder, "PlayerData", "GameServer.json");
+            File.WriteAllText(records, Regex.Replace(File.ReadAllText(records), "\"tokenBalance\": *\\d+", "\"tokenBalance\": 30"));
+            using (var player = new PlayerSession(folder))
+            {
+                AwaitPast(player, "panel/playBtn", "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.Do("tap playBtn");
+                List<string> look = Await(player, "\"Purchasing Not Available\"");
+                PlayerSession.Line(look, "TriPeaksPreGame(Clone)/panel/playBtn");
+                Assert.False(PlayerSession.Has(look, "HudBottom/"));
             }
         }
     }

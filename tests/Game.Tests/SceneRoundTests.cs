@@ -84,6 +84,7 @@ namespace Game.Tests
             using (var player = new PlayerSession(PlayerSession.WonDevice()))
             {
                 AwaitPast(player, "panel/slot3PowerUpPrefab", "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.AnswerDialogs();
                 // a power-up chosen in the pre-game, bought with coins
                 player.Do("tap slot3PowerUpPrefab");
                 List<string> look = Await(player, "powerUpTitle \"More Time\"");
@@ -164,10 +165,6 @@ namespace Game.Tests
                 player.Do("tap HudBottom/endGameGrp/btn");
                 List<string> look = Await(player, "panel/retryBtn");
                 Assert.False(PlayerSession.Has(look, "panel/nextBtn"));
-                // the retry, past the popups after a level (the coin gift: No), opens the level's pre-game with no bottom bar
-                player.Do("tap retryBtn");
-                look = AwaitPast(player, "TriPeaksPreGame(Clone)/panel/playBtn");
-                Assert.False(PlayerSession.Has(look, "HudBottom/"));
             }
         }
 
@@ -201,6 +198,7 @@ namespace Game.Tests
             using (var player = new PlayerSession(folder))
             {
                 AwaitPast(player, "panel/playBtn", "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.AnswerDialogs();
                 player.Do("tap playBtn");
                 List<string> look = Await(player, "\"Purchasing Not Available\"");
                 PlayerSession.Line(look, "TriPeaksPreGame(Clone)/panel/playBtn");

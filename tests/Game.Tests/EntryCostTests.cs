@@ -63,6 +63,7 @@ namespace Game.Tests
             GameObject go = Make("TriPeaks", typeof(TriPeaks), typeof(TriPeaksActiveGameInfo), typeof(TriPeaksLoadPlayfield), typeof(TriPeaksDeco));
             game = go.GetComponent<TriPeaks>();
             game.enabled = false;   // no table in this scene to run
+            game.hudEventStates = go.AddComponent<Ixviro.V1_1.EventStates>();
             info = go.GetComponent<TriPeaksActiveGameInfo>();
             entry = TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB[0].entryCost;
         }

@@ -144,9 +144,10 @@ namespace Game.Tests
                 Await(player, "\"Leave this level?");
                 player.Do("tap btnYesObj");
                 Await(player, "panel/retryBtn");
-                // its retry: the pre-game, no bottom bar; the level dealt without Peek-a-Boo, which was not bought again
+                // its retry (the level's node where an after-level popup sent it to the map): the pre-game, no bottom bar; the level dealt
+                // without Peek-a-Boo, which was not bought again
                 player.Do("tap retryBtn");
-                look = AwaitPast(player, "TriPeaksPreGame(Clone)/panel/playBtn");
+                look = AwaitPast(player, "TriPeaksPreGame(Clone)/panel/playBtn", "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
                 Assert.False(PlayerSession.Has(look, "HudBottom/"));
                 player.Do("tap playBtn");
                 Await(player, "[face down] at (-1.41, -1.19, ");

@@ -320,7 +320,7 @@ public class IslandController : MonoBehaviour, IContextSwitchUI {
         // after level DIPS
         var afterLevelDips = DIPSCfg.Inst.Trigger(DIPSTriggerType.AFTER_LEVEL);
         if (afterLevelDips != null) {
-            yield return afterLevelDips.coroutine;
+            yield return afterLevelDips;
             if (!afterLevelDips.userClickedCancel) {
                 enterNode = null;
                 showCfg_.levelNum = -1;

@@ -382,7 +382,7 @@ public class DIPSCampaign : IComparable<DIPSCampaign>
 				return null;
 			}
 
-			dipsHandle.userClickedCancel = true;
+			dipsHandle.coroutine = co;
 		}
 		else if(finalPopupType == DIPSPopupType.SWRVE_MAP_LOAD)
         {

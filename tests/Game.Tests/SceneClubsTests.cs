@@ -24,6 +24,7 @@ namespace Game.Tests
         const string Main = "ClubMainScreenControllerInstance/ClubMainScreenController(Clone)/panel/";
         const string House = "ClubhouseUIV2ControllerInstance/ClubhouseUIV2Controller(Clone)/panel/";
         const string Invite = "ClubInviteUIControllerInstance/ClubInviteUIController(Clone)/panel/";
+        const string Level1 = "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node";
 
         readonly ClubsDevice device;
 
@@ -84,6 +85,22 @@ namespace Game.Tests
                 Assert.Contains(player.Do("tap ClubInfoUIControllerInstance/ClubInfoUIController(Clone)/panel/joinBtn"), line => line.Contains("POST clubs/members -> 200"));
                 player.Do("wait 2");
                 PlayerSession.Line(player.Do("look"), Main + "clubNameTextUI \"Aloha Club\"");
+
+                // a member's forfeit level: its results show the club points
+                player.Do("tap " + Main + "exitBtn");
+                player.Do("wait 2");
+                player.Do("tap " + Level1);
+                player.Do("wait 1");
+                player.Do("tap AnnouncementController/announcementPanel/exitBtnObj");     // the island news after the won level
+                player.OpenLevel(Level1);
+                player.Do("tap playBtn");
+                player.Do("wait 4");
+                player.Do("back");
+                player.Do("tap btnYesObj");
+                player.Do("wait 7");
+                List<string> results = player.Do("look");
+                PlayerSession.Line(results, "TriPeaksResults(Clone)/panel/clubPoinsText \"Club Points\"");
+                PlayerSession.Line(results, "TriPeaksResults(Clone)/panel/contributionText \"+0\"");
                 Assert.DoesNotContain(player.Log, line => line.Contains("EXCEPTION"));
             }
         }

@@ -45,7 +45,7 @@ namespace Game.Tests
                 folder = player.Folder;
                 player.Do("wait 5");
             }
-            // the server keeps the player's flags (the start's day count and first day, a new portrait's and a tutorial's flag); the reinstall keeps only the device's ids
+            // the server keeps the player's flags (the start's day count and first day, its VIP time, a new portrait's and a tutorial's flag); the reinstall keeps only the device's ids
             string data = Path.Combine(folder, "PlayerData");
             var server = (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(Path.Combine(data, "GameServer.json")));
             string uuid = (string)((Dictionary<string, object>)((List<object>)server["players"])[0])["uuid"];
@@ -54,6 +54,7 @@ namespace Game.Tests
             keptFlags["inboxTutorialDone"] = Json.Deserialize("{\"_t_\": \"SyncBoolData\", \"_v_\": {\"data\": true}}");
             string day = ((Dictionary<string, object>)keptFlags["flags"]).Keys.Single();
             ((Dictionary<string, object>)keptFlags["flags"])["key_new_portrait"] = Json.Deserialize("{\"_t_\": \"SyncPrimitiveData`1[System.Boolean]\", \"_v_\": {\"data\": true}}");
+            string vipTimestamp = (string)((Dictionary<string, object>)((Dictionary<string, object>)kept["VIPSyncNamespace"])["jsonData"])["vipTimestamp"];
             File.WriteAllText(Path.Combine(data, "GameServer.json"), Json.Serialize(server));
             var prefs = (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
             File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), Json.Serialize(prefs.Where(p => p.Key.StartsWith("PermanentStorage.") || p.Key.StartsWith("NativePlugin.")).ToDictionary(p => p.Key, p => p.Value)));
@@ -71,6 +72,7 @@ namespace Game.Tests
             Assert.Equal(true, ((Dictionary<string, object>)flags["inboxTutorialDone"])["enabled"]);
             Assert.Contains("\"key_new_portrait\":{\"state\":4,\"data\":{\"$type\":\"SyncPrimitiveData`1[[System.Boolean, System.Private.CoreLib]], Game\",\"data\":true", Json.Serialize(flags["flags"]));
             Assert.Contains("\"data\":\"" + day + "\"", Json.Serialize(flags["firstDay"]));
+            Assert.Contains("\"vipTimestamp\":{\"data\":\"" + vipTimestamp + "\"", File.ReadAllText(Path.Combine(data, "GamePrefs", "VIPSyncNamespace.json")));
             // the day's count holds both starts' logins
             Assert.Contains("\"" + day + "\":{\"_t_\":\"SyncDictData\",\"_v_\":{\"data\":{\"logged_in\":{\"_t_\":\"SyncIntData\",\"_v_\":{\"data\":2}}", File.ReadAllText(Path.Combine(data, "GameServer.json")));
         }

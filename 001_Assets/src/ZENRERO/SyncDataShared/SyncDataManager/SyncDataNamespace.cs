@@ -215,7 +215,7 @@ public abstract class SyncDataNamespace : IStorable, IStorableRoot, ISyncDataVal
                 }
                 SyncBaseData syncBaseData = (SyncBaseData)val;
 
-                syncBaseData.SyncServerData( valuesMap[name], serverData.versionValue > this.version );
+                syncBaseData.SyncServerData( valuesMap[name], serverData.versionValue < this.version );
             }
             if (serverData.versionValue > version)
             {

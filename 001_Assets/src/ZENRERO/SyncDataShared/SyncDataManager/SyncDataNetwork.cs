@@ -23,10 +23,14 @@ public class SyncDataNetwork
     }
 
     private string token;
+    private readonly Queue<Action> waiting = new Queue<Action>();
+    private bool sending;
 
     public void Reset()
     {
         token = null;
+        waiting.Clear();
+        sending = false;
     }
 
     // Reads the server's copies of the namespaces (continuing from syncToken, or from the last answer's when null) and
@@ -34,11 +38,16 @@ public class SyncDataNetwork
     public void Get(List<SyncDataNamespace> namespaces, string syncToken, Delegates.Action<bool, string> handler)
     {
         string uuid = namespaces.Count > 0 ? namespaces[0].Uuid : null;
-        Request(ReadUrl(uuid, namespaces, syncToken ?? token), null, (error, answer) => Merge(namespaces, error, answer, handler));
+        InTurn(() => Request(ReadUrl(uuid, namespaces, syncToken ?? token), null, (error, answer) => Merge(namespaces, error, answer, handler)));
     }
 
     // Sends the namespaces' pending changes and merges the server's answer in.
     public void Post(List<SyncDataNamespace> namespaces, Delegates.Action<bool, string> handler)
+    {
+        InTurn(() => Send(namespaces, handler));
+    }
+
+    private void Send(List<SyncDataNamespace> namespaces, Delegates.Action<bool, string> handler)
     {
         var posted = new List<SyncDataNamespace>();
         var postData = new List<object>();
@@ -55,6 +64,7 @@ public class SyncDataNetwork
 
         if (posted.Count == 0)
         {
+            SendNext();
             if (handler != null)
             {
                 handler(true, null);
@@ -88,6 +98,25 @@ public class SyncDataNetwork
             }
             handler(null, new List<SyncServerNamespace>(answer._embedded.Values));
         });
+    }
+
+    // Our reads and posts go one at a time, in order (a post's data taken as it goes), so an answer holds every post before it.
+    private void InTurn(Action send)
+    {
+        waiting.Enqueue(send);
+        if (!sending)
+        {
+            SendNext();
+        }
+    }
+
+    private void SendNext()
+    {
+        sending = waiting.Count > 0;
+        if (sending)
+        {
+            waiting.Dequeue()();
+        }
     }
 
     private static string ReadUrl(string uuid, List<SyncDataNamespace> namespaces, string syncToken)
@@ -168,7 +197,7 @@ public class SyncDataNetwork
         return item.TryGetValue(key, out value) ? value as T : null;
     }
 
-    private static void Merge(List<SyncDataNamespace> namespaces, string error, SyncServerResponse answer, Delegates.Action<bool, string> handler)
+    private void Merge(List<SyncDataNamespace> namespaces, string error, SyncServerResponse answer, Delegates.Action<bool, string> handler)
     {
         if (error == null)
         {
@@ -181,6 +210,7 @@ public class SyncDataNetwork
                 }
             }
         }
+        SendNext();
 
         if (handler != null)
         {

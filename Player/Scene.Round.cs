@@ -77,6 +77,7 @@ public static partial class Program
         GameObject redStar = Prefab(s_Prefabs, typeof(RedStarBooster));
         RedStarBooster redStarBooster = redStar.GetComponent<RedStarBooster>();
         OnClick(redStarBooster.rsbButtonGO.AddComponent<UnityEngine.UI.Button>(), redStarBooster, "OnButtonClicked");
+        redStarBooster.showCfg.destroyAfterHide = false;      // kept in the scene: the leaderboard HUD hides and shows it again
         Holder(redStar).instantiateOnStart = true;
 
         // the tutorial's banner with its text, shown and hidden by its states, and the card indicators

@@ -151,6 +151,30 @@ namespace Game.Tests
                 Assert.False(PlayerSession.Has(look, "HudBottom/"));
                 player.Do("tap playBtn");
                 Await(player, "[face down] at (-1.41, -1.19, ");
+
+                // forfeited again and left for the map: the red star HUD button's dialog, which No closes and whose Yes ends at
+                // billing's no; the next level's cards still take taps
+                player.Do("back");
+                Await(player, "\"Leave this level?");
+                player.Do("tap btnYesObj");
+                Await(player, "TriPeaksResults(Clone)/panel/exitBtn");
+                player.Do("tap exitBtn");
+                const string RedStar = "LeaderboardHudUINewInstance/LeaderboardHudUINew(Clone)/panel/rsbHudButton";
+                AwaitPast(player, "\"Free Red Star Booster\"", RedStar);
+                player.Do("tap btnNoExitObj");
+                player.Do("wait 1");
+                Assert.False(PlayerSession.Has(player.Do("look"), "\"Free Red Star Booster\""));
+                player.Do("tap " + RedStar);
+                Await(player, "\"Free Red Star Booster\"");
+                player.Do("tap btnYesObj");
+                Await(player, "\"Purchasing Not Available\"");
+                player.Do("tap btnOKObj");
+                AwaitPast(player, "TriPeaksPreGame(Clone)/panel/playBtn", "IslandControllerInstance/IslandController(Clone)/islandPanel/Level_1/Node");
+                player.Do("tap playBtn");
+                look = Await(player, "at (-0.51, -1.19, -0.10)");
+                int waste = look.FindAll(line => line.Contains("at (-0.51, -1.19, ")).Count;
+                Tap(player, PlayerSession.Move(look));
+                Assert.Equal(waste + 1, player.Do("look").FindAll(line => line.Contains("at (-0.51, -1.19, ")).Count);
             }
         }
 

@@ -32,6 +32,8 @@ public static partial class GameServer
                 {
                     if (Value(member, "clubId") == Value(query, "clubId"))
                     {
+                        var player = FindPlayer(Value(member, "userId"), null, null);      // the name the server keeps now: a later change shows
+                        member["name"] = player != null ? Value(player, "playerName") : null;
                         members.Add(member);
                     }
                 }
@@ -245,7 +247,7 @@ public static partial class GameServer
         var player = FindPlayer(user, null, null);
         clubMembers[user] = new Dictionary<string, object>
         {
-            { "userId", user }, { "clubId", club["clubId"] }, { "name", player != null ? Value(player, "name") : null }, { "joinTime", DateTime.UtcNow.ToString("o") },
+            { "userId", user }, { "clubId", club["clubId"] }, { "name", player != null ? Value(player, "playerName") : null }, { "joinTime", DateTime.UtcNow.ToString("o") },
             { "lastUpdate", DateTime.UtcNow.ToString("o") }, { "facebookId", player != null ? Value(player, "facebookId") : null }, { "langId", Value(body, "langId") },
             { "lifetimeContribution", 0L }, { "coinContribution", 0L }, { "tributeContribution", 0L }, { "tributeNum", 0 },
         };

@@ -43,6 +43,10 @@ namespace Game.Tests
                 player.Do("wait 1");
                 Assert.Contains(player.Do("look"), line => line.Contains(Entry + "createBtn"));
                 player.AnswerDialogs();                     // no club to recommend yet, and the map's other dialogs
+                player.Do("tap RalteroHud/ralteroButton");  // the player's name, which the club's member list shows
+                player.Do("type nameInputField Alice");
+                player.Do("tap btnNoObj");                  // the first change is free: OK
+                player.Do("tap RalteroMenuUIControllerInstance/RalteroMenuUIController(Clone)/panel/closeBtn");
                 player.Do("tap " + Entry + "createBtn");
                 player.Do("tap " + Create + "createBtn");
                 PlayerSession.Line(player.Do("look"), "\"Please enter a club name and a motto.\"");
@@ -59,7 +63,9 @@ namespace Game.Tests
 
                 player.Do("tap " + Main + "clubhouseButton");
                 player.Do("wait 1");
-                PlayerSession.Line(player.Do("look"), House + "rankTextUI \"1\"");
+                List<string> house = player.Do("look");
+                PlayerSession.Line(house, House + "rankTextUI \"1\"");
+                PlayerSession.Line(house, House + "memberListRootNode/ClubMemberEntry(Clone)/nameTextUI \"Alice\"");
                 // the invite screen: its close button closes it
                 player.Do("tap " + House + "inviteBtn");
                 PlayerSession.Line(player.Do("look"), Invite + "fbLoginText \"Log in with Facebook to invite your friends to your club.\"");

@@ -226,7 +226,7 @@ using System.Collections.Generic;
             seconds = seconds > 0 ? seconds : 1;
             float newOffSetMax_X = fromX;
 
-            while (transform.offsetMax.x <= toX)
+            while (transform.offsetMax.x < toX)
             {
                 newOffSetMax_X += distance * Time.deltaTime / seconds;
                 transform.offsetMax = new Vector2(newOffSetMax_X, transform.offsetMax.y);                

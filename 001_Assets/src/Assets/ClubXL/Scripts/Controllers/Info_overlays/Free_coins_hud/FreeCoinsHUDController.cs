@@ -21,6 +21,7 @@ public class FreeCoinsHUDController : UIBaseController {
         {
             Debug.LogError("Multiple instance of FreeCoinsHUDController ...");
             Destroy(gameObject);
+            return;
         }
         Inst = this;
     }

@@ -149,6 +149,8 @@ public class RalteroMenuUIController : UIBaseController
         redStarCountTextUI.text = string.Empty;
         progressTextUI.text = string.Empty;
         clubImgUI.sprite = ClubIconData.Inst.FindSprite(null);
+        m_Club = null;
+        clubBtnRoot.SetActive(false);
         portraitNotifyGO.SetActive(false);
     }
 
@@ -730,6 +732,7 @@ public class RalteroMenuUIController : UIBaseController
 			return;
 		}
 
+		nameInputField.text = playerNameStr;
 		CheckNameChangeCount();
 	}
 

@@ -51,6 +51,7 @@ public class GiftShopBundleViewUIController : UIBaseModalDialogController
         {
             Debug.LogError("Multiple instance of GiftShopBundleViewUIController ...");
             Destroy(gameObject);
+            return;
         }
 
         Inst = this;

@@ -92,7 +92,7 @@ namespace IxnoLio.Utils
         {
           return false;
         }
-        if (!typeof(T1).IsAssignableFrom(parameters[0].GetType()))
+        if (parameters[0] == null ? default(T1) != null : !typeof(T1).IsAssignableFrom(parameters[0].GetType()))
         {
           return false;
         }
@@ -120,7 +120,7 @@ namespace IxnoLio.Utils
         {
           return false;
         }
-        if (!typeof(T1).IsAssignableFrom(parameters[0].GetType()) || !typeof(T2).IsAssignableFrom(parameters[1].GetType()))
+        if ((parameters[0] == null ? default(T1) != null : !typeof(T1).IsAssignableFrom(parameters[0].GetType())) || (parameters[1] == null ? default(T2) != null : !typeof(T2).IsAssignableFrom(parameters[1].GetType())))
         {
           return false;
         }
@@ -149,8 +149,8 @@ namespace IxnoLio.Utils
         {
           return false;
         }
-        if (!typeof(T1).IsAssignableFrom(parameters[0].GetType()) || !typeof(T2).IsAssignableFrom(parameters[1].GetType())
-            || !typeof(T3).IsAssignableFrom(parameters[2].GetType()))
+        if ((parameters[0] == null ? default(T1) != null : !typeof(T1).IsAssignableFrom(parameters[0].GetType())) || (parameters[1] == null ? default(T2) != null : !typeof(T2).IsAssignableFrom(parameters[1].GetType()))
+            || (parameters[2] == null ? default(T3) != null : !typeof(T3).IsAssignableFrom(parameters[2].GetType())))
         {
           return false;
         }

@@ -23,7 +23,7 @@ public static class StringExtensions
       float temp = float.Parse(str);
       return temp > 1f ? temp * 0.01f : temp;
     }
-    int temp2 = int.Parse(str.Substring(0, pctLoc));
+    float temp2 = float.Parse(str.Substring(0, pctLoc));
     return temp2 * 0.01f;
   }
 

@@ -11,6 +11,7 @@ using UnityEngine;
 public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 {
     private Delegates.Action<TriPeaks> bkf;
+    private Transform tikiInFrontOriginalParent;
 
     /// <summary>
     /// check powerup inventory and the buttons state
@@ -274,6 +275,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
             tikiInFrontTransform.gameObject.SetActive(true);
 
             //write current parent as a point in the middle of perspective 
+            tikiInFrontOriginalParent = trans.parent;
             tikiInFrontTransform.parent = trans.parent;
             //make the rig child of it
             trans.parent = tikiInFrontTransform;
@@ -297,7 +299,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
             tikiInFrontLocator.Apply();
 
             //parent it back to the world
-            trans.parent = tikiInFrontTransform.parent;
+            trans.parent = tikiInFrontOriginalParent;
 
             //unset the locator's transform
             tikiInFrontTransform.gameObject.SetActive(false);

@@ -64,6 +64,7 @@ public class TreasureRewardsOpenUIController : UIBaseModalDialogController
         {
             Debug.LogError("Multiple instance of TreasureRewardsOpenUIController ...");
             Destroy(gameObject);
+            return;
         }
         Inst = this;
 

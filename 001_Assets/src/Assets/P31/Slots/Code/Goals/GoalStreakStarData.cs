@@ -22,7 +22,7 @@ public class GoalStreakStarData : GoalLevelBased
 			for (int i = islandInfo.startLevelNum; i <= islandInfo.endLevelNum; i++)
 			{
 				TriPeaks.LevelStatusData orCreateLevelStatus = TriPeaks.savedData.GetOrCreateLevelStatus(reqTrack, i.ToString(), i.ToString());
-				if (!orCreateLevelStatus.streaked)
+				if (islandInfo.IsLevelUnlocked(i) && !orCreateLevelStatus.streaked)
 				{
 					flag = true;
 					break;

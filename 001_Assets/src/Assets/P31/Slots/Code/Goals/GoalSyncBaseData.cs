@@ -181,7 +181,7 @@ public abstract class GoalSyncBaseData : SyncClassBaseData, IComparable
 			TPL.Error("could not find reward id: " + goalData.rewardId);
 			return false;
 		}
-		GoalRewardData.RewardType type = (GoalRewardData.RewardType)rewardType.Data;
+		GoalRewardData.RewardType type = (rewardType.Data == 0 && goalRewardById.coins == 0) ? (GoalRewardData.RewardType)goalRewardById.GetRewardType() : (GoalRewardData.RewardType)rewardType.Data;
 		switch (type)
 		{
 		case GoalRewardData.RewardType.COINS:

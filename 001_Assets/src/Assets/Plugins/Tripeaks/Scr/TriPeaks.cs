@@ -531,7 +531,7 @@ public partial class TriPeaks : Dispatcher
 		}
 		else if (TriPeaks.trackId == PlayfieldDataDB.TIKISKIES_TRACK_ID)
 		{
-			if (TriPeaks.bonusLevelId < TripeaksGlobals.Inst.playfieldDataDB.GetTrack(TriPeaks.trackId).playfieldDatas.Length && TriPeaks.currentLevelText < IslandManager.Inst.LastAvailableLevelNum(TriPeaks.trackId))
+			if (TriPeaks.bonusLevelId < TripeaksGlobals.Inst.playfieldDataDB.GetTrack(TriPeaks.trackId).playfieldDatas.Length && TriPeaks.bonusLevelId < IslandManager.Inst.LastAvailableLevelNum(TriPeaks.trackId))
 			{
 				TriPeaks.bonusLevelId++;
 				this.nextButtonClicked = true;
@@ -548,7 +548,7 @@ public partial class TriPeaks : Dispatcher
 			{
 				this.doMoreLevelCutScene = true;
 			}
-			else if (TriPeaks.bonusLevelId < TripeaksGlobals.Inst.playfieldDataDB.GetTrack(TriPeaks.trackId).playfieldDatas.Length && TriPeaks.currentLevelText < IslandManager.Inst.LastAvailableLevelNum(TriPeaks.trackId))
+			else if (TriPeaks.bonusLevelId < TripeaksGlobals.Inst.playfieldDataDB.GetTrack(TriPeaks.trackId).playfieldDatas.Length && TriPeaks.bonusLevelId < IslandManager.Inst.LastAvailableLevelNum(TriPeaks.trackId))
 			{
 				TriPeaks.bonusLevelId++;
 				this.nextButtonClicked = true;

@@ -246,7 +246,10 @@ public static class VIPManager {
         int playerNewLevel = VIPSyncNamespace.Inst.GetVIPLevel();
 
         TripeaksAnalyticsV2.SendUIEvent("vip", "level_up", "", "", "", playerNewLevel);
-        VIPMainController.Inst.ProcessVIPLevelUpgrade(playerNewLevel);
+        if (VIPMainController.Inst != null)
+        {
+            VIPMainController.Inst.ProcessVIPLevelUpgrade(playerNewLevel);
+        }
 		
 		if (OnUpgradeVIPLevel != null) {
 			OnUpgradeVIPLevel();

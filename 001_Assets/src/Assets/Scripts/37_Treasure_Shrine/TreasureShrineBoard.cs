@@ -67,6 +67,7 @@ public class TreasureShrineBoard : MonoBehaviour
 	{
 		upperText.Clear();
 		lowerText.Clear();
+		textCycleIndex = 0;
 		
 		upperText.Add(Text.Inst.TranslateIfContains("ts_how_to_play_top"));
 		lowerText.Add(Text.Inst.TranslateIfContains("ts_how_to_play_bottom"));

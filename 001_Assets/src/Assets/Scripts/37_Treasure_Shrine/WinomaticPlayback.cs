@@ -133,6 +133,7 @@ public class WinomaticPlayback : MonoBehaviour
 				
 				ball.onPlaybackKeyframe -= OnKeyframe;
 				ball.onPlaybackKeyframe += OnKeyframe;
+				ball.onResultKnown -= OnResultKnown;
 				ball.onResultKnown += OnResultKnown;
 			}
 			

@@ -19,6 +19,7 @@ public class InboxUIController : UIBaseController
         {
             Debug.LogError("Multiple instance of InboxUIController ...");
             GameObject.Destroy(this.gameObject);
+            return;
         }
         Inst = this;
 

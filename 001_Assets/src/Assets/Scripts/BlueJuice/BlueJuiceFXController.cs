@@ -94,6 +94,8 @@ public class BlueJuiceFXController : MonoBehaviour
 			// as long as last index matches last param... 
 			float t = MathUtil.InverseLerp(0, blueJuices.Length - 1, i);
 			BlueJuiceFX bj = blueJuices[i];
+			if (bj == null)
+				continue;
 			bj.target = target;
 			bj.root.position = source.position;
 			bj.interpolator.duration = MathUtil.Lerp(firstDuration, lastDuration, t);

@@ -302,7 +302,7 @@ public static class CDKFacebookLogin
     //     after the level completes, properly switching accounts will wipe the DB so you'll get the old inventory.
     //     before level completes, the playerprefs overwrites inventory if you shut down game and make account change.
     //     Probably not everything allowed under this RUBE GOLDBERG architecture.
-    if (switchingAccounts && !GAENetworkUtil.Inst.SyncInProgress)
+    if (!switchingAccounts && !GAENetworkUtil.Inst.SyncInProgress)
     {
         GAENetworkUtil.Inst.Sync();
     }

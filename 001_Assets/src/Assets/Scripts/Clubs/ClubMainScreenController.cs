@@ -380,7 +380,7 @@ public class ClubMainScreenController : BaseController {
                 this.tributeNeededBoardGo.SetActive(true);
                 UpdateTributeBadge(perks);
                 tributedNeededNumTextUI.text = perks.volcanoCoolDownCounter.ToString()+"/"+ ClubPerksCfgManager.Inst.CurrentEvent.volcanoCoolDownMax;
-                SetPerkAnimationState(PerkState.ERUPTION, perks==null? -1:perks.perksInfo.Length);
+                SetPerkAnimationState(PerkState.ERUPTION, perks.perksInfo==null? -1:perks.perksInfo.Length);
                 perkIslandTimeBoardGO.SetActive(true);
 
                 if (meter != null)

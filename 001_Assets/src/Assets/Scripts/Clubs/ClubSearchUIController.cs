@@ -564,8 +564,12 @@ public class ClubSearchUIController : UIBaseModalDialogController, IPopoutDialog
                     {
                         if (error.code == GAENetworkError.NOT_FOUND)
                         {
-                            searchNoResultGo.SetActive(true);
-                            UpdateSearchClubResult(null, null);
+                            searchCursorStr = null;
+                            if (searchClubEntryUIs == null || searchClubEntryUIs.Length == 0)
+                            {
+                                searchNoResultGo.SetActive(true);
+                                UpdateSearchClubResult(null, null);
+                            }
                         }
                         else
                         {
@@ -758,7 +762,7 @@ public class ClubSearchUIController : UIBaseModalDialogController, IPopoutDialog
         else
         {
             TriPeaksAnalyticsHelper.Inst.lastFindClubOption = TriPeaksAnalyticsHelper.FRIENDS;
-            int cnt = friendClubs.Length;
+            int cnt = Math.Min(friendClubs.Length, maxFriendClubs);
             string clubsLogList = string.Empty;
             if (friendRecClubEntryUIs == null)
             {

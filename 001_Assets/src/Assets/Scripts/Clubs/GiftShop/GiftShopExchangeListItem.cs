@@ -15,6 +15,7 @@ public class GiftShopExchangeListItem : MonoBehaviour {
 	public BetterButton button;
 
 	private string gemCfgId;
+	private bool isTributeTimer;
 
 	public void Initialize(string gemCfgId_){
 		gemCfgId = gemCfgId_;
@@ -30,6 +31,7 @@ public class GiftShopExchangeListItem : MonoBehaviour {
 		if (reward.rewardType == RewardType.FREEPLAY_TIMER || reward.rewardType == RewardType.TRIBUTE_TIMER){
 			string timerId = reward.rewardSubtype;
 			TimerCfg timerCfg = TimerCfgDB.Inst.GetTimerCfgById(timerId);
+			isTributeTimer = reward.rewardType == RewardType.TRIBUTE_TIMER;
 			if (timerCfg != null){
 				amount.text = timerCfg.duration.ToString() + "min";
 			}
@@ -138,7 +140,7 @@ public class GiftShopExchangeListItem : MonoBehaviour {
 	
 	private IEnumerator UpdateTimer(){
 		while (this){ // Stop when self is destroyed
-			string endTimeStr = TimerSyncData.Inst.freeplayEndTime.Data;
+			string endTimeStr = isTributeTimer ? TimerSyncData.Inst.tributeEndTime.Data : TimerSyncData.Inst.freeplayEndTime.Data;
             // if no endTime save yet in DB (restarting the app), return
             if (String.IsNullOrEmpty(endTimeStr)){
                 overlay.gameObject.SetActive(false);

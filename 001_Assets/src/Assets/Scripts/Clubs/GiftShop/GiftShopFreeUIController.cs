@@ -141,6 +141,7 @@ public class GiftShopFreeItemUIController : MonoBehaviour
                 TripeaksAnalyticsV2.SendUIEvent ("club_shop", "click_free", session_id);
                 if (!this) // Stop when self is destroyed
                 {
+                    Destroy(activityIndicator);
                     return;
                 }
 

@@ -14,13 +14,14 @@ public partial class TriPeaks : Dispatcher
 		{
 			if (card.suit == Card.Suit.none)
 			{
-				if (card.cardType == Card.CardType.Normal || card.cardType == Card.CardType.NormalBonus)
+				if ((card.cardType == Card.CardType.Normal || card.cardType == Card.CardType.NormalBonus) && myWastePileCards.Count > 1)
 				{
 					int wasteIndex = UnityEngine.Random.Range(1, myWastePileCards.Count); // never select the top card which we need
-					while (myWastePileCards[wasteIndex].cardType != Card.CardType.Normal)
+					int tries = myWastePileCards.Count;
+					while (myWastePileCards[wasteIndex].cardType != Card.CardType.Normal && --tries > 0)
 					{
 						// fail safe -- make sure we don't infinitely loop
-						if (wasteIndex < myWastePileCards.Count + 1)
+						if (wasteIndex < myWastePileCards.Count - 1)
 						{
 							wasteIndex++;
 						}
@@ -51,11 +52,12 @@ public partial class TriPeaks : Dispatcher
 						if (myWastePileCards.Count > 1)
 						{
 							int wasteIndex = UnityEngine.Random.Range(1, myWastePileCards.Count); // never select the top card which we need
-							while (myWastePileCards[wasteIndex].cardType != Card.CardType.Normal)
+							int tries = myWastePileCards.Count;
+							while (myWastePileCards[wasteIndex].cardType != Card.CardType.Normal && --tries > 0)
 							{
 								Debug.Log("wtf1");
 								// fail safe -- make sure we don't infinitely loop
-								if (wasteIndex < myWastePileCards.Count + 1)
+								if (wasteIndex < myWastePileCards.Count - 1)
 								{
 									wasteIndex++;
 								}

@@ -48,6 +48,7 @@ public class FloatingPenguin : MonoBehaviour
 		if(root != null && enterCoro != null)
 		{
 			UpdateMgr.Inst.StopSequence(enterCoro, true);
+			enterCoro = null;
 			UpdateMgr.Inst.StartSequence(gameObject, DoOnClicked());
 		}
 	}

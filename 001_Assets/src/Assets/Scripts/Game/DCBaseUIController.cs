@@ -69,7 +69,7 @@ public class DCBaseUIController : UIBaseController
     {
         if (goalSD != null)
         {
-            if (goalSD.displayId.Data <= NUM_TOTEMS)
+            if (goalSD.displayId.Data < NUM_TOTEMS)
                 return goalSD.displayId.Data;
             else
             {

@@ -16,6 +16,7 @@ public class ThreeOffersPopupUIController : Ixviro.V1_1.UIBaseController, IDIPSP
 		if (Inst != null) {
 			Debug.LogError("Multiple instance of ThreeOffersPopupUI ...");
 			Object.Destroy(gameObject);
+			return;
 		}
 		Inst = this;
 		GetComponent<Canvas> ().worldCamera = Camera.main;

@@ -477,6 +477,10 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 			tikiVolcanoChance = tierToUse.tikiVolcanoChance;
 		}
 
+		int dealtStockCount = currentLevelPFData.StockCardCount;
+		if (islandToUse != null)
+			dealtStockCount = UnityEngine.Mathf.Max(dealtStockCount + islandToUse.stockDelta, 3);
+
 		DynaB.Log("timesFailed: " + lsd.timesFailed);
 		DynaB.Log("redMin: " + tikiRedMin + " redMax: " + tikiRedMax + " redChance: " + tikiRedChance);
 		DynaB.Log("blackMin: " + tikiBlackMin + " blackMax: " + tikiBlackMax + " blackChance: " + tikiBlackChance);
@@ -489,7 +493,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 		{
 			while (stockTikiFireCount < 1)
 			{
-				int tikiIndex = Random.Range(currentLevelPFData.StockCardCount - tikiFireSpawnPosBot, currentLevelPFData.StockCardCount - tikiFireSpawnPosTop);
+				int tikiIndex = Random.Range(dealtStockCount - tikiFireSpawnPosBot, dealtStockCount - tikiFireSpawnPosTop);
 
 				bool repeat = false;
 
@@ -522,11 +526,11 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 			int tikiIndex;
 			if (IsPowerUpActive(PowerUp.PowerUpType.ASongOfIceAndFire))
 			{
-				tikiIndex = currentLevelPFData.StockCardCount - 1;
+				tikiIndex = dealtStockCount - 1;
 			}
 			else
 			{
-				tikiIndex = currentLevelPFData.StockCardCount;
+				tikiIndex = dealtStockCount;
 			}
 			tikiIndexTypeInfo.Add(new KeyValuePair<int, Card.CardType>(tikiIndex, Card.CardType.TikiGolden));
 			++stockTikiGoldenCount;
@@ -546,7 +550,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
 			while (stockTikiRedCount < tikiRedMin || (tikiRedMax > tikiRedMin && (stockTikiRedCount < tikiRedMax && Random.Range(0, 100) < tikiRedChance)))
 			{
-				int tikiIndex = Random.Range(0, currentLevelPFData.StockCardCount);
+				int tikiIndex = Random.Range(0, dealtStockCount);
 				
 				bool repeat = false;
 
@@ -584,7 +588,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
 			while (stockTikiBlackCount < tikiBlackMin || (tikiBlackMax > tikiBlackMin && (stockTikiBlackCount < tikiBlackMax && Random.Range(0, 100) < tikiBlackChance)))
 			{
-				int tikiIndex = Random.Range(0, currentLevelPFData.StockCardCount);
+				int tikiIndex = Random.Range(0, dealtStockCount);
 				
 				bool repeat = false;
 
@@ -622,7 +626,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
 			while (stockTikiGoldenCount < tikiGoldenMin || (tikiGoldenMax > tikiGoldenMin && (stockTikiGoldenCount < tikiGoldenMax && Random.Range(0, 100) < tikiGoldenChance)))
 			{
-				int tikiIndex = Random.Range(0, currentLevelPFData.StockCardCount);
+				int tikiIndex = Random.Range(0, dealtStockCount);
 				
 				bool repeat = false;
 
@@ -660,7 +664,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
             while (stockTikiBlossomCount < tikiBlossomMin || (tikiBlossomMax > tikiBlossomMin && (stockTikiBlossomCount < tikiBlossomMax && Random.Range(0, 100) < tikiBlossomChance)))
             {
-                int tikiIndex = Random.Range(0, currentLevelPFData.StockCardCount - 4);
+                int tikiIndex = Random.Range(0, dealtStockCount - 4);
                 bool repeat = false;
 
                 for (int i = 0; i < tikiIndexTypeInfo.Count; i++)
@@ -698,7 +702,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
 			while (stockTikiVolcanoCount < tikiVolcanoMin || (tikiVolcanoMax > tikiVolcanoMin && (stockTikiVolcanoCount < tikiVolcanoMax && Random.Range(0, 100) < tikiVolcanoChance)))
 			{
-				int tikiIndex = Random.Range(0, currentLevelPFData.StockCardCount);
+				int tikiIndex = Random.Range(0, dealtStockCount);
 				
 				bool repeat = false;
 

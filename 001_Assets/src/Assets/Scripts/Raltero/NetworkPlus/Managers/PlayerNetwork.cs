@@ -430,6 +430,18 @@ public class PlayerNetwork
                         playerData.serverCoins = serverPlayer.tokenBalance;
                         RetryPost(handler, useUuid, useDeviceId, useFacebookId, makeNewUser);
                     }
+                    else
+                    {
+                        inProgress = false;
+                        numPostRetries = 0;
+                        playerData.clientCoinsPending += playerData.serverCoinsPending;
+                        playerData.serverCoinsPending = 0;
+                        PlayerData.Save();
+                        if (handler != null)
+                        {
+                            handler(false);
+                        }
+                    }
                 }
                 else
                 {

@@ -316,7 +316,10 @@ public class SwrveDriver : MonoBehaviour
             }
             
             if (EventSystem.current != null)
+            {
+                currentEventSystem = EventSystem.current;
                 EventSystem.current.enabled = false;
+            }
 
             if (RalteroApplication.Instance != null && RalteroApplication.Instance.PlatformProvider != null)
                 RalteroApplication.Instance.PlatformProvider.StartActivity();
@@ -339,8 +342,11 @@ public class SwrveDriver : MonoBehaviour
                 TripeaksAnalyticsV2.SendUIEvent(TripeaksAnalyticsV2.cat.swrve_iam, TripeaksAnalyticsV2.ViewName.DISMISS, format.Message.Name, format.Message.Id.ToString());
             }
             
-            EventSystem.current = currentEventSystem;
-            EventSystem.current.enabled = true;
+            if (currentEventSystem != null)
+            {
+                EventSystem.current = currentEventSystem;
+                EventSystem.current.enabled = true;
+            }
 
             if (RalteroApplication.Instance != null)
                 RalteroApplication.Instance.PlatformProvider.StopActivity();

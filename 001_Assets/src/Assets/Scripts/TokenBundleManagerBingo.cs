@@ -20,6 +20,10 @@ public class TokenBundleManagerBingo : MonoBehaviour {
         }
 	}
     void OnDestroy() {
+        IStoreService storeService = RalteroApplication.Instance.GetService<IStoreService>();
+        if (storeService != null) {
+            storeService.ProductsUpdated -= HandleProductsUpdated;
+        }
         ((INativeInterface)RalteroApplication.Instance.PlatformProvider).StopActivity();
     }
     void RemovePreviousBundles() {

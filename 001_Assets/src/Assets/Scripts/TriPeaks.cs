@@ -70,6 +70,6 @@ public partial class TriPeaks : Dispatcher
     
     public CoroutineHandle Deal(CachedCards deck, PlayfieldData playfieldData, bool logicOnly = false)
     {
-        return UpdateMgr.Inst.StartSequence(DoDeal(deck, playfieldData, false), SequenceType.Normal, true);
+        return UpdateMgr.Inst.StartSequence(DoDeal(deck, playfieldData, logicOnly), SequenceType.Normal, true);
     }
 }

@@ -32,6 +32,7 @@ public class DCHudButtonUIController : Ixviro.V1_1.UIBaseController {
         if (Inst != null) {
             Debug.LogError("Multiple instance of InboxHudButtonUIController ...");
             Destroy(this.gameObject);
+            return;
         }
         Inst = this;
     }

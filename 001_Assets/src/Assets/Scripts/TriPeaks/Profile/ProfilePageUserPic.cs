@@ -17,6 +17,7 @@ public class ProfilePageUserPic : MonoBehaviour
 		{
 			Debug.LogError("Multiple instance of ProfilePageUserPic ...");
 			Object.Destroy(gameObject);
+			return;
 		}
 		Inst = this;
 	}

@@ -945,7 +945,7 @@ public partial class TriPeaks : Dispatcher
                 int wasteIndex = Random.Range(1, myWastePileCards.Count); // never select the top card which we need
                 while (wasteIndex < myWastePileCards.Count - 1 && myWastePileCards[wasteIndex].cardType != Card.CardType.Normal)
                     wasteIndex++;
-                if (card.suit == Card.Suit.none && (card.cardType == Card.CardType.Normal || card.cardType == Card.CardType.NormalBonus))
+                if (card.suit == Card.Suit.None && (card.cardType == Card.CardType.Normal || card.cardType == Card.CardType.NormalBonus))
                 {
                     card.suit = myWastePileCards[wasteIndex].suit;
                     card.faceValue = myWastePileCards[wasteIndex].faceValue;

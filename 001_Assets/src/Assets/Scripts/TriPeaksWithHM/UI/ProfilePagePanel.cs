@@ -66,7 +66,7 @@ public class ProfilePagePanel : MonoBehaviour
 		}
 		else
 		{
-			playerImage.material = ProfilePageData.Inst.originalMaterial;
+			playerImage.material = null;
 		}
 	}
 
@@ -497,7 +497,7 @@ public class ProfilePagePanel : MonoBehaviour
 			{
 				InlinePicText.DrawLocalizedText(lastIsland, profileData.islandPrefix + " " + currentInfo.islandName);
 			}
-			else
+			else if (profileData != null)
 			{
 				InlinePicText.DrawLocalizedText(lastIsland, profileData.islandPrefix + " " + firstIslandName);
 			}

@@ -85,6 +85,7 @@ public class InboxMessagesManager : MonoBehaviour
         {
             Debug.LogError("Multiple instance of InboxTabUIController ...");
             Destroy(this.gameObject);
+            return;
         }
         Inst = this;
         GamePrefs.Load(ref savedData);

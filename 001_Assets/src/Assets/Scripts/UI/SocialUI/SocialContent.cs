@@ -35,6 +35,7 @@ public partial class SocialContent : MonoBehaviour
 	private List<object> friends = new List<object>();
 	private Dictionary<Dictionary<string, object>, GameObject> friendGameObjects = new Dictionary<Dictionary<string, object>, GameObject>();
 	private List<string> idsToSend = new List<string>();
+	private int refreshGeneration;
 	#endregion
 
 	public enum ContentType
@@ -197,6 +198,7 @@ public partial class SocialContent : MonoBehaviour
 
 	IEnumerator DoRefresh()
 	{
+		int generation = ++this.refreshGeneration;
 		// Destroy any friends in the displayed list.
 		foreach (var friend in this.friendGameObjects.Keys)
 		{
@@ -220,6 +222,7 @@ public partial class SocialContent : MonoBehaviour
 				SocialManager.Inst.friendsData,
 				(friendData, index) =>
 				{
+					if (generation != this.refreshGeneration) return;
 					// Check how long it's been since we last sent an invite to the friend.
 					if (UnityEngine.PlayerPrefs.HasKey(friendData.id))
 					{
@@ -251,6 +254,7 @@ public partial class SocialContent : MonoBehaviour
 				SocialManager.Inst.friendsData,
 				delegate(FriendData friendData, int index)
 				{
+					if (generation != this.refreshGeneration) return;
 					// Sort my friends to different listos
 					if (savedData.HoursSinceHelp(friendData.id) > (SocialUI.Inst.askHelpDelayInSeconds ? SocialUI.Inst.askHelpMinDelayInSeconds : SocialUI.Inst.askHelpMinDelay))
 					{
@@ -263,6 +267,8 @@ public partial class SocialContent : MonoBehaviour
 					}
 				},
                 0));
+
+			if (generation != this.refreshGeneration) yield break;
 
 			foreach (FriendData friendData in col3)
             {
@@ -281,6 +287,7 @@ public partial class SocialContent : MonoBehaviour
 				friends,
 				(friend, index) =>
 				{
+					if (generation != this.refreshGeneration) return;
 					var friendData = (Dictionary<string, object>) friend;
 					// Spawn the list item.
 						CreateFriendObject(friendData);
@@ -296,6 +303,7 @@ public partial class SocialContent : MonoBehaviour
 
 			FB.API("/me/apprequests?fields=from,data", HttpMethod.GET, delegate(IGraphResult r)
 			{
+				if (generation != this.refreshGeneration) return;
 				if (r == null)
 				{
 					TPL.Warn("Failed to reteive result from Facebook.", TPL.Topic.FACEBOOK);
@@ -424,6 +432,7 @@ public partial class SocialContent : MonoBehaviour
                                 
 								item.SetFriend(f);
 								item.requestID = requestID;
+								this.friendGameObjects[d] = newObject;
 								sy -= dy;
 							}
 						}
@@ -434,6 +443,8 @@ public partial class SocialContent : MonoBehaviour
 			});
 		}
 		#endregion
+
+		if (generation != this.refreshGeneration) yield break;
 
 		// Reset selection count
 		this.UpdateSelectionCount();
@@ -680,6 +691,10 @@ public partial class SocialContent : MonoBehaviour
 						SocialUI.Log("fb_gift help friend: error in parsing result.Text: " + r.RawResult + " Exception: " + ex, 3);
 						done = true;
 					}
+				}
+				else
+				{
+					return;
 				}
 
 				if (!done)

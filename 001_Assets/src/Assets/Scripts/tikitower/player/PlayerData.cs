@@ -591,7 +591,7 @@ public class PlayerData : IStorable, IStorableRoot
                     {
                         complete = bit;
                     }
-                    else if (bitIdx == 2)
+                    else if (bitIdx == 2 && complete)
                     {
                         ++result;
                     }

@@ -71,6 +71,7 @@ public class VIPMainController : MonoBehaviour {
       Inst = this;
     } else {
       Destroy(this);
+      return;
     }
 
     currLevelBasicBenefits = new List<string>();
@@ -85,7 +86,7 @@ public class VIPMainController : MonoBehaviour {
   }
 
   private void OnDestroy() {
-    if (Inst != null) {
+    if (Inst == this) {
       Inst = null;
     }
   }

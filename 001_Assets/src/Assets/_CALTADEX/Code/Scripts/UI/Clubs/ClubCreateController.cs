@@ -323,7 +323,7 @@ public class ClubCreateController : UIBaseModalDialogController, IPopoutDialogCo
         bool gotResult = false;
         int requiredIslandId = Mathf.Clamp(curIdx + 1,1,canPlayIslands.Length);
         ClubType membership = (ClubType)clubTypeCurIdx;
-        ClubsOperationManager.Inst.CreateClub(nameTextUI.text, mottoTextUI.text, iconId, requiredIslandId, membership, (ClubModel club, ClubsOperationError error) =>
+        ClubsOperationManager.Inst.CreateClub(nameInputField.text.Trim(), mottoInputField.text.Trim(), iconId, requiredIslandId, membership, (ClubModel club, ClubsOperationError error) =>
         {
             gotResult = true;
             if (error != null)

@@ -97,7 +97,14 @@ public class UILoginManager : MonoBehaviour
 	Action BackHandler
 	{
 		get { return backHandler; }
-		set { backHandler = value; }
+		set
+		{
+			backHandler = value;
+			if (backHandlerListeners != null)
+			{
+				backHandlerListeners(this, EventArgs.Empty);
+			}
+		}
 	}
 	
 	public bool HasBackHandler

@@ -26,10 +26,7 @@ public class VIPOverviewController : MonoBehaviour
                     obj.transform.localRotation = Quaternion.identity;
                     obj.transform.localPosition = Vector3.zero;
 
-                    if (!levelItemDict.ContainsKey(i))
-                    {
-                        levelItemDict.Add(i, obj);
-                    }
+                    levelItemDict[i] = obj;
 
                     VIPOverviewListItemCtrl levelItem = obj.GetComponent<VIPOverviewListItemCtrl>();
                     if (levelItem != null)

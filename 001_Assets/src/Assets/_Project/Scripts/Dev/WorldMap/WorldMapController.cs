@@ -396,8 +396,12 @@ public class WorldMapController : MonoBehaviour {
 			islandClickCo = null;
 		}
 
-		WorldSelectorButtonController.Inst.Hide();
-		ClubPerkTributeMapUIController.Inst.HideAll();
+		if (WorldSelectorButtonController.Inst != null) {
+			WorldSelectorButtonController.Inst.Hide();
+		}
+		if (ClubPerkTributeMapUIController.Inst != null) {
+			ClubPerkTributeMapUIController.Inst.HideAll();
+		}
 
 		if (mapViewObj != null) {
 			mapViewObj.SetActive(false);
@@ -585,7 +589,9 @@ public class WorldMapController : MonoBehaviour {
 			yield break;
 		}
 
-		WorldSelectorButtonController.Inst.Hide();
+		if (WorldSelectorButtonController.Inst != null) {
+			WorldSelectorButtonController.Inst.Hide();
+		}
 		Hide(false);
 	}
 

@@ -278,13 +278,16 @@ public partial class TriPeaks : Dispatcher {
 			UpdateMgr.Inst.StartSequence(null, DoMoveCard(sharkOrBaitCard, sharkOrBaitCard.transform.localPosition + new Vector3(Random.Range(0, 2) == 1 ? 10 : -10, 3, 0), 1f, -0.75f, 1.5f, 0, true));
 
 			yield return WaitTimer.Wait(0.2f);
+		}
 			
-			// By passing a card, the function will figure out if this card, or any hidden partner, is part of a special multi reveal, and act accordingly.
-			FlipOpenCoveredCards(sharkOrBaitCard, logicOnly);
+		// By passing a card, the function will figure out if this card, or any hidden partner, is part of a special multi reveal, and act accordingly.
+		FlipOpenCoveredCards(sharkOrBaitCard, logicOnly);
 
-			myPlayablePFCards.Remove(sharkOrBaitCard);
-			myPFCards.Remove(sharkOrBaitCard);
+		myPlayablePFCards.Remove(sharkOrBaitCard);
+		myPFCards.Remove(sharkOrBaitCard);
 			
+		if (!logicOnly)
+		{
 			if (IsPowerUpActive(PowerUp.PowerUpType.MagicEye))
 			{
 				assistingPlayer = false;
@@ -472,7 +475,8 @@ public partial class TriPeaks : Dispatcher {
 						{
 							// pick someone else in the waste pile that's not part of the power ups. do not include first card up. (where big wave was) random card needs to be ideally a non-booster card
 							int randomWastePileIndex = Random.Range(1, myWastePileCards.Count);
-							while (myWastePileCards[randomWastePileIndex].cardType != Card.CardType.Normal)
+							int checkedCount = 0;
+							while (myWastePileCards[randomWastePileIndex].cardType != Card.CardType.Normal && checkedCount++ < myWastePileCards.Count)
 							{
 								if (randomWastePileIndex < myWastePileCards.Count - 1)
 								{
@@ -811,7 +815,7 @@ public partial class TriPeaks : Dispatcher {
 			
 			checkInput = true;
 		}
-		else // < remove the volcano on logic only sims
+		else if (myWastePileCards.Count > 0 && (myWastePileCards[0].cardType == Card.CardType.TikiVolcano || myWastePileCards[0].cardType == Card.CardType.Volcano)) // < remove the volcano on logic only sims
 		{
 			myWastePileCards.Remove(myWastePileCards[0]);
 		}

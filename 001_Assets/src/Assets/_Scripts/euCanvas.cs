@@ -33,6 +33,9 @@ namespace Ixviro.V1_0 {
         private Transform camTransForUpdateLocatorCheck;
         private Vector3 camPosForUpdateLocatorCheck;
 
+        private Vector3 backgroundBaseScale;
+        private bool backgroundBaseScaleSet;
+
         [NonSerialized]
 		public float pixelRatio = 1;
         [NonSerialized]
@@ -153,8 +156,14 @@ namespace Ixviro.V1_0 {
 				scaleY = height / referenceCanvasSize.y;
 				scaleRatio = scaleX / scaleY;
 
+				if (!backgroundBaseScaleSet)
+				{
+					backgroundBaseScale = background.localScale;
+					backgroundBaseScaleSet = true;
+				}
+
 				// scale up background mesh to cover whole screen
-				background.localScale = background.localScale * scaleRatio;
+				background.localScale = backgroundBaseScale * scaleRatio;
 			}
 
 			// clear changed transform values

@@ -50,6 +50,7 @@ public class GiftCardController : MonoBehaviour
         giftboxImg.gameObject.SetActive(false);
         alohaImg.gameObject.SetActive(false);
         luauImg.gameObject.SetActive(false);
+        randomBoosterImg.gameObject.SetActive(false);
         volcanoCardImg.gameObject.SetActive(false);
         amntTxt.gameObject.SetActive(false);
         totalTxt.gameObject.SetActive(false);

@@ -131,7 +131,7 @@ public class ClubPerkRecovery: IStorable, IStorableRoot
                 yield return new WaitForSeconds(1f );
                 deltaPerks += ClubPerksDBCfg.Inst.ESTIMATED_TRIBUTE_PERK_POINTS_AWARD * perkRecovery.tributeNum;
             }
-            yield break;
+            yield return null;
 
         }//foreach
     }

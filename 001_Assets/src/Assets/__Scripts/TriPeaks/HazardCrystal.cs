@@ -241,7 +241,7 @@ public class HazardCrystal : MonoBehaviour
 				}
 				break;
 			case Card.Suit.Heart:
-				if (!logicOnly && crystalSuitLockDict[suit] == false
+				if (crystalSuitLockDict[suit] == false
 					&& heartAnimator != null && heartAnimator.gameObject.activeInHierarchy)
 				{
 					if(!logicOnly)
@@ -252,7 +252,7 @@ public class HazardCrystal : MonoBehaviour
 				}
 				break;
 			case Card.Suit.Diamond:
-				if (!logicOnly && crystalSuitLockDict[suit] == false
+				if (crystalSuitLockDict[suit] == false
 					&& diamondAnimator != null && diamondAnimator.gameObject.activeInHierarchy)
 				{
 					if(!logicOnly)
@@ -263,7 +263,7 @@ public class HazardCrystal : MonoBehaviour
 				}
 				break;
 			case Card.Suit.Club:
-				if (!logicOnly && crystalSuitLockDict[suit] == false
+				if (crystalSuitLockDict[suit] == false
 					&& clubAnimator != null && clubAnimator.gameObject.activeInHierarchy)
 				{
 					if(!logicOnly)

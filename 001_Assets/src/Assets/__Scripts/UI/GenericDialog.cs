@@ -144,10 +144,7 @@ public class GenericDialog : UIBaseModalDialogController
             showingCfg = null;
         }
 
-        if (showingCfg == null)
-        {
-            genericCfgs.RemoveAll((cfg) => (cfg.handle == dialogCoroHandle && cfg != showingCfg));
-        }
+        genericCfgs.RemoveAll((cfg) => (cfg.handle == dialogCoroHandle && cfg != showingCfg));
         if (showingCfg != null && showingCfg.handle == dialogCoroHandle)
         {
             Hide();

@@ -138,7 +138,7 @@ public class Audiobox : MonoBehaviour
         
         while (true)
         {
-            if (src.GetComponent<AudioSource>().volume <= 0.975f)
+            if (src.GetComponent<AudioSource>().volume < setVol - rate * Time.deltaTime)
                 src.GetComponent<AudioSource>().volume += rate * Time.deltaTime;
             else
             {
@@ -240,7 +240,8 @@ public class Audiobox : MonoBehaviour
         {
             if (id == s.ID)
             {
-                s.sfxList[0].GetComponent<AudioSource>().Stop();
+                foreach (var go in s.sfxList)
+                    go.GetComponent<AudioSource>().Stop();
                 yield break;
             }
         }

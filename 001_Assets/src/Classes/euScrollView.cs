@@ -408,6 +408,8 @@ namespace Ixviro.V1_0
                 yield break;
             }
             focusing = true;
+            try
+            {
             
             float t = 0;
             currentZoom = zoom;
@@ -434,7 +436,11 @@ namespace Ixviro.V1_0
                 yield return null;
             }
             
-            focusing = false;
+            }
+            finally
+            {
+                focusing = false;
+            }
         }
 		
 		public void EaseTowards(Transform target, float duration)
@@ -514,7 +520,10 @@ namespace Ixviro.V1_0
 
             SetPosition(pos);
 
-            speed = (speed + diff / Time.deltaTime) * 0.5f;
+            if (Time.deltaTime > 0)
+            {
+                speed = (speed + diff / Time.deltaTime) * 0.5f;
+            }
             SetNextSnapTarget(pos);
         }
 		

@@ -290,7 +290,7 @@ public class ClubManageUIController : UIBaseModalDialogController
 		int requiredIsland = Mathf.Clamp(curIdx + 1, 1, canPlayIslands.Length);
 		ClubType membership = (ClubType)clubTypeCurIdx;
 
-		ClubsOperationManager.Inst.ManageClub(curDisplayClub.clubId, mottoTextUI.text, curIconId, requiredIsland, membership,
+		ClubsOperationManager.Inst.ManageClub(curDisplayClub.clubId, mottoInputFieldUI.text, curIconId, requiredIsland, membership,
 			(club, error) =>
 			{
 				finishProcess = true;

@@ -25,7 +25,7 @@ public class MenuDialogue : MonoBehaviour {
 		
 		serviceTerms_ScaleTweens[1].Reset ();
 		serviceTerms_ScaleTweens[1].enabled = true;
-		if (serviceTerms_ScaleTweens.Length > 2) {
+		if (dialogueOverlayAlphaTweens.Length > 1) {
 			dialogueOverlayAlphaTweens[1].Reset ();
 			dialogueOverlayAlphaTweens[1].enabled = true;
 		}

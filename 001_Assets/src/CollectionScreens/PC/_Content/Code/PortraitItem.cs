@@ -148,6 +148,7 @@ public class PortraitItem : CollectionItem
 		while (portraitIcon == null)
 		{
 			yield return null;
+			portraitIcon = portraitIconPI.GetComponentInChildren<PortraitIcon>();
 		}
 
 		portraitIcon.Initialize(

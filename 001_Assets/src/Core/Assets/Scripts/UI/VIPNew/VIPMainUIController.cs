@@ -217,7 +217,7 @@ public class VIPMainUIController : UIBaseController {
     bool IsRainbowIdle()
     {
         if(!this.rainbowController)
-            return false;
+            return true;
         
         return this.rainbowController.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Idle");
     }

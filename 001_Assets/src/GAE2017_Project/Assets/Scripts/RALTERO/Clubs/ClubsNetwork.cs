@@ -242,7 +242,7 @@ public class ClubsNetwork
     public void GetClubsByName(string clubName_, Delegates.Action<GAEMetaDataArrayWrapperModel<ClubModel>, GAENetworkError> handler, string cursorStr = null)
     {
         string signURL = "/tripeaks/" + CLUB_BASE_URL;
-        Request<GAEMetaDataArrayWrapperModel<ClubModel>>(CLUB_BASE_URL + "?clubName=" + clubName_ + "&cursorStr=" + cursorStr, null, handler, signURL);
+        Request<GAEMetaDataArrayWrapperModel<ClubModel>>(CLUB_BASE_URL + "?clubName=" + Uri.EscapeDataString(clubName_ ?? string.Empty) + "&cursorStr=" + cursorStr, null, handler, signURL);
     }
 
     public void GetRecommendedClubs(int progress, Delegates.Action<ClubRecommendationModel, GAENetworkError> handler, int limit = 3)
@@ -420,14 +420,14 @@ public class ClubsNetwork
 	public void SearchClubsByName(string name_, string cursor, bool exactSearch, Delegates.Action<ClubSearchModel, GAENetworkError> handler, int limit = 10)
 	{
 		string signURL = "/tripeaks/" + CLUB_BASE_URL + "/search";
-		string url = CLUB_BASE_URL + "/search?name=" + name_ + "&limit=" + limit.ToString () + "&exactSearch=" + (exactSearch ? "yes" : "no");
+		string url = CLUB_BASE_URL + "/search?limit=" + limit.ToString () + "&exactSearch=" + (exactSearch ? "yes" : "no");
 
 		if (cursor != null) {
 			url = url + "&cursorStr=" + cursor;
 		}
 
 		// Escape the URL, to handle special characters such as '
-		url = Uri.EscapeUriString( url );
+		url = Uri.EscapeUriString( url ) + "&name=" + Uri.EscapeDataString( name_ ?? string.Empty );
 
 		Request<ClubSearchModel>(url, null, handler, signURL);
 	}

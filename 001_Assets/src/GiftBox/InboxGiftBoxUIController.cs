@@ -12,7 +12,7 @@ public class InboxGiftBoxUIController : InboxMessageBaseUIController
 
     public override void Initialize(string giftboxId_, InboxListItemUIController uiController_, string senderName_ = null, string[] msgIds_ = null, InboxMessageModel msgModel_ = null)
     {
-        base.Initialize(giftboxId, uiController_, senderName_, msgIds_, msgModel_);
+        base.Initialize(giftboxId_, uiController_, senderName_, msgIds_, msgModel_);
         senderName = senderName_;
         msgIds = msgIds_;
         giftboxId = giftboxId_;
@@ -201,7 +201,7 @@ public class InboxGiftBoxUIController : InboxMessageBaseUIController
             {
                 msgIds += "_" + id;
             }
-            msgIds.Remove(0);
+            msgIds = msgIds.Remove(0, 1);
         }
         return msgIds;
     }

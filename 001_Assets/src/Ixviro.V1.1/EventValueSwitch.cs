@@ -100,7 +100,7 @@ namespace Ixviro.V1_1
 					}
 				}
 
-				return compareValue.Length != 0 ? value == compareValue : value != "false" && value != "0";
+				return compareValue.Length != 0 ? value == compareValue : (value != "false" && value != "0") != (compareOperator == "false");
             }
         }
 

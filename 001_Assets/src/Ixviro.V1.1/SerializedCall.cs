@@ -159,16 +159,16 @@ namespace Ixviro.V1_1
 			cachedFunc = null;
 			cachedSenderArgFunc = null;
 
-			Type type = obj.GetType();
+			Type type = obj != null ? obj.GetType() : null;
 
 			// first look for a method that takes a sender argument as the first argument. First try exact type, then a looser match
-			MethodInfo method = ReflectionUtil.GetMethodMatchingNameAndArgs( type, methodName, typeOfSenderArgument, false, args, (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic), false );
-			if( method == null )
+			MethodInfo method = type == null ? null : ReflectionUtil.GetMethodMatchingNameAndArgs( type, methodName, typeOfSenderArgument, false, args, (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic), false );
+			if( method == null && type != null )
 			{
 				method = ReflectionUtil.GetMethodMatchingNameAndArgs( type, methodName, typeOfSenderArgument, true, args, (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic), false );
 			}
 
-			if( method == null && args.Length > 1 )
+			if( method == null && type != null && args.Length > 1 )
 			{
 				// next, try a method without a sender argument, but do it with one less argument. It might be suppose to ignore the sender argument so it doesn't have to put "unused" in the name.
 				// Note that this also catches methods that have no sender argument and no args. Though this might be flagged as an error if the caller sets a sender argument.
@@ -183,7 +183,7 @@ namespace Ixviro.V1_1
 				}
 			}
 
-			if( method == null )
+			if( method == null && type != null )
 			{
 				MethodInfo tempMethod = ReflectionUtil.GetMethodMatchingNameAndArgs( type, methodName, args, (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic));
 				if( tempMethod != null )

@@ -73,7 +73,7 @@ public class ClubFtueUIController : UIBaseController
 	protected override void OnDidFinishShow()
 	{
 		base.OnDidFinishShow();
-		messageTextUI.text = cfg.message;
+		messageTextUI.text = cfg == null ? null : cfg.message;
 	}
 
 	protected override void OnDidStartHide()

@@ -51,6 +51,7 @@ public class PortraitUnlockUIController : UIBaseModalDialogController
         if ( Inst != null ) {
             Debug.LogError("Multiple instance of PortraitUnlockUIController ...");
             Destroy( gameObject );
+            return;
         }
         Inst = this;
         GetComponent<Canvas>().worldCamera = Camera.main;

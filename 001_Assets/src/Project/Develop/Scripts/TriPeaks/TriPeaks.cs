@@ -490,7 +490,7 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 
     public void onResultsExitToMap(bool forNextTribute = false)
     {
-        UpdateMgr.Inst.StartSequence(gameObject, OnExitResults(), SequenceType.RealTime);
+        UpdateMgr.Inst.StartSequence(gameObject, OnExitResults(false, forNextTribute), SequenceType.RealTime);
     }
 
     /// <summary>

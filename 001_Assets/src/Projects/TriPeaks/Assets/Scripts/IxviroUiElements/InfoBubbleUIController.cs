@@ -52,6 +52,7 @@ public class InfoBubbleUIController : InfoBubbleBase
         {
             Debug.LogError("Multiple instance of InfoBubbleController ...");
             Destroy(this.gameObject);
+            return;
         }
         Inst = this;
 

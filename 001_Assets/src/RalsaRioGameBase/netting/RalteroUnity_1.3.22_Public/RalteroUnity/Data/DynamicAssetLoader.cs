@@ -55,6 +55,7 @@ public class DynamicAssetLoader : MonoBehaviour
 				    {
 					    RalteroApplication.Instance.EventService.Publish ("HandleAssetBundleErrors", EventArgs.Empty);	    
 					}
+				    resultHandler (new AsyncCallResult<UnityEngine.Object> (new Exception (string.Format ("Asset bundle '{0}' could not be loaded", asset.AssetBundleName))));
 				}
 			} 
             catch (Exception e) 

@@ -47,7 +47,7 @@ public class AssetReference : IEquatable<AssetReference>
     /// <returns> A hash code for the current Object. </returns>
     public override int GetHashCode ()
     {
-        return ToString().GetHashCode ();
+        return StringComparer.OrdinalIgnoreCase.GetHashCode (ToString ());
     }
 
     /// <summary>

@@ -44,7 +44,7 @@ public class AssetResolver : MonoBehaviour
             }
         }
 
-        loadComplete (asset, (T)LoadResource (asset));
+        loadComplete (asset, asset.ResourcePath != null ? LoadResource (asset) as T : null);
     }
 
     /// <summary>

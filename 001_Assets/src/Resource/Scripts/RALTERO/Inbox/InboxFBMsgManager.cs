@@ -28,6 +28,7 @@ public class InboxFBMsgManager : MonoBehaviour {
 		if (Inst != null) {
 			Debug.LogError("Multiple instance of InboxTabUIController ...");
 			UnityEngine.Object.Destroy(this.gameObject);
+			return;
 		}
 		Inst = this;
 	}

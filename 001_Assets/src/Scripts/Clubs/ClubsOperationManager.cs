@@ -1158,7 +1158,7 @@ public class ClubsOperationManager
 
         Dictionary<string, float> boosterContexts = GetClubBoosterContextsWithoutNetworkCall(clubId);
         float totalBoost = boosterContexts.ContainsKey("total") ? boosterContexts["total"] : 0f;
-        float giftBoost = boosterContexts.ContainsKey("booster") ? boosterContexts["booster"] : 0f;
+        float giftBoost = boosterContexts.ContainsKey("boosters") ? boosterContexts["boosters"] : 0f;
 
         ClubsNetwork.Inst.SyncClubPerks(userId, clubId, tributeNum_, tributeAdvance, coinNum_, curEvent.eventId, curEvent.eventGroupId, curEvent.ver,
             startTime, endTime, perkList, volcanoSetting, volcanoSpeedInfo, helpPerkId_, isDebug,
@@ -1750,7 +1750,7 @@ public class ClubsOperationManager
                 return;
             }
 
-            ClubsCachedDataCenter.Inst.AddOrUpdateUserPreEventClubPerkInfo(userId, preEvent.eventGroupId, null);
+            ClubsCachedDataCenter.Inst.AddOrUpdateUserPreEventClubPerkInfo(userId, preEvent.eventId, null);
             if (handler != null)
                 handler(null, null);
             return;

@@ -12,6 +12,7 @@ public class InboxDailyRewardsManager : MonoBehaviour
         {
             Debug.LogError("Multiple instance of InboxDailyRewardsManager ...");
             Destroy(gameObject);
+            return;
         }
         Inst = this;
     }
@@ -188,6 +189,7 @@ public class InboxDailyRewardsManager : MonoBehaviour
                 {
                     if (InboxUIController.Inst == null)
                     {
+                        isClubOperationDone = true;
                         return;
                     }
                     if (clubModel != null && !string.IsNullOrEmpty(clubModel.clubId))

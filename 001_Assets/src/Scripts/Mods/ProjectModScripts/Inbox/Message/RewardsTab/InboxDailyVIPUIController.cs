@@ -65,7 +65,7 @@ public class InboxDailyVIPUIController : InboxMessageBaseUIController
             currentVIPState = VIPState.PREMIUM_ONLINE_ONLY;
             EnterVIPOnline();
         }
-        else if (isVIPTimerExpired && isBasicCoolDownFinish)
+        else if (isBasicCoolDownFinish)
         {
             currentVIPState = VIPState.BASIC_ONLINE_ONLY;
             EnterVIPOnline();

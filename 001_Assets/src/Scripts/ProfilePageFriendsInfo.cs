@@ -46,6 +46,7 @@ public class ProfilePageNetwork
 		{
 			ProfilePageNetwork._playerInfo.Clear();
 			ProfilePageNetwork._playerInfo = null;
+			this.allInfoRetrieved = false;
 		}
 		if (string.IsNullOrEmpty(fbId))
 		{
@@ -68,7 +69,7 @@ public class ProfilePageNetwork
 					if (friendIds.Count > 0)
 					{
 						this.Request(this.GetRequestUrl(friendIds.ToArray()), null, (PlayerModel[] playerModels) => {
-							this.allInfoRetrieved = true;
+							this.allInfoRetrieved = playerModels != null && playerModels.Length > 0;
 							this.HandlePlayerInfo(playerModels, handle);
 						}, this.GetSignature(friendIds.ToArray()));
 					}
@@ -110,9 +111,9 @@ public class ProfilePageNetwork
 		for (int i = 0; i < (int)playerModelArray.Length; i++)
 		{
 			PlayerModel playerModel = playerModelArray[i];
-			if (playerModel != null && playerModel.facebookId != null && !ProfilePageNetwork._playerInfo.ContainsKey(playerModel.facebookId) && playerModel != null)
+			if (playerModel != null && playerModel.facebookId != null)
 			{
-				ProfilePageNetwork._playerInfo.Add(playerModel.facebookId, playerModel);
+				ProfilePageNetwork._playerInfo[playerModel.facebookId] = playerModel;
 			}
 		}
 		handle(ProfilePageNetwork._playerInfo);
@@ -125,6 +126,7 @@ public class ProfilePageNetwork
 		{
 			ProfilePageNetwork._playerInfo.Clear();
 			ProfilePageNetwork._playerInfo = null;
+			this.allInfoRetrieved = false;
 		}
 		if (ProfilePageNetwork._playerInfo != null && ProfilePageNetwork._playerInfo.ContainsKey(playerId))
 		{
@@ -151,6 +153,10 @@ public class ProfilePageNetwork
 					if (!string.IsNullOrEmpty(playerModel.error))
 					{
 						PlayerData.Log(string.Format("server player error on get request url: {0} serverPlayer.error: {1}", url, playerModel.error), 0);
+						if (handle != null)
+						{
+							handle(null);
+						}
 						return;
 					}
 					if (handle != null && playerModel != null)
@@ -208,10 +214,18 @@ public class ProfilePageNetwork
 			if (response == null)
 			{
 				TPL.Warn("ProfilePageFriendsInfo.Request response is null. ", TPL.Topic.PROFILE_PAGE, true, null);
+				if (handler != null)
+				{
+					handler(null);
+				}
 			}
 			else if (!response.success)
 			{
 				TPL.Warn(string.Concat("ProfilePageFriendsInfo.Request response has error: ", response.error), TPL.Topic.PROFILE_PAGE, true, null);
+				if (handler != null)
+				{
+					handler(null);
+				}
 			}
 			else
 			{
@@ -219,6 +233,10 @@ public class ProfilePageNetwork
 				if (response1 == null)
 				{
 					TPL.Warn("ProfilePageFriendsInfo.Request friends is null. ", TPL.Topic.PROFILE_PAGE, true, null);
+					if (handler != null)
+					{
+						handler(null);
+					}
 				}
 				else if (handler != null)
 				{

@@ -193,7 +193,7 @@ namespace Ixviro.V1_1
 
                 Material[] mats = !hasRenderer ? baker.sharedMaterials : renderer.sharedMaterials;
                 if (mats == null) return;
-                int subMeshCount = mesh.subMeshCount;
+                int subMeshCount = Mathf.Min(mesh.subMeshCount, mats.Length);
                 for (int i = 0; i < subMeshCount; i++)
                 {
                     Material sourceMaterial = mats[i];
@@ -424,7 +424,7 @@ namespace Ixviro.V1_1
             {
                 if (isRenderer)
                 {
-                    Material[] mats = r.sharedMaterials; int subMeshCount = mesh.subMeshCount;
+                    Material[] mats = r.sharedMaterials; int subMeshCount = Mathf.Min(mesh.subMeshCount, mats.Length);
                     for (int j = 0; j < subMeshCount; j++)
                     {
                         Material m = mats[j];

@@ -29,6 +29,9 @@ public class InboxReqConfirmUIController : InboxMessageBaseUIController
 
         ClubsOperationManager.Inst.GetClubByUserId(PlayerData.GetPlayerData().userId, (club, error) =>
         {
+            if (!this) {
+                return;
+            }
             if (error != null)
             {
                 if (error.code == GAENetworkError.NOT_FOUND)

@@ -177,6 +177,9 @@ public class InboxRequestUIController : InboxMessageBaseUIController
         base.SetText();
         ClubsOperationManager.Inst.GetClubByUserId(PlayerData.GetPlayerData().userId, (clubModel, error) =>
         {
+            if (!this) {
+                return;
+            }
             if (error != null) {
                 if (error != null) {
                     GenericDialog.Inst.Alert(error.alertTitle, error.alertMessage, "OK", null, DialogType.ALERT);
@@ -212,6 +215,7 @@ public class InboxRequestUIController : InboxMessageBaseUIController
                     else {
                         ProfilePageData.Inst.GetPlayerName((string username) => {
                             requesterName = username;
+                            InlinePicText.DrawLocalizedText(text, string.Format(Text.Inst.TranslateIfContains(ClubsText.CLUB_INBOX_REQUEST_JOIN_WITH_REF_V2), username, newClubName));
                         }, fbIdObj as string, requesterIdObj as string);
                     }
 

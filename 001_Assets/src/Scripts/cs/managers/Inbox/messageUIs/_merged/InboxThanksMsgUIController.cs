@@ -40,6 +40,7 @@ public class InboxThanksMsgUIController : InboxMessageBaseUIController
 
     void SetTotalCoinValue()
     {
+        totalCoinsForThank = 0;
         foreach (InboxMessageModel msgModel in msgModels) {
             string eventId = InboxMessageModel.GetBundleId(msgModel);
             GiftShopBundleCfg giftBundleCfg = GiftShopDBCfg.Inst.GetBundleCfgWithoutCheckingCohort(eventId);

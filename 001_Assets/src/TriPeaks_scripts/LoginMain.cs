@@ -360,8 +360,9 @@ public class LoginMain : Dispatcher
         RalteroApplication.Instance.PlatformProvider.StopActivity();
       }
     }
-    catch (Exception)
+    catch (Exception ex)
     {
+      Debug.LogException(ex);
     }
   }
 
@@ -382,7 +383,7 @@ public class LoginMain : Dispatcher
     {
       if ((Inst.startupSceneRoot != startupSceneRoot) || (Inst.loginSceneRoot != loginSceneRoot))
       {
-        Inst.OnDestroy();
+        Inst.Cleanup();
         if (startupSceneRoot)
         {
           Inst.startupSceneRoot = startupSceneRoot;
@@ -420,7 +421,7 @@ public class LoginMain : Dispatcher
     {
       if ((Inst.startupSceneRoot != startupSceneRoot) || (Inst.loginSceneRoot != loginSceneRoot))
       {
-        Inst.OnDestroy();
+        Inst.Cleanup();
         if (startupSceneRoot)
         {
           Inst.startupSceneRoot = startupSceneRoot;

@@ -790,12 +790,16 @@ namespace Raltero.SideLoading
                     this.retryCount--;
                     this.downloadItem.retryCounter++;
 
-                    if (this.downloadItem.DataReceiver != null)
+                    IDownloadEvents receiverEvents = this.downloadItem.DataReceiver as IDownloadEvents;
+                    if (receiverEvents != null)
                     {
-                        ((IDownloadEvents)this.downloadItem.DataReceiver).OnFailed(error);
+                        receiverEvents.OnFailed(error);
                     }
 
-                    this.downloadItem.DataReceiver = new BetterFileReceiver(this.downloadItem.TargetPath);
+                    if (this.downloadItem.DataReceiver == null || this.downloadItem.DataReceiver is BetterFileReceiver)
+                    {
+                        this.downloadItem.DataReceiver = new BetterFileReceiver(this.downloadItem.TargetPath);
+                    }
 
 
                     // Calculate a progressive and repeatable retry time

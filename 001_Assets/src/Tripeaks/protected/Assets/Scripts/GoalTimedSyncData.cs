@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Raltero;
 using UnityEngine;
 
@@ -54,8 +55,8 @@ public abstract class GoalTimedSyncData : GoalSyncBaseData
 			DateTime end = now.AddHours (timeLimitHours.Data);
 			end = end.AddMinutes (timeLimitMinutes.Data);
 
-			startTime.Data = now.ToString();
-			endTime.Data = end.ToString();
+			startTime.Data = now.ToString(CultureInfo.GetCultureInfo("en-US"));
+			endTime.Data = end.ToString(CultureInfo.GetCultureInfo("en-US"));
 			timerActivated.Data = true;
 		}
 	}

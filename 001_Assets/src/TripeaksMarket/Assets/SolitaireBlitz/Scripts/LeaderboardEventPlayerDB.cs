@@ -200,6 +200,7 @@ public class LeaderboardEventPlayerDB
 				inst.savedData = newSavedData;
 			} catch (Exception e) {
 				Debug.LogError (e.ToString () + " " + savedDataString);
+				inst.savedData = new LeaderboardSavedData ();
 			}
 		}
 		else {

@@ -170,7 +170,7 @@ namespace Ixviro.V1_1
                 yield break;
             }
 
-            yield return DoPresent(typeof(IslandController), transCfg, uiShowCfg, true);
+            yield return DoPresent(typeof(IslandController), transCfg, showCfg, true);
         }
 
         public static CoroutineHandle Present(Type type, TransitionConfig transCfg = null, System.Object uiShowCfg = null)

@@ -129,7 +129,8 @@ public class CrossPromoSwrveMgr
             {
                 string safeGameId = key as string;
                 CrossPromoPlayerData promoData = (CrossPromoPlayerData)d[key] as CrossPromoPlayerData;
-                string gameName = InstallationDetectDb.Inst.GetGameInfo(safeGameId).gameName;
+                var gameInfo = InstallationDetectDb.Inst.GetGameInfo(safeGameId);
+                string gameName = gameInfo != null ? gameInfo.gameName : string.Empty;
 
                 if (!string.IsNullOrEmpty(safeGameId.Trim()) && !string.IsNullOrEmpty(gameName.Trim()) && promoData != null && promoData.rewardCoins.Data > 0)
                 {

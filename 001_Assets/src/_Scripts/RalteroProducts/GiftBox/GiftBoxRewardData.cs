@@ -24,6 +24,7 @@ public class GiftBoxRewardData : MonoBehaviour
         {
             Debug.LogError("Multiple instance of GiftBoxRewardData ...");
             Destroy(this.gameObject);
+            return;
         }
         Inst = this;
     }

@@ -480,7 +480,7 @@ namespace Raltero.SideLoading
                     {
                         downloadAssets.Add(asset);
                     }
-                    else if (asset.IsActive)
+                    else if (!requiredAssetsOnly && asset.IsActive)
                     {
                         downloadAssets.Add(asset);
                     }
@@ -554,10 +554,6 @@ namespace Raltero.SideLoading
                 {
                     DependencyKey content = this.AssetCache.GetContentByName(asset.TargetPath);
                     if (content == null || content.Version < asset.MinimumVersion)
-                    {
-                        return false;
-                    }
-                    else if (content.Version != asset.ActiveVersion)
                     {
                         return false;
                     }
@@ -990,7 +986,10 @@ namespace Raltero.SideLoading
                 TriPeaksDownloadSet downloadSet = gameInfo.DownloadSet;
                 if (downloadSet != null)
                 {
-                    return downloadSet.IsDoneOrPaused();
+                    if (!downloadSet.IsDoneOrPaused())
+                    {
+                        return false;
+                    }
                 }
             }
 

@@ -552,7 +552,7 @@ public class IslandManager : MonoBehaviour
 		IslandInfo ret = null;
 		foreach (IslandInfo info in islandInfos)
 		{
-			if (ret == null || (info.IsEnabled && info.trackID == trackID_ && info.endLevelNum > ret.endLevelNum && !info.comingSoon))
+			if (info.trackID == trackID_ && (ret == null || (info.IsEnabled && info.endLevelNum > ret.endLevelNum && !info.comingSoon)))
 			{
 				ret = info;
 			}

@@ -228,6 +228,10 @@ public class SSRewardVideoMgr : MonoBehaviour {
 				});
 			} else {
 				ShowAdUnavailable();
+				if (watchedCount > 0) {
+					ToggleUIButtonsOn()
+					.RewardUser_Async(PLACEMENT_POPUP, watchedCount * rewardAmount, AdFlowType.ADPOP);
+				}
 				return;
 			}
 		})();
@@ -279,6 +283,10 @@ public class SSRewardVideoMgr : MonoBehaviour {
 			else {
 				InfoLog("Superconic Ad Not Available");
 				ShowAdUnavailable();
+				if (watchedCount > 0) {
+					ToggleUIButtonsOn()
+					.RewardUser_Async(PLACEMENT_FREE_COINS, watchedCount * rewardAmount, AdFlowType.NORMAL);
+				}
 				finalCallbackHandler();
 			}
 		})();

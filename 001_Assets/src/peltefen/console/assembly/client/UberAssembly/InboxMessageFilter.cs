@@ -149,6 +149,12 @@ public class InboxMessageFilter
 		List<string[]> senderRecClubIdPair = new List<string[]> ();
 		List<string[]> senderInviteClubIdPair = new List<string[]> ();
 		ClubsOperationManager.Inst.GetClubByUserId (PlayerData.GetPlayerData ().userId, (clubInfoResponse, clubError) => {
+			if (clubError != null && clubError.code != GAENetworkError.NOT_FOUND) {
+				// Club state unknown, keep all messages for now
+				if (handler != null)
+					handler();
+				return;
+			}
 			foreach (string type in msgTypeToMsgModelDict.Keys) {
 				List<InboxMessageModel> currentList = msgTypeToMsgModelDict [type];
 				foreach (InboxMessageModel msgModel in currentList) {

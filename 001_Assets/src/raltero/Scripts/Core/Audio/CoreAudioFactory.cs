@@ -223,7 +223,7 @@ public class CoreAudioFactory : MonoBehaviour
         // Only clean up non looping audio - cleanup after the clip completes and is finished
         if (!audioProperties.Loop)
         {
-            Destroy(audioObject, audioClip.length);
+            Destroy(audioObject, audioClip.length + audioProperties.Delay);
         }
     }
 
@@ -444,10 +444,20 @@ public class CoreAudioFactory : MonoBehaviour
             tempAudioCache.TryGetValue(loopAudio, out audioClip);
             tempAudioCache.Remove(loopAudio);
 
-            Instance.StartCoroutine(DestroyAudio(audioClip));
+            // Looping clips keep playing, so they are not unloaded on a timer
+            if (audioClip != null && !audioProperties.Loop)
+            {
+                Instance.StartCoroutine(DestroyAudioAfterDelay(audioClip, (float)audioProperties.Delay));
+            }
         }
 
         PlayAudio(loopAudio.Name, audioClip, audioProperties);
+    }
+
+    private static IEnumerator DestroyAudioAfterDelay(AudioClip audioClip, float delay)
+    {
+        yield return new WaitForSeconds(audioClip.length + delay + 0.2f);
+        Resources.UnloadAsset(audioClip);
     }
 
     #endregion helpers

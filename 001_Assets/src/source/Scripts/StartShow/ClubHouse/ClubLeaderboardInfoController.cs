@@ -63,6 +63,7 @@ public class ClubLeaderboardInfoController : UIBaseController
         if (Inst != null) {
             Debug.LogError("Multiple instance of ClubLeaderboardInfoController ...");
             Destroy(gameObject);
+            return;
         }
 
         Inst = this;

@@ -732,10 +732,12 @@ public class PortraitCollectionUIController : UIBaseController
         if (currentPageIndex == numCollections - 1)
         {
             pageLeftBtn.DisableButton();
+            pageRightBtn.EnableButton();
         }
         else if (currentPageIndex == 0)
         {
             pageRightBtn.DisableButton();
+            pageLeftBtn.EnableButton();
         }
         else
         {

@@ -880,12 +880,12 @@ namespace Raltero.Api
         {
             try
             {
-                if (this.receiverOnConfirm)
+                if (this.receiverOnConfirm && dialogueResult == DialogueResult.Ok)
                 {
                     this.receiverOnConfirm.BroadcastMessage(this.receiverOnConfirmTriggerFunctionName);
                 }
 
-                if (this.receiverOnCancel)
+                if (this.receiverOnCancel && dialogueResult == DialogueResult.Cancel)
                 {
                     this.receiverOnCancel.BroadcastMessage(this.receiverOnCancelTriggerFunctionName);
                 }

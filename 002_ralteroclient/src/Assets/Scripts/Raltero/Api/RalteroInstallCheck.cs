@@ -112,7 +112,8 @@ namespace Raltero.Api
             var reader = File.OpenText(installFile);
             try
             {
-                return new Version(reader.ReadToEnd());
+                Version version;
+                return Version.TryParse(reader.ReadToEnd(), out version) ? version : null;
             }
             finally
             {

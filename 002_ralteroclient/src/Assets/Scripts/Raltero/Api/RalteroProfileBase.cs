@@ -246,7 +246,8 @@ namespace Raltero.Api
             var dict = new Dictionary<string, RalteroProfileBase>();
             foreach (RalteroProfileBase profile in profiles)
             {
-                dict.Add(profile.ProfileKey, profile);
+                if (profile.PlatformVersion == null || (platformVersion != null && profile.PlatformVersion.MeetsVersion(platformVersion)))
+                    dict.Add(profile.ProfileKey, profile);
             }
             return SelectProfiles(dict, platform, platformVersion, model, device, resolution, aspectRatio);
         }
@@ -298,7 +299,8 @@ namespace Raltero.Api
             var dict = new Dictionary<string, RalteroProfileBase>();
             foreach (RalteroProfileBase profile in profiles)
             {
-                dict.Add(profile.ProfileKey, profile);
+                if (profile.PlatformVersion == null || (platformVersion != null && profile.PlatformVersion.MeetsVersion(platformVersion)))
+                    dict.Add(profile.ProfileKey, profile);
             }
             ApplyProfiles(dict, applyMethod, platform, platformVersion, model, device, resolution, aspectRatio);
         }
@@ -374,6 +376,8 @@ namespace Raltero.Api
                 xmlNode.AddAttribute("model", Model);
             if (Device != null)
                 xmlNode.AddAttribute("device", Device);
+            if (PlatformVersion != null)
+                xmlNode.AddAttribute("platformVersion", PlatformVersion.ToString());
         }
         #endregion
     }

@@ -23,7 +23,7 @@ namespace Raltero.Api
                                     int? shaderLevel, int? targetFrameRate)
         {
             QualityLevel = Validation.CheckNotNegative(qualityLevel,"qualityLevel");
-            QualityRank = Validation.CheckNormalized(qualityLevelRank.Value,"qualityLevelRank");
+            QualityRank = Validation.CheckNormalized(qualityLevelRank,"qualityLevelRank");
             ShaderLevel = Validation.CheckNotNegative(shaderLevel, "shaderLevel");
             QualityLevelName = qualityLevelName;
             AntiAliasing = antiAliasing;

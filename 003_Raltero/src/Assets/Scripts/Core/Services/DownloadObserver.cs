@@ -60,6 +60,7 @@ namespace Raltero.Core.Services
         public void OnCancel()
         {
             this.DownloadComplete = true;
+            this.DownloadError = new OperationCanceledException(String.Format("Download cancelled for {0}", this.Url));
             this.AuditHelper.Audit("Cancel", "Download Cancelled", String.Format("Download cancelled for {0}", this.Url));
         }
 

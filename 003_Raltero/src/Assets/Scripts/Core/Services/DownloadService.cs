@@ -41,6 +41,11 @@ namespace Raltero.Core.Services
             Validation.CheckString(url, "url");
             Validation.CheckString(targetName, "targetName");
 
+            return ContainsTarget(url, CryptoUtility.ComputeMd5HashString(targetName));
+        }
+
+        private bool ContainsTarget(string url, string targetName)
+        {
             if (File.Exists(GetTargetPath(targetName)))
             {
                 var targetInfoPath = GetTargetInfoPath(targetName);
@@ -60,6 +65,7 @@ namespace Raltero.Core.Services
         public void Remove(string targetName)
         {
             Validation.CheckString(targetName, "targetName");
+            targetName = CryptoUtility.ComputeMd5HashString(targetName);
 
             var targetPath = GetTargetPath(targetName);
             if (File.Exists(targetPath))
@@ -123,7 +129,7 @@ namespace Raltero.Core.Services
             this.AuditHelper.AuditDebug("Request", "Download Content", String.Format("Downloading url '{0}', to target '{1}'", url, targetName));
 
             var timeStamp = DateTime.MinValue;
-            if (this.Contains(url, targetName))
+            if (this.ContainsTarget(url, targetName))
             {
                 // 'Last-Modified' should be the timestamp of the Media we're caching up
                 var targetInfo = new FileInfo(this.GetTargetPath(targetName));
@@ -145,6 +151,14 @@ namespace Raltero.Core.Services
             catch (Exception exception)
             {
                 this.AuditHelper.AuditError("Request", "Download Content", exception, "Download error '{0}'", exception.Message);
+                try
+                {
+                    clientHandler(new AsyncCallResult<FileInfo>(exception));
+                }
+                catch (Exception ex)
+                {
+                    RalteroApplication.LogError("Client response handler error", ex);
+                }
                 yield break;
             }
 

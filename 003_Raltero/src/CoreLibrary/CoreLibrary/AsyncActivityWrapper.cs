@@ -14,7 +14,7 @@ namespace Raltero.Core
 
 		public override void Cancel()
 		{
-            activityIndicator.Dispose();
+            if (activityIndicator != null) activityIndicator.Dispose();
             activityIndicator = null;
 		}
 
@@ -40,7 +40,7 @@ namespace Raltero.Core
 
 		public void Cancel()
 		{
-            activityIndicator.Dispose();
+            if (activityIndicator != null) activityIndicator.Dispose();
             activityIndicator = null;
 		}
 

@@ -106,6 +106,7 @@ namespace Raltero.Core.Services
 			catch (System.Exception ex)
 			{
 				AuditHelper.AuditError(AddCoroutineManagerAudit, AnalyticEventVerb.Error, ex, auditDetails);
+				throw;
 			}
 		}
 

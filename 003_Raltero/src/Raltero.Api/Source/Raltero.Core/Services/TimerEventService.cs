@@ -210,6 +210,16 @@ namespace Raltero.Core.Services
         {
             lock (this)
             {
+                var t = this.first;
+                while (t != null)
+                {
+                    var next = t.Next;
+                    t.Owner = null;
+                    t.Previous = null;
+                    t.Next = null;
+                    t = next;
+                }
+
                 this.First = this.Last = null;
             }
         }
@@ -546,7 +556,7 @@ namespace Raltero.Core.Services
                 processEventThresholdMillis = Math.Max(10, (int)(currentTime - this.First.When).TotalMilliseconds);
             }
 
-            while ((t = this.First) != null && (int)(t.When - currentTime).TotalMilliseconds <= processEventThresholdMillis)
+            while ((t = this.First) != null && (long)(t.When - currentTime).TotalMilliseconds <= processEventThresholdMillis)
             {
                 this.FastRemove(t);
                 result.Add(t);

@@ -206,7 +206,18 @@ namespace Raltero.Core.Platform
         {
             get
             {
-                return new Version(GetPlatformInfoAsString(PlatformInfoKey_PlatformVersion));
+                string version = GetPlatformInfoAsString(PlatformInfoKey_PlatformVersion);
+                Version result;
+                if (Version.TryParse(version, out result))
+                {
+                    return result;
+                }
+                int major;
+                if (int.TryParse(version, out major) && major >= 0)
+                {
+                    return new Version(major, 0);
+                }
+                return new Version();
             }
         }
 

@@ -65,6 +65,16 @@ namespace Raltero.Core
         private AsyncCallResult Result { get; set; }
 
         /// <summary>
+        /// Whether the last result was judged acceptable.
+        /// </summary>
+        private bool resultAccepted;
+
+        /// <summary>
+        /// The retry wait time given when the last result was judged.
+        /// </summary>
+        private TimeSpan? resultRetryWaitTime;
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="Raltero.Core.RetryingTask"/> class.
         /// </summary>
         /// <param name="task">Task.</param>
@@ -139,8 +149,8 @@ namespace Raltero.Core
                 }
 
                 //Has the result without an exception, we are done
-                TimeSpan? retryWaitTime = null;
-                if (this.Result.HasException && !this.AcceptableResult(this.Result, out retryWaitTime))
+                TimeSpan? retryWaitTime = this.resultRetryWaitTime;
+                if (this.Result.HasException && !this.resultAccepted)
                 {
                     this.AuditHelper.AuditDebug("Retrying Task", "TryingUntilDone", string.Format("Result was an exception '{0}' we do not want to accept, will try again in '{1:n2}' seconds", this.Result.Exception, retryWaitTime.Value.TotalSeconds));
                     this.Result = null;
@@ -170,13 +180,16 @@ namespace Raltero.Core
             if (result.HasResult)
             {
                 this.AuditHelper.AuditDebug("Retrying Task", "ResultHandler", "Result had result, calling OnCompleteHandler");
+                this.resultAccepted = true;
                 this.OnCompleteHandler(result);
             }
             //Has an acceptable exception, we are done
             else
             {
                 TimeSpan? retryWaitTime;
-                if (this.AcceptableResult(result, out retryWaitTime))
+                this.resultAccepted = this.AcceptableResult(result, out retryWaitTime);
+                this.resultRetryWaitTime = retryWaitTime;
+                if (this.resultAccepted)
                 {
                     this.AuditHelper.AuditDebug("Retrying Task", "ResultHandler", "Result had exception, but was acceptable exception, calling OnCompleteHandler");
                     //An exception is acceptable stop trying at this point

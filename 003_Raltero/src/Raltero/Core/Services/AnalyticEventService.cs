@@ -179,7 +179,7 @@ namespace Raltero.Core.Services
         /// <param name="listeners">The collection of listeners to notify</param>
         private void PublishToListeners(IAnalyticEvent analyticEvent, IList<AnalyticEventDelegate> listeners)
         {
-            foreach (var targetListener in listeners)
+            foreach (var targetListener in new List<AnalyticEventDelegate>(listeners))
             {
                 try
                 {

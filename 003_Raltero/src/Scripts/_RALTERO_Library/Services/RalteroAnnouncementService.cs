@@ -47,6 +47,7 @@ namespace Raltero.Core.Services
             catch (Exception e)
             {
                 RalteroApplication.LogError(e);
+                Announcements = new Queue<IRalteroAnnouncement>();
             }
         }
 
@@ -233,6 +234,10 @@ namespace Raltero.Core.Services
 
                 TextureDownloadResult = null;
                 RalteroApplication.Instance.PlatformProvider.StopActivity();
+            }
+            else
+            {
+                ReportAnnouncementsIsDone();
             }
         }
 

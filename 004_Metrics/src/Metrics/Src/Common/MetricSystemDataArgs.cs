@@ -18,12 +18,14 @@ namespace Raltero.Metrics
 
         }
 
-        private MetricValue Data {
-            set { data = value; }
+        public MetricValue Data {
+            get { return data; }
+            private set { data = value; }
         }
 
-        private MetricId Id {
-            set { id = value; }
+        public MetricId Id {
+            get { return id; }
+            private set { id = value; }
         }
     }
 }

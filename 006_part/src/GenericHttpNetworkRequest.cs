@@ -43,7 +43,7 @@ namespace Raltero.NetworkPlus
                 }
                 else
                 {
-                    wr.Headers.Add(header.Key);
+                    wr.Headers.Add(header.Key, string.Empty);
                 }
             }
 

@@ -22,7 +22,7 @@ namespace Raltero.NetworkPlus
             : base (endPoint, clientHandler, headers)
         {
             FormParams = formParams;
-            Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+            Headers["Content-Type"] = "application/x-www-form-urlencoded";
         }
 
         #endregion Constructor

@@ -25,7 +25,7 @@ namespace Raltero.NetworkPlus
             { "Host", null },
             { "If-Modified-Since", null },
             { "Range", null },
-            { "Referrer", null },
+            { "Referer", null },
             { "Transfer-Encoding", null },
             { "User-Agent", null },
             { "Proxy-Connection", null }

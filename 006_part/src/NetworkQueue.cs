@@ -52,7 +52,7 @@ namespace Raltero.NetworkPlus
                 // close it when the main queue was closed because there
                 // were operations in the queue at the time, and they would
                 // still get reported as complete or canceled.
-                responseQueue.Close(true);
+                ResponseQueue.Close(true);
             }
         }
 

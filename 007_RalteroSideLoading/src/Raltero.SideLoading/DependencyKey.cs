@@ -88,7 +88,7 @@ namespace Raltero.SideLoading
         /// <returns>Generated Hash code</returns>
         public override int GetHashCode()
         {
-            return ToString().GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.Name) ^ this.Version.GetHashCode();
         }
 
         /// <summary>

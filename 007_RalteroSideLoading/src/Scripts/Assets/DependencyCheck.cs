@@ -389,7 +389,7 @@ namespace Raltero.SideLoading {
             // If requiredAssetsOnly is false, also start downloading any cache misses that don't meet the game version requirements
             if (requiredAssetsOnly && asset.IsRequired) {
                assetList.Add(asset);
-            } else if (asset.IsActive) {
+            } else if (!requiredAssetsOnly && asset.IsActive) {
                assetList.Add(asset);
             }
          }
@@ -445,9 +445,6 @@ namespace Raltero.SideLoading {
                 // find an alternative asset that might be sufficient
                 layer = AssetCache.GetContentByName(asset.TargetPath);
                 if (layer == null || layer.Version < asset.MinimumVersion) {
-                  return false;
-                }
-                if (layer.Version != asset.ActiveVersion) {
                   return false;
                 }
             }

@@ -28,7 +28,7 @@ namespace Raltero.SideLoading
             {
                 if (PendingCancel)
                 {
-                    yield break;
+                    break;
                 }
 
                 if (TotalBytes >= 0)

@@ -59,7 +59,7 @@ namespace Raltero.Utils.LogWriter
 
         public string Name { get; private set; }
 
-        public virtual bool AutoFlush { get; }
+        public virtual bool AutoFlush { get; protected set; }
 
         protected abstract void WriteMessage(string message, LogSeverity logSeverity);
 

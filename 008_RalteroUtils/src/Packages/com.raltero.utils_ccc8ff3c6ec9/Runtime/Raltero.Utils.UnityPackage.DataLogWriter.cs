@@ -20,6 +20,7 @@ namespace Raltero.Utils.LogWriter
         {
             dataToWrite = new List<byte>();
             FilePath = filePath;
+            AutoFlush = autoFlush;
             OnLogEvent(LogWriterEventType.Opened);
             shouldFlush = false;
             if (delimiter.HasValue)

@@ -45,7 +45,7 @@ namespace Raltero.Utils
         private static void WriteFileWithChecksum(string fileName, byte[] fileBytes)
         {
             byte[] checksumBytes = GetChecksumBytes(fileBytes);
-            using var binaryWriter = new BinaryWriter(File.Open(fileName, FileMode.OpenOrCreate));
+            using var binaryWriter = new BinaryWriter(File.Open(fileName, FileMode.Create));
             binaryWriter.Write(fileBytes);
             binaryWriter.Write(checksumBytes);
         }
@@ -57,6 +57,11 @@ namespace Raltero.Utils
             using (var fileStream = File.Open(fileName, FileMode.Open))
             {
                 using var binaryReader = new BinaryReader(fileStream);
+                if (fileStream.Length < ChecksumBytes)
+                {
+                    return false;
+                }
+
                 fileBytes = new byte[fileStream.Length - ChecksumBytes];
                 try
                 {

@@ -246,7 +246,7 @@ namespace Raltero.Utils.Json
                 return value;
             }
 
-            return Enum.Parse(enumType, value as string, true);
+            return value is string ? Enum.Parse(enumType, (string)value, true) : Enum.ToObject(enumType, value);
         }
 
         public static Dictionary<string, object> ParseFile(string filePath)
@@ -313,7 +313,7 @@ namespace Raltero.Utils.Json
             }
             else
             {
-                sb.AppendFormat("{0}{1}{2}", indent, GetKeyName(kvp.Key), kvp.Value);
+                sb.AppendFormat("{0}{1}{2}", indent, GetKeyName(kvp.Key), MiniJSON.Json.Serialize(kvp.Value));
             }
         }
 

@@ -37,7 +37,7 @@ namespace Raltero.Utils
                 m_lock.EnterReadLock();
                 try
                 {
-                    return m_dictionary.Keys;
+                    return new Dictionary<TKey, TValue>(m_dictionary).Keys;
                 }
                 finally
                 {

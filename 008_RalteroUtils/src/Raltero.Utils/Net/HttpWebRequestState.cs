@@ -109,6 +109,7 @@ namespace Raltero.Utils.Net {
     }
     public void Cancel() {
       PendingCancel = true;
+      mre.Set();
     }
     public void Pause(bool pause) {
       if (pause) {
@@ -203,6 +204,7 @@ namespace Raltero.Utils.Net {
       try {
         CheckCancel();
         mre.WaitOne();
+        CheckCancel();
         var readCount = ResponseStream.EndRead(asyncResult);
         if (readCount > 0) {
           bytesRead += (ulong)readCount;

@@ -41,7 +41,7 @@ namespace Raltero.Utils.Queue {
 
 		#region Public Methods
 		public void Close(bool waitForPendingItems) {
-			lock (this) {
+			lock (queue) lock (this) {
 				if (State == QueueState.Open) {
 					State = waitForPendingItems && !IsEmpty? QueueState.Closing : QueueState.Closed;
 				}
@@ -59,24 +59,26 @@ namespace Raltero.Utils.Queue {
       }
     }
     protected bool RemoveQueueItemLocked(out T item) {
-      bool hasItem;
-      item = default(T);
-      if (hasItem = queue.Count > 0) {
-        item = SelectItemToRemove();
-        if (queue.Count == 0) {
-          bool isClosing = false;
-          lock (this) {
-            if (isClosing = IsClosing) {
-              State = QueueState.Closed;
+      lock (queue) {
+        bool hasItem;
+        item = default(T);
+        if (hasItem = queue.Count > 0) {
+          item = SelectItemToRemove();
+          if (queue.Count == 0) {
+            bool isClosing = false;
+            lock (this) {
+              if (isClosing = IsClosing) {
+                State = QueueState.Closed;
+              }
+            }
+            if (!isClosing) {
+              OnEmpty();
             }
           }
-          if (!isClosing) {
-            OnEmpty();
-          }
+          SetQueueChanged();
         }
-        SetQueueChanged();
+        return hasItem;
       }
-      return hasItem;
     }
     protected virtual T SelectItemToRemove() {
       var item = queue[0];
@@ -89,18 +91,20 @@ namespace Raltero.Utils.Queue {
       }
 		}
     protected bool InsertQueueItemLocked(T item) {
-      bool hasItem;
-      if (hasItem = MaxItems > queue.Count) {
-        InsertItemIntoQueue(item);
-        if (queue.Count == 1) {
-          OnNotEmpty();
+      lock (queue) {
+        bool hasItem;
+        if (hasItem = MaxItems > queue.Count) {
+          InsertItemIntoQueue(item);
+          if (queue.Count == 1) {
+            OnNotEmpty();
+          }
+          if (MaxItems == queue.Count) {
+            OnFull();
+          }
+          SetQueueChanged();
         }
-        if (MaxItems == queue.Count) {
-          OnFull();
-        }
-        SetQueueChanged();
+        return hasItem;
       }
-      return hasItem;
     }
     protected virtual void InsertItemIntoQueue(T item) {
       queue.Add(item);

@@ -213,7 +213,13 @@ namespace Raltero.Utils
         {
             if (enumerable != null)
             {
-                CheckNotEmpty(enumerable.GetEnumerator(), name);
+                using (var enumerator = enumerable.GetEnumerator())
+                {
+                    if (enumerator.MoveNext() == false)
+                    {
+                        throw new ArgumentException("IEnumerator cannot be empty", name);
+                    }
+                }
             }
             return enumerable;
         }

@@ -9,5 +9,7 @@ namespace Raltero.Utils.LogWriter {
 		}
 		readonly LogWriterEventType eventType;
 		readonly ILogWriter logWriter;
+		public LogWriterEventType EventType { get { return eventType; } }
+		public ILogWriter LogWriter { get { return logWriter; } }
 	}
 }

@@ -18,13 +18,15 @@ public class ThreeOffersPopupPurchase : MonoBehaviour {
     if (Inst != null) {
       Debug.LogError("Multiple instance of ThreeOffersPopupPurchase ...");
       Destroy(gameObject);
+      return;
     }
     Inst = this;
     TripeaksIAPManager.onShouldHandlePendingPurchases += ProcessPendingPurchases;
   }
 
   void OnDestroy() {
-    Inst = null;
+    if (Inst == this)
+      Inst = null;
     TripeaksIAPManager.onShouldHandlePendingPurchases -= ProcessPendingPurchases;
   }
 

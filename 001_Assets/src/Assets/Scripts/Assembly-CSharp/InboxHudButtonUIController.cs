@@ -22,6 +22,7 @@ public class InboxHudButtonUIController : UIBaseController
     {
       Debug.LogError("Multiple instance of InboxHudButtonUIController ...");
       GameObject.Destroy(this.gameObject);
+      return;
     }
     Inst = this;
   }

@@ -14,6 +14,7 @@ public class StarterPackController : UIBaseModalDialogController
         {
             UnityEngine.Debug.LogError("Multiple instance of StarterPackController ...");
             Destroy(this.gameObject);
+            return;
         }
 
         Inst = this;

@@ -128,6 +128,7 @@ public class GiftBoxRewardManager : UIBaseModalDialogController
         {
             Debug.LogError("Multiple instance of GiftBoxRewardManager ...");
             Destroy(gameObject);
+            return;
         }
 
         Inst = this;

@@ -12,6 +12,7 @@ public class LocalNotificationManager : MonoBehaviour
         {
             Debug.LogError("Multiple instance of LocalNotificationManager ...");
             GameObject.Destroy(gameObject);
+            return;
         }
         Inst = this;
 

@@ -57,6 +57,7 @@ public class ClubInviteUIController : UIBaseController
 		{
 			Debug.LogError("Multiple instance of ThreeOffersPopupUI ...");
 			Destroy(gameObject);
+			return;
 		}
 
 		Inst = this;

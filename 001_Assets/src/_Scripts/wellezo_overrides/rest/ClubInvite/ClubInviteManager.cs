@@ -48,6 +48,7 @@ public class ClubInviteManager : MonoBehaviour {
 		{
 			Debug.LogError("Multiple instance of ClubInviteManager ...");
 			Destroy(gameObject);
+			return;
 		}
 
 		Inst = this;

@@ -43,6 +43,7 @@ public class ProfilePageUIController : UIBaseModalDialogController
         {
             Debug.LogError("Multiple instance of ProfilePageUIController ...");
             Destroy(this.gameObject);
+            return;
         }
         Inst = this;
 

@@ -18,6 +18,7 @@ public class ClubHudButtonController : UIBaseController
 		{
 			Debug.LogError("Multiple instance of ClubHudButtonController ...");
 			Destroy(gameObject);
+			return;
 		}
 		Inst = this;
 	}

@@ -31,6 +31,7 @@ public class FreeCoinsUIController : UIBaseController
         {
             Debug.LogError("Multiple instance of FreeCoinsUIController ...");
             Destroy(gameObject);
+            return;
         }
         Inst = this;
         gameObject.GetComponent<Canvas>().worldCamera = Camera.main;

@@ -37,6 +37,7 @@ public class PerkRisingTextFXController : ReloadableMonoBehaviour
         {
             Debug.LogError("Multiple instance of PerkRisingTextFXController ...");
             GameObject.Destroy(this.gameObject);
+            return;
         }
         Inst = this;
     }

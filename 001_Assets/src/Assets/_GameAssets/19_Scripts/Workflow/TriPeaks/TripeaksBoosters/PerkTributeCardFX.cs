@@ -38,6 +38,7 @@ public class PerkTributeCardFX : ReloadableMonoBehaviour
         {
             Debug.LogError("Multiple instance of PerkTributeCardFX ...");
             GameObject.Destroy(this.gameObject);
+            return;
         }
         Inst = this;
     }

@@ -22,7 +22,7 @@ public class GoalTimeStarData : GoalLevelBased
 			for (int i = islandInfo.startLevelNum; i <= islandInfo.endLevelNum; i++)
 			{
 				TriPeaks.LevelStatusData orCreateLevelStatus = TriPeaks.savedData.GetOrCreateLevelStatus(reqTrack, i.ToString(), i.ToString());
-				if (!orCreateLevelStatus.speeded)
+				if (islandInfo.IsLevelUnlocked(i) && !orCreateLevelStatus.speeded)
 				{
 					flag = true;
 					break;

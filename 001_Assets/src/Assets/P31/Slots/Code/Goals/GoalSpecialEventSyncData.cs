@@ -17,8 +17,8 @@ public class GoalSpecialEventSyncData : GoalTimedSyncData
 		}
 		DateTime dateTime = CurrentTime.Now().ToLocalTime();
 		DateTime endDate = goalSpecialEventData.EndDate;
-		startTime.Data = dateTime.ToString();
-		endTime.Data = endDate.ToString();
+		startTime.Data = dateTime.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US"));
+		endTime.Data = endDate.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-US"));
 		timerActivated.Data = true;
 	}
 

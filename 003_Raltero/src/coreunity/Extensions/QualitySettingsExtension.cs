@@ -11,12 +11,12 @@ namespace Raltero.Core.Extensions
     public class QualitySettingsExtension
     {
         private Dictionary<string, QualityLevel> qualityLevels;
-        private Dictionary<string, RalteroProfileBase> qualityTargets;
+        private List<RalteroProfileBase> qualityTargets;
 
         protected QualitySettingsExtension()
         {
             qualityLevels = new Dictionary<string, QualityLevel>();
-            qualityTargets = new Dictionary<string, RalteroProfileBase>();
+            qualityTargets = new List<RalteroProfileBase>();
         }
 
         [Preserve]
@@ -41,7 +41,7 @@ namespace Raltero.Core.Extensions
                 {
                     var qualityTarget = QualityTarget.FromXml(targetNode);
 
-                    qualityTargets.Add(qualityTarget.ProfileKey, qualityTarget);
+                    qualityTargets.Add(qualityTarget);
                 }
             }
         }

@@ -70,8 +70,8 @@ public static partial class Program
             Activate(page);
         OnClick(collection.setPortraitBtn.AddComponent<UnityEngine.UI.Button>(), collection, "OnSetPortraitClicked");
         OnClick(collection.fbResetBtn, collection, "OnFbResetButtonClicked");
-        OnClick(collection.pageLeftBtn, collection, "PreviousPage");
-        OnClick(collection.pageRightBtn, collection, "NextPage");
+        OnClick(collection.pageLeftBtn, collection, "NextPage");
+        OnClick(collection.pageRightBtn, collection, "PreviousPage");
         ScreenButton(collection, "closeBtn", "OnClickCloseButton");
         Holder(collection.gameObject);
 

@@ -51,11 +51,11 @@ namespace Game.Tests
                 player.Do("tap " + Create + "createBtn");
                 PlayerSession.Line(player.Do("look"), "\"Please enter a club name and a motto.\"");
                 player.Do("tap btnOKObj");
-                player.Do("type " + Create + "nameInputField Aloha Club");
+                player.Do("type " + Create + "nameInputField Fun & Games");
                 player.Do("type " + Create + "mottoInputField We play together");
                 Assert.Contains(player.Do("tap " + Create + "createBtn"), line => line.Contains("POST clubs -> 200"));
                 player.Do("wait 2");
-                PlayerSession.Line(player.Do("look"), Main + "clubNameTextUI \"Aloha Club\"");
+                PlayerSession.Line(player.Do("look"), Main + "clubNameTextUI \"Fun & Games\"");
 
                 player.Do("type ChatUI/panel/chatInputField Hello club");
                 Assert.Contains(player.Do("tap ChatUI/panel/sendBtn"), line => line.Contains("POST messages -> 200"));
@@ -83,14 +83,15 @@ namespace Game.Tests
                 player.Do("tap " + House + "leaveBtn");
                 player.Do("tap btnYesObj");
                 player.Do("wait 1");
-                PlayerSession.Line(player.Do("look"), Entry + "clubNameTextUI \"Aloha Club\"");     // the club the server keeps, recommended
+                PlayerSession.Line(player.Do("look"), Entry + "clubNameTextUI \"Fun & Games\"");     // the club the server keeps, recommended
 
                 player.Do("tap " + Entry + "findBtn");
-                player.Do("type " + House + "searchInputUI Aloha Club");
+                player.Do("type " + House + "searchInputUI Fun & Games");
+                PlayerSession.Line(player.Do("look"), House + "browseTabListRootNode/ClubEntryV2UI(Clone)/clubNameTextUI \"Fun & Games\"");   // the '&' reaches the server as part of the name
                 player.Do("tap " + House + "browseTabListRootNode/ClubEntryV2UI(Clone)");
                 Assert.Contains(player.Do("tap ClubInfoUIControllerInstance/ClubInfoUIController(Clone)/panel/joinBtn"), line => line.Contains("POST clubs/members -> 200"));
                 player.Do("wait 2");
-                PlayerSession.Line(player.Do("look"), Main + "clubNameTextUI \"Aloha Club\"");
+                PlayerSession.Line(player.Do("look"), Main + "clubNameTextUI \"Fun & Games\"");
 
                 // a member's forfeit level: its results show the club points
                 player.Do("tap " + Main + "exitBtn");

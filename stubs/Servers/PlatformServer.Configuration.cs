@@ -8,7 +8,7 @@ using MiniJSON;
 public static partial class PlatformServer
 {
     // The platform's settings for this game (the configuration every client gets, the cohorts every user is in), beside the server.
-    public const string DataFile = "PlatformServer.Platform.json";
+    public const string DataFile = "PlatformServer.Configuration.json";
 
     // The folder served under cdn/ (the game's sideloading manifest and assets), beside the server.
     public const string CdnFolder = "Cdn";

@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public partial class TriPeaks : Ixviro.V1_0.Dispatcher
 {
-    private Delegates.Action<TriPeaks> bkf;
+    private Delegates.Action<TriPeaks> onTikiRigHeightCrossed;
     private Transform tikiInFrontOriginalParent;
 
     /// <summary>
@@ -583,9 +583,9 @@ public partial class TriPeaks : Ixviro.V1_0.Dispatcher
             {
                 if (hide || lerpTime > 0.25f)
                 {
-                    if (bkf != null)
+                    if (onTikiRigHeightCrossed != null)
                     {
-                        bkf(this);
+                        onTikiRigHeightCrossed(this);
                     }
                 }
             }

@@ -8,15 +8,15 @@ using UnityEngine;
 
 public partial class TriPeaks : Dispatcher
 {
-	private Delegates.Action<TriPeaks> bkg;
+	private Delegates.Action<TriPeaks> onLeaderboardProgressReported;
 
-	private Delegates.Action<TriPeaksPreGame> bkl;
+	private Delegates.Action<TriPeaksPreGame> updatePreGameAction;
 
-	private Delegates.Action<TriPeaksPreGame> bkm;
+	private Delegates.Action<TriPeaksPreGame> showPreGameAction;
 
-	private Delegates.Action<TriPeaksPreGame> bkn;
+	private Delegates.Action<TriPeaksPreGame> updateAndShowPreGameAction;
 
-	private Delegates.Action<TriPeaksPreGame> bko;
+	private Delegates.Action<TriPeaksPreGame> updateNextLevelPreGameAction;
 
 	private IEnumerator DoGameEnded(bool logicOnly = false)
 	{
@@ -364,9 +364,9 @@ public partial class TriPeaks : Dispatcher
 				bool completionRedStar = true;
 				bool timeRedStar = this.currentResultsTime > 0f;
 				bool streakRedStar = this.streakStar;
-				if (LeaderboardEventPlayerDB.Inst.ReportPlayerProgress(TriPeaks.trackId, this.GetCurrentLevelId(), flag, num5, completionRedStar, timeRedStar, streakRedStar) && this.bkg != null)
+				if (LeaderboardEventPlayerDB.Inst.ReportPlayerProgress(TriPeaks.trackId, this.GetCurrentLevelId(), flag, num5, completionRedStar, timeRedStar, streakRedStar) && this.onLeaderboardProgressReported != null)
 				{
-					this.bkg(this);
+					this.onLeaderboardProgressReported(this);
 				}
 				LeaderboardEventPlayerData eventData = LeaderboardEventPlayerDB.Inst.GetOrCreateCurrentEventPlayerData();
 				if (eventData != null && TriPeaksResults.Inst)
@@ -638,24 +638,24 @@ public partial class TriPeaks : Dispatcher
 		}
 		if (!preload_ || showPreGame_)
 		{
-			if (this.bkl == null)
+			if (this.updatePreGameAction == null)
 			{
-                this.bkl = new Delegates.Action<TriPeaksPreGame>(delegate (TriPeaksPreGame inst)
+                this.updatePreGameAction = new Delegates.Action<TriPeaksPreGame>(delegate (TriPeaksPreGame inst)
                 {
                     inst.UpdatePreGameScreen();
                 });
 			}
-			TriPeaksPreGame.LoadAndCall(this.bkl, false, false);
+			TriPeaksPreGame.LoadAndCall(this.updatePreGameAction, false, false);
 			if (showPreGame_)
 			{
-				if (this.bkm == null)
+				if (this.showPreGameAction == null)
 				{
-					this.bkm = new Delegates.Action<TriPeaksPreGame>(delegate (TriPeaksPreGame inst)
+					this.showPreGameAction = new Delegates.Action<TriPeaksPreGame>(delegate (TriPeaksPreGame inst)
 					{
 						inst.Show();
 					});
 				}
-				TriPeaksPreGame.LoadAndCall(this.bkm, false, true);
+				TriPeaksPreGame.LoadAndCall(this.showPreGameAction, false, true);
 				PerkFtueDataMgr instance = PerkFtueDataMgr.Inst;
 				if (ClubPerkTributeManager.Inst.LevelContainTributes(TriPeaks.trackId, this.GetCurrentLevelId()) && instance != null && instance.IsCategoryFinished(PerkFtueCfgDB.Category.TRIBUTE_INTRO))
 				{
@@ -714,28 +714,28 @@ public partial class TriPeaks : Dispatcher
 			return false;
 		}
 		TriPeaksTutorial.Inst.HideArrow();
-		if (this.bkn == null)
+		if (this.updateAndShowPreGameAction == null)
 		{
-			this.bkn = new Delegates.Action<TriPeaksPreGame>(delegate (TriPeaksPreGame inst)
+			this.updateAndShowPreGameAction = new Delegates.Action<TriPeaksPreGame>(delegate (TriPeaksPreGame inst)
 			{
 				inst.UpdatePreGameScreen();
 				inst.Show();
 			});
 		}
-		TriPeaksPreGame.LoadAndCall(this.bkn, false, false);
+		TriPeaksPreGame.LoadAndCall(this.updateAndShowPreGameAction, false, false);
 		return true;
 	}
 
 	public void SetNextLevelToBeLoaded(Dispatcher sender)
 	{
-		if (this.bko == null)
+		if (this.updateNextLevelPreGameAction == null)
 		{
-            this.bko = new Delegates.Action<TriPeaksPreGame>(delegate (TriPeaksPreGame inst)
+            this.updateNextLevelPreGameAction = new Delegates.Action<TriPeaksPreGame>(delegate (TriPeaksPreGame inst)
             {
                 inst.UpdatePreGameScreen();
             });
 		}
-		TriPeaksPreGame.LoadAndCall(this.bko, false, false);
+		TriPeaksPreGame.LoadAndCall(this.updateNextLevelPreGameAction, false, false);
 	}
 
 	public PlayfieldData GetCurrentPlayfieldData()

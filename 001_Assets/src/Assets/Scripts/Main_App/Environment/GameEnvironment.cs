@@ -808,12 +808,12 @@ public class GameEnvironment : MonoBehaviour
 		public char[] orSeparators  = new char[]{'|'};
 		char[] tempSeparator = new char[1];
 
-		private Delegates.Action auc;
+		private Delegates.Action onEnvironmentChangedHandlers;
 		public event Delegates.Action onEnvironmentChanged {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add    { auc += value; }
+			add    { onEnvironmentChangedHandlers += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { auc -= value; }
+			remove { onEnvironmentChangedHandlers -= value; }
 		}
 
 		public bool CheckIsInEnvironment(string descriptor) {
@@ -1131,8 +1131,8 @@ public class GameEnvironment : MonoBehaviour
 			for (int i = onEnvironmentChangedReverseOrder.Count - 1; i >= 0; --i) {
 				onEnvironmentChangedReverseOrder[i]();
 			}
-			if (auc != null) {
-				auc();
+			if (onEnvironmentChangedHandlers != null) {
+				onEnvironmentChangedHandlers();
 			}
 		}
 

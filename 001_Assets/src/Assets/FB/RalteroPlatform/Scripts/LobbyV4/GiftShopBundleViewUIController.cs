@@ -8,16 +8,16 @@ using Ixviro.V1_1;
 public class GiftShopBundleViewUIController : UIBaseModalDialogController
 {
     public static GiftShopBundleViewUIController Inst;
-    static Delegates.ActionWithReturn<bool> bdg;
+    static Delegates.ActionWithReturn<bool> s_IsLoadedFunc;
 
     public static void LoadAndCall(Delegates.Action<GiftShopBundleViewUIController> action, bool callOnFailure = false, bool activityIndicator = true)
     {
-        if (bdg == null)
+        if (s_IsLoadedFunc == null)
         {
-            bdg = () => { return Inst; };
+            s_IsLoadedFunc = () => { return Inst; };
         }
 
-        PrefabInstance.UseType<GiftShopBundleViewUIController>(bdg,
+        PrefabInstance.UseType<GiftShopBundleViewUIController>(s_IsLoadedFunc,
             () => { action(GiftShopBundleViewUIController.Inst); },
             callOnFailure, activityIndicator);
     }

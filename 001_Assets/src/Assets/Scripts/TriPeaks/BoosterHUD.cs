@@ -54,6 +54,4 @@ public class BoosterHUD : MonoBehaviour
 			BoosterHUDGO.SetActive(false);
 		}
 	}
-	
-	private static Delegates.ActionWithReturn<bool> KNowBoosterHUD;
 }

@@ -57,8 +57,6 @@ public class TriPeaksPreGame : UIBaseController
 
 	private bool showIslandOnHide = true;
 
-	private static Delegates.ActionWithReturn<bool> blk;
-
 	public static void LoadAndCall(Delegates.Action<TriPeaksPreGame> action, bool callOnFailure = false, bool activityIndicator = true)
 	{
 		PrefabInstance.UseType<TriPeaksPreGame>(() => Inst, delegate

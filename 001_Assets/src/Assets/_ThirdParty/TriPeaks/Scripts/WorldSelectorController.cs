@@ -19,9 +19,6 @@ public class WorldSelectorController : Ixviro.V1_1.UIBaseController
 	public static WorldSelectorController Inst;
 	#endregion // singleton pattern
 	
-	// delegates
-	private static Delegates.ActionWithReturn<bool> boo;
-	
 	#region loading from prefab
 	
 	public static void LoadAndCall(Delegates.Action<WorldSelectorController> action, bool callOnFailure = false, bool activityIndicator = true) 

@@ -194,18 +194,18 @@ public class ProfilePageNetwork
 
 	private string GetSignature(string[] fbIds)
 	{
-		string str = string.Empty;
+		string signature = string.Empty;
 		if ((int)fbIds.Length > 0)
 		{
 			string[] strArrays = fbIds;
 			for (int i = 0; i < (int)strArrays.Length; i++)
 			{
-				string str1 = strArrays[i];
-				str = string.Concat(str, str1, ",");
+				string fbId = strArrays[i];
+				signature = string.Concat(signature, fbId, ",");
 			}
-			str = str.Remove(str.Length - 1);
+			signature = signature.Remove(signature.Length - 1);
 		}
-		return str;
+		return signature;
 	}
 
 	private void Request(string url, Dictionary<string, object> body, Delegates.Action<PlayerModel[]> handler, string signature)

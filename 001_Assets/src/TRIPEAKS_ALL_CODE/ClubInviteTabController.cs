@@ -139,12 +139,12 @@ public class ClubInviteTabController : MonoBehaviour
             return;
         }
         ClubInviteListItem clubInviteListItem = friendObj.GetComponent<ClubInviteListItem>();
-        object obj = null;
+        object idValue = null;
         string userId = string.Empty;
         Dictionary<string, object> dictionary = friend as Dictionary<string, object>;
-        if (dictionary.TryGetValue("id", out obj))
+        if (dictionary.TryGetValue("id", out idValue))
         {
-            userId = obj.ToString();
+            userId = idValue.ToString();
         }
         float cooldownValue = 1 - Mathf.Min(1, (float)ClubInviteManager.savedData.HoursSinceHelp(userId) / ClubInviteManager.Inst.hoursPerAskHelp);
         if (cooldownValue > 0)
@@ -209,17 +209,17 @@ public class ClubInviteTabController : MonoBehaviour
         {
             FB.AppRequest(Text.Inst["socialui_help_message"], idsToSend, null, null, null, KEY_HELP_ME, Text.Inst["socialui_help_title"], delegate(IAppRequestResult r)
             {
-                bool flag = false;
-                string text = "error_unexpected_msg";
-                string text2 = "socialui_helpsuccess_title";
+                bool failed = false;
+                string messageKey = "error_unexpected_msg";
+                string titleKey = "socialui_helpsuccess_title";
                 if (r == null)
                 {
-                    flag = true;
+                    failed = true;
                 }
                 else if (!string.IsNullOrEmpty(r.Error))
                 {
                     TPL.Warn("AskForHelp: " + r.Error, TPL.Topic.NONE, false, null);
-                    flag = true;
+                    failed = true;
                 }
                 else if (!r.Cancelled)
                 {
@@ -257,14 +257,14 @@ public class ClubInviteTabController : MonoBehaviour
                             " Exception: ",
                             ex
                         }), TPL.Topic.NONE, false, null);
-                        flag = true;
+                        failed = true;
                     }
                     if(this.selectedFriends != null)
                         this.selectedFriends.Clear();
                 }
                 if (!r.Cancelled)
                 {
-                    if (!flag)
+                    if (!failed)
                     {
                         GenericDialog.Inst.Alert(Text.Inst["socialui_helpsuccess_title"], Text.Inst["socialui_helpsuccess_message"], "OK", delegate ()
                         {
@@ -277,7 +277,7 @@ public class ClubInviteTabController : MonoBehaviour
                     }
                     else
                     {
-                        GenericDialog.Inst.Alert(Text.Inst[text2], Text.Inst[text], "OK", delegate ()
+                        GenericDialog.Inst.Alert(Text.Inst[titleKey], Text.Inst[messageKey], "OK", delegate ()
                         {
                             if (ClubInviteManager.Inst)
                             {
@@ -321,10 +321,10 @@ public class ClubInviteTabController : MonoBehaviour
 
             FB.AppRequest(Text.Inst["socialui_invite_message"], list, null, null, null, KEY_INVITE, Text.Inst["socialui_invite_title"], delegate(IAppRequestResult r)
             {
-                bool flag = false;
+                bool failed = false;
                 if (r == null || !string.IsNullOrEmpty(r.Error))
                 {
-                    flag = true;
+                    failed = true;
                 }
                 else if (!r.Cancelled)
                 {
@@ -354,7 +354,7 @@ public class ClubInviteTabController : MonoBehaviour
                     }
                     catch (Exception ex)
                     {
-                        flag = true;
+                        failed = true;
                         this.inviteButton.interactable = true;
                         TPL.Error(string.Concat(new object[]
                         {
@@ -367,7 +367,7 @@ public class ClubInviteTabController : MonoBehaviour
                 }
                 if (!r.Cancelled)
                 {
-                    if (!flag)
+                    if (!failed)
                     {
                         GenericDialog.Inst.Alert(Text.Inst["socialui_invitesuccess_title"], Text.Inst["socialui_invitesuccess_message"], "OK");
                     }

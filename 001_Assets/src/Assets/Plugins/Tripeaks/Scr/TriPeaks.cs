@@ -20,14 +20,14 @@ public partial class TriPeaks : Dispatcher
 
 	private IEnumerator DoGameEnded(bool logicOnly = false)
 	{
-		int num = (int)(CurrentTime.Now() - this.levelStartTime).TotalSeconds;
-		bool flag = this.WonGame();
-		if (!flag)
+		int secondsPlayed = (int)(CurrentTime.Now() - this.levelStartTime).TotalSeconds;
+		bool won = this.WonGame();
+		if (!won)
 		{
 			this.streakStar = false;
 		}
-		this.wonLastGame = flag;
-		this.showTikiCheer = flag;
+		this.wonLastGame = won;
+		this.showTikiCheer = won;
 		if (!logicOnly && !this.simulating)
 		{
 			if (this.redealing)
@@ -39,7 +39,7 @@ public partial class TriPeaks : Dispatcher
 			this.currentLevelTimerCoro = null;
 			if (this.currentResultsTime > 0f)
 			{
-				if (flag)
+				if (won)
 				{
 					this.streakAnimPlayer.Action("Play_starDisplay");
 					TriPeaksPoiAnimController.Inst.playPoiJumpVert(null);
@@ -56,7 +56,7 @@ public partial class TriPeaks : Dispatcher
             }
             TriPeaks.LevelStatusData currentLSD = this.GetCurrentLSD();
 			currentLSD.timesPlayed++;
-			if (flag)
+			if (won)
 			{
 				currentLSD.timesFailed = 0;
 			}
@@ -86,9 +86,9 @@ public partial class TriPeaks : Dispatcher
 				this.currentTutorialCoro = null;
 			}
 		}
-		if (logicOnly && flag)
+		if (logicOnly && won)
 		{
-			bool flag2 = this.isPlayingGame;
+			bool wasPlayingGame = this.isPlayingGame;
 			this.isPlayingGame = true;
 			float streakMeterAmount = this.GetStreakMeterAmount();
 			ScoringTable.Flower[] flowers = this.GetScoringTable().flowers;
@@ -104,7 +104,7 @@ public partial class TriPeaks : Dispatcher
 			{
 				this.streakBonus += this.WinTokensLogicOnly(flowers[2].bonusAmount);
 			}
-			this.isPlayingGame = flag2;
+			this.isPlayingGame = wasPlayingGame;
 		}
 		if (!logicOnly)
 		{
@@ -121,8 +121,8 @@ public partial class TriPeaks : Dispatcher
 			}, false, false);
 			yield return null;
 		}
-		yield return this.CalculateAndClearMyStockCards(flag, logicOnly);
-		if (!logicOnly && flag && this.OptionalCardCount() > 0)
+		yield return this.CalculateAndClearMyStockCards(won, logicOnly);
+		if (!logicOnly && won && this.OptionalCardCount() > 0)
 		{
 			foreach (Card card in this.myPFCards)
 			{
@@ -154,7 +154,7 @@ public partial class TriPeaks : Dispatcher
 			Jukebox.Inst.PlayMusic("Music_tikiMenu", 1f);
 			TriPeaksTutorial.Inst.HideArrow();
 			TriPeaks.LevelStatusData currentLSD = this.GetCurrentLSD();
-			if (flag && !this.simulating)
+			if (won && !this.simulating)
 			{
 				if (!currentLSD.completed)
 				{
@@ -187,14 +187,14 @@ public partial class TriPeaks : Dispatcher
 			}
 			GoalPlayGamesData.ReportProgress();
 			GoalSpecialEventData.ReportProgress(GoalSpecialEventData.ProgressType.PLAY_GAMES, null);
-			GoalWinStreakData.ReportProgress(flag);
+			GoalWinStreakData.ReportProgress(won);
 			PCDummyGoalSyncData.ReportProgress();
-			if (flag)
+			if (won)
 			{
 				GoalWinGamesData.ReportProgress();
 				PCBasicProgressSyncData.ReportProgress(PCGoalTaskType.WIN_GAME, 1);
 				GoalSpecialEventData.ReportProgress(GoalSpecialEventData.ProgressType.WIN_GAMES, null);
-				PCConditionalGoalSyncData.ReportProgress(PCGoalTaskType.WIN_GAME_TIME_LIMIT, num, 1);
+				PCConditionalGoalSyncData.ReportProgress(PCGoalTaskType.WIN_GAME_TIME_LIMIT, secondsPlayed, 1);
 			}
 			PCConditionalGoalSyncData.ReportProgress(PCGoalTaskType.CARD_STREAK, this.bestCardStreak, 1);
 			yield return this.ClearPlayfield();
@@ -215,26 +215,26 @@ public partial class TriPeaks : Dispatcher
 			Raltero.Api.RalteroApplication.Instance.UserSettings.SetUserProperty("TriPeaksLuck", this.luckiness);
 		}
 		float textYOffset = 0.1f;
-		if (flag)
+		if (won)
 		{
-			float num2 = this.leftoverFractionalTokens;
+			float savedLeftoverTokens = this.leftoverFractionalTokens;
 			this.leftoverFractionalTokens = 0f;
 			ScoringTable scoringTable = this.GetScoringTable();
 			float winningBonus = scoringTable.WinningBonus;
-			float num3 = MathUtil.Min((int)this.currentResultsTime * scoringTable.timeBonusFactor, scoringTable.timeBonusCap);
+			float timeBonusPercent = MathUtil.Min((int)this.currentResultsTime * scoringTable.timeBonusFactor, scoringTable.timeBonusCap);
 			if (!logicOnly && !this.simulating)
 			{
 				string text = (!isAwesomeGame) ? "good_game" : "perfect_game";
 				string eventName = (!isAwesomeGame) ? "SFX_perfectGameBigWin" : "SFX_perfectGame";
 				Jukebox.Inst.PlaySFX(eventName, 1f);
 				Jukebox.Inst.PlaySFX("SFX_stockBonus", 1f);
-				long num4 = this.WinTokens(winningBonus, this.camTrans.position + new Vector3(0f, textYOffset, 0f) + this.camTrans.forward * 10f * this.uiRoot.localScale.z, Text.Inst[text] + "\n[[tok]] {0:n0}\u3000!!");
+				long completionWon = this.WinTokens(winningBonus, this.camTrans.position + new Vector3(0f, textYOffset, 0f) + this.camTrans.forward * 10f * this.uiRoot.localScale.z, Text.Inst[text] + "\n[[tok]] {0:n0}\u3000!!");
 				textYOffset -= 0.3f;
-				this.completionBonus += num4;
+				this.completionBonus += completionWon;
 				this.completionBonusBenefit += this.GetCompletionBonusBenefitDelta(this.completionBonus);
 				TripeaksAnalyticsV2.SendBenefitUIEventAnalytics(BenefitType.MULT_COMPLETION_BONUS, (int)this.completionBonus);
 				yield return 0.5f;
-				this.timeBonus = this.WinTokens(num3, this.camTrans.position + new Vector3(0f, textYOffset, 0f) + this.camTrans.forward * 10f * this.uiRoot.localScale.z, Text.Inst["time_bonus"] + "\n[[tok]] {0:n0}\u3000!!");
+				this.timeBonus = this.WinTokens(timeBonusPercent, this.camTrans.position + new Vector3(0f, textYOffset, 0f) + this.camTrans.forward * 10f * this.uiRoot.localScale.z, Text.Inst["time_bonus"] + "\n[[tok]] {0:n0}\u3000!!");
 				textYOffset = 0.1f;
 				if (this.completionBonusBenefit > 0L)
 				{
@@ -246,9 +246,9 @@ public partial class TriPeaks : Dispatcher
 			else
 			{
 				this.completionBonus += this.WinTokensLogicOnly(winningBonus);
-				this.timeBonus = this.WinTokensLogicOnly(num3);
+				this.timeBonus = this.WinTokensLogicOnly(timeBonusPercent);
 			}
-			this.leftoverFractionalTokens += num2;
+			this.leftoverFractionalTokens += savedLeftoverTokens;
 		}
 		this.streakBonusBenefit += this.GetStreakBonusBenefit(this.streakBonus);
 		if (this.streakBonus > 0L)
@@ -263,7 +263,7 @@ public partial class TriPeaks : Dispatcher
 				this.WinTokensInt(this.streakBonusBenefit, this.camTrans.position + new Vector3(0f, textYOffset, 0f) + this.camTrans.forward * 10f * this.uiRoot.localScale.z, "Perk Streak Bonus!!\n[[tok]] {0:n0}\u3000!!", -1f, false);
 			}
 			yield return 0.25f;
-			if (flag)
+			if (won)
 			{
 				this.MoveTiki("idle3", 9f, true, SequenceType.Normal, 0f, 0f);
 				yield return 1.1f;
@@ -272,14 +272,14 @@ public partial class TriPeaks : Dispatcher
 		if (!logicOnly)
 		{
 			PlayerData.FlushCoins();
-			if (!flag)
+			if (!won)
 			{
 				this.currentResultsTime = 0f;
 				this.levelStartTime = CurrentTime.Now();
 			}
 			yield return null;
-			long num5 = this.completionBonus + this.stockBonus + this.timeBonus + this.streakBonus + this.completionBonusBenefit + this.streakBonusBenefit;
-			GoalCollectCoinsData.ReportProgress(num5);
+			long totalWon = this.completionBonus + this.stockBonus + this.timeBonus + this.streakBonus + this.completionBonusBenefit + this.streakBonusBenefit;
+			GoalCollectCoinsData.ReportProgress(totalWon);
 			ClubPerksEventsCfg.EventData curEvent = ClubPerksCfgManager.Inst.CurrentEvent;
 			if (curEvent != null)
 			{
@@ -312,12 +312,12 @@ public partial class TriPeaks : Dispatcher
 							{
 								perks.PerksAnalyticsReport();
 							}
-						}, tributeFoundInLevel, (num5 != 0L) ? Mathf.CeilToInt(Mathf.Max(ClubsCfg.Inst.minClubPointsPerGame / curEvent.coinToContribution, (float)num5)) : 0L, tributeSessionActive, false);
+						}, tributeFoundInLevel, (totalWon != 0L) ? Mathf.CeilToInt(Mathf.Max(ClubsCfg.Inst.minClubPointsPerGame / curEvent.coinToContribution, (float)totalWon)) : 0L, tributeSessionActive, false);
 					}
 				}, false);
 			}
 			ClubPerkTributeManager.Inst.tributeSessionActive = false;
-			if (flag)
+			if (won)
 			{
 				TripeaksAnalyticsV2.SendLevelEvent("won", (int)this.gameDuration, -1, -1);
 				if (nextLevelUnlocked)
@@ -359,12 +359,12 @@ public partial class TriPeaks : Dispatcher
 			{
 				yield return null;
 			}
-			if (flag)
+			if (won)
 			{
 				bool completionRedStar = true;
 				bool timeRedStar = this.currentResultsTime > 0f;
 				bool streakRedStar = this.streakStar;
-				if (LeaderboardEventPlayerDB.Inst.ReportPlayerProgress(TriPeaks.trackId, this.GetCurrentLevelId(), flag, num5, completionRedStar, timeRedStar, streakRedStar) && this.onLeaderboardProgressReported != null)
+				if (LeaderboardEventPlayerDB.Inst.ReportPlayerProgress(TriPeaks.trackId, this.GetCurrentLevelId(), won, totalWon, completionRedStar, timeRedStar, streakRedStar) && this.onLeaderboardProgressReported != null)
 				{
 					this.onLeaderboardProgressReported(this);
 				}
@@ -745,11 +745,11 @@ public partial class TriPeaks : Dispatcher
 		{
 			if (TriPeaks.trackId == TriPeaks.MAIN_TRACK_ID)
 			{
-				int num = TriPeaks.currentLevelText - 1;
-				int num2 = playfieldDataDB.playfieldDataDB.Length;
-				if (num >= 0 && num < num2)
+				int mainTrackLevelIdx = TriPeaks.currentLevelText - 1;
+				int levelCount = playfieldDataDB.playfieldDataDB.Length;
+				if (mainTrackLevelIdx >= 0 && mainTrackLevelIdx < levelCount)
 				{
-					return playfieldDataDB.playfieldDataDB[num];
+					return playfieldDataDB.playfieldDataDB[mainTrackLevelIdx];
 				}
 				TPL.Warn("mainTrackLevelId: " + TriPeaks.currentLevelText + " is invalid", TPL.Topic.NONE, true, null);
 				return null;
@@ -767,13 +767,13 @@ public partial class TriPeaks : Dispatcher
 					}), TPL.Topic.NONE, true, null);
 					return null;
 				}
-				int num3 = TriPeaks.bonusLevelId - 1;
-				if (num3 < 0 || num3 >= track.playfieldDatas.Length)
+				int bonusLevelIdx = TriPeaks.bonusLevelId - 1;
+				if (bonusLevelIdx < 0 || bonusLevelIdx >= track.playfieldDatas.Length)
 				{
-					TPL.Warn("bonusLevelIdx: " + num3 + " is invalid when checking (bonusLevelIdx < 0 || bonusLevelIdx >= track.playfieldDatas.Length)", TPL.Topic.NONE, true, null);
+					TPL.Warn("bonusLevelIdx: " + bonusLevelIdx + " is invalid when checking (bonusLevelIdx < 0 || bonusLevelIdx >= track.playfieldDatas.Length)", TPL.Topic.NONE, true, null);
 					return null;
 				}
-				PlayfieldData playfieldData = track.playfieldDatas[num3];
+				PlayfieldData playfieldData = track.playfieldDatas[bonusLevelIdx];
 				if (playfieldData == null)
 				{
 					TPL.Warn("playfieldData is null from track.playfieldDatas[bonusLevelIdx] where bonusLevelIdx = " + TriPeaks.bonusLevelId, TPL.Topic.NONE, true, null);

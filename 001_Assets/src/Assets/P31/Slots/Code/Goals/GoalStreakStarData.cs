@@ -15,7 +15,7 @@ public class GoalStreakStarData : GoalLevelBased
 		{
 			return false;
 		}
-		bool flag = false;
+		bool found = false;
 		if (LocActivationCriteriaMet())
 		{
 			IslandManager.IslandInfo islandInfo = IslandManager.Inst.GetIslandInfo(minTrack, minIsland);
@@ -24,12 +24,12 @@ public class GoalStreakStarData : GoalLevelBased
 				TriPeaks.LevelStatusData orCreateLevelStatus = TriPeaks.savedData.GetOrCreateLevelStatus(reqTrack, i.ToString(), i.ToString());
 				if (islandInfo.IsLevelUnlocked(i) && !orCreateLevelStatus.streaked)
 				{
-					flag = true;
+					found = true;
 					break;
 				}
 			}
 		}
-		return flag;
+		return found;
 	}
 
 	public static void ReportProgress()

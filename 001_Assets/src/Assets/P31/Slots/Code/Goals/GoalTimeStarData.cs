@@ -15,7 +15,7 @@ public class GoalTimeStarData : GoalLevelBased
 		{
 			return false;
 		}
-		bool flag = false;
+		bool found = false;
 		if (LocActivationCriteriaMet())
 		{
 			IslandManager.IslandInfo islandInfo = IslandManager.Inst.GetIslandInfo(minTrack, minIsland);
@@ -24,12 +24,12 @@ public class GoalTimeStarData : GoalLevelBased
 				TriPeaks.LevelStatusData orCreateLevelStatus = TriPeaks.savedData.GetOrCreateLevelStatus(reqTrack, i.ToString(), i.ToString());
 				if (islandInfo.IsLevelUnlocked(i) && !orCreateLevelStatus.speeded)
 				{
-					flag = true;
+					found = true;
 					break;
 				}
 			}
 		}
-		return flag;
+		return found;
 	}
 
 	public static void ReportProgress()

@@ -387,9 +387,9 @@ public class VIPProgressionController : MonoBehaviour
 				var remPts = pts - finalTargetPts;
 				var targetDelta = nextLvlTarget - finalTargetPts;
 
-				var finaLevel = (finalLevelToProgress - level);
-				VIPManager.UpgradeVIPLevel(finaLevel);
-				VIPManager.UpgradeVIPRemainingTime(finaLevel * 60 * 24);
+				var levelsToUpgrade = (finalLevelToProgress - level);
+				VIPManager.UpgradeVIPLevel(levelsToUpgrade);
+				VIPManager.UpgradeVIPRemainingTime(levelsToUpgrade * 60 * 24);
 			}
 
 			// Get updated points

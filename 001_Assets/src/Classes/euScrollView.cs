@@ -1158,13 +1158,13 @@ namespace Ixviro.V1_0
             return touches[0] != null;
         }
 
-        public override bool HandleTouchStart(euTouchProcess process, Vector3 localTouch, bool isFirstToHanle)
+        public override bool HandleTouchStart(euTouchProcess process, Vector3 localTouch, bool isFirstToHandle)
         {
             bool handled = false;
             
             if (IsInClickRange(localTouch, true))
             {
-                if (isFirstToHanle)
+                if (isFirstToHandle)
                 {
                     RaiseOnClickStarted();
                     

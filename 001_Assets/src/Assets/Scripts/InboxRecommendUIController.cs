@@ -8,7 +8,7 @@ using MiniJSON;
 public class InboxRecommendUIController : InboxMessageBaseUIController 
 {
     private string clubId;
-    private static Dictionary<string, int> _ReusltState;
+    private static Dictionary<string, int> _ResultState;
 
     public override void Initialize (InboxMessageModel msgModel, InboxListItemUIController uiController_)
     {
@@ -163,9 +163,9 @@ public class InboxRecommendUIController : InboxMessageBaseUIController
                     string newMsgType = newMsgModel.type;
 					if (null != newMsgType)
 					{
-                        if (null == _ReusltState)
+                        if (null == _ResultState)
                         {
-                            _ReusltState = new Dictionary<string, int>(2)
+                            _ResultState = new Dictionary<string, int>(2)
                             {
                                 {"pending_request",0},
                                 {"request_confirm",1}
@@ -173,7 +173,7 @@ public class InboxRecommendUIController : InboxMessageBaseUIController
                         }
 
 	                    int state;
-                        if(_ReusltState.TryGetValue(newMsgType, out state))
+                        if(_ResultState.TryGetValue(newMsgType, out state))
 	                    {
 	                        switch (state)
 	                        {

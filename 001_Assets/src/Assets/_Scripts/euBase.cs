@@ -75,7 +75,7 @@ namespace Ixviro.V1_0
 
         // interaction events
         public virtual bool CanHandleTouch(Vector3 localTouch) { return false; }
-        public virtual bool HandleTouchStart(euTouchProcess process, Vector3 localTouch, bool isFristToHandle) { return false; }
+        public virtual bool HandleTouchStart(euTouchProcess process, Vector3 localTouch, bool isFirstToHandle) { return false; }
         public virtual bool HandleTouchMove(euTouchProcess process, Vector3 localTouch, bool isFirstToHandle) { return false; }
         public virtual bool HandleTouchEnd(euTouchProcess process, Vector3 localTouch, bool cancel, bool isFirstToHandle) { return false; }
         public virtual bool NeedToUpdateLocator()

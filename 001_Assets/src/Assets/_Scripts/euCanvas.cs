@@ -139,8 +139,8 @@ namespace Ixviro.V1_0 {
 			camPointAboveCenterYInWorld = cam_.transform.InverseTransformPoint(cam_.transform.position + cam_.transform.forward * distanceFromCamera + cam_.transform.up * (camViewingHalfPointY));
 			Vector3 camPointBelowCenterYInWorld = new Vector3();
 			camPointBelowCenterYInWorld = cam_.transform.InverseTransformPoint(cam_.transform.position + cam_.transform.forward * distanceFromCamera - cam_.transform.up * (camViewingHalfPointY));
-			float heightOfCamarasViewingBound = camPointAboveCenterYInWorld.y - camPointBelowCenterYInWorld.y;
-			float ratio = (heightOfCamarasViewingBound / (height)) * 0.5f;
+			float heightOfCamerasViewingBound = camPointAboveCenterYInWorld.y - camPointBelowCenterYInWorld.y;
+			float ratio = (heightOfCamerasViewingBound / (height)) * 0.5f;
 
             if (!float.IsNaN(ratio * width) && !float.IsNaN(ratio * height))
             {

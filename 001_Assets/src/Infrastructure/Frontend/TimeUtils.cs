@@ -322,17 +322,17 @@ public static class TimeUtils
 
 		private static TimeSpan CalculateUtcOffset (DateTime time, DaylightTime daylightTimes)
 		{
-			TimeSpan beginPahciticDaylight = daylightTimes.Delta;
-			DateTime begin = daylightTimes.Start + beginPahciticDaylight;
+			TimeSpan dstDelta = daylightTimes.Delta;
+			DateTime begin = daylightTimes.Start + dstDelta;
 			DateTime end = daylightTimes.End;
 
 			// Within start and end (Dst is active)
 			if (time >= begin && time < end) {
-				if (time >= end - beginPahciticDaylight || time == end) {  // ambiguous hour at end of DST
+				if (time >= end - dstDelta || time == end) {  // ambiguous hour at end of DST
 					return TimeSpan.Zero;
 				}
 			    else {
-					return beginPahciticDaylight;
+					return dstDelta;
 				}
 			}
 			return TimeSpan.Zero;

@@ -374,25 +374,25 @@ public class SSRewardVideoMgr : MonoBehaviour {
 		return IsUserAllowedToWatchAd(placement) && IsSupersonicAdAvailable(placement);
 	}
 
-	public bool IsUserAllowedToWatchAd(string placement, bool recordAnaltyic = true) {
-		if (recordAnaltyic) {
+	public bool IsUserAllowedToWatchAd(string placement, bool recordAnalytic = true) {
+		if (recordAnalytic) {
 			RecordRequestAnalytic(placement);
 		}
 		var isUserAllowed = false;
 		if (AdVideo.Inst) {
 			isUserAllowed = AdVideo.Inst.IsUserUnderAdLimit();
 			if (!isUserAllowed) {
-				if (recordAnaltyic) {
+				if (recordAnalytic) {
 					RecordAdUnavailableAnalytic("ad_limited", placement);
 				}
 			}
-		} else if(recordAnaltyic) {
+		} else if(recordAnalytic) {
 			RecordAdUnavailableAnalytic("ad_limited_instance_not_available", placement);
 		}
 		return isUserAllowed;
 	}
 
-	public bool IsSupersonicAdAvailable(string placement, bool recordAnaltyic = true) {
+	public bool IsSupersonicAdAvailable(string placement, bool recordAnalytic = true) {
 		bool available = false;
 		if (IsSSRewardVidoeMgrInitialized) {
 			available = this.rewardedVideoAvailability;
@@ -401,7 +401,7 @@ public class SSRewardVideoMgr : MonoBehaviour {
 					available = Application.internetReachability != NetworkReachability.NotReachable;
 					DebugLog("Application.internetReachability was:{0}", available);
 					if (!available) {
-						if (recordAnaltyic) {
+						if (recordAnalytic) {
 							RecordAdUnavailableAnalytic("network_unavailable", placement);
 						}
 					}
@@ -409,12 +409,12 @@ public class SSRewardVideoMgr : MonoBehaviour {
 					DebugLog("Application.internetReachability skipped");
 				}
 			} else {
-				if (recordAnaltyic) {
+				if (recordAnalytic) {
 					RecordAdUnavailableAnalytic("inventory_unavailable", placement);
 				}
 			}
 		} else {
-			if (recordAnaltyic) {
+			if (recordAnalytic) {
 				RecordAdUnavailableAnalytic("supersonic_not_initialized", placement);
 			}
 		}

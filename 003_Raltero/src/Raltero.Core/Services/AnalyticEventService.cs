@@ -75,17 +75,17 @@ namespace Raltero.Core.Services
         /// <summary>
         /// Called when a [coroutine service] is added or removed from the service provider
         /// </summary>
-        /// <param name="coroutineSevice">The coroutine sevice instance</param>
+        /// <param name="coroutineService">The coroutine service instance</param>
         /// <param name="isAdded">Whether or not it was added or removed from the ServiceDiscovery</param>
-        private void OnCoroutineService(ICoroutineService coroutineSevice, bool isAdded)
+        private void OnCoroutineService(ICoroutineService coroutineService, bool isAdded)
         {
             if (isAdded)
             {
-                coroutineSevice.StartCoroutine(this.GetType().Name, this.PublishCoroutine);
+                coroutineService.StartCoroutine(this.GetType().Name, this.PublishCoroutine);
             }
             else
             {
-                coroutineSevice.StopCoroutines(this.GetType().Name);
+                coroutineService.StopCoroutines(this.GetType().Name);
             }
         }
         #endregion

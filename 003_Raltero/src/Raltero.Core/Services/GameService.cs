@@ -287,8 +287,8 @@ namespace Raltero.Core.Services
                 {
                     try
                     {
-                        var qsserS = gameDescriptor.GetExtension<QualitySettingsExtension>("QualitySettings");
-                        var gameQualitySettingsState = qsserS.SelectQualitySettings(RalteroApplication.Instance.PlatformInfo.RalteroDeviceInfo);
+                        var qualitySettingsExtension = gameDescriptor.GetExtension<QualitySettingsExtension>("QualitySettings");
+                        var gameQualitySettingsState = qualitySettingsExtension.SelectQualitySettings(RalteroApplication.Instance.PlatformInfo.RalteroDeviceInfo);
                         SaveState = qualitySettings.SetQualityState(gameQualitySettingsState);
                     }
                     catch (Exception ex)

@@ -879,27 +879,27 @@ public class TriPeaksResults : UIBaseController
 
 	public void IncrementRedStarScore()
 	{
-		LeaderboardHudUINew leabHUD = LeaderboardHudUINew.Inst;
-		if(leabHUD == null)
+		LeaderboardHudUINew leaderboardHud = LeaderboardHudUINew.Inst;
+		if(leaderboardHud == null)
 		{
 			return;
 		}
 		
-		UnityEngine.UI.Text leabScoreText = leabHUD.myScore;
-		int leabScore;
-		bool success = int.TryParse(leabScoreText.text, out leabScore);
+		UnityEngine.UI.Text leaderboardScoreText = leaderboardHud.myScore;
+		int leaderboardScore;
+		bool success = int.TryParse(leaderboardScoreText.text, out leaderboardScore);
 		if(success)
 		{
 			LeaderboardEventPlayerData eventPlayerData = LeaderboardEventPlayerDB.Inst.GetOrCreateCurrentEventPlayerData();
 			if(eventPlayerData != null && eventPlayerData.IsRedStarBoosterActive())
 			{
-				leabScore += TripeaksGlobals.Inst.redstarCfg.rsbMultiplier;
+				leaderboardScore += TripeaksGlobals.Inst.redstarCfg.rsbMultiplier;
 			}
 			else
 			{
-				leabScore += 1;
+				leaderboardScore += 1;
 			}
-			leabHUD.UpdateScore(leabScore);
+			leaderboardHud.UpdateScore(leaderboardScore);
 		}
 	}
 	
@@ -959,8 +959,8 @@ public class TriPeaksResults : UIBaseController
 
 			if (perk != null)
 			{
-				PerkModel hlpingPerk = perk.GetPerkModelById (TriPeaksResultsManager.Inst.helpingPerkId, false);
-				Sprite icon = PerkNumeralData.Inst.FindSprite (hlpingPerk);
+				PerkModel helpingPerk = perk.GetPerkModelById (TriPeaksResultsManager.Inst.helpingPerkId, false);
+				Sprite icon = PerkNumeralData.Inst.FindSprite (helpingPerk);
 				if (icon != null)
 				{
 					perkStoneIcon.sprite = icon;
@@ -1078,14 +1078,14 @@ public class TriPeaksResults : UIBaseController
 
 		if (afterPerks.IsVolcanoErupted())
 		{
-			PerkModel hlpingPerk = afterPerks.GetPerkModelById (helpingPerkId, true);
+			PerkModel helpingPerk = afterPerks.GetPerkModelById (helpingPerkId, true);
 			if(perkStoneIcon != null)
 			{
-				perkStoneIcon.sprite = PerkNumeralData.Inst.FindSprite ((afterPerks.GetNumeralDataForPerkId (hlpingPerk.perkId) + 1).ToString());
-				Sprite hlpingPerkIcon = PerkNumeralData.Inst.FindSprite (hlpingPerk);
-				if (hlpingPerkIcon != null)
+				perkStoneIcon.sprite = PerkNumeralData.Inst.FindSprite ((afterPerks.GetNumeralDataForPerkId (helpingPerk.perkId) + 1).ToString());
+				Sprite helpingPerkIcon = PerkNumeralData.Inst.FindSprite (helpingPerk);
+				if (helpingPerkIcon != null)
 				{
-					perkStoneIcon.sprite = hlpingPerkIcon;
+					perkStoneIcon.sprite = helpingPerkIcon;
 				}
 			}
 			else
@@ -1093,25 +1093,25 @@ public class TriPeaksResults : UIBaseController
 				TPL.Warn ("set perkStoneIcon.sprite error", TPL.Topic.PERKS);
 			}
 
-			UpdateContributionProgressBar (hlpingPerk.GetCfg(), hlpingPerk.ProgressInPercentage, false, true);
+			UpdateContributionProgressBar (helpingPerk.GetCfg(), helpingPerk.ProgressInPercentage, false, true);
 		}
 		else
 		{
-			PerkModel hlpingPerk = afterPerks.GetPerkModelById (helpingPerkId, true);
+			PerkModel helpingPerk = afterPerks.GetPerkModelById (helpingPerkId, true);
 			if(perkStoneIcon != null)
 			{
-				perkStoneIcon.sprite = PerkNumeralData.Inst.FindSprite ((afterPerks.GetNumeralDataForPerkId (hlpingPerk.perkId) + 1).ToString());
-				Sprite hlpingPerkIcon = PerkNumeralData.Inst.FindSprite (hlpingPerk);
-				if (hlpingPerkIcon != null)
+				perkStoneIcon.sprite = PerkNumeralData.Inst.FindSprite ((afterPerks.GetNumeralDataForPerkId (helpingPerk.perkId) + 1).ToString());
+				Sprite helpingPerkIcon = PerkNumeralData.Inst.FindSprite (helpingPerk);
+				if (helpingPerkIcon != null)
 				{
-					perkStoneIcon.sprite = hlpingPerkIcon;
+					perkStoneIcon.sprite = helpingPerkIcon;
 				}
 			}
 			else
 			{
 				TPL.Warn ("set perkStoneIcon.sprite error", TPL.Topic.PERKS);
 			}
-			UpdateContributionProgressBar (hlpingPerk.GetCfg(), hlpingPerk.ProgressInPercentage, true, false);
+			UpdateContributionProgressBar (helpingPerk.GetCfg(), helpingPerk.ProgressInPercentage, true, false);
 		}
 
 		ClubPerkTributeManager tributeMgr = ClubPerkTributeManager.Inst;

@@ -63,7 +63,7 @@ public class BonusFXTable : ScriptableObject
 	/// <param name="value">Value to determine which FXEntry in array to display</param>
 	/// <param name="position">Position to occur</param>
 	/// <returns>new particle system instance</returns>
-	public ParticleSystem InstantiateParticleSystem(float value, int absoluteValue, Vector3 position, float particleScale = .625f, int entryOverride = -1, Transform mymom = null)
+	public ParticleSystem InstantiateParticleSystem(float value, int absoluteValue, Vector3 position, float particleScale = .625f, int entryOverride = -1, Transform parent = null)
 	{
 		FXEntry entry = null;
 		if (entryOverride >= 0 && entryOverride < fxEntries.Length)
@@ -86,9 +86,9 @@ public class BonusFXTable : ScriptableObject
 		position += cameraDir;
 		ps.transform.position = position;
 
-		if(mymom != null)
+		if(parent != null)
 		{
-			ps.transform.parent = mymom;
+			ps.transform.parent = parent;
 		}
 
 		if (!entry.noAutoDestroy)

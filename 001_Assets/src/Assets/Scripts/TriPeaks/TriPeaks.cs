@@ -29,9 +29,9 @@ public partial class TriPeaks : Dispatcher
 
     public long WinTokens(float percentOfBet, Vector3 position, string text = null)
     {
-        float wonf = entryCostForCoinCalc * percentOfBet * 1.0f / 100.0f + leftoverFractionalTokens;
-        long won = wonf > 0.0f && wonf < 1.0f ? 1 : (long)wonf;
-        leftoverFractionalTokens = wonf - won;
+        float exactWon = entryCostForCoinCalc * percentOfBet * 1.0f / 100.0f + leftoverFractionalTokens;
+        long won = exactWon > 0.0f && exactWon < 1.0f ? 1 : (long)exactWon;
+        leftoverFractionalTokens = exactWon - won;
         return WinTokensInt(won, position, text, percentOfBet);
     }
 
@@ -59,11 +59,11 @@ public partial class TriPeaks : Dispatcher
         return tokensWon;
     }
 
-    public long WinTokensIntHierarchy(long tokensWon, Vector3 position, string text = null, bool flush = false, Transform mymom = null)
+    public long WinTokensIntHierarchy(long tokensWon, Vector3 position, string text = null, bool flush = false, Transform parent = null)
     {
         if (tokensWon > 0)
         {
-            TripeaksGlobals.Inst.tokenFXTable.InstantiateParticleSystem(100, (int)tokensWon, position, uiRoot.localScale.z, -1, mymom);
+            TripeaksGlobals.Inst.tokenFXTable.InstantiateParticleSystem(100, (int)tokensWon, position, uiRoot.localScale.z, -1, parent);
             RisingText(tokensWon, position, text, 1.0f);
             PlayerData.GetPlayerData().NO_ANALYTIC_ChangeCoins(tokensWon, flush, true, true);
         }
@@ -103,9 +103,9 @@ public partial class TriPeaks : Dispatcher
 
     private long WinTokensLogicOnly(float percentOfBet)
     {
-        float wonf = entryCostForCoinCalc * percentOfBet * 1.0f / 100.0f + leftoverFractionalTokens;
-        long won = (long)wonf;
-        leftoverFractionalTokens = wonf - won;
+        float exactWon = entryCostForCoinCalc * percentOfBet * 1.0f / 100.0f + leftoverFractionalTokens;
+        long won = (long)exactWon;
+        leftoverFractionalTokens = exactWon - won;
 
         simCoins += won;
 

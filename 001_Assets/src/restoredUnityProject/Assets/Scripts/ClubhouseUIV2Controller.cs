@@ -1059,9 +1059,9 @@ public class ClubhouseUIV2Controller : UIBaseController
         }
         else if(friendClubListUI.Length < clubCount)
         {
-            ClubEntryV2UI[] newUssers = new ClubEntryV2UI[clubCount];
-            Array.Copy(friendClubListUI, newUssers, friendClubListUI.Length);
-            friendClubListUI = newUssers;
+            ClubEntryV2UI[] newClubEntries = new ClubEntryV2UI[clubCount];
+            Array.Copy(friendClubListUI, newClubEntries, friendClubListUI.Length);
+            friendClubListUI = newClubEntries;
         }
         
         for(var i = 0; i < friendClubs.Length && i < MaxFriendClubs; i++)
@@ -1766,9 +1766,9 @@ public class ClubhouseUIV2Controller : UIBaseController
         }
         else if(memberListUI.Length < oldCount)
         {
-            ClubMemberEntryV2UI[] newUssers = new ClubMemberEntryV2UI[oldCount];
-            Array.Copy(memberListUI, newUssers, memberListUI.Length);
-            memberListUI = newUssers;
+            ClubMemberEntryV2UI[] newMemberEntries = new ClubMemberEntryV2UI[oldCount];
+            Array.Copy(memberListUI, newMemberEntries, memberListUI.Length);
+            memberListUI = newMemberEntries;
         }
 
         bool showFreeGiftUI = (GiftShopDBCfg.Inst.GetGiftShop() != null);

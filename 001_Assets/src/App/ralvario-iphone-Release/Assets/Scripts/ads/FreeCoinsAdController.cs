@@ -22,7 +22,7 @@ namespace Ads
         #endregion
 
         const string REWARD_TYPE_COINS = "coins";
-        const string AWARD_SROUCE = "ads";
+        const string AWARD_SOURCE = "ads";
 
         #endregion
 
@@ -564,7 +564,7 @@ namespace Ads
                 Text.Inst["ok"],
                 delegate
                 {
-                    StoreInventory.Inst.ApplyEntryTicketDelta(1, AWARD_SROUCE);
+                    StoreInventory.Inst.ApplyEntryTicketDelta(1, AWARD_SOURCE);
                     UpdateViewState();
                 }
             );
@@ -578,7 +578,7 @@ namespace Ads
                 Text.Inst["ok"],
                 delegate
                 {
-                    StoreInventory.Inst.ApplyWildDelta(1, AWARD_SROUCE);
+                    StoreInventory.Inst.ApplyWildDelta(1, AWARD_SOURCE);
                     UpdateViewState();
                 }
             );

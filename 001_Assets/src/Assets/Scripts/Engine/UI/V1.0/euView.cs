@@ -153,22 +153,22 @@ namespace Ixviro.V1_0
 				}
 			}
 			
-			bool isInCliclableRange = false;
+			bool isInClickableRange = false;
 			
 			if ((-ew <= localTouch.x && localTouch.x <= ew) &&
 				(-eh <= localTouch.y && localTouch.y <= eh)) 
 			{
-				isInCliclableRange = true;
+				isInClickableRange = true;
 			}
 			
 			// when clickBehavior setting is inverted, ui is clickable when you click outside of the object.
 			// but sometimes small pixels can be seen even if you don't touch those pixels, so the psuedo output is this outside of object.
 			if (clickBehavior == euClickBehavior.ClickableInverted)
 			{
-				return !isInCliclableRange;
+				return !isInClickableRange;
 			}
 
-			return isInCliclableRange;
+			return isInClickableRange;
 		}
 		
 		// distanceFraction = (0 < ret < 1), 1 is best
@@ -218,13 +218,13 @@ namespace Ixviro.V1_0
 			return IsInClickRange(localTouch, true);
 		}
 
-		public override bool HandleTouchStart(euTouchProcess process, Vector3 localTouch, bool isFirstToHanle)
+		public override bool HandleTouchStart(euTouchProcess process, Vector3 localTouch, bool isFirstToHandle)
 		{
 			if (IsInClickRange(localTouch, true))
 			{
 				// to distinguish between object should handle this touch anyway
 				// and make sure process handles the touch generally.
-				if (isFirstToHanle)
+				if (isFirstToHandle)
 				{
 					RaiseOnClickStarted();
 					return true;

@@ -384,9 +384,9 @@ public class ClubsNetwork
     ///////
     // Check event rank perk
     ///////
-    public void CheckEventRankReward(string userId_, string eventGroupId_, int maxAllowed_, int maxClubMemerbs_, Delegates.Action<ClubPerkLeaderboardRankModel, GAENetworkError> handler) {
+    public void CheckEventRankReward(string userId_, string eventGroupId_, int maxAllowed_, int maxClubMembers_, Delegates.Action<ClubPerkLeaderboardRankModel, GAENetworkError> handler) {
         string signURL = "/tripeaks/" + CLUB_BASE_URL + "/perks/event_rank_reward";
-        Request<ClubPerkLeaderboardRankModel>(CLUB_BASE_URL + "/perks/event_rank_reward?userId=" + userId_ + "&eventGroupId=" + eventGroupId_ + "&maxAllowed=" + maxAllowed_ + "&maxMembersAllowed=" + maxClubMemerbs_, null, handler, signURL);
+        Request<ClubPerkLeaderboardRankModel>(CLUB_BASE_URL + "/perks/event_rank_reward?userId=" + userId_ + "&eventGroupId=" + eventGroupId_ + "&maxAllowed=" + maxAllowed_ + "&maxMembersAllowed=" + maxClubMembers_, null, handler, signURL);
     }
 
 	///////

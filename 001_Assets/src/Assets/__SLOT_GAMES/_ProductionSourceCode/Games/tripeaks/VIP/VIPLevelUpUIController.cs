@@ -105,17 +105,17 @@ public class VIPLevelUpUIController : UIBaseController {
 
 		if (benefitsController != null) {
 
-			Transform currBasicBenefittstransf = null;
-			Transform currPremiumBenefittstransf = null;
+			Transform currBasicBenefitsTransf = null;
+			Transform currPremiumBenefitsTransf = null;
 
 			if(benefitsController.nextLevelBasicBenefitsObj!=null)
-				currBasicBenefittstransf = benefitsController.nextLevelBasicBenefitsObj.transform;
+				currBasicBenefitsTransf = benefitsController.nextLevelBasicBenefitsObj.transform;
 			if(benefitsController.nextLevelPremiumBenefitsObj!=null)
-				currPremiumBenefittstransf = benefitsController.nextLevelPremiumBenefitsObj.transform;
+				currPremiumBenefitsTransf = benefitsController.nextLevelPremiumBenefitsObj.transform;
 
 
-			if(currBasicBenefittstransf!=null) {
-				Transform[] children = currBasicBenefittstransf.GetComponentsInChildren<Transform>();
+			if(currBasicBenefitsTransf!=null) {
+				Transform[] children = currBasicBenefitsTransf.GetComponentsInChildren<Transform>();
 				foreach(Transform child in children) {
 					if(child.tag == "vipperkitem") {
 						Destroy(child.gameObject);
@@ -123,8 +123,8 @@ public class VIPLevelUpUIController : UIBaseController {
 				}
 			}
 
-			if(currPremiumBenefittstransf!=null) {
-				Transform[] children = currPremiumBenefittstransf.GetComponentsInChildren<Transform>();
+			if(currPremiumBenefitsTransf!=null) {
+				Transform[] children = currPremiumBenefitsTransf.GetComponentsInChildren<Transform>();
 				foreach(Transform child in children) {
 					if(child.tag == "vipperkitem") {
 						Destroy(child.gameObject);

@@ -54,7 +54,7 @@ public class InboxGiftBoxUIController : InboxMessageBaseUIController
                 }
                 else
                 {
-                    UpdateMgr.Inst.StartSequence(GiveAwayReards());
+                    UpdateMgr.Inst.StartSequence(GiveAwayRewards());
                 }
                 okBtn.interactable = true;
             });
@@ -91,7 +91,7 @@ public class InboxGiftBoxUIController : InboxMessageBaseUIController
             //  2) sync could have said that the user doesn't have a giftbox, but they actually do
             else if (StoreInventory.Inst.GetGiftboxCount(giftboxId) > 0)
             {
-                UpdateMgr.Inst.StartSequence(GiveAwayReards());
+                UpdateMgr.Inst.StartSequence(GiveAwayRewards());
             }
             //  3) sync said the user doesn't have a giftbox and they really don't have one
             else
@@ -101,7 +101,7 @@ public class InboxGiftBoxUIController : InboxMessageBaseUIController
         });
     }
 
-    IEnumerator GiveAwayReards()
+    IEnumerator GiveAwayRewards()
     {
         if (!string.IsNullOrEmpty(giftboxId))
         {

@@ -83,7 +83,7 @@ public class RalteroCrittercismService : ICrittercismService, IServiceExtender
     if (enabled)
     {
       // Pass the version number to Crittercism so we can set it as a context property.  Otherwise it will pick it up from PackageVersion, which is wrong
-      string version = TriPeaksRalteroApp.GetAppVerion().ToString();
+      string version = TriPeaksRalteroApp.GetAppVersion().ToString();
 
       // Enable the context property in the Crittercism Init
       CrittercismConfig config = new CrittercismConfig();

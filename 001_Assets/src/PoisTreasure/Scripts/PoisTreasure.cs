@@ -24,7 +24,7 @@ public class PoisTreasure : MonoBehaviour {
  public int GetPoisTreasureTrackID() {
   return this.trackID;
  }
- public int GetPoisTreaureIslandID() {
+ public int GetPoisTreasureIslandID() {
   return this.islandID;
  }
  public int GetPoisTreasureLevelNum() {

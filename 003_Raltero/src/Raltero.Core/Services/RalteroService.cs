@@ -93,7 +93,7 @@ namespace Raltero.Core.Services
         private IEnumerator UpdateRalteroConfiguration()
         {
             yield return null;
-            RalteroApplication.Instance.GetService<IProxyClient>().GetConfiguration(HandleRalteroCongfiguration);
+            RalteroApplication.Instance.GetService<IProxyClient>().GetConfiguration(HandleRalteroConfiguration);
         }
 
         private ITimerEventItem CreateConfigurationRefreshTimer()
@@ -125,7 +125,7 @@ namespace Raltero.Core.Services
             this.refreshConfiguration = this.refreshConfiguration ?? CreateConfigurationRefreshTimer();
         }
 
-        private void HandleRalteroCongfiguration(AsyncCallResult configResult)
+        private void HandleRalteroConfiguration(AsyncCallResult configResult)
         {
             try
             {

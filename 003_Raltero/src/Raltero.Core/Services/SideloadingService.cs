@@ -36,7 +36,7 @@ namespace Raltero.Core.Services
                                        GameVersionSelector);
         }
 
-        private ITimerEventItem CreateRefeshEvent()
+        private ITimerEventItem CreateRefreshEvent()
         {
             ITimerEventItem result = null;
             ITimerEventService timerService = RalteroApplication.Instance.GetService<ITimerEventService>();
@@ -64,7 +64,7 @@ namespace Raltero.Core.Services
                 }
             }
 
-            refreshEventItem = refreshEventItem ?? CreateRefeshEvent();
+            refreshEventItem = refreshEventItem ?? CreateRefreshEvent();
         }
 
         private void HandleRalteroConfigurationChanged(IRalteroConfiguration ralteroConfiguration, bool isAdded)

@@ -96,7 +96,7 @@ public class ThreeOffersItem : MonoBehaviour {
   }
 
   IEnumerator DoPurchase() {
-    if (!ThreeOffersPopupPurchase.Inst.ShouldCoinBundleButtonResepond(this)) {
+    if (!ThreeOffersPopupPurchase.Inst.ShouldCoinBundleButtonRespond(this)) {
       yield break;
     }
     ThreeOffersPopupPurchase.Inst.purchaseInProgress = true;
@@ -129,7 +129,7 @@ public class ThreeOffersItem : MonoBehaviour {
   }
 
   public void OnClickStarted() {
-    if (!ThreeOffersPopupPurchase.Inst.ShouldCoinBundleButtonResepond(this)) {
+    if (!ThreeOffersPopupPurchase.Inst.ShouldCoinBundleButtonRespond(this)) {
       return;
     }
     PlayOnClickStartedAnimation();

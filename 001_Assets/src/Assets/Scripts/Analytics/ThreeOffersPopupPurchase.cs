@@ -200,7 +200,7 @@ public class ThreeOffersPopupPurchase : MonoBehaviour {
   }
 
 
-  public bool ShouldCoinBundleButtonResepond(ThreeOffersItem threeOffersItem_) {
+  public bool ShouldCoinBundleButtonRespond(ThreeOffersItem threeOffersItem_) {
     if (purchaseInProgress) return false;
     return true;
   }

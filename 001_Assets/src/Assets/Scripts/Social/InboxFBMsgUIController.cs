@@ -37,7 +37,7 @@ public class InboxFBMsgUIController : InboxMessageBaseUIController
 				p.fbId = fbId;
 			}
 		}, fbId);
-		ResetAllFrindsAvatar();
+		ResetAllFriendsAvatar();
 	}
 
 	public override void OnClickAccept()
@@ -341,7 +341,7 @@ public class InboxFBMsgUIController : InboxMessageBaseUIController
 		}
 	}
 
-	private void ResetAllFrindsAvatar()
+	private void ResetAllFriendsAvatar()
 	{
 		foreach(GameObject o in fbPicObjs)
 		{

@@ -74,7 +74,7 @@ public class SwrveDriver : MonoBehaviour
 
         if (swrve != null && !swrve.SDK.Initialised)
         {
-            swrve.Config.AppVersion = TriPeaksRalteroApp.GetAppVerion().ToString();
+            swrve.Config.AppVersion = TriPeaksRalteroApp.GetAppVersion().ToString();
 
             while (!GAENetworkUtil.Inst.IsSynced)
             {

@@ -16,12 +16,12 @@ public static class TriPeaksRalteroApp
         return GetBoostPrefixId();
     }
 
-    public static string GetBoostPrefixIdForAnroid()
+    public static string GetBoostPrefixIdForAndroid()
     {
         return GetBoostPrefixId();
     }
 
-    public static Version GetAppVerion()
+    public static Version GetAppVersion()
     {
         return RalteroApplication.Instance.ApplicationInfo.AppVersion;
     }

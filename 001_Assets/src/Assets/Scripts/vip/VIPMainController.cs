@@ -82,7 +82,7 @@ public class VIPMainController : MonoBehaviour {
     premiumBenefitsPerLevelDict = new Dictionary<int, List<string>>();
 
     // VIP badge notification loop
-    UpdateMgr.Inst.StartSequence(gameObject, VIPBadgeNotifiationLoop());
+    UpdateMgr.Inst.StartSequence(gameObject, VIPBadgeNotificationLoop());
   }
 
   private void OnDestroy() {
@@ -140,7 +140,7 @@ private IEnumerator LoadHud(int level) {
   }
 }
 
-private IEnumerator VIPBadgeNotifiationLoop() {
+private IEnumerator VIPBadgeNotificationLoop() {
   // Only trigger this notify check if VIP is available
   // For it to be available all prerequisites must be met
   while (!GAENetworkUtil.Inst.IsSynced) {
@@ -378,7 +378,7 @@ private IEnumerator VIPBadgeNotifiationLoop() {
 
       // If this id is same on android stores...
 #if UNITY_ANDROID
-      iapPrefix = TriPeaksRalteroApp.GetBoostPrefixIdForAnroid();
+      iapPrefix = TriPeaksRalteroApp.GetBoostPrefixIdForAndroid();
 #endif
       fullProductIdForPrice = iapPrefix + pass.productId;
 

@@ -105,7 +105,7 @@ public class InboxMessagesManager : MonoBehaviour
                     msgs.msgs = CleanExpiredMsgs(msgs.msgs);
 
                     // Create message UI
-                    CreateMesssageItem(msgs.msgs);
+                    CreateMessageItem(msgs.msgs);
 
                 }
 
@@ -182,7 +182,7 @@ public class InboxMessagesManager : MonoBehaviour
         InboxNetwork.Inst.DeleteMsg(PlayerData.GetPlayerData().userId, msgId, (data, error) => { });
     }
 
-    private void CreateMesssageItem(InboxMessageModel[] msgModels)
+    private void CreateMessageItem(InboxMessageModel[] msgModels)
     {
         if (msgModels == null)
             return;

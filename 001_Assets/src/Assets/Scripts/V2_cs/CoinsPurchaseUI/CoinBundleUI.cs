@@ -122,7 +122,7 @@ public class CoinBundleUI : MonoBehaviour
     
     public void Purchase(Ixviro.V1_0.Dispatcher sender)
     {
-        if (!CoinsPurchaseUI.Inst.ShouldCoinBundleButtonResepond(this))
+        if (!CoinsPurchaseUI.Inst.ShouldCoinBundleButtonRespond(this))
         {
             return;
         }
@@ -300,7 +300,7 @@ public class CoinBundleUI : MonoBehaviour
 
     public void OnClickStarted()
     {
-        if (!CoinsPurchaseUI.Inst.ShouldCoinBundleButtonResepond(this))
+        if (!CoinsPurchaseUI.Inst.ShouldCoinBundleButtonRespond(this))
         {
             return;
         }

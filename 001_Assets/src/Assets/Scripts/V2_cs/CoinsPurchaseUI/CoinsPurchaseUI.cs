@@ -223,7 +223,7 @@ public class CoinsPurchaseUI : MonoBehaviour
         UpdateMgr.Inst.StartSequence(DoRegisterProductsUpdated(), SequenceType.RealTime);
     }
 
-    public bool ShouldCoinBundleButtonResepond(CoinBundleUI coinBundleUI_)
+    public bool ShouldCoinBundleButtonRespond(CoinBundleUI coinBundleUI_)
     {
         if (tokenPurchaseTapped)
         {

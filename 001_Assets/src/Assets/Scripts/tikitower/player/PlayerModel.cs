@@ -24,7 +24,7 @@ public class PlayerModel
 
     public PlayerAnalytics analytics;
 
-    public void UpdateAnalaytics()
+    public void UpdateAnalytics()
     {
         if (analytics == null)
         {

@@ -11,21 +11,21 @@ public class DebugLogout : MonoBehaviour
     {
         if (RalteroApplication.Instance != null)
         {
-            RalteroApplication.Instance.UserService.UserDeactivated += HandeUserDeactivated;
+            RalteroApplication.Instance.UserService.UserDeactivated += HandleUserDeactivated;
         }
     }
     void OnDisable()
     {
         if (RalteroApplication.Instance != null)
         {
-            RalteroApplication.Instance.UserService.UserDeactivated -= HandeUserDeactivated;
+            RalteroApplication.Instance.UserService.UserDeactivated -= HandleUserDeactivated;
         }
     }
     #endregion
 
     #region Methods
 
-    void HandeUserDeactivated(object sender, ValueChangedEventArgs<IUser> e)
+    void HandleUserDeactivated(object sender, ValueChangedEventArgs<IUser> e)
     {
         LoginMain.LoadLoginScene(null, null);
     }

@@ -324,10 +324,10 @@ namespace Raltero.SideLoading
         
         private void RemoveUnusedCachedFiles()
         {
-            DependencyCacheUtils.RemoveFilesInCacheNotInList(AssetCache, GetAssetManifetsKeys());
+            DependencyCacheUtils.RemoveFilesInCacheNotInList(AssetCache, GetAssetManifestKeys());
         }
 
-        private IList<DependencyKey> GetAssetManifetsKeys()
+        private IList<DependencyKey> GetAssetManifestKeys()
         {
             IList<DependencyKey> result = new List<DependencyKey>();
             IEnumerable<IGameDescriptor> games = this.RalteroGamesManifest.Games;

@@ -505,7 +505,7 @@ namespace Ads
                         }
                     case "Wild":
                         {
-                            AwarOnedWild();
+                            AwardOneWild();
                             break;
                         }
                 }
@@ -570,7 +570,7 @@ namespace Ads
             );
     }
 
-    void AwarOnedWild()
+    void AwardOneWild()
     {
         GenericDialog.Inst.Alert(
                 Text.Inst[AD_VIEW_CONFIRM_TITLE],

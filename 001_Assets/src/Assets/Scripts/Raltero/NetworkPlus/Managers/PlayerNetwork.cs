@@ -61,7 +61,7 @@ public class PlayerNetwork
         string url = "player/v2?";
         string query = string.Empty;
 
-        queryParams.Add("appVersion", TriPeaksRalteroApp.GetAppVerion().ToString());
+        queryParams.Add("appVersion", TriPeaksRalteroApp.GetAppVersion().ToString());
 
         // Get the access token, which might me expired.
         // We just need the access token's user ID, so it doesn't need to be current.
@@ -398,7 +398,7 @@ public class PlayerNetwork
             playerModel.redStarBoosterTutorial = playerData.redStarBoosterTutorial;
         }
 
-        playerModel.UpdateAnalaytics();
+        playerModel.UpdateAnalytics();
 
         string url = "player/v1";
 

@@ -98,7 +98,7 @@ namespace Raltero.Core.Services
             return check;
         }
 
-        private ITimerEventItem CreateRefeshEvent()
+        private ITimerEventItem CreateRefreshEvent()
         {
             ITimerEventItem eventItem = null;
             var timerService = RalteroApplication.Instance.GetService<ITimerEventService>();
@@ -124,7 +124,7 @@ namespace Raltero.Core.Services
                 refreshEventItem = null;
             }
 
-            refreshEventItem = refreshEventItem ?? CreateRefeshEvent();
+            refreshEventItem = refreshEventItem ?? CreateRefreshEvent();
         }
 
         private void HandleRalteroConfigurationChanged(IRalteroConfiguration ralteroConfiguration, bool isAdded)

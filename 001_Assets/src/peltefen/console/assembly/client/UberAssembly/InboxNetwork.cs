@@ -25,7 +25,7 @@ public class InboxNetwork
 
 	public void GetMsgList(string uuid, Delegates.Action<InboxPagingModel, GAENetworkError> handler, int limit = 25)
 	{
-		string localVer = TriPeaksRalteroApp.GetAppVerion ().ToString ();
+		string localVer = TriPeaksRalteroApp.GetAppVersion ().ToString ();
 		string url = INBOX_BASE_URL +  "?userId=" + uuid + "&limit=" + limit +"&ver="+localVer;
 		string signature = "/tripeaks/" + INBOX_BASE_URL;
 		Request<InboxPagingModel> (url, null, handler, signature);

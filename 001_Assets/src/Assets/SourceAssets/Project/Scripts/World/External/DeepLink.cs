@@ -10,14 +10,14 @@ public class DeepLink : MonoBehaviour
 
     void Start()
     {
-        ChecDeepLinkUrl();
+        CheckDeepLinkUrl();
     }
 
     void OnApplicationPause(bool pause)
     {
         if (!pause)
         {
-            ChecDeepLinkUrl();
+            CheckDeepLinkUrl();
         }
     }
 
@@ -31,7 +31,7 @@ public class DeepLink : MonoBehaviour
         Inst = null;
     }
 
-    void ChecDeepLinkUrl()
+    void CheckDeepLinkUrl()
     {
         if (!isEnabled)
         {

@@ -252,7 +252,7 @@ public class GiftShopListItemController : MonoBehaviour {
 	}
 
 	private IEnumerator DoPurchase() {
-		if (!GiftShopPurchase.Inst.ShouldCoinBundleButtonResepond ()) {
+		if (!GiftShopPurchase.Inst.ShouldCoinBundleButtonRespond ()) {
 			TPL.Warn ("Cannot respond Giftshop buy action, purchase in progress", TPL.Topic.NONE);
 			yield break;
 		}

@@ -29,7 +29,7 @@ public class GiftShopProductGroup {
 	}
 
 	private string GetFullAndroidProductId() {
-		return TriPeaksRalteroApp.GetBoostPrefixIdForAnroid() + productId;
+		return TriPeaksRalteroApp.GetBoostPrefixIdForAndroid() + productId;
 	}
 
 	public bool CompareProductId(string pid) {

@@ -129,7 +129,7 @@ public class GiftShopPurchase {
         TripeaksIAPSyncNamespace.Inst.AddTransaction(transactionId, bundleCfg.bundleId, cost, 0, 0, giftBox, null, null, vipPoints);
     }
 
-    public bool ShouldCoinBundleButtonResepond() {
+    public bool ShouldCoinBundleButtonRespond() {
         return !purchaseInProgress;
     }
 

@@ -33,7 +33,7 @@ namespace Game.Tests
 
             TripeaksIAPSyncNamespace stored = null;
             GamePrefs.Load(ref stored);
-            stored.PostDeserilization();
+            stored.PostDeserialization();
             Assert.NotSame(ledger, stored);
             Assert.False(stored.IsValidNewTransactionId(transactionId));
             Assert.True(stored.IsValidNewTransactionId("gpa." + Guid.NewGuid().ToString("N")));

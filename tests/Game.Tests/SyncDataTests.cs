@@ -24,14 +24,14 @@ namespace Game.Tests
 
             VIPSyncNamespace vip = null;
             GamePrefs.Load(ref vip);
-            vip.PostDeserilization();
+            vip.PostDeserialization();
             vip.level.ApplyDelta(2);                         // a change saves the namespace
             vip.vipTimestamp.Data = "2026-12-31 00:00:00 UTC";
             GamePrefs.FlushAll();
 
             VIPSyncNamespace stored = null;
             GamePrefs.Load(ref stored);
-            stored.PostDeserilization();
+            stored.PostDeserialization();
             Assert.NotSame(vip, stored);
             Assert.Equal(2, stored.GetVIPLevel());
             Assert.Equal(new DateTime(2026, 12, 31), stored.GetVIPExpirationTime);

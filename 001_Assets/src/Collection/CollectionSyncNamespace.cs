@@ -11,7 +11,7 @@ public class CollectionSyncNamespace : SyncDataPlayerNamespace
             {
                 GamePrefs.Load(ref inst);
                 inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-                inst.PostDeserilization();
+                inst.PostDeserialization();
             }
             return inst;
         }

@@ -22,7 +22,7 @@ public class PoisTreasurePlayerData: SyncDataPlayerNamespace
                 GamePrefs.Load<PoisTreasurePlayerData>(ref inst);
                 if (inst != null) {
                     inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-                    inst.PostDeserilization();
+                    inst.PostDeserialization();
                 }
             }
             return inst;

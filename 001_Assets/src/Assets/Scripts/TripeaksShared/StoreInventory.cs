@@ -12,7 +12,7 @@ public class StoreInventory : SyncDataPlayerNamespace
             {
                 GamePrefs.Load<StoreInventory>(ref inst);
 				inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-                inst.PostDeserilization();
+                inst.PostDeserialization();
             }
             return inst;
         }

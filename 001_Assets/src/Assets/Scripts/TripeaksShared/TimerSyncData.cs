@@ -18,7 +18,7 @@ public class TimerSyncData : SyncDataPlayerNamespace
 				GamePrefs.Load<TimerSyncData>(ref inst);
 				if (inst != null)
 				{
-					inst.PostDeserilization();
+					inst.PostDeserialization();
 				}
 			}
 			return inst;

@@ -81,7 +81,7 @@ public abstract class SyncDataNamespace : IStorable, IStorableRoot, ISyncDataVal
         return version_key_value;
     }
 
-    public virtual void PostDeserilization()
+    public virtual void PostDeserialization()
     {
         FieldInfo[] fields = this.GetType().GetFields( SyncDataManager.BINDING_FLAGS );
         foreach (FieldInfo field in fields)
@@ -258,7 +258,7 @@ public abstract class SyncDataNamespace : IStorable, IStorableRoot, ISyncDataVal
             val = Activator.CreateInstance(val.GetType());
             field.SetValue( this, val );
         }
-        this.PostDeserilization();
+        this.PostDeserialization();
 
         GamePrefs.Save( this, true );
     }

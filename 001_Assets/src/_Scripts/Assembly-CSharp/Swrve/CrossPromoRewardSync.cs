@@ -18,7 +18,7 @@ public class CrossPromoRewardSync : SyncDataPlayerNamespace
                 if (null != inst)
                 {
                     inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-                    inst.PostDeserilization();
+                    inst.PostDeserialization();
                 }
             }
 

@@ -20,7 +20,7 @@ public class ClubPerksTributeData : SyncDataPlayerNamespace
                 if (inst != null)
                 {
                     inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-                    inst.PostDeserilization();
+                    inst.PostDeserialization();
                 }
             }
 

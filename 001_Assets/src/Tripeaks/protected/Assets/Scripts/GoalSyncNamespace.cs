@@ -24,7 +24,7 @@ public class GoalSyncNamespace : SyncDataPlayerNamespace
 			if (inst == null)
 			{
 				GamePrefs.Load(ref inst);
-				inst.PostDeserilization();
+				inst.PostDeserialization();
 			}
 			return inst;
 		}

@@ -21,7 +21,7 @@ public class TripeaksIAPSyncNamespace : SyncDataPlayerNamespace
                 if (inst != null)
                 {
                     inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-                    inst.PostDeserilization();
+                    inst.PostDeserialization();
                 }
             }
 

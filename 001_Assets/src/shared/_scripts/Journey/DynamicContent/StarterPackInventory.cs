@@ -29,7 +29,7 @@ public class StarterPackInventory : SyncDataPlayerNamespace
                 GamePrefs.Load(ref inst);
                 if (inst != null)
                 {
-                    inst.PostDeserilization();
+                    inst.PostDeserialization();
                 }
             }
 

@@ -8,7 +8,7 @@ public class AnalyticsNamespace : SyncDataPlayerNamespace
         {
             if (inst == null) {
                 GamePrefs.Load(ref inst);
-                inst.PostDeserilization();                
+                inst.PostDeserialization();                
             }
             return inst;
         }

@@ -42,7 +42,7 @@ public class FlagInventory : SyncDataPlayerNamespace, IFlagInventory
                 if (inst != null)
                 {
                     inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete ;                    
-                    inst.PostDeserilization();
+                    inst.PostDeserialization();
                 }
             }
             

@@ -13,7 +13,7 @@ public class InboxSyncData : SyncDataPlayerNamespace
 				if (inst != null)
 				{
 					inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-					inst.PostDeserilization();
+					inst.PostDeserialization();
 				}
 			}
 

@@ -29,7 +29,7 @@ public class DIPSCampaignPlayerData : SyncDataPlayerNamespace
 				if (inst != null)
 				{
 					inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-					inst.PostDeserilization();
+					inst.PostDeserialization();
 				}
 			}
 

@@ -34,7 +34,7 @@ public class VIPSyncNamespace : SyncDataPlayerNamespace {
 				if(inst!=null){
 					inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
 					
-					inst.PostDeserilization();
+					inst.PostDeserialization();
 				}
 			}
 			

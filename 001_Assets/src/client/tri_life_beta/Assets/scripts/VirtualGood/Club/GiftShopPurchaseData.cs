@@ -16,7 +16,7 @@ public class GiftShopPurchaseData : SyncDataPlayerNamespace {
 
                 if (inst != null) {
                     inst.onSyncServerDataComplete += inst.HandleonSyncServerDataComplete;
-                    inst.PostDeserilization();
+                    inst.PostDeserialization();
                 }
             }
             return inst;

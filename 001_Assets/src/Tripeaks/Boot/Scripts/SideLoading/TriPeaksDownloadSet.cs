@@ -191,11 +191,11 @@ namespace Raltero.SideLoading
         {
             public static int maxConcurrentHighPriorityDownloads = 3;        // Download up to this many assets at a time, if any are high priority
             public static int maxConcurrentBackgroundDownloads = 1;          // Never download more than this many assets at a time
-            public static float delayBeyweenBackgroundDownloads = 0.1f;      // The time to wait between starting background asset downloads in seconds
+            public static float delayBetweenBackgroundDownloads = 0.1f;      // The time to wait between starting background asset downloads in seconds
             public static bool disableBackgroundDownloadsUntilDependenciesKnown = true;   // Don't start downloading background items until after we've downloaded the dependency list
-            public static float initialDelayBeyweenRetries = 0.40f;               // The time to wait between retrying downloads in seconds
-            public static float additionalDelayBeyweenSubsequentRetries = 0.40f;  // Each subsequent retry adds this much more delay (0.10f = (if initial is 1.0f) wait 1,2,3,... delay after each retry
-            public static float maxDelayBeyweenRetries = 12.0f;                    // Wait a maximum of this much time between retries
+            public static float initialDelayBetweenRetries = 0.40f;               // The time to wait between retrying downloads in seconds
+            public static float additionalDelayBetweenSubsequentRetries = 0.40f;  // Each subsequent retry adds this much more delay (0.10f = (if initial is 1.0f) wait 1,2,3,... delay after each retry
+            public static float maxDelayBetweenRetries = 12.0f;                    // Wait a maximum of this much time between retries
 
             public static int numRetries = int.MaxValue;                     // Keep retrying forever
             public static int numRetriesForHighPriority = int.MaxValue;      // Keep retrying forever
@@ -521,7 +521,7 @@ namespace Raltero.SideLoading
 
                 if (!addDownload)
                 {
-                    yield return Statics.delayBeyweenBackgroundDownloads;
+                    yield return Statics.delayBetweenBackgroundDownloads;
                 }
                 else
                 {
@@ -803,11 +803,11 @@ namespace Raltero.SideLoading
 
 
                     // Calculate a progressive and repeatable retry time
-                    float retrywaittime = Statics.initialDelayBeyweenRetries + Statics.additionalDelayBeyweenSubsequentRetries * (downloadItem.retryCounter - 1);
+                    float retrywaittime = Statics.initialDelayBetweenRetries + Statics.additionalDelayBetweenSubsequentRetries * (downloadItem.retryCounter - 1);
 
                     // Maximum wait (protection against infinite retry times)
-                    if (retrywaittime > Statics.maxDelayBeyweenRetries) {
-                        retrywaittime = Statics.maxDelayBeyweenRetries;
+                    if (retrywaittime > Statics.maxDelayBetweenRetries) {
+                        retrywaittime = Statics.maxDelayBetweenRetries;
                     }
 
                     CoroutineHelper.RunAfter(YieldValues.WaitForSeconds(retrywaittime), () => {

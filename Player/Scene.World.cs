@@ -256,7 +256,7 @@ public static partial class Program
         var rewards = ScriptableObject.CreateInstance<PoisTreasureRewardDB>();
         rewards.poisTreasureRewardSequences = new[]
         {
-            new PoisTreasureRewardDB.PoisTreasreRewardSequence
+            new PoisTreasureRewardDB.PoisTreasureRewardSequence
             {
                 rewardId = "poi_treasure_1", chance = 100f,
                 rewardSequence = new[]
@@ -276,8 +276,8 @@ public static partial class Program
         };
         rewards.poisTreasureCoinMultipliers = new[]
         {
-            new PoisTreasureRewardDB.PoisTreasreCoinMultiplier { trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 1, multiplier = 1f },
-            new PoisTreasureRewardDB.PoisTreasreCoinMultiplier { trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 2, multiplier = 1.5f },
+            new PoisTreasureRewardDB.PoisTreasureCoinMultiplier { trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 1, multiplier = 1f },
+            new PoisTreasureRewardDB.PoisTreasureCoinMultiplier { trackID = PlayfieldDataDB.MAIN_TRACK_ID, islandID = 2, multiplier = 1.5f },
         };
         PoisTreasureGame game = poiGame.AddComponent<PoisTreasureGame>();
         game.treasureCards = cards;

@@ -3,7 +3,7 @@ using UnityEngine;
 public class PoisTreasureRewardDB : ScriptableObject
 {
     [System.Serializable]
-    public class PoisTreasreRewardSequence
+    public class PoisTreasureRewardSequence
     {
         public string rewardId;
         public float chance;
@@ -11,13 +11,13 @@ public class PoisTreasureRewardDB : ScriptableObject
     }
 
     [System.Serializable]
-    public class PoisTreasreCoinMultiplier
+    public class PoisTreasureCoinMultiplier
     {
         public int trackID;
         public int islandID;
         public float multiplier;
     }
 
-    public PoisTreasreRewardSequence[] poisTreasureRewardSequences;
-    public PoisTreasreCoinMultiplier[] poisTreasureCoinMultipliers;
+    public PoisTreasureRewardSequence[] poisTreasureRewardSequences;
+    public PoisTreasureCoinMultiplier[] poisTreasureCoinMultipliers;
 }

@@ -19,7 +19,7 @@ public class PoisTreasureGame : MonoBehaviour
 	private Iris irisIn;
 	private bool isGameOver;
 	private FastList<PoisTreasureCard> myPlayablePFCards;
-	private PoisTreasureRewardDB.PoisTreasreRewardSequence selectedRewardSequence;
+	private PoisTreasureRewardDB.PoisTreasureRewardSequence selectedRewardSequence;
 	private CoroutineHandle dealCoro;
 	private bool checkInput;
 	private int currentRewardIdx;
@@ -629,7 +629,7 @@ public class PoisTreasureGame : MonoBehaviour
 		float randomChancePick = Random.Range(0f, 100f);
 		for (int i = 0; i < poisTreasureRewardDB.poisTreasureRewardSequences.Length; i++)
 		{
-			PoisTreasureRewardDB.PoisTreasreRewardSequence tRewardSequence = poisTreasureRewardDB.poisTreasureRewardSequences[i];
+			PoisTreasureRewardDB.PoisTreasureRewardSequence tRewardSequence = poisTreasureRewardDB.poisTreasureRewardSequences[i];
 			sumChanceProbStates += tRewardSequence.chance;
 			if (randomChancePick <= sumChanceProbStates)
 			{
@@ -669,7 +669,7 @@ public class PoisTreasureGame : MonoBehaviour
 
 			for (int i = 0; i < poisTreasureRewardDB.poisTreasureCoinMultipliers.Length; i++)
 			{
-				PoisTreasureRewardDB.PoisTreasreCoinMultiplier tCoinMultiplier = poisTreasureRewardDB.poisTreasureCoinMultipliers[i];
+				PoisTreasureRewardDB.PoisTreasureCoinMultiplier tCoinMultiplier = poisTreasureRewardDB.poisTreasureCoinMultipliers[i];
 				if (tCoinMultiplier.trackID == selectedTrackId && tCoinMultiplier.islandID == selectedIslandId)
 				{
 					cachedCoinMulti = tCoinMultiplier.multiplier;

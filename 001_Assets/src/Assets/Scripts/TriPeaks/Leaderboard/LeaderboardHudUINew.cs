@@ -2,19 +2,19 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using UIBaseContoller = Ixviro.V1_1.UIBaseController;
-using ButtonFsmState = Ixviro.V1_1.BetterButton;
+using UIBaseController = Ixviro.V1_1.UIBaseController;
+using BetterButton = Ixviro.V1_1.BetterButton;
 using PrefabInstance = Ixviro.V1_1.PrefabInstance;
 
-public class LeaderboardHudUINew : UIBaseContoller
+public class LeaderboardHudUINew : UIBaseController
 {
     public GameObject leaderboardHudButtonGO;
     public UnityEngine.UI.Text myRank;
     public UnityEngine.UI.Text myScore;
     public UnityEngine.UI.Text timeRemainingText;
     public UnityEngine.UI.Text timeRemainingSuffix;
-    public ButtonFsmState leaderboardHudButton;
-    public ButtonFsmState rsbHudButton;
+    public BetterButton leaderboardHudButton;
+    public BetterButton rsbHudButton;
 
     public static LeaderboardHudUINew Inst;
 

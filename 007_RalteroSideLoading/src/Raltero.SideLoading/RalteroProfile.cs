@@ -32,7 +32,7 @@ namespace Raltero.SideLoading
             MobileResolution? resolution,
             int? aspectRatio,
             VersionExpression platformVersion,
-            bool? gsnenabled = null,
+            bool? ralteroEnabled = null,
             bool? hidefromdashboard = null,
             string ralteroDisabledMessage = null)
         {
@@ -42,7 +42,7 @@ namespace Raltero.SideLoading
             Resolution = resolution;
             AspectRatio = aspectRatio;
             PlatformVersion = platformVersion;
-            this.RalteroEnabled = gsnenabled;
+            this.RalteroEnabled = ralteroEnabled;
             this.HideFromDashboard = hidefromdashboard;
             this.RalteroDisabledMessage = ralteroDisabledMessage;
         }

@@ -372,8 +372,8 @@ public class PlayerNetwork
             playerModel.version = playerData.version + 1;
         }
 
-        RalteroApplication gsnapp = RalteroApplication.Instance;
-        playerModel.ralteroReferenceTokenBalance = gsnapp == null ? -1L : gsnapp.GetTokenBalance ();
+        RalteroApplication ralteroApp = RalteroApplication.Instance;
+        playerModel.ralteroReferenceTokenBalance = ralteroApp == null ? -1L : ralteroApp.GetTokenBalance ();
         playerModel.ralteroGuestId = GuestUtil.GetGuestUsername();
         playerModel.gartaniaGuestId = GuestUtil.GetGartaniaGuestId();
 

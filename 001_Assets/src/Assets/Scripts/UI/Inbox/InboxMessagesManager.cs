@@ -134,7 +134,7 @@ public class InboxMessagesManager : MonoBehaviour
     }
 
     /// <summary>
-    /// PCT-1505: Handle Join Club Request Messages
+    /// Handle Join Club Request Messages
     /// </summary>
     private InboxMessageModel[] CleanExpiredMsgs(InboxMessageModel[] msgModels)
     {

@@ -79,7 +79,7 @@ public class VIPActivationIAPProduct : MonoBehaviour
 			return storePriceCents * 100;
 		}
 
-		// Fallback for $1.99 for now for the intro VIP add-on - Ticket 751255
+		// Fallback for $1.99 for now for the intro VIP add-on
 		defaultCents = 199;
 		return defaultCents;
 	}

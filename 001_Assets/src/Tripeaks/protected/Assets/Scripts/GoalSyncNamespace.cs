@@ -347,7 +347,7 @@ public class GoalSyncNamespace : SyncDataPlayerNamespace
 			GoalSlotSyncData slotToReset = GetSlotFromGoalId(oldGoalId);
 
 
-            // Special case the "Single" quest that is on the quest landscape.  See bug 101496 
+            // Special case the "Single" quest that is on the quest landscape.
             GoalSlotSyncData defaultSlot = GetSlotData(GoalDataDB.Inst.DEFAULT_SLOT_ID);
             bool newDefaultSlot = false;
             if (slotToReset == null && defaultSlot.CurrentGoalId == null)

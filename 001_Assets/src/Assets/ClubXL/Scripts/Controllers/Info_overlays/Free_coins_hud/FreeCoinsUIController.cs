@@ -13,7 +13,6 @@ public class FreeCoinsUIController : UIBaseController
 {
     public static FreeCoinsUIController Inst;
 
-    //EXC-4338
     public GameObject MoreGamesViewObj;
     
     public BetterButton treasureChestButton;
@@ -121,7 +120,6 @@ public class FreeCoinsUIController : UIBaseController
     }
 }
 
-//EXC-5068
 //Handles the logic and state for the treasure chest
 public class TreasureChestManager : MonoBehaviour
 {
@@ -150,7 +148,7 @@ public class TreasureChestManager : MonoBehaviour
 
     private bool isUpdatingTime;
     
-    //EXC-4979	Show the perk bonus token when you collect the token in the VCS and in the HUD VCS
+    //Show the perk bonus token when you collect the token in the VCS and in the HUD VCS
     public Animator perkAnim;
     public UnityEngine.UI.Text originalCoinTextUI;
     public UnityEngine.UI.Text perkCoinTextUI;
@@ -179,14 +177,12 @@ public class TreasureChestManager : MonoBehaviour
 
     //web8454 - Change VCS into a new token and merge it into the basic tokens. 
     //when you collect the tokens show the animation of the token bonus
-    //EXC-5068
     public void CollectCoins(Ixviro.V1_0.Dispatcher sender=null) {
         ChangeTreasureChestState(TreasureChestStates.TreasureClose);
         Jukebox.Inst.PlaySFX("SFX_streakCongrats");
         //if we need to double the amount, use the request amount directly otherwise, calculate it.
         int coinsAmt=GetBonusCoinAmount(true);
         
-        //EXC-4841
         //play fly over from coin icon at top
         FreeCoinsUIController.Inst.flyOver.Fly(RalteroHud.Inst.coinImg.transform, RalteroHud.Inst.tokenBalanceText, true);
 
@@ -207,7 +203,7 @@ public class TreasureChestManager : MonoBehaviour
         //Only track times once they're actually successfully added (i.e. no rejection because of missing base game event params
         TriPeaksAnalyticsHelper.savedData.totalTimesFreeTokensCollected++;
             
-        //EXC-4979	Show the perk bonus token when you collect the token in the VCS and in the HUD VCS
+        //Show the perk bonus token when you collect the token in the VCS and in the HUD VCS
         BenefitEffect multEffect = BenefitManager.Inst.CheckTotalBenefits(BenefitType.MULT_FREE_COINS);
         if (multEffect != null) {
             int originalCoin = GetBonusCoinAmount(false);
@@ -251,7 +247,6 @@ public class TreasureChestManager : MonoBehaviour
         LocalNotificationManager.Inst.SendNotificationByType(LocalNotificationType.FREE_COINS);
     }
 
-    //EXC-5068
     public void CheckCurrentTreasureStatus() {
         //check for perk
         BenefitEffect perk = BenefitManager.Inst.CheckTotalBenefits(BenefitType.MULT_FREE_COINS);
@@ -276,7 +271,6 @@ public class TreasureChestManager : MonoBehaviour
         }
     }
 
-    //EXC-5068
     public void ShowPerkBonus() {
         BenefitEffect perk = BenefitManager.Inst.CheckTotalBenefits(BenefitType.MULT_FREE_COINS);
         //if no perks are valid, quit
@@ -289,12 +283,11 @@ public class TreasureChestManager : MonoBehaviour
         perkAnim.SetTrigger("show");
     }
     
-    //EXC-4974	Update the vcs analytics with new variable pets_vcs
+    //Update the vcs analytics with new variable pets_vcs
     public void SendTreasureChestAnalytics(Ixviro.V1_0.Dispatcher sender) {
         TripeaksAnalyticsV2.SendUIEvent("vcs", "vcs_clicked");
     }
     
-    //EXC-5068
     private IEnumerator LoadSavedData() {
         while (true) {
             GamePrefs.Load(ref savedData);
@@ -306,7 +299,6 @@ public class TreasureChestManager : MonoBehaviour
         }
     }
     
-    //EXC-5068
     private IEnumerator UpdateTimer() {
         while (isUpdatingTime) {
             TimeSpan diff = savedData.GetNextCollectionTime(cap) - CurrentTime.Now();
@@ -327,21 +319,18 @@ public class TreasureChestManager : MonoBehaviour
         yield break;
     }
 
-    //EXC-5068
     public bool IsTokenReadyToCollect() {
 
-        //EXC-4987 - don't wait until we are synced -- HOTFIX :(
+        //don't wait until we are synced -- HOTFIX :(
         if (CurrentTime.IsSynched()==false) return false;
 
         if (savedData == null) {
-            //EXC-4987
             return false;
         }
         
         return (savedData.GetNextCollectionTime(cap) - CurrentTime.Now()).TotalSeconds <= 0;
     }
 
-    /// EXC-5068
     /// return actual amount of coin to award
     public int GetBonusCoinAmount(bool applyPerks = true) {
         PlayfieldData[] playfields = TripeaksGlobals.Inst.playfieldDataDB.playfieldDataDB;
@@ -374,7 +363,6 @@ public class TreasureChestManager : MonoBehaviour
         return Mathf.RoundToInt(bonusReward);
     }
     
-    //EXC-5068
     private void ChangeTreasureChestState(TreasureChestStates state)
     {
         TreasureChestStates stateTemp = state;
@@ -422,7 +410,7 @@ public class TreasureChestManager : MonoBehaviour
 
         public DateTime GetNextCollectionTime(int cap) {
             
-            //EXC-4938 - Count times collected per day locally. If time collected is above cap, next 
+            //Count times collected per day locally. If time collected is above cap, next 
             //collection will be on next day, though this is watered down, it's supposed to prevent 
             //people from adjusting the time of their phone to exploit free tokens
 

@@ -41,12 +41,12 @@ public class CachedCards : MonoBehaviour
 
 	public void InitCardArrays()
 	{
-		InitCardArray(ref cards, 52);
-		InitCardArray(ref wildCards, 2);
-		InitCardArray(ref hazardCards, 16);
-		InitCardArray(ref tikiCards, 16);
-		InitCardArray(ref extraCards, 16);
-		InitCardArray(ref volcanoCards, 2);
+		InitCardArray(ref cards, TriPeaks.numCards);
+		InitCardArray(ref wildCards, TriPeaks.numWildCards);
+		InitCardArray(ref hazardCards, TriPeaks.numHazardCards);
+		InitCardArray(ref tikiCards, TriPeaks.numTikiCards);
+		InitCardArray(ref extraCards, TriPeaks.numExtraCards);
+		InitCardArray(ref volcanoCards, TriPeaks.numVolcanoCards);
 	}
 
 	private void InitCardArray(ref Card[] cards, int numCards)

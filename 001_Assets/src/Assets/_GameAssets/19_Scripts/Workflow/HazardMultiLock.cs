@@ -146,17 +146,17 @@ public class HazardMultiLock : MonoBehaviour
 		}
 
 		// make a list of possible suit
-		FastList<Card.Suit>	suitList = new FastList<Card.Suit>(4);
+		FastList<Card.Suit>	suitList = new FastList<Card.Suit>(TriPeaks.numSuits);
 		
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < TriPeaks.numSuits; i++)
 		{
 			suitList.Add((Card.Suit)(i + 1));
 		}
 		
 		// make a list of possible faceValue
-		FastList<Card.FaceValue>	faceValueList = new FastList<Card.FaceValue>(13);
+		FastList<Card.FaceValue>	faceValueList = new FastList<Card.FaceValue>(TriPeaks.numFaceValues);
 		
-		for (int i = 0; i < 13; i++)
+		for (int i = 0; i < TriPeaks.numFaceValues; i++)
 		{
 			faceValueList.Add((Card.FaceValue)(i + 1));
 		}

@@ -17,7 +17,7 @@ public class IslandSectorCfgDB : ScriptableObject {
 		return null;
 	}
 
-	public int GetNumLockedLevelsByTrack(int trackId = 5) {
+	public int GetNumLockedLevelsByTrack(int trackId = PlayfieldDataDB.TIKISEAS_TRACK_ID) {
 		int numLockedLevels = 0;
 		foreach (IslandSectorCfg sectorCfg in islandSectorCfgs) {
 			if (sectorCfg.trackId == trackId && sectorCfg.lastEnabledSectorId != sectorCfg.totalSectorCount) {

@@ -29,12 +29,9 @@ public class TriPeaksTutorial : ReloadableMonoBehaviour {
         public Card.FaceValue faceValue;
         public Card.Suit suit;
     }
-    const int numSuits = 4;
-    const int numFaceValues = 13;
-    const int numCards = 52;
 
-    public TutorialDeckInfo[] tutorialDeck = new TutorialDeckInfo[numCards];
-    public TutorialDeckInfo[] tutorialDeck2 = new TutorialDeckInfo[numCards];
+    public TutorialDeckInfo[] tutorialDeck = new TutorialDeckInfo[TriPeaks.numCards];
+    public TutorialDeckInfo[] tutorialDeck2 = new TutorialDeckInfo[TriPeaks.numCards];
 
     public enum TutorialState {
         Tutorial1Basic, // start from this tutorial stage

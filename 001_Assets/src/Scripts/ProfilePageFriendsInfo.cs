@@ -97,7 +97,7 @@ public class ProfilePageNetwork
 
 	private void HandlePlayerInfo(PlayerModel[] playerModels, Delegates.Action<Dictionary<string, PlayerModel>> handle)
 	{
-		if (playerModels == null || (int)playerModels.Length == 0)
+		if (playerModels == null || playerModels.Length == 0)
 		{
 			TPL.Warn("Error getting friend info", TPL.Topic.PROFILE_PAGE, false, null);
 			handle(null);
@@ -107,10 +107,9 @@ public class ProfilePageNetwork
 		{
 			ProfilePageNetwork._playerInfo = new Dictionary<string, PlayerModel>();
 		}
-		PlayerModel[] playerModelArray = playerModels;
-		for (int i = 0; i < (int)playerModelArray.Length; i++)
+		for (int i = 0; i < playerModels.Length; i++)
 		{
-			PlayerModel playerModel = playerModelArray[i];
+			PlayerModel playerModel = playerModels[i];
 			if (playerModel != null && playerModel.facebookId != null)
 			{
 				ProfilePageNetwork._playerInfo[playerModel.facebookId] = playerModel;
@@ -147,7 +146,7 @@ public class ProfilePageNetwork
 			if (response.success)
 			{
 				PlayerModel[] players = (PlayerModel[])response.response;
-				if (players != null && (int)players.Length > 0 && players[0] != null)
+				if (players != null && players.Length > 0 && players[0] != null)
 				{
 					playerModel = players[0];
 					if (!string.IsNullOrEmpty(playerModel.error))
@@ -187,20 +186,17 @@ public class ProfilePageNetwork
 
 	private string GetRequestUrl(string[] fbIds)
 	{
-		object[] str = new object[] { "player/facebook/friends?ids=", this.GetSignature(fbIds) };
-		string str1 = string.Concat(str);
-		return str1;
+		return "player/facebook/friends?ids=" + this.GetSignature(fbIds);
 	}
 
 	private string GetSignature(string[] fbIds)
 	{
 		string signature = string.Empty;
-		if ((int)fbIds.Length > 0)
+		if (fbIds.Length > 0)
 		{
-			string[] strArrays = fbIds;
-			for (int i = 0; i < (int)strArrays.Length; i++)
+			for (int i = 0; i < fbIds.Length; i++)
 			{
-				string fbId = strArrays[i];
+				string fbId = fbIds[i];
 				signature = string.Concat(signature, fbId, ",");
 			}
 			signature = signature.Remove(signature.Length - 1);

@@ -270,7 +270,7 @@ public class WinomaticPlayback : MonoBehaviour
 		if ( slowingDown &&
 			(extraAngleSpeed.sqrMagnitude > 0.000001f) )
 		{
-			extraAngleSpeed = Ease.Towards(extraAngleSpeed, Vector3.zero, (float)0.90f);
+			extraAngleSpeed = Ease.Towards(extraAngleSpeed, Vector3.zero, 0.90f);
 		}
 		
 		if ( ball )

@@ -29,7 +29,7 @@ public partial class TriPeaks : Dispatcher
 
     public long WinTokens(float percentOfBet, Vector3 position, string text = null)
     {
-        float exactWon = entryCostForCoinCalc * percentOfBet * 1.0f / 100.0f + leftoverFractionalTokens;
+        float exactWon = entryCostForCoinCalc * percentOfBet / 100.0f + leftoverFractionalTokens;
         long won = exactWon > 0.0f && exactWon < 1.0f ? 1 : (long)exactWon;
         leftoverFractionalTokens = exactWon - won;
         return WinTokensInt(won, position, text, percentOfBet);
@@ -103,7 +103,7 @@ public partial class TriPeaks : Dispatcher
 
     private long WinTokensLogicOnly(float percentOfBet)
     {
-        float exactWon = entryCostForCoinCalc * percentOfBet * 1.0f / 100.0f + leftoverFractionalTokens;
+        float exactWon = entryCostForCoinCalc * percentOfBet / 100.0f + leftoverFractionalTokens;
         long won = (long)exactWon;
         leftoverFractionalTokens = exactWon - won;
 

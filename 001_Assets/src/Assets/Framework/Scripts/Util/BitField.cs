@@ -18,8 +18,7 @@ public class BitField
 
   public bool IsSetBit<B>(B bit)
   {
-    bool ret = ((int) value & 1 << System.Convert.ToInt32(bit)) != 0;
-    return ret;
+    return ((int) value & 1 << System.Convert.ToInt32(bit)) != 0;
   }
 
   public override string ToString()

@@ -39,7 +39,7 @@ public class CoinBundleBadgeButtonUI : CoinBundleUI {
             if (tokenStoreCfg.showPercentage)
             {
                 onSaleBannerTitleRectTrans.anchoredPosition = tokenStoreCfg.lftBtnTextObjShowPercentPos;
-                var valueIncrease = (float)((float)bundleInfo.amount / (float)bundleInfo.wasAmount) - 1.0f;
+                var valueIncrease = ((float)bundleInfo.amount / (float)bundleInfo.wasAmount) - 1.0f;
                 var textPercentage = "+" + (int)(valueIncrease * 100.0f) + "%";
                 onSalePercentageTextUI.text = textPercentage;
                 bannerImg.sprite = percentageBannerSpr;

@@ -250,13 +250,7 @@ public class ClubInviteTabController : MonoBehaviour
                     }
                     catch (Exception ex)
                     {
-                        TPL.Warn(string.Concat(new object[]
-                        {
-                            "fb_gift could not parse ask help result.Text: ",
-                            r.RawResult,
-                            " Exception: ",
-                            ex
-                        }), TPL.Topic.NONE, false, null);
+                        TPL.Warn("fb_gift could not parse ask help result.Text: " + r.RawResult + " Exception: " + ex, TPL.Topic.NONE, false, null);
                         failed = true;
                     }
                     if(this.selectedFriends != null)
@@ -356,13 +350,7 @@ public class ClubInviteTabController : MonoBehaviour
                     {
                         failed = true;
                         this.inviteButton.interactable = true;
-                        TPL.Error(string.Concat(new object[]
-                        {
-                            "fb_invite could not parse ask help result.Text: ",
-                            r.RawResult,
-                            " Exception: ",
-                            ex
-                        }), TPL.Topic.NONE, null);
+                        TPL.Error("fb_invite could not parse ask help result.Text: " + r.RawResult + " Exception: " + ex, TPL.Topic.NONE, null);
                     }
                 }
                 if (!r.Cancelled)

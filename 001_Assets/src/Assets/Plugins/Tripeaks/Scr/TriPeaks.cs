@@ -34,7 +34,7 @@ public partial class TriPeaks : Dispatcher
 			{
 				yield break;
 			}
-			HardwareEventsUtils.UnregisterBackBtnEvent("TriPeaks", new Raltero.Api.RalteroApplication.HardwareBackPressedHandler(this.OnBackButton));
+			HardwareEventsUtils.UnregisterBackBtnEvent("TriPeaks", this.OnBackButton);
 			UpdateMgr.Inst.StopSequence(this.currentLevelTimerCoro, true);
 			this.currentLevelTimerCoro = null;
 			if (this.currentResultsTime > 0f)
@@ -111,8 +111,8 @@ public partial class TriPeaks : Dispatcher
 			TriPeaksHUD.Inst.HideEndGameButton();
 			this.isPlayingGame = false;
 			this.checkInput = false;
-			InputMgr.Inst.onTouchBegin.Unsubscribe(new ChainOfCommand.Callback(this.CheckTutorialInput));
-			InputMgr.Inst.onTouchBegin.Unsubscribe(new ChainOfCommand.Callback(this.CheckInput));
+			InputMgr.Inst.onTouchBegin.Unsubscribe(this.CheckTutorialInput);
+			InputMgr.Inst.onTouchBegin.Unsubscribe(this.CheckInput);
 			TriPeaksWildUI.Inst.Hide();
 			this.showBuyWildCard = false;
 			TriPeaksPreGame.LoadAndCall(delegate(TriPeaksPreGame inst)
@@ -759,12 +759,7 @@ public partial class TriPeaks : Dispatcher
 				PlayfieldTrack track = playfieldDataDB.GetTrack(TriPeaks.trackId);
 				if (track == null || track.playfieldDatas == null)
 				{
-					TPL.Warn(string.Concat(new object[]
-					{
-						"Could not find PlayfieldTrack with trackId: ",
-						TriPeaks.trackId,
-						", or track.playfieldDatas is null!"
-					}), TPL.Topic.NONE, true, null);
+					TPL.Warn("Could not find PlayfieldTrack with trackId: " + TriPeaks.trackId + ", or track.playfieldDatas is null!", TPL.Topic.NONE, true, null);
 					return null;
 				}
 				int bonusLevelIdx = TriPeaks.bonusLevelId - 1;

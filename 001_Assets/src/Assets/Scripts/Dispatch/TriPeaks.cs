@@ -12,7 +12,7 @@ public partial class TriPeaks : Dispatcher
 		Card card = myStockCards[myStockCards.Count - 1];
 		if (!IsPowerUpActive(PowerUp.PowerUpType.PeekABoo))
 		{
-			if (card.suit == Card.Suit.none)
+			if (card.suit == Card.Suit.None)
 			{
 				if ((card.cardType == Card.CardType.Normal || card.cardType == Card.CardType.NormalBonus) && myWastePileCards.Count > 1)
 				{
@@ -45,7 +45,7 @@ public partial class TriPeaks : Dispatcher
 			if (myStockCards.Count - 10 >= 0) // peak at the last card to make sure the next few cards are "good", just by selecting from the waste pile again
 			{
 				Card card1 = myStockCards[myStockCards.Count - 10];
-				if (card1.suit == Card.Suit.none)
+				if (card1.suit == Card.Suit.None)
 				{
 					if (card1.cardType == Card.CardType.Normal || card1.cardType == Card.CardType.NormalBonus)
 					{
@@ -351,7 +351,7 @@ public partial class TriPeaks : Dispatcher
            Card card = myStockCards[myStockCards.Count - 1];
            if (!IsPowerUpActive(PowerUp.PowerUpType.PeekABoo))
            {
-               if (card.suit == Card.Suit.none)
+               if (card.suit == Card.Suit.None)
                {
                    if (card.cardType == Card.CardType.Normal || card.cardType == Card.CardType.NormalBonus)
                    {
@@ -383,7 +383,7 @@ public partial class TriPeaks : Dispatcher
                if (myStockCards.Count - 10 >= 0) // peak at the last card to make sure the next few cards are "good", just by selecting from the waste pile again
                {
                    Card card1 = myStockCards[myStockCards.Count - 10];
-                   if (card1.suit == Card.Suit.none)
+                   if (card1.suit == Card.Suit.None)
                    {
                        if (card1.cardType == Card.CardType.Normal || card1.cardType == Card.CardType.NormalBonus)
                        {

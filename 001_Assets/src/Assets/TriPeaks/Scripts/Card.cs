@@ -33,8 +33,7 @@ public class Card : ReloadableMonoBehaviour
         Heart,
         Club,
         Diamond,
-        Wild,
-        none = None
+        Wild
     }
 
     public enum CardType

@@ -139,14 +139,14 @@ namespace Ixviro.V1_1
 			if (!panel.activeSelf)
 			{
 				panel.SetActive(true);
-				if (null != Raycaster)
-				{
-					Raycaster.enabled = true;
-				}
-				if (null != MainCanvas)
-				{
-					MainCanvas.enabled = true;
-				}
+			}
+			if (null != Raycaster)
+			{
+				Raycaster.enabled = true;
+			}
+			if (null != MainCanvas)
+			{
+				MainCanvas.enabled = true;
 			}
 			if (showCfg.withAnimation)
 			{

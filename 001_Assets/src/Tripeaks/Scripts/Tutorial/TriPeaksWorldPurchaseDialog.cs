@@ -521,8 +521,8 @@ public class TriPeaksWorldPurchaseDialog : MonoBehaviour, IPopoutDialogControlle
       {
         inst.CacheFromIsland();
         inst.WaitShow();
-        finishedLoading = true;
       }
+      finishedLoading = true;
     }, true);
 
     NewUICompatibilityHelper.Inst.HideUIElements();

@@ -195,8 +195,8 @@ public class WorldSelectorButtonController : UIBaseController
 			{
 				inst.CacheFromIsland();
 				inst.WaitShow();
-				loading = false;
 			}
+			loading = false;
 		}, true);
 
 		// Hide island/boardcontroller

@@ -106,9 +106,9 @@ public class VIPActivationUIController : UIBaseController {
 
 			if (InboxUIController.Inst == null) {
 				InboxUIController.LoadAndCall (delegate(InboxUIController inst) { inst.Show(); });
-				isClickedFromKahunaUpsell = false;
-				Hide ();
 			}
+			isClickedFromKahunaUpsell = false;
+			Hide ();
 
 		} else {
 

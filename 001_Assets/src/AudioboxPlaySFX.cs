@@ -39,8 +39,10 @@ public class AudioboxPlaySFX : MonoBehaviour
 
                     AudioSource src = tgo_sfx.GetComponent<AudioSource>();
                     src.GetComponent<AudioSource>().clip = s.audioClip;
+                    src.GetComponent<AudioSource>().outputAudioMixerGroup = s.MixGroup;
                     src.GetComponent<AudioSource>().playOnAwake = false;
                     src.GetComponent<AudioSource>().loop = s.loop;
+                    src.GetComponent<AudioSource>().volume = s.volume;
                     src.GetComponent<AudioSource>().pitch = s.pitch;
                 }
                 else
@@ -55,8 +57,10 @@ public class AudioboxPlaySFX : MonoBehaviour
 
                         AudioSource src = tgo_sfx.GetComponent<AudioSource>();
                         src.clip = s.audioClip;
+                        src.outputAudioMixerGroup = s.MixGroup;
                         src.playOnAwake = false;
                         src.loop = s.loop;
+                        src.volume = s.volume;
                         src.pitch = s.pitch;
                     }
                 }

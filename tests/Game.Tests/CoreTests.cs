@@ -310,5 +310,14 @@ namespace Game.Tests
             Assert.False(GuestHelpers.IsGuestUser("alice"));
             Assert.EndsWith("@donotreply.example", email);
         }
+
+        [Fact]
+        public void UnityCacheServiceTakesItsSizeAndKeepsVersionsThatDifferInTheirBuildApart()
+        {
+            Caching.enabled = true;
+            var cache = new UnityCacheService(true, 0x2000000);
+            Assert.Equal(0x2000000, cache.Size);
+            Assert.NotEqual(UnityCacheService.VersionToInt(new Version(1, 2, 3)), UnityCacheService.VersionToInt(new Version(1, 2, 4)));
+        }
     }
 }

@@ -63,7 +63,8 @@ namespace Raltero.Core.Services
         {
             int compoundVersion = (version.Major & 255) << 24;
             compoundVersion = compoundVersion|((version.Minor & 255) << 16);
-            compoundVersion = compoundVersion|((version.Revision & 255) << 8);
+            compoundVersion = compoundVersion|((version.Build & 255) << 8);
+            compoundVersion = compoundVersion|(version.Revision & 255);
 
             return compoundVersion;
         }
@@ -209,11 +210,11 @@ namespace Raltero.Core.Services
                     }
 
                     Caching.enabled = value;
+                }
 
-                    if (Caching.enabled)
-                    {
-                        this.Size = this.cacheSize;
-                    }
+                if (Caching.enabled)
+                {
+                    this.Size = this.cacheSize;
                 }
             }
         }

@@ -148,6 +148,17 @@ namespace Game.Tests
             coroutines.EnableManager("CoreTests.Counter", true);
             Assert.True(CoreRig.RunUntil(() => held.Count == 1));
 
+            // a pause holds a running coroutine where it is, and the resume carries it on to its end
+            var paused = new List<int>();
+            coroutines.StartCoroutine("CoreTests.Counter", "paused", Count(paused, 3));
+            Assert.True(CoreRig.RunUntil(() => paused.Count > 0));
+            coroutines.EnableManager("CoreTests.Counter", false);
+            int reached = paused.Count;
+            PlayerLoop.RunFrames(20, 0.02f);
+            Assert.Equal(reached, paused.Count);
+            coroutines.EnableManager("CoreTests.Counter", true);
+            Assert.True(CoreRig.RunUntil(() => paused.Count == 3));
+
             var stopped = new List<int>();
             coroutines.StartCoroutine("CoreTests.Counter", "stopped", Count(stopped, 100));
             Assert.True(CoreRig.RunUntil(() => stopped.Count > 0));

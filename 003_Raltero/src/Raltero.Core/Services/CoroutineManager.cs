@@ -90,6 +90,7 @@ namespace Raltero.Core.Services
 		public void StopCoroutines()
 		{
 			Behaviour.StopAllCoroutines();
+			runningCoroutines.Clear();
 		}
 
 		public void StartCoroutine(IEnumerator enumerator)
@@ -145,6 +146,7 @@ namespace Raltero.Core.Services
 		private void RunCoroutine(CoroutineDescriptor descriptor)
 		{
 			AddCoroutine();
+			runningCoroutines.Add(descriptor);
 
 			if (descriptor.RequiresUnity)
 			{
@@ -199,6 +201,8 @@ namespace Raltero.Core.Services
 		// Fields
 		private int coroutineCount = 0;
 		private IList<CoroutineDescriptor> pendingCoroutines = null;
+		// Started and not yet finished; disabling the game object stops them, so they are started again when it is enabled.
+		private IList<CoroutineDescriptor> runningCoroutines = new List<CoroutineDescriptor>();
 
 		private IList<CoroutineDescriptor> PendingCoroutines
 		{
@@ -270,6 +274,11 @@ namespace Raltero.Core.Services
 
 				if (enabled)
 				{
+					foreach (CoroutineDescriptor descriptor in new List<CoroutineDescriptor>(runningCoroutines))
+					{
+						Behaviour.StartCoroutine(descriptor.RequiresUnity ? CoroutineWrapperUnity(descriptor) : CoroutineWrapper(descriptor));
+					}
+
 					foreach (CoroutineDescriptor descriptor in PendingCoroutines)
 					{
 		                if (AuditHelper != null)
@@ -300,6 +309,7 @@ namespace Raltero.Core.Services
             {
                 AuditHelper.Audit(ExecuteCoroutineAudit, AnalyticEventVerb.Complete, auditDescription);
             }
+			runningCoroutines.Remove(descriptor);
 			RemoveCoroutine();
         }
 
@@ -350,6 +360,7 @@ namespace Raltero.Core.Services
 	                AuditHelper.Audit(ExecuteCoroutineAudit, AnalyticEventVerb.Complete, auditDescription);
 				}
             }
+			runningCoroutines.Remove(descriptor);
 			RemoveCoroutine();
         }
 

@@ -100,6 +100,10 @@ namespace Raltero.NetworkPlus
             try
             {
                 HttpWebRequest requst = CreateWebRequest(EndPoint);
+                if (timeout.HasValue)
+                {
+                    requst.Timeout = (int)timeout.Value.TotalMilliseconds;
+                }
 
                 using (response = (HttpWebResponse)requst.GetResponse())
                 {

@@ -144,6 +144,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARequestSentWithATimeoutEndsWhenItRunsOut()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var request = new GenericHttpNetworkRequest(new Uri(string.Format("http://127.0.0.1:{0}/", ((IPEndPoint)silent.LocalEndpoint).Port)));
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                AsyncCallResult result = request.Send(TimeSpan.FromMilliseconds(300));
+                Assert.NotNull(result.Exception);
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10));
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        [Fact]
         public void ProxyQueueGivesUpAfterThreeFailures()
         {
             using (var server = new FlakyServer(int.MaxValue))
